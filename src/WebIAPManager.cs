@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Handles all Web store calls - follows interface IIAPManager
+/// </summary>
+public class WebIAPManager : IIAPManager
+{
+	/// <summary>
+	/// Every member is a no-op: Init never calls its callback, BeginPurchase never calls its result
+	/// callback, and the catalogue is always empty.
+	/// </summary>
+	public void Init(Callback callback)
+	{
+	}
+
+    public void Reset(Callback callback)
+    {
+    }
+
+	public void ReceiveExternalResponse(string data)
+	{
+	}
+
+	public List<InAppPurchaseComponent> GetAvailablePurchases()
+	{
+		return new List<InAppPurchaseComponent>();
+	}
+	
+	public void ReconcilePurchaseHistory(bool aggressive)
+	{
+	}
+
+	public void BeginPurchase(InAppPurchaseComponent purchase, IAPCompleteCallback resultCallback, System.Object extraData)
+	{
+	}
+}
