@@ -183,7 +183,7 @@ public class AvailableQuestEntry : MonoBehaviour
 			GameObject entityTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(requirement["CounterName"].ToString());
 			string iconName = entityTemplate.GetComponent<IconComponent>().Default;
 			// The Small icon is preferred whenever one is set.
-			if (entityTemplate.GetComponent<IconComponent>().Small != string.Empty) {
+			if (!string.IsNullOrEmpty(entityTemplate.GetComponent<IconComponent>().Small)) {
 				iconName = entityTemplate.GetComponent<IconComponent>().Small;
 			}
 			// The callback can run after the loop has moved on, so it captures its own copy of the
@@ -244,7 +244,7 @@ public class AvailableQuestEntry : MonoBehaviour
           
 			string iconName = string.Empty;
 			iconName = rewardObject.GetComponent<IconComponent>().Default;
-			if (rewardObject.GetComponent<IconComponent>().Small != string.Empty) {
+			if (!string.IsNullOrEmpty(rewardObject.GetComponent<IconComponent>().Small)) {
 				iconName = rewardObject.GetComponent<IconComponent>().Small;
 			}
 			GameLog.warn("IconName: " + iconName);

@@ -502,7 +502,7 @@ public partial class BattleScene : BaseScene
         else if (IsRaidBattle)
         {
             ServiceLocator.SceneManager.showScene("TownScene");
-            GuildManagementTabPopup.OpenToGuildTab(GameState.Player.Guild, GuildManagementTabPopup.RAIDS);
+            GuildManagementPopup.OpenToGuildTab(GameState.Player.Guild, GuildManagementPopup.RAIDS);
         }
 		else if (IsSparBattle) 
 		{

@@ -334,13 +334,15 @@ public class DungeonProgressionSlot : MonoBehaviour
     }
     
     /// <summary>
-    /// The button is added only once, and later calls keep it. A tap sends "BubbleHit" to this
-    /// slot.
+    /// The button is added and routed only once (a bubble may already carry an unrouted button),
+    /// and later calls keep it. A tap sends "BubbleHit" to this slot.
     /// </summary>
     public void AddBubbleButton()
     {
         if(this.Bubble.GetComponent<tk2dButton>() == null){
             this.Bubble.AddComponent<tk2dButton>();
+        }
+        if(this.Bubble.GetComponent<tk2dButton>().targetObject == null){
             this.Bubble.GetComponent<tk2dButton>().targetObject = this.gameObject;
             this.Bubble.GetComponent<tk2dButton>().messageName = "BubbleHit";
             this.Bubble.GetComponent<tk2dButton>().PastSelfAsArg = true;

@@ -116,14 +116,25 @@ public class EditorIAPManager : IIAPManager
 
     protected void onFauxPurchaseComplete(BaseTransaction xact)
     {
+        IAPConfirmEditorTransaction ex = xact as IAPConfirmEditorTransaction;
+        IAPResult result = new IAPResult();
+        result.AttemptedPurchase = m_CurrentItem;
+
+        // Without a store the server's answer is the purchase: a refusal ends it unpaid.
+        if (!ex.Successful)
+        {
+            ServiceLocator.Stats.Count("PurchaseDiamonds.Fail", m_CurrentItem.PremiumCurrencyAmount.ToString(), m_CurrentItem.GetEntityTemplateId());
+            m_CurrentItem = null;
+            result.Message = ex.ErrorMessage;
+            m_CompleteCallback(result);
+            return;
+        }
+
         // The stat reads m_CurrentItem, so it must run before the item is cleared.
         ServiceLocator.Stats.Count("PurchaseDiamonds.Complete", m_CurrentItem.PremiumCurrencyAmount.ToString(), m_CurrentItem.GetEntityTemplateId());
 
         m_CurrentItem = null;
-        IAPResult result = new IAPResult();
         result.Successful = true;
-
-        IAPConfirmEditorTransaction ex = xact as IAPConfirmEditorTransaction;
 
         // Records the completion under the transaction's own id, the GUID made in BeginPurchase.
         GameState.Player.RecordIAPComplete(ex.SkuName, ex.TransactionId);

@@ -45,6 +45,8 @@ public class EncounterTestPopup : MonoBehaviour {
 		int j = 0;
 		foreach (string key in buttonNames) {
 			BasicButton b = BasicButton.Create (key, key, this.gameObject, "onEncounterButtonPushed");
+			// Named after its encounter, so each button can be told apart.
+			b.gameObject.name = key;
 
 			//five buttons per column
 			if(i >4)

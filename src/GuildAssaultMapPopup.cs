@@ -8,7 +8,9 @@ using UnityEngine;
 /// </summary>
 public class GuildAssaultMapPopup : PopupBehavior
 {
+	[System.NonSerialized]
 	public GuildEventsInterior guildEventsInterior;
+	[System.NonSerialized]
 	public GuildAssaultMapPopupFlagBehavior guildAssaultMapPopupFlagBehavior;
 	
 	public EventsComponent Event;

@@ -2,13 +2,13 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using HappyFunTimes;
 
 /// <summary>
 /// Switches between two views: every mission flag (flag view) and one mission's nodes joined by
 /// dotted paths (map view). MapViewActive records which view is showing.
 /// </summary>
 public class GuildAssaultMapPopupFlagBehavior : MonoBehaviour {
+	[System.NonSerialized]
 	public GuildAssaultMapPopup guildAssaultMapPopup;
 	public List<GameObject> FlagNodes; //The objects along the map we assign clicks to
 	public List<GameObject> MapNodes; //The nodes along the path on the current map
@@ -442,7 +442,7 @@ public class GuildAssaultMapPopupFlagBehavior : MonoBehaviour {
 			// A guild event opened by a player with no guild leads to the guild management view
 			// instead.
 			if (eventType != null && eventType.EventType == "guild" && GameState.Player.Guild == null) {
-				GuildManagementTabPopup.ViewForGuildEvent(true);
+				GuildManagementPopup.ViewForGuildEvent(true);
 				return;
 			}
 		}

@@ -320,7 +320,7 @@ public class GuildCreationPopup : MonoBehaviour
             if (editGuildTransaction.Successful)
             {
                 ServiceLocator.SoundManager.PlayClip("title_up_stinger");
-                GuildManagementTabPopup.Open(GameState.Player.Guild, null, null, false, false);
+                GuildManagementPopup.Open(GameState.Player.Guild, null, null, false, false);
 
                 ParentPopup.GetComponent<GuildEditPopup>().Close();
 
@@ -343,7 +343,7 @@ public class GuildCreationPopup : MonoBehaviour
     /// </summary>
     public void OnEditCloseClicked()
     {
-        GuildManagementTabPopup.Open(GameState.Player.Guild, null, null, false, false);
+        GuildManagementPopup.Open(GameState.Player.Guild, null, null, false, false);
         ParentPopup.GetComponent<GuildEditPopup>().OnCloseClicked();
     }
 
@@ -417,7 +417,7 @@ public class GuildCreationPopup : MonoBehaviour
                     GameState.Player.Guild = createGuildTransaction.NewGuild;
                     ServiceLocator.Chat.JoinGuildChat(createGuildTransaction.NewGuild.RealTimeChannel);
                     ParentPopup.GetComponent<GuildEditPopup>().OnCloseClicked();
-                    GuildManagementTabPopup.OpenGuildAfterNewlyCreated(createGuildTransaction.NewGuild);
+                    GuildManagementPopup.OpenGuildAfterNewlyCreated(createGuildTransaction.NewGuild);
                     RefreshTownBannerUI();
                 }
                 else

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Linq;
-using HappyFunTimes;
 
 /// <summary>
 /// Edit mode hides the tabs and shows a title. Otherwise Tab1 shows search and Tab2 shows create.

@@ -91,6 +91,6 @@ public class GuildInfoEntry : MonoBehaviour
     {
         // Closes GSP.GEP before opening the selected guild by its ID.
         GSP.GEP.OnCloseClicked();
-        GuildManagementTabPopup.OpenWithGuildID(GuildD.GuildId);
+        GuildManagementPopup.OpenWithGuildID(GuildD.GuildId);
     }
 }

@@ -116,6 +116,26 @@ public class GuildManagementPopup : PopupBehavior
 
 	public List<GuildMemberEntry> RosterMembers = new List<GuildMemberEntry>();
 
+	public const string RAIDS = "Raids";
+
+	private const string VIEW_RELICS = "Relics";
+
+	[NonSerialized]
+	public GuildRaidInterior RaidTab;
+
+	[NonSerialized]
+	public GuildRelicsInterior RelicsTab;
+
+	public CompositeBundle EventGeneralBundle;
+
+	public bool forceRefresh;
+
+	public string TabToOpen;
+
+	public tk2dTextMesh RelicsOverviewText;
+
+	public tk2dTextMesh AetherOverviewText;
+
 	public void Start()
 	{
 		LoadingText.text = HB.Loc("guildpopup_management_loading");
@@ -189,6 +209,7 @@ public class GuildManagementPopup : PopupBehavior
 	public void SwitchView(string viewToShow)
 	{
 		CurrentView = viewToShow;
+		ShowTab(viewToShow);
 		switch (CurrentView)
 		{
 		case "Details":
@@ -441,6 +462,103 @@ public class GuildManagementPopup : PopupBehavior
 		{
 			LayoutPendingInvites();
 		}
+		ShowRelics();
+		DisplayAetherValues();
+		if (TabToOpen != null)
+		{
+			SwitchView(TabToOpen);
+			TabToOpen = null;
+		}
+	}
+
+	/// <summary>
+	/// The raid and relic tabs of the player's guild are built the first time they are shown (the
+	/// relic tab again after a failed purchase asked for a refresh) and hidden while another view
+	/// shows; either of them hides the three other views.
+	/// </summary>
+	private void ShowTab(string viewToShow)
+	{
+		if (viewToShow == RAIDS && RaidTab == null)
+		{
+			if (EventGeneralBundle == null)
+			{
+				EventGeneralBundle = new CompositeBundle("Events-General");
+				EventGeneralBundle.Load(null);
+			}
+			RaidTab = GuildRaidInterior.Create(this);
+			RaidTab.transform.parent = transform;
+		}
+		if (viewToShow == VIEW_RELICS && (RelicsTab == null || forceRefresh))
+		{
+			if (RelicsTab != null)
+			{
+				UnityEngine.Object.Destroy(RelicsTab.gameObject);
+			}
+			forceRefresh = false;
+			RelicsTab = GuildRelicsInterior.Create(this);
+			RelicsTab.transform.parent = transform;
+		}
+		if (RaidTab != null)
+		{
+			RaidTab.gameObject.SetActive(viewToShow == RAIDS);
+		}
+		if (RelicsTab != null)
+		{
+			RelicsTab.gameObject.SetActive(viewToShow == VIEW_RELICS);
+		}
+		if (viewToShow == VIEW_EVENTS)
+		{
+			EventsContainerGO.GetComponent<GuildEventsInterior>();
+		}
+		if (viewToShow == RAIDS || viewToShow == VIEW_RELICS)
+		{
+			GuildDetailsContainerGO.SetActive(value: false);
+			PendingInvitesContainerGO.SetActive(value: false);
+			EventsContainerGO.SetActive(value: false);
+		}
+	}
+
+	public GuildManagementPopup OverviewTab
+	{
+		get
+		{
+			return this;
+		}
+	}
+
+	/// <summary>
+	/// The overview's line of equipped relics, with the slots the guild's level gives.
+	/// </summary>
+	public void ShowRelics()
+	{
+		List<string> names = new List<string>();
+		foreach (GearComponent relic in GuildToShow.ActiveRelics)
+		{
+			names.Add(HB.Loc(relic.GetEntityTemplateId(), "Gear"));
+		}
+		RelicsOverviewText.text = HB.Loc("guildpopup_management_relics") + " " + GuildToShow.ActiveRelics.Count + "/" + GuildToShow.GetRelicCapacity() + " " + string.Join(", ", names.ToArray());
+		RelicsOverviewText.Commit();
+	}
+
+	public void DisplayAetherValues()
+	{
+		List<string> amounts = new List<string>();
+		foreach (string aetherId in AetherManager.aetherOrder)
+		{
+			amounts.Add(GuildToShow.GetResourceValue(aetherId).ToString("N0"));
+		}
+		AetherOverviewText.text = string.Join(" / ", amounts.ToArray());
+		AetherOverviewText.Commit();
+	}
+
+	public void OnRaidsClicked()
+	{
+		SwitchView(RAIDS);
+	}
+
+	public void OnRelicsClicked()
+	{
+		SwitchView(VIEW_RELICS);
 	}
 
 	public void LayoutMembers()
@@ -828,6 +946,56 @@ public class GuildManagementPopup : PopupBehavior
 		}
 		ServiceLocator.Popups.OpenPopup(component);
 		return component;
+	}
+
+	/// <summary>
+	/// As Open, with an exit hook and the flags of a newly created or joined guild.
+	/// </summary>
+	public static GuildManagementPopup Open(Guild guild, GameObject exitTarget, string exitMessage, bool created, bool assignGuildOnLoaded)
+	{
+		GuildManagementPopup component = Open(guild);
+		component.ExitTarget = exitTarget;
+		component.ExitMessage = exitMessage;
+		component.Created = created;
+		component.AssignGuildOnLoaded = assignGuildOnLoaded;
+		return component;
+	}
+
+	/// <summary>
+	/// Opens the player's guild on the given view (e.g. RAIDS) once the guild is shown.
+	/// </summary>
+	public static GuildManagementPopup OpenToGuildTab(Guild guild, string tab)
+	{
+		if (guild == null)
+		{
+			return null;
+		}
+		GuildManagementPopup component = Open(guild);
+		component.TabToOpen = tab;
+		if (component.LinkedGuild != null)
+		{
+			component.SwitchView(tab);
+			component.TabToOpen = null;
+		}
+		return component;
+	}
+
+	/// <summary>
+	/// Leads to a guild event: the player's guild on its events view, or without a guild the
+	/// guild search to find one. closeOpenPopups first closes what is open.
+	/// </summary>
+	public static void ViewForGuildEvent(bool closeOpenPopups)
+	{
+		if (closeOpenPopups)
+		{
+			ServiceLocator.Popups.CloseAllPopups();
+		}
+		if (GameState.Player.Guild == null)
+		{
+			GuildEditPopup.Open(false);
+			return;
+		}
+		OpenToGuildTab(GameState.Player.Guild, VIEW_EVENTS);
 	}
 
 	public void RefreshGuild()

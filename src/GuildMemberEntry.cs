@@ -9,7 +9,8 @@ using UnityEngine;
 /// fills it and the flip methods swap faces.
 /// </summary>
 public class GuildMemberEntry : MonoBehaviour {
-	public GuildOverviewInterior parentTab = null;
+	[System.NonSerialized]
+	public GuildManagementPopup parentPopup = null;
 	public GuildMember Member = null;
 	
 	protected string templateId;
@@ -70,7 +71,7 @@ public class GuildMemberEntry : MonoBehaviour {
 	
 	/// <summary>
 	/// Returns false and leaves the card untouched when the member or its UserData is null.
-	/// parentTab must be set before calling, because the rank lookup goes through it.
+	/// parentPopup must be set before calling, because the rank lookup goes through it.
 	/// </summary>
 	public virtual bool Setup(GuildMember member) {
 		if(member == null || member.UserData == null) {
@@ -124,7 +125,7 @@ public class GuildMemberEntry : MonoBehaviour {
 			RoleTextGO.GetComponent<tk2dTextMesh>().Commit();
 		}
 		LastActiveValueGO.GetComponent<tk2dTextMesh>().text = member.lastActive;
-		LastActiveValueGO.GetComponent<tk2dTextMesh>().commit();
+		LastActiveValueGO.GetComponent<tk2dTextMesh>().Commit();
 		
 		templateId = member.UserData.CommanderEntityId;
 		// The chiclet and affinity background change only when the commander id resolves to a
@@ -143,7 +144,7 @@ public class GuildMemberEntry : MonoBehaviour {
 			SenderLevelObject.GetComponent<tk2dTextMesh>().Commit();
 		}
 
-		string rank = parentTab.GuildToShow.GetRankForPlayer(member.UserId);
+		string rank = parentPopup.GuildToShow.GetRankForPlayer(member.UserId);
 		if(rank == "MASTER") {
 			RankIconGO.GetComponent<tk2dSprite>().SetSprite("icon_guild_position_leader");
 		}
@@ -180,10 +181,10 @@ public class GuildMemberEntry : MonoBehaviour {
 		
 		buttons.Add(ViewSquadButtonGO);
 
-		string myRole = parentTab.GuildToShow.getMemberRole(GameState.Authentication.PlatformUserId);
+		string myRole = parentPopup.GuildToShow.getMemberRole(GameState.Authentication.PlatformUserId);
 		if(myRole == "MASTER" || myRole == "OFFICER"
 		   || myRole == "SECRETMASTER"){
-			string theirRole = parentTab.GuildToShow.getMemberRole(Member.UserId);
+			string theirRole = parentPopup.GuildToShow.getMemberRole(Member.UserId);
 			if(theirRole == "MEMBER"
 			   || (theirRole == "OFFICER" && myRole == "MASTER")) {
 				buttons.Add(this.PromoteButtonGO);
@@ -320,8 +321,8 @@ public class GuildMemberEntry : MonoBehaviour {
 	/// faces instantly, without the flip animation.
 	/// </summary>
 	public void OnFlipClicked() {
-		if(parentTab != null) {
-			parentTab.MemberFlipped(this);
+		if(parentPopup != null) {
+			parentPopup.MemberFlipped(this);
 		}
 		ShowBack();
 	}
@@ -335,7 +336,7 @@ public class GuildMemberEntry : MonoBehaviour {
 	}
 	
 	public void OnPromoteClicked() {
-		string rank = parentTab.GuildToShow.GetRankForPlayer(Member.UserId);
+		string rank = parentPopup.GuildToShow.GetRankForPlayer(Member.UserId);
 		if(rank == "OFFICER") {
 			// Promoting an officer is worded as handing over leadership and gets a 10 s
 			// confirmation delay instead of 3 s.
@@ -347,7 +348,7 @@ public class GuildMemberEntry : MonoBehaviour {
 	}
 	
 	public void ExecutePromote() {
-		parentTab.PromoteMember(Member);
+		parentPopup.PromoteMember(Member);
 	}
 	
 	public void OnDemoteClicked() {
@@ -355,13 +356,13 @@ public class GuildMemberEntry : MonoBehaviour {
 	}
 	
 	public void ExecuteDemote() {
-		parentTab.DemoteMember(Member);
+		parentPopup.DemoteMember(Member);
 	}
 	
 	public void OnKickClicked() {
 		// While membership is suspended, kicks are blocked only in guilds above level 10; guilds
 		// at level 10 or below still get the confirmation.
-		if(GameConstants.GUILD_MEMBERSHIP_SUSPENDED && parentTab.GuildToShow.Level > 10) {
+		if(GameConstants.GUILD_MEMBERSHIP_SUSPENDED && parentPopup.GuildToShow.Level > 10) {
 			MainGame.Alert(HB.Loc("guild_membership_suspended_title"), HB.Loc("guild_membership_suspended_body"));
 		}
 		else {
@@ -370,7 +371,7 @@ public class GuildMemberEntry : MonoBehaviour {
 	}
 	
 	public void ExecuteKick() {
-		parentTab.KickMember(Member);
+		parentPopup.KickMember(Member);
 	}
 	
 	public void OnProfileClicked() {

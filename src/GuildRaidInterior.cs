@@ -13,7 +13,8 @@ public class GuildRaidInterior : MonoBehaviour
 	private const float AVAILABLE_RAID_HEIGHT = 130.0f;
 	private const float ACTIVE_RAID_HEIGHT = 80.0f;
 
-	public GuildManagementTabPopup Owner;
+	[System.NonSerialized]
+	public GuildManagementPopup Owner;
 
 	public GameObject RaidInfoPopup;
 	public GameObject RaidInfoBG;
@@ -36,7 +37,7 @@ public class GuildRaidInterior : MonoBehaviour
 
 	public bool hasBeenSetupOnce = false;
 
-	public static GuildRaidInterior Create( GuildManagementTabPopup owner )
+	public static GuildRaidInterior Create( GuildManagementPopup owner )
 	{
 		GameObject go = ServiceLocator.ResourceCache.Create( "GuildRaidInterior" );
 		go.transform.localPosition = Vector3.zero;
@@ -373,7 +374,7 @@ public class GuildRaidInterior : MonoBehaviour
 			EnergyAmount.text = string.Empty;
 			// The tick time is divided by 1000 before formatting. Integer division drops the
 			// remainder, so 90500 becomes 90.
-			EnergyMoreIn.text = HB.LocWithParams( "TownScene_MoreEnergy", "General", Hash.Create( new object[] { "time", Cafe.UICommon.Util.FormatTime( timeLeft/1000, true, false ) } ) );
+			EnergyMoreIn.text = HB.LocWithParams( "TownScene_MoreEnergy", "General", Hash.Create( new object[] { "time", Util.FormatTime( timeLeft/1000, true, false ) } ) );
 			EnergyMoreIn.Commit();
 		}
 

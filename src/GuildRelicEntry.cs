@@ -7,6 +7,7 @@ using System;
 /// </summary>
 public class GuildRelicEntry : MonoBehaviour
 {
+	[System.NonSerialized]
 	public GuildRelicsInterior parentTab;
 	public GearComponent Relic;
 	public string relicId;
@@ -165,7 +166,7 @@ public class GuildRelicEntry : MonoBehaviour
 				// Local state changes as soon as the equip is queued, without waiting for its
 				// result.
 				GameState.Player.Guild.Inventory.Values[ relicId ].Quantity = 0;
-				GameState.Player.Guild.GrantResource( Relic.GetEntityTemplateId(), 1 );
+				GameState.Player.Guild.ActiveRelics.Add( Relic );
 				
 				SetButtonState();
 				parentTab.ShowRelicState();

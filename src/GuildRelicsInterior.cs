@@ -11,7 +11,8 @@ public class GuildRelicsInterior : PopupBehavior
 {
     private const float ButtonWidth = 244.0f;
     private const float PaddingRight = 8.0f;
-    public GuildManagementTabPopup Owner;
+    [System.NonSerialized]
+    public GuildManagementPopup Owner;
 
     public List<GuildRelicEntry> VisibleRelics = new List<GuildRelicEntry>();
     public List<tk2dTextMesh> currentAetherAmounts;
@@ -30,7 +31,7 @@ public class GuildRelicsInterior : PopupBehavior
     /// Setup runs later from Start and reaches Owner through ShowRelicState, so Owner must be set
     /// before the first frame.
     /// </summary>
-    public static GuildRelicsInterior Create(GuildManagementTabPopup owner)
+    public static GuildRelicsInterior Create(GuildManagementPopup owner)
     {
         GameObject go = ServiceLocator.ResourceCache.Create("GuildRelicsInterior");
         go.transform.localPosition = Vector3.zero;

@@ -86,7 +86,7 @@ public class GuildSearchPopup : MonoBehaviour {
 				ServiceLocator.Stats.Count("Guild.Search.Found");
 				// The edit popup is closed before the management popup for the found guild opens.
 				GEP.OnCloseClicked();
-				GuildManagementTabPopup.Open(gst.GuildLoaded);
+				GuildManagementPopup.Open(gst.GuildLoaded);
 			}
 			else {
 				ServiceLocator.Stats.Count("Guild.Search.NotFound");

@@ -1,5 +1,4 @@
 using System;
-using Core;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -1586,6 +1585,7 @@ public class HeroRevealPopup : PopupBehavior
 	{
 		GameObject heroPopup = ServiceLocator.ResourceCache.Create("HeroRevealPopup");
 		HeroRevealPopup heroRevealPopup = heroPopup.GetComponent<HeroRevealPopup>();
+		heroRevealPopup.CardEntity = null;
 		heroRevealPopup.cardPackRarity = rarity;
 		heroRevealPopup.CardPackEntity = cardPackEntity;
 		heroRevealPopup.parentPackEntry = parentPack;

@@ -259,6 +259,15 @@ public class HordeInfoTab : MonoBehaviour
 
         // next threshold
         double nextThreshold = ServiceLocator.EventStreakBonusManager.GetNextThreshold(EventName, StreakValue);
+        // Past the last threshold there is no next prize, and the bar shows full.
+        if (nextReward == null)
+        {
+            RightRewardText.SetActive(false);
+            RightRewardObjectiveText.SetActive(false);
+            RightRewardIcon.SetActive(false);
+            RewardBarFill.ClipRect = new Rect(0, 0, 1, 1);
+            return;
+        }
 
         string rewardName = nextReward.EntityTemplateId;
 

@@ -20,7 +20,7 @@ public class IAPBundleButtonBehavior : MonoBehaviour
         this.MSRPTextMesh.GetComponent<tk2dTextMesh>().Commit();
         this.GemAmountTextMesh.GetComponent<tk2dTextMesh>().text = iap.Contents[0].Quantity + " Gems";
         this.GemAmountTextMesh.GetComponent<tk2dTextMesh>().Commit();
-        this.PackageNameTextMesh.GetComponent<tk2dTextMesh>().text = HB.Loc(iap.gameObject.GetEntityTemplateId() + "_MarketName", "MarketItems");
+        this.PackageNameTextMesh.GetComponent<tk2dTextMesh>().text = HB.Loc("entity_" + iap.gameObject.GetEntityTemplateId() + "_MarketName", "MarketItems");
         this.PackageNameTextMesh.GetComponent<tk2dTextMesh>().Commit();
     }
 }

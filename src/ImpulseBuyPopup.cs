@@ -63,16 +63,16 @@ public class ImpulseBuyPopup : PopupBehavior
     }
 
     /// <summary>
-    /// The currency counter comes from the first requirement of the "Purchase" set. The difference
-    /// is balance minus price: a balance of 30 and a price of 50 give -20, and the int cast
-    /// truncates fractions.
+    /// The currency counter comes from the first requirement of the "Purchase" set. The amount
+    /// required is the shortfall, price minus balance: a balance of 30 and a price of 50 give 20,
+    /// and the int cast truncates fractions.
     /// </summary>
     public void PopCurrencyBuy()
     {
         var close = this._consumableObject.GetComponent<MarketComponent>().GetMarketPurchaseValue();
         var counterName = this._consumableObject.GetComponent<MarketComponent>().ComputedCosts.GetRequirementSetByName("Purchase").Requirements[0].CounterName;
         var resourceValue = GameState.Player.GetResourceValue(counterName, true);
-        var num = resourceValue - close;
+        var num = close - resourceValue;
         var gameObject = ServiceLocator.ResourceCache.Create("OutOfCurrencyPopup");
         var outOfResourcePopupBehavior = gameObject.GetComponent<OutOfResourcePopupBehavior>();
         outOfResourcePopupBehavior.GetComponent<tk2dCameraAnchor>().tk2dCamera = ServiceLocator.GameboardCamera;

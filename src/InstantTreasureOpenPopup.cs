@@ -10,6 +10,7 @@ public class InstantTreasureOpenPopup : PopupBehavior
 {
     private const float ENTRY_WIDTH = 165f;
     private const float ICON_SIZE = 88f;
+    [NonSerialized]
     public DungeonExplorerScene ParentDungeonExplorer;
     public GameObject AlphaUnderlay;
     public GameObject NextButton;
@@ -85,8 +86,9 @@ public class InstantTreasureOpenPopup : PopupBehavior
             this.ChestFx.AddChild(gameObject);
             gameObject.transform.localPosition = Vector3.zero;
             this.ChestFx.SetLayerRecursively(this.ChestFx.layer);
-            // This child path must exist in both chest prefabs.
-            this.starBurst = gameObject.transform.FindChild("cheststillwhiteopen 1/starexplosion").gameObject.GetComponent<ParticleSystem>();
+            // The star burst plays only when the chest prefab has this child.
+            var starBurstChild = gameObject.transform.FindChild("cheststillwhiteopen 1/starexplosion");
+            this.starBurst = starBurstChild != null ? starBurstChild.gameObject.GetComponent<ParticleSystem>() : null;
             this.TweenedCommonChest = true;
             ServiceLocator.SoundManager.PlayClip("UI_collect_treasure_chest_02");
             iTween.DelayedCall(base.gameObject, 1.2f, "PumpRewardsQueue");
@@ -165,7 +167,7 @@ public class InstantTreasureOpenPopup : PopupBehavior
         this.ItemDescText.GetComponent<tk2dTextMesh>().text = ((!HB.HasKey("entity_" + entityTemplateByName.GetLocId() + "_MarketShortDescription", "MarketItems")) ? string.Empty : entityTemplateByName.GetMarketShortDescription());
         this.ItemDescText.GetComponent<tk2dTextMesh>().Commit();
         // Simulate advances the burst by 0.7 s so it appears already under way.
-        if (!this.starBurst.isPlaying)
+        if (this.starBurst != null && !this.starBurst.isPlaying)
         {
             this.starBurst.Simulate(0.7f, false, true);
             this.starBurst.Play();

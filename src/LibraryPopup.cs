@@ -1,4 +1,3 @@
-using HeroBrawl.Networking;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -484,6 +483,9 @@ public class LibraryPopup : PopupBehavior
         LibraryPopup panel = instance.GetComponent<LibraryPopup>();
         // Must be set before the popup opens so that later card lists built with this flag see it.
         panel.ConsiderEvents = considerEvents;
+        // A new library starts on the All filter; filterChiclets knows it by the name "All".
+        panel.AllFilter.name = "All";
+        panel.CurrentClassFilter = panel.AllFilter;
         ServiceLocator.Popups.OpenPopup(panel);
 
         panel.ScrollPanel.VisibleAreaLength = GameConstants.SCREEN_WIDTH;

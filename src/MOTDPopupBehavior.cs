@@ -41,6 +41,8 @@ public class MOTDPopupBehavior : PopupBehavior
 	public GameObject IconContainer;
 	public GameObject TextBacking;
 
+	// The selected entry's button, set at run time (never by the prefab).
+	[NonSerialized]
 	public MOTDButton ActiveButton;
 
 	private Dictionary<string, Texture> BannerMapping = new Dictionary<string, Texture>();
@@ -338,7 +340,7 @@ public class MOTDPopupBehavior : PopupBehavior
 					ReadMoreButton.SetActive(false);
 
 					string body = entryDict["body"].ToString();
-					this.OriginalBody = body.Replace("\\n", "\n");
+					body = body.Replace("\\n", "\n");
 					body = body.Replace("\\t", "\t");
 					body = body.Replace("\\r", "\r");
 					body = body.Replace("\\'", "'");
@@ -585,7 +587,7 @@ public class MOTDPopupBehavior : PopupBehavior
 				var eventTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(eventId);
 				if (eventTemplate.GetComponent<EventsComponent>().EventType == "guild")
 				{
-					GuildManagementTabPopup.ViewForGuildEvent(false);
+					GuildManagementPopup.ViewForGuildEvent(false);
 				}
 			}
 		}

@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Pathfinding.Serialization.JsonFx;
-using GameMessages;
 
 /// <summary>
 /// Pre-fight screen for event PvP. Setup must run before any button click, since it routes the
@@ -11,6 +9,7 @@ using GameMessages;
 /// </summary>
 public class PreEventPvpCombatSceneElements : MonoBehaviour
 {
+	[System.NonSerialized]
 	public BattleScene Controller;
 	public GameObject BattleButton;
 	public GameObject BoostButton;
@@ -35,6 +34,7 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 	public GameObject VsText;
 	public GameObject AvailableBG;
 	public GameObject RewardsContainer;
+	[System.NonSerialized]
 	public OutOfResourcePopupBehavior oorPopup;
 
 	protected float lastUpdate;

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 /// </summary>
 public class PreMapPvpCombatSceneElementsBehavior : MonoBehaviour
 {
+	[System.NonSerialized]
 	public BattleScene Controller;
 	
 	public GameObject BattleButton;

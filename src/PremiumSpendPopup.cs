@@ -1,5 +1,3 @@
-using HeroesMovement;
-using Gallavik;
 using UnityEngine;
 
 public class PremiumSpendPopup : PopupBehavior {

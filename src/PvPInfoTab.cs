@@ -281,6 +281,15 @@ public class PvPInfoTab : MonoBehaviour
 	{
 		Grant NextReward = ServiceLocator.EventStreakBonusManager.GetNextReward(EventName, StreakValue);
 		double NextThreshold = ServiceLocator.EventStreakBonusManager.GetNextThreshold(EventName, StreakValue);
+		// Past the last threshold there is no next prize, and the bar shows full.
+		if (NextReward == null)
+		{
+			NextThresholdName.SetActive(false);
+			NextThresholdValue.SetActive(false);
+			RewardIcon.SetActive(false);
+			RewardBarFill.ClipRect = new Rect(0f, 0f, 1f, 1f);
+			return;
+		}
 
 		string NextRewardEntityName = NextReward.EntityTemplateId;
 		GameObject er = ServiceLocator.EntityTemplates.getEntityTemplateByName(NextRewardEntityName);

@@ -196,7 +196,7 @@ public class RaidCompletePopup : PopupBehavior
 
     public void OnCloseClicked()
     {
-        GuildManagementTabPopup popup = ServiceLocator.Popups.GetShownPopup<GuildManagementTabPopup>() as GuildManagementTabPopup;
+        GuildManagementPopup popup = ServiceLocator.Popups.GetShownPopup<GuildManagementPopup>() as GuildManagementPopup;
         if (popup != null)
         {
             // update the raids list

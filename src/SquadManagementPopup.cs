@@ -711,7 +711,7 @@ public class SquadManagementPopup : PopupBehavior {
                 else if (m_selectedSquadCard.Configuration.Commander)
                 {
                     // trying to swap a regular out onto a commanders slot no good
-                    if (!clickedCard.Card || !m_selectedSquadCard.Card.isCommander())
+                    if (!clickedCard.Card || !clickedCard.Card.isCommander())
                     {
                         m_selectedSquadCard.gameObject.Shake();
 

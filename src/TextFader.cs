@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Opencoding.CommandHandlerSystem;
 
 /// <summary>
 /// Tweens a tk2dTextMesh colour from OriginalColor to TargetColor. With PingPong it tweens back

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Opencoding.CommandHandlerSystem;
 
 /// <summary>
 /// One reward row with threshold number, prize icon, prize name and checkmark. Earned rows draw all

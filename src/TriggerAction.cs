@@ -525,8 +525,7 @@ public class TriggerAction
             }
             else if (popupID == "AccountCreationPopup")
             {
-                AccountCreationPopup.Instance.Show();
-                AccountCredentialInputAnchor.Instance.Show();
+                CreateAccountPopup.Open();
             }
             else if(popupID == "CreateScreennamePopup")
             {

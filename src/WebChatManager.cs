@@ -308,8 +308,9 @@ public class WebChatManager: MonoBehaviour, IChatManager
 
     public void StartChatClient(){
         IsConnecting = true;
-        // Handlers and the data dictionary are set up on the first call only. Later calls just set
-        // IsConnecting, and re-registration then comes from the open handler.
+        // Handlers and the data dictionary are set up on the first call only. Registration is sent
+        // at once while the socket is open (so joining a guild's chat registers again and rejoins
+        // the channels), and otherwise from the open handler.
         if (socket == null)
         {
             // This needs a GameObject named "SocketIO" with a SocketIOComponent in the scene.
@@ -325,15 +326,13 @@ public class WebChatManager: MonoBehaviour, IChatManager
             socket.On("register_failed", OnRegisterFailed);
             socket.On("chat_history", OnChatHistory);
             socket.On("message", OnMessageReceived);
+        }
 
-            // If the socket is already open, the open event will not fire for these new handlers,
-            // so registration is sent directly.
-            if (socket.IsConnected)
-            {
-                data.Clear();
-                data["user"] = GameState.Authentication.PlatformUserId;
-                socket.Emit("register", new JSONObject(data));
-            }
+        if (socket.IsConnected)
+        {
+            data.Clear();
+            data["user"] = GameState.Authentication.PlatformUserId;
+            socket.Emit("register", new JSONObject(data));
         }
     }
 

@@ -7,11 +7,15 @@ using UnityEngine;
 public class WebIAPManager : IIAPManager
 {
 	/// <summary>
-	/// Every member is a no-op: Init never calls its callback, BeginPurchase never calls its result
-	/// callback, and the catalogue is always empty.
+	/// There is no store on this platform: the catalogue is empty, Init reports ready at once and
+	/// every purchase ends unpaid.
 	/// </summary>
 	public void Init(Callback callback)
 	{
+		if (callback != null)
+		{
+			callback();
+		}
 	}
 
     public void Reset(Callback callback)
@@ -33,5 +37,12 @@ public class WebIAPManager : IIAPManager
 
 	public void BeginPurchase(InAppPurchaseComponent purchase, IAPCompleteCallback resultCallback, System.Object extraData)
 	{
+		if (resultCallback != null)
+		{
+			IAPResult result = new IAPResult();
+			result.Message = "In-app purchases are not available on this platform";
+			result.AttemptedPurchase = purchase;
+			resultCallback(result);
+		}
 	}
 }

@@ -1,0 +1,9 @@
+/// <summary>
+/// A platform's external leaderboard, which the player's honor is reported to.
+/// </summary>
+public interface IExtLeaderboardManager
+{
+    void Init();
+    bool IsEnabled();
+    void Report();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// The outcome of checking a set of requirements.
+/// </summary>
+public class RequirementCheckResult
+{
+    public bool Success = true;
+}

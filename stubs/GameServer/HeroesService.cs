@@ -1,0 +1,238 @@
+// Stand-in for the game server's card pack service: opening a pack (its cost taken, its cards
+// rolled from its loot table into the deck), claiming a pack's collection reward, and the refused
+// admin card grant.
+using System;
+using System.Collections.Generic;
+
+namespace GameServer
+{
+    public static class HeroesService
+    {
+        private static readonly Random s_Random = new Random();
+
+        public static void Register(Server server)
+        {
+            server.Handlers["cardpack.open"] = OpenCardPack;
+            server.Handlers["cardpack.claimCollection"] = ClaimCardCollection;
+            server.Handlers["admin.createTestCard"] = CreateTestCard;
+        }
+
+        /// <summary>
+        /// Takes the pack's purchase costs from the player and rolls its cards into the deck.
+        /// Replies {"cards": [persistent card], "grants": [], "resources": {currency: balance}}.
+        /// </summary>
+        public static Dictionary<string, object> OpenCardPack(Call call)
+        {
+            string packId = call.Args.GetOrDefault("cardPackId") as string;
+            Dictionary<string, object> pack = Component(call.Store, packId, "CardPack");
+            if (pack == null)
+            {
+                return Refusal("UnknownCardPack");
+            }
+            if (!HasRoom(call.Account, pack))
+            {
+                return Refusal("LibraryFull");
+            }
+            Dictionary<string, object> resources = PlayerPart(call.Account, "resources");
+            List<object> costs = PurchaseCosts(call.Store, packId);
+            foreach (object costObj in costs)
+            {
+                Dictionary<string, object> cost = (Dictionary<string, object>)costObj;
+                if (Number(resources.GetOrDefault(cost["CounterName"] as string)) < Number(cost["Value"]))
+                {
+                    return Refusal("NotEnoughResources");
+                }
+            }
+            Dictionary<string, object> balances = new Dictionary<string, object>();
+            foreach (object costObj in costs)
+            {
+                Dictionary<string, object> cost = (Dictionary<string, object>)costObj;
+                string currency = cost["CounterName"] as string;
+                resources[currency] = Number(resources.GetOrDefault(currency)) - Number(cost["Value"]);
+                balances[currency] = resources[currency];
+            }
+            Dictionary<string, object> reply = Roll(call, pack);
+            reply["resources"] = balances;
+            return reply;
+        }
+
+        /// <summary>
+        /// Once the player has owned every hero of the pack's collection, grants one free roll of
+        /// the pack, once (counter "&lt;pack without _multi&gt;_collection").
+        /// </summary>
+        public static Dictionary<string, object> ClaimCardCollection(Call call)
+        {
+            string packId = call.Args.GetOrDefault("cardPackId") as string;
+            Dictionary<string, object> pack = Component(call.Store, packId, "CardPack");
+            if (pack == null)
+            {
+                return Refusal("UnknownCardPack");
+            }
+            List<object> collection = pack.GetOrDefault("Collection") as List<object> ?? new List<object>();
+            Dictionary<string, object> history = PlayerPart(call.Account, "history");
+            if (collection.Count == 0)
+            {
+                return Refusal("NoCollection");
+            }
+            foreach (object heroId in collection)
+            {
+                if (Number(history.GetOrDefault(heroId + "_owned")) <= 0)
+                {
+                    return Refusal("CollectionIncomplete");
+                }
+            }
+            Dictionary<string, object> counters = PlayerPart(call.Account, "counters");
+            string counterName = packId.Replace("_multi", string.Empty) + "_collection";
+            if (Number(counters.GetOrDefault(counterName)) > 0)
+            {
+                return Refusal("AlreadyClaimed");
+            }
+            if (!HasRoom(call.Account, pack))
+            {
+                return Refusal("LibraryFull");
+            }
+            counters[counterName] = 1;
+            return Roll(call, pack);
+        }
+
+        public static Dictionary<string, object> CreateTestCard(Call call)
+        {
+            return Refusal("AdminGrantRefused");
+        }
+
+        /// <summary>
+        /// Rolls the pack's Quantity cards from its loot table (the table's rolls taken in turn, an
+        /// entry picked by weight), adds them to the deck and notes each as owned.
+        /// </summary>
+        private static Dictionary<string, object> Roll(Call call, Dictionary<string, object> pack)
+        {
+            Dictionary<string, object> loot = Component(call.Store, pack.GetOrDefault("LootTable") as string, "Loot");
+            List<object> rolls = loot != null ? loot.GetOrDefault("Rolls") as List<object> : null;
+            List<object> deckCards = DeckCards(call.Account);
+            Dictionary<string, object> history = PlayerPart(call.Account, "history");
+            List<object> cards = new List<object>();
+            int quantity = (int)Number(pack.GetOrDefault("Quantity") ?? 1);
+            for (int i = 0; rolls != null && rolls.Count > 0 && i < quantity; i++)
+            {
+                Dictionary<string, object> roll = (Dictionary<string, object>)rolls[i % rolls.Count];
+                string templateName = Pick(roll.GetOrDefault("Contents") as List<object>);
+                if (templateName == null)
+                {
+                    continue;
+                }
+                Dictionary<string, object> levelUp = new Dictionary<string, object>();
+                levelUp["currentLevel"] = 1;
+                levelUp["xpInLevel"] = 0;
+                Dictionary<string, object> persistentData = new Dictionary<string, object>();
+                persistentData["LevelUp"] = levelUp;
+                Dictionary<string, object> card = new Dictionary<string, object>();
+                card["template_name"] = templateName;
+                card["entityId"] = Guid.NewGuid().ToString("N");
+                card["persistentData"] = persistentData;
+                deckCards.Add(card);
+                cards.Add(Store.Copy(card));
+                history[templateName + "_owned"] = Number(history.GetOrDefault(templateName + "_owned")) + 1;
+            }
+            Dictionary<string, object> reply = new Dictionary<string, object>();
+            reply["cards"] = cards;
+            reply["grants"] = new List<object>();
+            return reply;
+        }
+
+        /// <summary>
+        /// A loot entry is a template id (weight 1) or {"Weight": n, "Params": {"EntityTemplateId"}}.
+        /// </summary>
+        private static string Pick(List<object> contents)
+        {
+            if (contents == null || contents.Count == 0)
+            {
+                return null;
+            }
+            double total = 0;
+            foreach (object entry in contents)
+            {
+                total += Weight(entry);
+            }
+            double pick = s_Random.NextDouble() * total;
+            foreach (object entry in contents)
+            {
+                pick -= Weight(entry);
+                if (pick < 0)
+                {
+                    return TemplateOf(entry);
+                }
+            }
+            return TemplateOf(contents[contents.Count - 1]);
+        }
+
+        private static double Weight(object entry)
+        {
+            Dictionary<string, object> dict = entry as Dictionary<string, object>;
+            return dict != null && dict.ContainsKey("Weight") ? Number(dict["Weight"]) : 1;
+        }
+
+        private static string TemplateOf(object entry)
+        {
+            Dictionary<string, object> dict = entry as Dictionary<string, object>;
+            return dict != null ? dict.GetSubtree("Params").GetOrDefault("EntityTemplateId") as string : entry as string;
+        }
+
+        private static bool HasRoom(Dictionary<string, object> account, Dictionary<string, object> pack)
+        {
+            double capacity = Number(PlayerPart(account, "resources").GetOrDefault("e_resource_library_capacity"));
+            return DeckCards(account).Count + Number(pack.GetOrDefault("Quantity") ?? 1) <= capacity;
+        }
+
+        private static List<object> PurchaseCosts(Store store, string entityId)
+        {
+            Dictionary<string, object> costs = Component(store, entityId, "Market").GetSubtree("Costs");
+            return costs != null ? costs.GetOrDefault("Purchase") as List<object> ?? new List<object>() : new List<object>();
+        }
+
+        private static Dictionary<string, object> Component(Store store, string entityId, string component)
+        {
+            Dictionary<string, object> entity = entityId != null ? store.Catalog.GetSubtree(entityId) : null;
+            return entity != null ? entity.GetSubtree("components").GetSubtree(component) : null;
+        }
+
+        private static Dictionary<string, object> PlayerPart(Dictionary<string, object> account, string part)
+        {
+            if (account.GetSubtree("player") == null)
+            {
+                account["player"] = new Dictionary<string, object>();
+            }
+            Dictionary<string, object> player = account.GetSubtree("player");
+            if (player.GetSubtree(part) == null)
+            {
+                player[part] = new Dictionary<string, object>();
+            }
+            return player.GetSubtree(part);
+        }
+
+        private static List<object> DeckCards(Dictionary<string, object> account)
+        {
+            if (account.GetSubtree("deck") == null)
+            {
+                account["deck"] = new Dictionary<string, object>();
+            }
+            Dictionary<string, object> deck = account.GetSubtree("deck");
+            if (!(deck.GetOrDefault("cards") is List<object>))
+            {
+                deck["cards"] = new List<object>();
+            }
+            return (List<object>)deck["cards"];
+        }
+
+        private static double Number(object value)
+        {
+            return value == null ? 0 : Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        private static Dictionary<string, object> Refusal(string reason)
+        {
+            Dictionary<string, object> reply = new Dictionary<string, object>();
+            reply["error"] = reason;
+            return reply;
+        }
+    }
+}

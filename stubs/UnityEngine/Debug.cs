@@ -1,0 +1,22 @@
+// Stand-in for UnityEngine's Debug: every log goes to standard error.
+using System;
+
+namespace UnityEngine
+{
+	public static class Debug
+	{
+		static void Write(string level, object message)
+		{
+			Console.Error.WriteLine(level + (message == null ? "Null" : message.ToString()));
+		}
+
+		public static void Log(object message) { Write("", message); }
+		public static void Log(object message, Object context) { Write("", message); }
+		public static void LogWarning(object message) { Write("Warning: ", message); }
+		public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
+		public static void LogError(object message) { Write("Error: ", message); }
+		public static void LogError(object message, Object context) { Write("Error: ", message); }
+		public static void LogException(Exception exception) { Write("Exception: ", exception); }
+		public static void LogException(Exception exception, Object context) { Write("Exception: ", exception); }
+	}
+}
