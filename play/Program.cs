@@ -19,6 +19,12 @@ public static class Program
 	{
 		"Preloader PreloaderScreen",
 		"RootScreen MainGame",
+		"RootScreen/HUDCamera Camera tk2dCamera",
+		"RootScreen/GameboardCamera Camera tk2dCamera",
+		"RootScreen/DialogCamera Camera tk2dCamera",
+		"RootScreen/Dialog2Camera Camera tk2dCamera",
+		"RootScreen/Dialog3Camera Camera tk2dCamera",
+		"RootScreen/ToasterCamera Camera tk2dCamera",
 		"TownScene TownScene",
 		"BattleScene BattleScene",
 		"WorldMapScene WorldMapScene",
@@ -31,7 +37,8 @@ public static class Program
 
 	const int FramesAfterCommand = 3;
 
-	public static int Main(string[] args)
+	// Unity's part before the first scene: the build target and the scene table.
+	public static void SetUpEngine()
 	{
 		Engine.Platform = ReadPlatform();
 		foreach (string line in SceneTable)
@@ -40,11 +47,16 @@ public static class Program
 			List<Type> types = new List<Type>();
 			for (int i = 1; i < parts.Length; i++)
 			{
-				Type t = Type.GetType(parts[i] + ", Game");
+				Type t = Type.GetType(parts[i] + ", Game") ?? Type.GetType(parts[i] + ", Stubs") ?? Type.GetType("UnityEngine." + parts[i] + ", Stubs");
 				if (t != null) types.Add(t);
 			}
 			if (types.Count == parts.Length - 1) Engine.Scenes[parts[0]] = types.ToArray();
 		}
+	}
+
+	public static int Main(string[] args)
+	{
+		SetUpEngine();
 		Engine.LoadScene("Preloader");
 		Engine.Run(5f);
 
@@ -118,7 +130,7 @@ public static class Program
 				Frames(1);
 				break;
 			case "wait":
-				Engine.Run(float.Parse(rest, CultureInfo.InvariantCulture));
+				Wait(float.Parse(rest, CultureInfo.InvariantCulture));
 				break;
 			case "call":
 				Call(rest);
@@ -183,14 +195,34 @@ public static class Program
 		return sb.ToString();
 	}
 
-	static void Tap(string path)
+	// Game time runs with real time, as on a device, so the server's clock agrees with the game's.
+	static void Wait(float seconds)
 	{
-		GameObject go = Find(path);
-		tk2dButton button = go.GetComponent<tk2dButton>();
-		tk2dUIItem item = go.GetComponent<tk2dUIItem>();
-		if (button == null && item == null) throw new Exception("'" + path + "' has no button");
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		int n = (int)Math.Ceiling(seconds / Engine.FrameTime - 0.001);
+		for (int i = 0; i < n && !Engine.QuitRequested; i++)
+		{
+			Engine.Frame();
+			int ahead = (int)((i + 1) * Engine.FrameTime * 1000 - clock.ElapsedMilliseconds);
+			if (ahead > 0) System.Threading.Thread.Sleep(ahead);
+		}
+	}
+
+	// "tap path message" stands for a button of a prefab that isn't shipped: it sends that button's message to the object.
+	static void Tap(string rest)
+	{
+		int sp = rest.IndexOf(' ');
+		GameObject go = Find(sp < 0 ? rest : rest.Substring(0, sp));
+		if (sp >= 0)
+		{
+			go.SendMessage(rest.Substring(sp + 1).Trim());
+			return;
+		}
+		tk2dButton button = go.GetComponents<tk2dButton>().FirstOrDefault(b => b.enabled);
+		tk2dUIItem item = go.GetComponents<tk2dUIItem>().FirstOrDefault();
 		if (button != null) button.Tap();
-		else item.Tap();
+		else if (item != null) item.Tap();
+		else throw new Exception("'" + rest + "' has no enabled button");
 	}
 
 	static void TypeText(string rest)

@@ -36,7 +36,8 @@ public static class GoogleIAB
 				info.productId = sku;
 				info.type = "inapp";
 				info.price = "$" + Convert.ToDouble(product["DefaultMSRP"], CultureInfo.InvariantCulture).ToString("0.00", CultureInfo.InvariantCulture);
-				info.title = product["ItemName"] as string;
+				// Google Play names a product after the app too: "100 Gems (Game)".
+				info.title = product["ItemName"] + " (Game)";
 				info.description = product["ItemDescription"] as string;
 				infos.Add(info);
 			}

@@ -23,6 +23,9 @@ namespace UnityEngine
 			List<Component> sources = new List<Component>();
 			GameObject copy = CopyTree(srcGo, null, map, sources);
 			foreach (Component src in sources) CopyFields(src, (Component)map[src], map);
+			foreach (KeyValuePair<FieldInfo, Component[]> e in Placeholders.made.ToArray())
+				if (map.ContainsKey(e.Value[0]) && map.ContainsKey(e.Value[1]))
+					Placeholders.made.Add(new KeyValuePair<FieldInfo, Component[]>(e.Key, new Component[] { (Component)map[e.Value[0]], (Component)map[e.Value[1]] }));
 			copy.name = srcGo.name + "(Clone)";
 			copy.transform.localPosition = pos ?? srcGo.transform.position;
 			copy.transform.localRotation = rot ?? srcGo.transform.rotation;

@@ -57,6 +57,7 @@ namespace UnityEngine
 					op.progress = 1f;
 					op.isDone = true;
 				}
+				Placeholders.Sweep();
 				List<KeyValuePair<Object, float>> due = destroys.FindAll(d => d.Value <= Time.time);
 				destroys.RemoveAll(d => d.Value <= Time.time);
 				foreach (KeyValuePair<Object, float> d in due) DestroyNow(d.Key);
@@ -89,6 +90,7 @@ namespace UnityEngine
 			Time.Reset();
 			PlayerPrefs.Reload();
 			Resources.prefabs.Clear();
+			Placeholders.made.Clear();
 			SystemInfo.id = null;
 		}
 
@@ -108,6 +110,15 @@ namespace UnityEngine
 			if (!additive) loadedLevelName = name;
 			GameObject root = new GameObject(name, true);
 			root.IsPlaceholder = true;
+			// A scene's other objects are listed as "Scene/Object" with their components.
+			foreach (KeyValuePair<string, Type[]> part in Scenes)
+			{
+				if (!part.Key.StartsWith(name + "/")) continue;
+				GameObject child = new GameObject(part.Key.Substring(name.Length + 1), true);
+				child.transform.SetParent(root.transform, false);
+				child.asset = false;
+				foreach (Type t in part.Value) child.AddComponent(t);
+			}
 			foreach (Type t in types) root.AddComponent(t);
 			root.asset = false;
 			roots.Add(root);

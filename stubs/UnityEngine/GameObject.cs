@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's GameObject: headless, no rendering; components, activity, messages, placeholders.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -153,7 +154,7 @@ namespace UnityEngine
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
 			Component[] all = GetComponentsInChildren(type, includeInactive);
-			return all.Length > 0 ? all[0] : null;
+			return all.Length > 0 ? all[0] : GetComponent(type);
 		}
 
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
@@ -226,6 +227,8 @@ namespace UnityEngine
 	static class Placeholders
 	{
 		[ThreadStatic] static List<Type> chain;
+		// The children made for fields, by owner and field, while the field still holds them.
+		internal static List<KeyValuePair<FieldInfo, Component[]>> made = new List<KeyValuePair<FieldInfo, Component[]>>();
 
 		internal static Type Concrete(Type t)
 		{
@@ -234,6 +237,16 @@ namespace UnityEngine
 			if (t.Name == "tk2dBaseSprite") return Type.GetType("tk2dSprite");
 			if (t.IsAbstract || t.IsInterface || t == typeof(Component) || t == typeof(Behaviour)) return null;
 			return t;
+		}
+
+		// A game type already on the object or above it is its owner: a link that code sets, not a part of the prefab.
+		static bool OnAncestors(Transform t, Type ft)
+		{
+			if (ft.Assembly == typeof(GameObject).Assembly) return false;
+			for (; (object)t != null; t = t.parentT)
+				foreach (Component c in t.go.components)
+					if (ft.IsInstanceOfType(c)) return true;
+			return false;
 		}
 
 		// Serialized null references of a game behaviour on a placeholder get blank placeholder children named after the field.
@@ -260,20 +273,65 @@ namespace UnityEngine
 							else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(mb, Array.CreateInstance(ft.GetElementType(), 0));
 							else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(mb, Activator.CreateInstance(ft));
 						}
-						if (ft != typeof(GameObject) && !typeof(Component).IsAssignableFrom(ft)) continue;
-						if (Object.Alive(f.GetValue(mb) as Object)) continue;
-						if (chain.Contains(ft) || chain.Count > 4) continue;
-						Type concrete = ft == typeof(GameObject) ? ft : Concrete(ft);
-						if (concrete == null) continue;
-						GameObject child = new GameObject(f.Name, true);
-						child.IsPlaceholder = true;
-						child.transform.SetParent(mb.transform, false);
-						child.asset = false;
-						f.SetValue(mb, ft == typeof(GameObject) ? (object)child : child.GetComponent(concrete));
+						IList list = f.GetValue(mb) as IList;
+						if (list != null)
+						{
+							// A prefab's list of parts holds a row of them: ListLength blank children.
+							Type et = ft.IsArray ? ft.GetElementType() : ft.GetGenericArguments()[0];
+							if (list.Count > 0 || !Fillable(mb, et)) continue;
+							Array parts = Array.CreateInstance(et, ListLength);
+							for (int i = 0; i < ListLength; i++) parts.SetValue(MakeChild(mb, f.Name + i, et), i);
+							f.SetValue(mb, ft.IsArray ? parts : Activator.CreateInstance(ft, parts));
+							continue;
+						}
+						if (Object.Alive(f.GetValue(mb) as Object) || !Fillable(mb, ft)) continue;
+						object part = MakeChild(mb, f.Name, ft);
+						f.SetValue(mb, part);
+						GameObject child = part as GameObject ?? ((Component)part).go;
+						made.Add(new KeyValuePair<FieldInfo, Component[]>(f, new Component[] { mb, child.transform }));
 					}
 				}
 			}
 			finally { chain.RemoveAt(chain.Count - 1); }
+		}
+
+		const int ListLength = 8;
+
+		// A part a prefab could hold: not the owner's own kind, and not a scene's controller, which
+		// lives in its scene and never in a prefab.
+		static bool Fillable(MonoBehaviour mb, Type ft)
+		{
+			if (ft != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(ft) || Concrete(ft) == null)) return false;
+			if (chain.Contains(ft) || chain.Count > 4 || OnAncestors(mb.transform, ft)) return false;
+			foreach (KeyValuePair<string, Type[]> scene in Engine.Scenes)
+				foreach (Type controller in scene.Value)
+					if (!scene.Key.Contains("/") && ft.IsAssignableFrom(controller)) return false;
+			return true;
+		}
+
+		static object MakeChild(MonoBehaviour mb, string name, Type ft)
+		{
+			GameObject child = new GameObject(name, true);
+			child.IsPlaceholder = true;
+			child.transform.SetParent(mb.transform, false);
+			child.asset = false;
+			return ft == typeof(GameObject) ? (object)child : child.GetComponent(Concrete(ft));
+		}
+
+		// A made child whose field the game has since set to something else stood for nothing in the prefab: it goes.
+		internal static void Sweep()
+		{
+			List<GameObject> orphans = new List<GameObject>();
+			made.RemoveAll(e =>
+			{
+				Component owner = e.Value[0], child = e.Value[1];
+				if (owner.destroyed || child.destroyed) return true;
+				object v = e.Key.GetValue(owner);
+				if ((object)v == child.go || v is Component && (object)((Component)v).go == child.go) return false;
+				orphans.Add(child.go);
+				return true;
+			});
+			foreach (GameObject go in orphans) Engine.DestroyNow(go);
 		}
 	}
 }

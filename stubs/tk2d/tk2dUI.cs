@@ -21,7 +21,7 @@ public class tk2dUIManager : MonoBehaviour
 public class tk2dUIItem : MonoBehaviour
 {
 	public GameObject sendMessageTarget;
-	public string SendMessageOnDownMethodName = "", SendMessageOnUpMethodName = "", SendMessageOnClickMethodName = "", SendMessageOnReleaseMethodName = "";
+	public string SendMessageOnClickMethodName = "";
 	public float PressedScale = 1f;
 	tk2dUIItem parentUIItem;
 
@@ -34,19 +34,11 @@ public class tk2dUIItem : MonoBehaviour
 	{
 		if (!enabled || !gameObject.activeInHierarchy || tk2dUIManager.Instance && !tk2dUIManager.Instance.InputEnabled) return;
 		if (OnDown != null) OnDown();
-		Send(SendMessageOnDownMethodName);
 		if (OnUp != null) OnUp();
-		Send(SendMessageOnUpMethodName);
 		if (OnClick != null) OnClick();
 		if (OnClickUIItem != null) OnClickUIItem(this);
-		Send(SendMessageOnClickMethodName);
+		if (sendMessageTarget && !string.IsNullOrEmpty(SendMessageOnClickMethodName)) sendMessageTarget.SendMessage(SendMessageOnClickMethodName, this);
 		if (OnRelease != null) OnRelease();
-		Send(SendMessageOnReleaseMethodName);
-	}
-
-	void Send(string methodName)
-	{
-		if (sendMessageTarget && !string.IsNullOrEmpty(methodName)) sendMessageTarget.SendMessage(methodName, this);
 	}
 }
 
