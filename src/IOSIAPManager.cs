@@ -6,15 +6,11 @@ using System.Collections.Generic;
 public class IOSIAPManager : IIAPManager
 {
     /// <summary>
-    /// There is no store on this platform: the catalogue is empty, Init reports ready at once and
-    /// every purchase ends unpaid.
+    /// Init never calls its callback and the catalogue is always empty. There is no store, so a
+    /// purchase ends unpaid at once.
     /// </summary>
     public void Init(Callback callback)
     {
-        if (callback != null)
-        {
-            callback();
-        }
     }
 
     public void ReceiveExternalResponse(string data)

@@ -474,7 +474,7 @@ public class LtoPopup : PopupBehavior {
     
     /// <summary>
     /// Items are granted only on a successful result. Each grant receives m_extraData so that card
-    /// grants can use the entities created in OnPurchaseClicked. Otherwise the buy button is enabled again.
+    /// grants can use the entities created in OnPurchaseClicked.
     /// </summary>
     void ltoPurchaseComplete(IAPResult result) { 
         if (result.Successful && iap != null)
@@ -485,14 +485,7 @@ public class LtoPopup : PopupBehavior {
             }
             ShowFlyupText();
             ServiceLocator.LtoManager.ltoPurchased();            
-        }
-        else
-        {
-            // An unpaid purchase gives the buy button back.
-            GameObject buyButton = PurchaseValueText.transform.parent.gameObject;
-            buyButton.GetComponent<tk2dButton>().enabled = true;
-            buyButton.GetComponent<tk2dSprite>().ResetGray();
-        }
+        }           
     }
 
     public void ShowFlyupText()

@@ -7,15 +7,11 @@ using UnityEngine;
 public class WebIAPManager : IIAPManager
 {
 	/// <summary>
-	/// There is no store on this platform: the catalogue is empty, Init reports ready at once and
-	/// every purchase ends unpaid.
+	/// Init never calls its callback and the catalogue is always empty. There is no store, so a
+	/// purchase ends unpaid at once.
 	/// </summary>
 	public void Init(Callback callback)
 	{
-		if (callback != null)
-		{
-			callback();
-		}
 	}
 
     public void Reset(Callback callback)
