@@ -81,9 +81,14 @@ public class LtoTreasureItemEntry : MonoBehaviour
 	// Called By UI
 	public void OnBuyButtonClicked()
 	{
-		ServiceLocator.LtoManager.PurchaseLto(m_lto, null);
-		// The fly-up plays right after the purchase request, not on its result.
-		ShowFlyupText();
+		ServiceLocator.LtoManager.PurchaseLto(m_lto, delegate(IAPResult result)
+		{
+			// The fly-up plays only once the store has charged for the offer.
+			if(result.Successful)
+			{
+				ShowFlyupText();
+			}
+		});
 	}
 	
 	public void Update()
