@@ -57,14 +57,14 @@ public static class AmazonIAP
 	{
 		if (!Paid || FindProduct(sku) == null)
 		{
-			AmazonIAPManager.Post(() => AmazonIAPManager.RaisePurchaseFailed("FAILED"));
+			AmazonIAPManager.Post(() => AmazonIAPManager.RaisePurchaseFailed("FAILED"), AmazonIAPManager.PurchaseSheetSeconds);
 			return;
 		}
 		AmazonReceipt receipt = new AmazonReceipt();
 		receipt.type = "CONSUMABLE";
 		receipt.sku = sku;
 		receipt.token = Guid.NewGuid().ToString("N");
-		AmazonIAPManager.Post(() => AmazonIAPManager.RaisePurchaseSuccessful(receipt));
+		AmazonIAPManager.Post(() => AmazonIAPManager.RaisePurchaseSuccessful(receipt), AmazonIAPManager.PurchaseSheetSeconds);
 	}
 
 	/// <summary>

@@ -11,7 +11,10 @@ public class AmazonIAPManager : MonoBehaviour
 	public static event Action<AmazonReceipt> purchaseSuccessfulEvent;
 	public static event Action<string> onGetUserIdResponseEvent;
 
-	static readonly Queue<Action> pending = new Queue<Action>();
+	// The player answers the store's purchase sheet after this long.
+	internal const float PurchaseSheetSeconds = 1f;
+
+	static readonly List<KeyValuePair<float, Action>> pending = new List<KeyValuePair<float, Action>>();
 	static AmazonIAPManager instance;
 
 	void Awake()
@@ -19,8 +22,13 @@ public class AmazonIAPManager : MonoBehaviour
 		instance = this;
 	}
 
-	// The store answers asynchronously, as the device's Amazon service does: on the next frame.
 	internal static void Post(Action answer)
+	{
+		Post(answer, 0f);
+	}
+
+	// The store answers asynchronously, as the device's Amazon service does: on a later frame, delaySeconds on.
+	internal static void Post(Action answer, float delaySeconds)
 	{
 		if (instance == null)
 		{
@@ -28,17 +36,30 @@ public class AmazonIAPManager : MonoBehaviour
 			instance = go.AddComponent<AmazonIAPManager>();
 			DontDestroyOnLoad(go);
 		}
-		pending.Enqueue(answer);
+		pending.Add(new KeyValuePair<float, Action>(Time.time + delaySeconds, answer));
 	}
 
 	void Update()
 	{
-		// Answers posted while these run wait for the next frame.
-		int count = pending.Count;
-		for (int i = 0; i < count; i++)
+		// The answers due now; answers posted while these run wait for the next frame.
+		List<KeyValuePair<float, Action>> due = pending.FindAll(p => p.Key <= Time.time);
+		pending.RemoveAll(p => p.Key <= Time.time);
+		foreach (KeyValuePair<float, Action> answer in due)
 		{
-			pending.Dequeue()();
+			answer.Value();
 		}
+	}
+
+	// The plug-in goes with the engine (a reset between tests): so do its listeners and unsent answers.
+	void OnDestroy()
+	{
+		if (!ReferenceEquals(instance, this)) return;
+		itemDataRequestFailedEvent = null;
+		itemDataRequestFinishedEvent = null;
+		purchaseFailedEvent = null;
+		purchaseSuccessfulEvent = null;
+		onGetUserIdResponseEvent = null;
+		pending.Clear();
 	}
 
 	internal static void RaiseItemDataRequestFinished(List<string> unavailableSkus, List<AmazonItem> items)

@@ -55,7 +55,7 @@ public static class GoogleIAB
 		}
 		if (!Paid)
 		{
-			GoogleIABManager.Post(() => GoogleIABManager.RaisePurchaseFailed("User canceled. (response: -1005:User cancelled)"));
+			GoogleIABManager.Post(() => GoogleIABManager.RaisePurchaseFailed("User canceled. (response: -1005:User cancelled)"), GoogleIABManager.PurchaseSheetSeconds);
 			return;
 		}
 		orderCount++;
@@ -74,7 +74,7 @@ public static class GoogleIAB
 		purchase.originalJson = Json.Serialize(json);
 		purchase.signature = Convert.ToBase64String(Guid.NewGuid().ToByteArray());
 		owned.Add(purchase);
-		GoogleIABManager.Post(() => GoogleIABManager.RaisePurchaseSucceeded(purchase));
+		GoogleIABManager.Post(() => GoogleIABManager.RaisePurchaseSucceeded(purchase), GoogleIABManager.PurchaseSheetSeconds);
 	}
 
 	public static void consumeProduct(string sku)

@@ -13,11 +13,19 @@ public class GoogleIABManager : MonoBehaviour
 	public static event Action<GooglePurchase> purchaseSucceededEvent;
 	public static event Action<string> purchaseFailedEvent;
 
-	static readonly Queue<Action> pending = new Queue<Action>();
+	// The player answers the store's purchase sheet after this long.
+	internal const float PurchaseSheetSeconds = 1f;
+
+	static readonly List<KeyValuePair<float, Action>> pending = new List<KeyValuePair<float, Action>>();
 	static GoogleIABManager instance;
 
-	// The store answers asynchronously, as the device's billing service does: on the next frame.
 	internal static void Post(Action answer)
+	{
+		Post(answer, 0f);
+	}
+
+	// The store answers asynchronously, as the device's billing service does: on a later frame, delaySeconds on.
+	internal static void Post(Action answer, float delaySeconds)
 	{
 		if (instance == null)
 		{
@@ -25,17 +33,32 @@ public class GoogleIABManager : MonoBehaviour
 			instance = go.AddComponent<GoogleIABManager>();
 			DontDestroyOnLoad(go);
 		}
-		pending.Enqueue(answer);
+		pending.Add(new KeyValuePair<float, Action>(Time.time + delaySeconds, answer));
 	}
 
 	void Update()
 	{
-		// Answers posted while these run wait for the next frame.
-		int count = pending.Count;
-		for (int i = 0; i < count; i++)
+		// The answers due now; answers posted while these run wait for the next frame.
+		List<KeyValuePair<float, Action>> due = pending.FindAll(p => p.Key <= Time.time);
+		pending.RemoveAll(p => p.Key <= Time.time);
+		foreach (KeyValuePair<float, Action> answer in due)
 		{
-			pending.Dequeue()();
+			answer.Value();
 		}
+	}
+
+	// The plug-in goes with the engine (a reset between tests): so do its listeners and unsent answers.
+	void OnDestroy()
+	{
+		if (!ReferenceEquals(instance, this)) return;
+		billingSupportedEvent = null;
+		billingNotSupportedEvent = null;
+		queryInventorySucceededEvent = null;
+		queryInventoryFailedEvent = null;
+		purchaseCompleteAwaitingVerificationEvent = null;
+		purchaseSucceededEvent = null;
+		purchaseFailedEvent = null;
+		pending.Clear();
 	}
 
 	internal static void RaiseBillingSupported()
