@@ -140,6 +140,13 @@ public class MainGame : BaseScreenController
     public void Restart()
     {
         ServiceLocator.Popups.CloseAllPopups();
+        // The session's HUD, chat view and chat socket outlive scene loads; the new session makes its own.
+        GetComponent<WebChatManager>().OnDisconnected();
+        Destroy(GameObject.Find("SocketIO"));
+        if (ServiceLocator.HUD != null)
+        {
+            Destroy(ServiceLocator.HUD.gameObject);
+        }
         BaseUpdateable.ClearAll();
         ServiceLocator.MainGame = null;
         Destroy(gameObject);
