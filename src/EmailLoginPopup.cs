@@ -22,6 +22,7 @@ public class EmailLoginPopup : PopupBehavior
     /// Set only when a Facebook id comes back. OnCheckFbMapping judges success by it alone.
     /// </summary>
     private string fbid = string.Empty;
+    private Action fbSessionOpened;
 
     void Start()
     {
@@ -187,7 +188,10 @@ public class EmailLoginPopup : PopupBehavior
     {
         // The profile lookup starts only once the session opens, which follows the login call at
         // the end of this method.
-        FacebookManager.sessionOpenedEvent += () => {
+        // One listener at a time, however often the button is tapped; it leaves once the session opens.
+        FacebookManager.sessionOpenedEvent -= fbSessionOpened;
+        fbSessionOpened = () => {
+            FacebookManager.sessionOpenedEvent -= fbSessionOpened;
             WaitingScreen.OpenScreen (HB.Loc ("server_searching_body", "General"));
             Facebook.instance.getMe (	delegate(string error, FacebookMeResult result) {
 
@@ -221,6 +225,7 @@ public class EmailLoginPopup : PopupBehavior
                 ct.queue ();
             });
         };
+        FacebookManager.sessionOpenedEvent += fbSessionOpened;
 
         // Android login through the plugin, asking only for email and birthday read access.
         FacebookAndroid.loginWithReadPermissions(new string[]{"email", "user_birthday"});
@@ -265,6 +270,7 @@ public class EmailLoginPopup : PopupBehavior
         {
             tk2dUIManager.Instance.keyboardDone -= onKeyboardDone;
         }
+        FacebookManager.sessionOpenedEvent -= fbSessionOpened;
 
         DestroyObject(this.gameObject);
     }
