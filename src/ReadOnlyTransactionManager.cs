@@ -430,7 +430,9 @@ public class ReadOnlyTransactionManager : BaseUpdateable
 	        if (liveGameSettings.ContainsKey("FRIENDS_DIRTY_BIT"))
 	        {
 			    GameState.FriendsDirtyBit |= liveGameSettings.SafeGetBool("FRIENDS_DIRTY_BIT", false);
-		        GameState.Player.HasNewFriends |= GameState.FriendsDirtyBit;
+		        // The sign-in reply comes before the player is loaded; the bit stays in GameState.
+		        if (GameState.Player != null)
+			        GameState.Player.HasNewFriends |= GameState.FriendsDirtyBit;
             }
 
             if(ServiceLocator.PvpManager != null)

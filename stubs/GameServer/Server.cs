@@ -31,7 +31,8 @@ namespace GameServer
         public Store Store;
         public Dictionary<string, CallHandler> Handlers = new Dictionary<string, CallHandler>();
 
-        // Faults a test (or the seed's "faults") can ask for: each count is used up by the next replies.
+        // Faults a test (or the seed's "faults": badHash, appDown, errorCodes {"service.method": code})
+        // can ask for: each count is used up by the next replies, each error code by the next such call.
         public int BadHashReplies;
         public int AppDownReplies;
         public Dictionary<string, int> ErrorCodes = new Dictionary<string, int>();
@@ -55,6 +56,10 @@ namespace GameServer
             {
                 BadHashReplies = Convert.ToInt32(faults.GetOrDefault("badHash") ?? 0);
                 AppDownReplies = Convert.ToInt32(faults.GetOrDefault("appDown") ?? 0);
+                foreach (KeyValuePair<string, object> code in faults.GetSubtree("errorCodes") ?? new Dictionary<string, object>())
+                {
+                    ErrorCodes[code.Key] = Convert.ToInt32(code.Value);
+                }
             }
             Services.Register(this);
             m_Listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
