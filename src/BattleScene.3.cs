@@ -201,6 +201,15 @@ public partial class BattleScene : BaseScene
         setupMusic();
         setupBackgroundAndForeground();
         setupAbilityBar();
+        if (IsHordeBattle)
+        {
+            // The run's HUD: its buffs and wave progress, gone with the scene.
+            HordeHUDBehaviorScript.SetupHud();
+            addObjectToScene(ServiceLocator.HordeHUD.gameObject);
+            ServiceLocator.HordeHUD.HUDEnabled = true;
+            ServiceLocator.HordeHUD.SetupBuffs();
+            ServiceLocator.HordeHUD.SetProgressbar(GameState.Player.CurrentHorde.Progress);
+        }
         foreach (Slot slot in PlayerTeam.Squad.Slots)
         {
             addMapCharacter(slot.Animation, slot, slot.Animation.RigScaleX, 1);
@@ -937,6 +946,7 @@ public partial class BattleScene : BaseScene
     public void nextHordeWave(bool animate = true)
     {
         HordeRestState = false;
+        ServiceLocator.HordeHUD.SetProgressbar(GameState.Player.CurrentHorde.Progress);
         foreach (Slot foe in FoeActors)
         {
             foe.Animation.UnloadAssets();
