@@ -12,7 +12,7 @@ public class AbilityBar : MonoBehaviour
 
     public tk2dTextMesh ManaText;
     public tk2dTextMesh HeroNameText;
-    [NonSerialized] public BattleScene Scene;
+    public BattleScene Scene;
     public Slot SelectedSlot;
     [NonSerialized] public AbilityComponent SelectedAbility;
 

@@ -1,0 +1,193 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class BattleTests
+{
+    [Fact]
+    public void TheSquadBeatsTheGoblinsAndItsHeroesKeepTheXP()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            BattleScene battle = Begin(game, "e_encounter_test_goblins");
+            Slot goblin = battle.FoeTeam.Squad.Slots[0];
+            game.RunUntil(() => goblin.CurrentHp < goblin.DerivedMaxHp);
+
+            OKPopupBehavior result = Result(game);
+
+            Assert.Equal("Victory!", result.TitleText.text);
+            Assert.Contains("Captain Brannoc +80 XP, level 2!", result.BodyText.text);
+            foreach (Slot hero in battle.PlayerTeam.Squad.Slots)
+            {
+                Dictionary<string, object> levelUp = StoredCard(game, hero.EntityId).GetSubtree("persistentData").GetSubtree("LevelUp");
+                Assert.Equal(2, hero.Level);
+                Assert.Equal(2, System.Convert.ToInt32(levelUp["currentLevel"]));
+                Assert.Equal(hero.EntityInstance.GetComponent<LevelUpComponent>().XpInLevel, System.Convert.ToInt32(levelUp["xpInLevel"]));
+            }
+            result.OnOkClicked();
+            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "TownScene");
+        }
+    }
+
+    [Fact]
+    public void TheSquadFallsToTheOgreAndGainsNoXP()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            BattleScene battle = Begin(game, "e_encounter_test_ogre");
+
+            OKPopupBehavior result = Result(game);
+
+            Assert.Equal("Defeat", result.TitleText.text);
+            Assert.True(battle.PlayerTeam.IsDefeated);
+            Assert.Equal(1, System.Convert.ToInt32(StoredCard(game, "starter_commander").GetSubtree("persistentData").GetSubtree("LevelUp")["currentLevel"]));
+            result.OnOkClicked();
+            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "TownScene");
+        }
+    }
+
+    [Fact]
+    public void DamageIsMitigatedHealsStopAtFullHealthAndManaStaysWithinItsCap()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            BattleScene battle = Begin(game, "e_encounter_test_goblins");
+            Slot knight = battle.PlayerTeam.Squad.Slots.Find(s => s.EntityId == "starter_knight");
+            Slot cleric = battle.PlayerTeam.Squad.Slots.Find(s => s.EntityId == "starter_cleric");
+            Slot goblin = battle.FoeTeam.Squad.Slots[0];
+
+            // A power of 10 plus the knight's Attack 24, cut by the goblin's Defense 6: 34 * 100 / 106.
+            AbilityUseDetails hit = battle.CurrentResult.CalculateAbilityDetails(knight, goblin, FixedPower("e_ability_basic_attack", 10), null);
+            Assert.Contains(hit.Amount, new[] { 32, 48 });
+            Assert.Equal(goblin.DerivedMaxHp - hit.Amount, goblin.CurrentHp);
+
+            // Mend: a power of 30 plus the cleric's Magic 28.
+            knight.DamageTaken = 100;
+            Assert.Equal(58, battle.CurrentResult.CalculateAbilityDetails(cleric, knight, FixedPower("e_ability_mend", 30), null).Amount);
+            Assert.Equal(knight.DerivedMaxHp - 42, knight.CurrentHp);
+            Assert.Equal(42, battle.CurrentResult.CalculateAbilityDetails(cleric, knight, FixedPower("e_ability_mend", 30), null).Amount);
+            Assert.Equal(knight.DerivedMaxHp, knight.CurrentHp);
+
+            battle.AddMana(battle.PlayerTeam, 100);
+            Assert.Equal(battle.PlayerTeam.MaxMana, battle.GetMana(battle.PlayerTeam));
+            battle.AddMana(battle.PlayerTeam, -100);
+            Assert.Equal(0, battle.GetMana(battle.PlayerTeam));
+        }
+    }
+
+    [Fact]
+    public void AChosenAbilityIsRefusedWithoutTheManaAndPaidOnTheSquadsTurn()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            BattleScene battle = Begin(game, "e_encounter_test_goblins");
+            GameObject rallyCry = GameObject.Find("BattleScene/AbilityBarLeft/Ability1");
+            battle.SetMana(battle.PlayerTeam, 3);
+
+            rallyCry.GetComponent<tk2dButton>().Tap();
+            Assert.True(battle.SelectedAbility.isBasic);
+            Assert.Equal("Not enough mana", GameObject.Find("FlyupStatusText/Text").GetComponent<tk2dTextMesh>().text);
+
+            battle.SetMana(battle.PlayerTeam, 4);
+            rallyCry.GetComponent<tk2dButton>().Tap();
+            Slot knight = battle.PlayerTeam.Squad.Slots.Find(s => s.EntityId == "starter_knight");
+            double attack = knight.GetStat("Attack");
+            game.RunUntil(() => knight.GetStat("Attack") > attack);
+
+            Assert.Equal(attack * 1.2, knight.GetStat("Attack"), 3);
+            Assert.InRange(battle.GetMana(battle.PlayerTeam), 0, 1);
+        }
+    }
+
+    [Fact]
+    public void XPRaisesAHeroAcrossLevelsUpToItsRanksCap()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            LevelUpComponent knight = GameState.Deck.Squad.Slots.Find(s => s.EntityId == "starter_knight").EntityInstance.GetComponent<LevelUpComponent>();
+
+            // Level 2 takes 50 XP and level 3 another 75.
+            Assert.True(knight.GrantXP(130));
+            Assert.Equal(3, knight.CurrentLevel);
+            Assert.Equal(5, knight.XpInLevel);
+
+            knight.GrantXP(100000);
+            Assert.Equal(10, knight.CurrentLevel);
+            Assert.Equal(474, knight.XpInLevel);
+        }
+    }
+
+    [Fact]
+    public void AnOwnedItemIsQueuedAndSpentOnACaptureWhileOneNotOwnedOffersItsPrice()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            Begin(game, "e_encounter_test_bandits");
+            game.RunUntil(() => GameObject.Find("BattleScene/BattleInventoryPanel/e_consumable_capture_net") != null);
+            BattleInventoryEntry net = GameObject.Find("BattleScene/BattleInventoryPanel/e_consumable_capture_net").GetComponent<BattleInventoryEntry>();
+            BattleInventoryEntry stone = GameObject.Find("BattleScene/BattleInventoryPanel/e_consumable_capture_stone").GetComponent<BattleInventoryEntry>();
+            Assert.Equal("5", stone.CostText.text);
+            Assert.True(stone.CostRoot.activeSelf);
+            Assert.Equal("2", net.QuantityText.text);
+
+            stone.GetComponent<tk2dButton>().Tap();
+            Assert.Equal("5", GameObject.Find("ConfirmPurchasePopup/CostText").GetComponent<tk2dTextMesh>().text);
+            net.GetComponent<tk2dButton>().Tap();
+            net.GetComponent<tk2dButton>().Tap();
+
+            Assert.Equal("1", net.QuantityText.text);
+            Assert.Equal("1", net.PendingText.text);
+            Assert.Equal("Max Used", GameObject.Find("FlyupStatusText/Text").GetComponent<tk2dTextMesh>().text);
+            Result(game);
+            Dictionary<string, object> resources = game.Server.Store.Accounts.GetSubtree(GameState.Authentication.PlatformUserId).GetSubtree("player").GetSubtree("resources");
+            Assert.Equal(1, System.Convert.ToInt32(resources["e_consumable_capture_net"]));
+            Assert.Equal(0, System.Convert.ToInt32(resources.GetOrDefault("e_consumable_capture_stone") ?? 0));
+        }
+    }
+
+    // Opens the debug launcher, taps the encounter and runs until the fight has begun.
+    private static BattleScene Begin(GameHarness game, string encounterId)
+    {
+        EncounterTestPopup.Instance.Show();
+        GameObject.Find("EncounterTestPopup/" + encounterId).GetComponent<tk2dButton>().Tap();
+        game.RunUntil(() => GameObject.Find("BattleScene/AbilityBarLeft/Ability1") != null);
+        return ServiceLocator.SceneManager.getActiveScene() as BattleScene;
+    }
+
+    // Runs the fight to its result popup.
+    private static OKPopupBehavior Result(GameHarness game)
+    {
+        game.RunUntil(() => GameObject.Find("OKPopup") != null, 120);
+        // The server's answers to the end of the fight.
+        Engine.Run(2f);
+        return GameObject.Find("OKPopup").GetComponent<OKPopupBehavior>();
+    }
+
+    private static Dictionary<string, object> StoredCard(GameHarness game, string entityId)
+    {
+        Dictionary<string, object> account = game.Server.Store.Accounts.GetSubtree(GameState.Authentication.PlatformUserId);
+        foreach (object card in (List<object>)account.GetSubtree("deck")["cards"])
+        {
+            if (((Dictionary<string, object>)card)["entityId"] as string == entityId)
+            {
+                return (Dictionary<string, object>)card;
+            }
+        }
+        return null;
+    }
+
+    // A copy of the ability whose power roll always comes out at the given value.
+    private static AbilityComponent FixedPower(string abilityId, int power)
+    {
+        AbilityComponent ability = ServiceLocator.EntityTemplates.createEntityByName(abilityId).GetComponent<AbilityComponent>();
+        ability.AttackMin = power;
+        ability.AttackMax = power;
+        return ability;
+    }
+}
