@@ -33,6 +33,7 @@ public static class Program
 		"DungeonExplorerScene DungeonExplorerScene",
 		"ArmoryScene ArmoryScene",
 		"MapScene MapScene",
+		"CryptScene DungeonExplorerScene",
 	};
 
 	const int FramesAfterCommand = 3;
@@ -178,9 +179,10 @@ public static class Program
 	{
 		StringBuilder sb = new StringBuilder();
 		foreach (tk2dTextMesh t in go.GetComponents<tk2dTextMesh>())
-			if (t.text.Length > 0) sb.Append(" \"").Append(t.text.Replace("\n", "\\n")).Append('"');
+			if (t.text.Length > 0) sb.Append(" \"").Append(t.text.Replace("\n", "\\n")).Append('"').Append(t.color.a < 1 ? string.Format(CultureInfo.InvariantCulture, " (alpha {0:0.##})", t.color.a) : "");
 		foreach (tk2dBaseSprite s in go.GetComponents<tk2dBaseSprite>())
 		{
+			if (s is tk2dClippedSprite) sb.Append(string.Format(CultureInfo.InvariantCulture, " (clip {0:0.##})", ((tk2dClippedSprite)s).ClipRect.width));
 			if (s.SpriteName.Length == 0) continue;
 			sb.Append(" sprite:").Append(s.SpriteName);
 			if (s.Gray.Length > 0) sb.Append(" (").Append(s.Gray).Append(')');

@@ -37,6 +37,11 @@ public class EventStreakBonusManager
         {
             GameObject eventTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(eventId);
             EventsComponent ec = eventTemplate.GetComponent<EventsComponent>();
+            // An event without a currency-total table (e.g. a guild assault) has no thresholds.
+            if (string.IsNullOrEmpty(ec.CurrencyTotalRewards))
+            {
+                return;
+            }
             GameObject streakTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.CurrencyTotalRewards);
             CurrentTotalRewards[eventId] = streakTemplate.GetComponent<StreakRewardsComponent>();
         }

@@ -31,6 +31,7 @@ public class EventsManager
             }
             GameState.Player.loadEvents(reply.Events);
             ServiceLocator.EventStreakBonusManager.init();
+            ServiceLocator.EntityTemplates.PopulateBulkDiscountsByConvention();
         };
         transaction.queue();
     }

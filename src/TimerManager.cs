@@ -4,6 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// The countdowns of running events and researchers, kept on one object that lives across scenes.
+/// Each reads its end from the player's data, so it follows a rush or an event's new times.
 /// </summary>
 public class TimerManager
 {
@@ -20,7 +21,11 @@ public class TimerManager
         {
             return null;
         }
-        return timer("event:" + eventId, playerEvent.EndTime);
+        return timer("event:" + eventId, delegate()
+        {
+            PlayerEvent current = GameState.Player != null ? GameState.Player.CurrentEvents.GetOrDefault(eventId) : null;
+            return current != null ? current.EndTime : 0;
+        });
     }
 
     /// <summary>
@@ -33,10 +38,15 @@ public class TimerManager
         {
             return null;
         }
-        return timer("researcher:" + researcher.ResearcherID, Convert.ToDouble(data["time_end"]));
+        int researcherId = researcher.ResearcherID;
+        return timer("researcher:" + researcherId, delegate()
+        {
+            Dictionary<string, object> current = GameState.Player != null ? GameState.Player.Researchers.GetOrDefault(researcherId) : null;
+            return current != null ? current.SafeGetDouble("time_end", 0) : 0;
+        });
     }
 
-    private CountdownTimer timer(string key, double endTime)
+    private CountdownTimer timer(string key, Func<double> endTime)
     {
         if (m_Root == null)
         {
@@ -50,7 +60,8 @@ public class TimerManager
             countdown = m_Root.AddComponent<CountdownTimer>();
             m_Timers[key] = countdown;
         }
-        countdown.EndTime = endTime;
+        countdown.EndTimeSource = endTime;
+        countdown.EndTime = endTime();
         return countdown;
     }
 }

@@ -100,32 +100,36 @@ namespace GameServer
 
         /// <summary>
         /// Grants an arena title's reward once, when the player's "pvpTitleLevel" counter has
-        /// reached that title.
+        /// reached that title. Granted or refused, the reply holds the player's resources, as the
+        /// client has already shown the reward.
         /// </summary>
         public static Dictionary<string, object> CollectTitle(Call call)
         {
             int level = Convert.ToInt32(call.Args.GetOrDefault("level") ?? 0);
             Dictionary<string, object> history = PlayerState.Part(call.Account, "history");
             string collectedKey = "title_" + level + "_collected";
+            List<object> grants = RewardTable(call.Store, TITLE_REWARDS_ENTITY).GetOrDefault(level.ToString()) as List<object>;
+            Dictionary<string, object> reply = Ok();
             if (level <= 0 || PlayerState.Counter(call.Account, "pvpTitleLevel") < level)
             {
-                return Refuse("TitleNotReached");
+                reply = Refuse("TitleNotReached");
             }
-            if (history.ContainsKey(collectedKey))
+            else if (history.ContainsKey(collectedKey))
             {
-                return Refuse("TitleAlreadyCollected");
+                reply = Refuse("TitleAlreadyCollected");
             }
-            List<object> grants = RewardTable(call.Store, TITLE_REWARDS_ENTITY).GetOrDefault(level.ToString()) as List<object>;
-            if (grants == null)
+            else if (grants == null)
             {
-                return Refuse("NoTitleReward");
+                reply = Refuse("NoTitleReward");
             }
-            foreach (object grant in grants)
+            else
             {
-                ApplyGrant(call.Store, call.Account, grant as Dictionary<string, object>, null);
+                foreach (object grant in grants)
+                {
+                    ApplyGrant(call.Store, call.Account, grant as Dictionary<string, object>, null);
+                }
+                history[collectedKey] = 1;
             }
-            history[collectedKey] = 1;
-            Dictionary<string, object> reply = new Dictionary<string, object>();
             reply["resources"] = PlayerState.Part(call.Account, "resources");
             return reply;
         }
