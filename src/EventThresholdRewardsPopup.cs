@@ -13,7 +13,8 @@ public class EventThresholdRewardsPopup : PopupBehavior
 	public GameObject TitleText;
     public GameObject RewardItemContainer;
 	public tk2dUIScrollableArea PrizeScrollArea;
-    public List<GameObject> RewardItems;
+    // Filled with the rows made at run time; the prefab holds none.
+    [NonSerialized] public List<GameObject> RewardItems = new List<GameObject>();
     private double CurrentCurencyEarned;
 	
     private float REWARD_WIDTH = 370;
