@@ -92,10 +92,13 @@ public class HeroRevealPopup : PopupBehavior
 	/// CardEntities, CardChiclets and CardNavPips share indices, and CardAnimations is keyed by the
 	/// same index. CardNavPips must hold at least as many entries as the pack has cards.
 	/// </summary>
+	// The opened cards and their chiclets are made at run time; the prefab holds none.
+	[NonSerialized]
 	public List<GameObject> CardEntities = new List<GameObject>();
 	public GameObject CardEntity;
 	public int CardEntityIndex;
 	protected int chicletsLoaded;
+	[NonSerialized]
 	public List<GameObject> CardChiclets = new List<GameObject>();
 	public List<GameObject> CardNavPips = new List<GameObject>();
 	public Dictionary<int, AnimationComponent> CardAnimations = new Dictionary<int, AnimationComponent>();
@@ -1586,6 +1589,14 @@ public class HeroRevealPopup : PopupBehavior
 		GameObject heroPopup = ServiceLocator.ResourceCache.Create("HeroRevealPopup");
 		HeroRevealPopup heroRevealPopup = heroPopup.GetComponent<HeroRevealPopup>();
 		heroRevealPopup.CardEntity = null;
+		// setBuyMoreUI shows or hides the discount label's parent, which is a box of its own
+		// in the buy-more panel, not the popup.
+		if (heroRevealPopup.DiscountLabel.transform.parent == heroRevealPopup.transform) {
+			GameObject discountBox = new GameObject("DiscountBox");
+			heroRevealPopup.BuyMorePanel.AddChild(discountBox);
+			discountBox.AddChild(heroRevealPopup.DiscountLabel);
+			discountBox.AddChild(heroRevealPopup.OldPrice);
+		}
 		heroRevealPopup.cardPackRarity = rarity;
 		heroRevealPopup.CardPackEntity = cardPackEntity;
 		heroRevealPopup.parentPackEntry = parentPack;

@@ -14,6 +14,8 @@ public class TownScene : BaseScene
     public override void OnShow()
     {
         base.OnShow();
+        // Scenes that lead back here cover the screen while they change to the town.
+        ServiceLocator.LoadingScreen.BeginHide();
         if (ServiceLocator.HUD == null)
         {
             HUDBehaviorScript.SetupHud();
