@@ -9,6 +9,8 @@ public class ScrollingCardContainer : MonoBehaviour
     public const float ENTRY_WIDTH = 150f;
     public const float TWEEN_TIME = 0.25f;
 
+    // Built from the bench at run time; the prefab holds no cards.
+    [System.NonSerialized]
     public List<SquadDragElement> CardList = new List<SquadDragElement>();
 
     private List<SquadDragElement> m_placed = new List<SquadDragElement>();
