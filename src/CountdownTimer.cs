@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Counts down to a server time (EndTime, ms). Each second its listeners get "TimerUpdate" with
-/// the seconds left.
+/// the seconds left, and "ExpireTimer" once it has run out (then they are let go).
 /// </summary>
 public class CountdownTimer : MonoBehaviour
 {
@@ -43,6 +43,11 @@ public class CountdownTimer : MonoBehaviour
         foreach (GameObject listener in m_Listeners.ToArray())
         {
             listener.SendMessage("TimerUpdate", TimeLeft, SendMessageOptions.DontRequireReceiver);
+            if (TimeLeft <= 0)
+            {
+                listener.SendMessage("ExpireTimer", SendMessageOptions.DontRequireReceiver);
+                m_Listeners.Remove(listener);
+            }
         }
     }
 }

@@ -201,7 +201,7 @@ public class HarvestPopup : PopupBehavior
 		
 		var fptmesh = FillPercent.GetComponent<tk2dTextMesh>();
 		// Rounds to three places before scaling, so 0.4567 shows as 45.7.
-		fptmesh.text = HB.LocWithParams("harvest_percent_full", Hash.Create("0", (Math.Round(producedPercent, 3) * 100).ToString()));
+		fptmesh.text = HB.LocWithParams("harvest_percent_full", Hash.Create("0", (Math.Round(producedPercent, 3) * 100).ToString("G15")));
 		fptmesh.Commit();
 	}
 

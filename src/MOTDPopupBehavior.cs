@@ -41,8 +41,6 @@ public class MOTDPopupBehavior : PopupBehavior
 	public GameObject IconContainer;
 	public GameObject TextBacking;
 
-	// The selected entry's button, set at run time (never by the prefab).
-	[NonSerialized]
 	public MOTDButton ActiveButton;
 
 	private Dictionary<string, Texture> BannerMapping = new Dictionary<string, Texture>();

@@ -156,6 +156,10 @@ public class QuestPopup : PopupBehavior
             }
             if (started)
             {
+                foreach (QuestCharacterSelector selector in m_Selectors)
+                {
+                    selector.SelectButton.gameObject.SetActive(false);
+                }
                 RefreshState();
             }
             else

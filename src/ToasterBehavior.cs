@@ -7,8 +7,6 @@ using UnityEngine;
 /// </summary>
 public class ToasterBehavior : MonoBehaviour
 {
-    // Set by code, never by the prefab; a placeholder must not make a scene for it.
-    [System.NonSerialized]
     public BaseScene ControllerScene;
 	
     public tk2dCameraAnchor.Anchor Position;

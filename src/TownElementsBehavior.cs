@@ -137,11 +137,12 @@ public class TownElementsBehavior : MonoBehaviour
 
     /// <summary>
     /// Opens the news with its buttons talking to it, as its prefab has them; the action button's
-    /// message is the shown entry's action.
+    /// message is the shown entry's action. No entry is selected until the news shows one.
     /// </summary>
     public void OnNewsClicked()
     {
         MOTDPopupBehavior news = MOTDPopupBehavior.Open();
+        news.ActiveButton = null;
         foreach (GameObject button in new GameObject[] { news.ActionButton, news.ExpandedActionButton, news.CloseButton, news.ReadMoreButton })
         {
             button.GetComponent<tk2dButton>().targetObject = news.gameObject;

@@ -17,7 +17,8 @@ public class TownScene : BaseScene
         if (ServiceLocator.HUD == null)
         {
             HUDBehaviorScript.SetupHud();
-            DontDestroyOnLoad(ServiceLocator.HUD.gameObject);
+            // The HUD lives with the root screen, so a restart takes it along with the session.
+            ServiceLocator.HUD.transform.parent = ServiceLocator.MainGame.transform;
             // As the HUD prefab has them: the gem counter opens the shop, the energy counter
             // counts the player's energy and its free-energy badge starts hidden.
             tk2dButton gems = ServiceLocator.HUD.PremiumCurrency.GetComponent<tk2dButton>();
@@ -41,7 +42,7 @@ public class TownScene : BaseScene
         }
         if (MOTDPopupBehavior.CheckForForceOpenMOTD())
         {
-            MOTDPopupBehavior.Open();
+            elements.OnNewsClicked();
         }
     }
 
