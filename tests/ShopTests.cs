@@ -233,7 +233,7 @@ public class ShopTests
             game.RunUntil(() => ServiceLocator.IAP.GetAvailablePurchases().Count > 0);
 
             ShopPopup shop = ShopPopup.Open("Heroes");
-            Assert.Equal(new[] { "e_consumable_library_capacity_10", "e_card_pack_expansion_bountyhunters" }, shop.Entries.ConvertAll(e => e.name));
+            Assert.Equal(new[] { "e_consumable_library_capacity_10", "e_card_pack_expansion_bountyhunters_multi", "e_card_pack_expansion_bountyhunters" }, shop.Entries.ConvertAll(e => e.name));
             shop.ShowTab("Treasures");
             Assert.Equal(new[] { "e_lto_flashsale", "e_iap_android_gems_100", "e_iap_android_gems_550", "e_iap_android_gems_1200" }, shop.Entries.ConvertAll(e => e.name));
             shop.ShowTab("NoSuchTab");
