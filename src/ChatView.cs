@@ -28,7 +28,6 @@ public class ChatView : MonoBehaviour
     public void Init(ChatConfiguration configuration)
     {
         m_Configuration = configuration;
-        DontDestroyOnLoad(gameObject);
         SendButton.targetObject = gameObject;
         SendButton.messageName = "OnSendClicked";
         GlobalTabButton.targetObject = gameObject;
@@ -37,7 +36,6 @@ public class ChatView : MonoBehaviour
         AllianceTabButton.messageName = "OnAllianceClicked";
         OpenButton.targetObject = gameObject;
         OpenButton.messageName = "OnOpenClicked";
-        AllianceTabButton.gameObject.SetActive(configuration.ChannelByName.ContainsKey("Alliance"));
         Panel.SetActive(IsOpen);
         Render();
     }
@@ -126,8 +124,12 @@ public class ChatView : MonoBehaviour
         ServiceLocator.Chat.SendBasicMessageToChannel(channel, text);
     }
 
+    /// <summary>
+    /// The guild tab shows while the player's chat has a guild channel.
+    /// </summary>
     private void Render()
     {
+        AllianceTabButton.gameObject.SetActive(m_Configuration.ChannelByName.ContainsKey("Alliance"));
         ChannelText.text = ActiveChannel;
         ChannelText.Commit();
         List<ChatMessage> buffer = m_Buffers.GetOrDefault(ActiveChannel) ?? new List<ChatMessage>();

@@ -8,7 +8,6 @@ using UnityEngine;
 /// </summary>
 public class GuildAssaultMapPopup : PopupBehavior
 {
-	[System.NonSerialized]
 	public GuildEventsInterior guildEventsInterior;
 	[System.NonSerialized]
 	public GuildAssaultMapPopupFlagBehavior guildAssaultMapPopupFlagBehavior;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 /// dotted paths (map view). MapViewActive records which view is showing.
 /// </summary>
 public class GuildAssaultMapPopupFlagBehavior : MonoBehaviour {
-	[System.NonSerialized]
 	public GuildAssaultMapPopup guildAssaultMapPopup;
 	public List<GameObject> FlagNodes; //The objects along the map we assign clicks to
 	public List<GameObject> MapNodes; //The nodes along the path on the current map
@@ -504,7 +503,8 @@ public class GuildAssaultMapPopupFlagBehavior : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Takes one of each key and marks the boss node unlocked locally, then queues the transaction.
+	/// Takes one of each key and marks the boss node unlocked locally from now, then queues the
+	/// transaction.
 	/// </summary>
 	private void ConfirmUnlock() {
 		GameState.Player.Guild.GrantResource(guildAssaultMapPopup.Event.EventKey1, -1);
@@ -512,6 +512,7 @@ public class GuildAssaultMapPopupFlagBehavior : MonoBehaviour {
 		GameState.Player.Guild.GrantResource(guildAssaultMapPopup.Event.EventKey3, -1);
 		GameState.Player.Guild.GrantResource(guildAssaultMapPopup.Event.EventKey4, -1);
 		GameState.Player.Guild.EventBossNodeUnlocked = true;
+		GameState.Player.Guild.EventBossNodeUnlockedTime = GameState.Player.PlayerNowTime;
 		guildAssaultMapPopup.BossEnterText.text = HB.Loc("button_label_enter");
 		guildAssaultMapPopup.BossEnterText.Commit();
 		guildAssaultMapPopup.BossCloseContainer.SetActive(true);

@@ -131,6 +131,9 @@ public class GuildEditPopup : PopupBehavior {
 	public static GuildEditPopup Open(bool isEditMode) {
 		GameObject popup = ServiceLocator.ResourceCache.Create("GuildEditPopup");
 		GuildEditPopup p = popup.GetComponent<GuildEditPopup>();
+		// The prefab links both tabs to the popup.
+		p.SearchContainer.GetComponent<GuildSearchPopup>().GEP = p;
+		p.EditContainer.GetComponent<GuildCreationPopup>().ParentPopup = popup;
 
 		if (isEditMode) {
 			p.SetupEditMode();

@@ -37,9 +37,24 @@ public class GuildEventsInterior : MonoBehaviour
         return primary != null && primary.EventType == "guild" ? primary : null;
     }
 
+    /// <summary>
+    /// The map is drawn from the event's promo bundle, which is loaded first.
+    /// </summary>
     public void OnAssaultMapClicked()
     {
-        GuildAssaultMapPopup.Open(GuildEvent().GetEntityTemplateId(), gameObject);
+        EventsComponent guildEvent = GuildEvent();
+        string eventId = guildEvent.GetEntityTemplateId();
+        CompositeBundle promo = GameState.CrossSceneState.EventPromoBundles.GetOrDefault(eventId);
+        if (promo == null)
+        {
+            promo = new CompositeBundle(guildEvent.BundleName);
+            GameState.CrossSceneState.EventPromoBundles[eventId] = promo;
+            GameState.CrossSceneState.BundleToEventMap[guildEvent.BundleName] = eventId;
+        }
+        promo.Load(delegate(CompositeBundle loaded)
+        {
+            GuildAssaultMapPopup.Open(eventId, gameObject);
+        });
     }
 
     public void OnEventInfoClicked()

@@ -464,7 +464,7 @@ public class GuildManagementPopup : PopupBehavior
 		}
 		ShowRelics();
 		DisplayAetherValues();
-		if (TabToOpen != null)
+		if (!string.IsNullOrEmpty(TabToOpen))
 		{
 			SwitchView(TabToOpen);
 			TabToOpen = null;

@@ -9,7 +9,6 @@ using UnityEngine;
 /// fills it and the flip methods swap faces.
 /// </summary>
 public class GuildMemberEntry : MonoBehaviour {
-	[System.NonSerialized]
 	public GuildManagementPopup parentPopup = null;
 	public GuildMember Member = null;
 	

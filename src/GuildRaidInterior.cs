@@ -205,7 +205,7 @@ public class GuildRaidInterior : MonoBehaviour
 				hasKey = true;
 			}
 
-			DragonCoins[i].gameObject.transform.parent.gameObject.SetActive( hasKey );
+			DragonCoins[i].gameObject.SetActive( hasKey );
 		}
 
 		for ( int i = 0; i < availableRaids.Count; i++ )

@@ -7,7 +7,6 @@ using System;
 /// </summary>
 public class GuildRelicEntry : MonoBehaviour
 {
-	[System.NonSerialized]
 	public GuildRelicsInterior parentTab;
 	public GearComponent Relic;
 	public string relicId;

@@ -29,11 +29,6 @@ namespace SocketIO
             get { return m_SessionId != null; }
         }
 
-        void Awake()
-        {
-            DontDestroyOnLoad(gameObject);
-        }
-
         void Start()
         {
             Connect();

@@ -1,4 +1,4 @@
-// Stand-in for the iTween tweening library: each tween is a component that moves its value over the frames and calls back by name.
+// Stand-in for the iTween tweening library: each tween is a component that moves its value over the frames and calls back by name or by delegate.
 using System;
 using System.Collections;
 using UnityEngine;
@@ -201,6 +201,8 @@ public class iTween : MonoBehaviour
 	void CallBack(string callbackType)
 	{
 		if (!args.Contains(callbackType)) return;
+		Action<object> action = args[callbackType] as Action<object>;
+		if (action != null) { action(args[callbackType + "params"]); return; }
 		string name = args[callbackType] as string;
 		if (string.IsNullOrEmpty(name)) return;
 		GameObject target = args.Contains(callbackType + "target") ? args[callbackType + "target"] as GameObject : gameObject;
