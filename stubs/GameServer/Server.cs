@@ -95,13 +95,14 @@ namespace GameServer
                     {
                         Respond(context);
                     }
+                    context.Response.Close();
                 }
                 catch (Exception ex)
                 {
-                    Console.Error.WriteLine("GameServer: " + ex);
-                    context.Response.StatusCode = 500;
+                    // A reply cut short by Stop, or a handler's fault: the request fails, the server goes on.
+                    Console.Error.WriteLine("GameServer: " + ex.Message);
+                    context.Response.Abort();
                 }
-                context.Response.Close();
             }
         }
 
