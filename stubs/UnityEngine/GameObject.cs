@@ -276,16 +276,18 @@ namespace UnityEngine
 						IList list = f.GetValue(mb) as IList;
 						if (list != null)
 						{
-							// A prefab's list of parts holds a row of them: ListLength blank children.
+							// A prefab's list of parts holds a row of them: ListLength blank children in a
+							// blank container named after the field.
 							Type et = ft.IsArray ? ft.GetElementType() : ft.GetGenericArguments()[0];
 							if (list.Count > 0 || !Fillable(mb, et)) continue;
+							Transform row = ((GameObject)MakeChild(mb.transform, f.Name, typeof(GameObject))).transform;
 							Array parts = Array.CreateInstance(et, ListLength);
-							for (int i = 0; i < ListLength; i++) parts.SetValue(MakeChild(mb, f.Name + i, et), i);
+							for (int i = 0; i < ListLength; i++) parts.SetValue(MakeChild(row, f.Name + i, et), i);
 							f.SetValue(mb, ft.IsArray ? parts : Activator.CreateInstance(ft, parts));
 							continue;
 						}
 						if (Object.Alive(f.GetValue(mb) as Object) || !Fillable(mb, ft)) continue;
-						object part = MakeChild(mb, f.Name, ft);
+						object part = MakeChild(mb.transform, f.Name, ft);
 						f.SetValue(mb, part);
 						GameObject child = part as GameObject ?? ((Component)part).go;
 						made.Add(new KeyValuePair<FieldInfo, Component[]>(f, new Component[] { mb, child.transform }));
@@ -309,11 +311,11 @@ namespace UnityEngine
 			return true;
 		}
 
-		static object MakeChild(MonoBehaviour mb, string name, Type ft)
+		static object MakeChild(Transform parent, string name, Type ft)
 		{
 			GameObject child = new GameObject(name, true);
 			child.IsPlaceholder = true;
-			child.transform.SetParent(mb.transform, false);
+			child.transform.SetParent(parent, false);
 			child.asset = false;
 			return ft == typeof(GameObject) ? (object)child : child.GetComponent(Concrete(ft));
 		}
