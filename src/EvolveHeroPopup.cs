@@ -1,17 +1,9 @@
-using UnityEngine;
-
 /// <summary>
-/// The evolve ritual on the rituals screen: the ritual buttons give way to the hero library, and
-/// the hero picked from it stands on the altar until removed or the ritual is left.
+/// The evolve ritual on the rituals screen.
 /// </summary>
-public class EvolveHeroPopup : PopupBehavior
+public class EvolveHeroPopup : HeroRitualPopup
 {
-    public HeroManagementTarget Target;
-    public tk2dButton CloseButton;
-
     private static EvolveHeroPopup m_Instance;
-    private HeroManagementSelection m_selection;
-    private HeroManagementSceneElements m_elements;
 
     public static EvolveHeroPopup Instance
     {
@@ -19,100 +11,20 @@ public class EvolveHeroPopup : PopupBehavior
         {
             if (m_Instance == null)
             {
-                GameObject go = ServiceLocator.ResourceCache.Create("EvolveHeroPopup");
-                go.SetActive(false);
-                m_Instance = go.GetComponent<EvolveHeroPopup>();
+                m_Instance = Create<EvolveHeroPopup>("EvolveHeroPopup");
             }
             return m_Instance;
         }
     }
 
-    /// <summary>
-    /// The rituals screen calls Show on the inactive instance; that opens it, and the popup
-    /// manager's own Show call then sets the screen up.
-    /// </summary>
-    public override void Show()
+    protected override string RitualName
     {
-        if (!gameObject.activeSelf)
-        {
-            ServiceLocator.Popups.OpenPopup(this);
-            return;
-        }
-        Target.ParentPopup = this;
-        CloseButton.targetObject = gameObject;
-        CloseButton.messageName = "OnCloseClicked";
-
-        m_elements = HeroManagementSceneElements.Instance;
-        m_elements.HeroManagementButtonsVisible = false;
-        m_elements.ShowHomeButton(false);
-        m_elements.SetNarratorState(HeroManagementSceneElements.NarratorState.Active);
-        m_elements.SetNarratorText(HeroManagementSceneElements.GetHeroManagementNarration("evolve_init"));
-        m_elements.LibraryPopup.ControllerPopup = this;
-        m_elements.LibraryPopup.gameObject.SetActive(true);
-    }
-
-    public void OnSquadDragElementClicked(SquadDragElement sde)
-    {
-        if (!sde.Enabled || sde.Card == null)
-        {
-            return;
-        }
-        clearSelection();
-        m_selection = new HeroManagementSelection(sde, Target);
-        m_selection.Select(onTargetReady, "green");
-    }
-
-    protected void onTargetReady(AnimationComponent ac)
-    {
-        m_elements.SetNarratorText(HeroManagementSceneElements.GetHeroManagementNarration("evolve_selected"));
-    }
-
-    public void OnSquadDragElementMinusButtonClicked(SquadDragElement sde)
-    {
-        if (m_selection != null && m_selection.Chiclet == sde)
-        {
-            clearSelection();
-        }
-    }
-
-    public void OnTargetMinusClicked(HeroManagementTarget target)
-    {
-        clearSelection();
-    }
-
-    public void OnHeroManagementDialogButtonClicked()
-    {
-        m_elements.ShowNarratorSpeechBubble(false);
-    }
-
-    private void clearSelection()
-    {
-        if (m_selection != null)
-        {
-            m_selection.Clear();
-            m_selection = null;
-        }
-    }
-
-    public void OnCloseClicked()
-    {
-        Close();
+        get { return "evolve"; }
     }
 
     public override void CleanUp()
     {
-        clearSelection();
-        if (m_elements != null && m_elements.LibraryPopup != null)
-        {
-            m_elements.LibraryPopup.ControllerPopup = null;
-            m_elements.LibraryPopup.gameObject.SetActive(false);
-        }
+        base.CleanUp();
         m_Instance = null;
-        Destroy(gameObject);
-    }
-
-    public override string PopupName
-    {
-        get { return "EvolveHeroPopup"; }
     }
 }
