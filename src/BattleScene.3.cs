@@ -210,6 +210,14 @@ public partial class BattleScene : BaseScene
             addMapCharacter(slot.Animation, slot, slot.Animation.RigScaleX, -1);
         }
         startCombatSimulation();
+        if (IsHordeBattle)
+        {
+            HordeHUDBehaviorScript.SetupHud();
+            addObjectToScene(ServiceLocator.HordeHUD.gameObject);
+            ServiceLocator.HordeHUD.HUDEnabled = true;
+            ServiceLocator.HordeHUD.SetProgressbar(GameState.Player.CurrentHorde.Progress);
+            ServiceLocator.HordeHUD.SetupBuffs();
+        }
 
         if (IsMapBattle && !IsMapPvpBattle)
         {
@@ -966,6 +974,7 @@ public partial class BattleScene : BaseScene
             renderNextWaveAnnouncement();
         }
         renderWaveIntroTween();
+        ServiceLocator.HordeHUD.UpdateProgressBar(GameState.Player.CurrentHorde.Progress, false);
         if (AbilityBarLeft != null)
         {
             AbilityBarLeft.gameObject.SetActive(true);

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -6,7 +5,7 @@ using UnityEngine;
 /// The party HUD of a dungeon and of a horde rest area: one DungeonProgressionSlot per squad hero
 /// (health, XP, level), the healing potion and revive scroll with their counts, and the chests
 /// found. Tapping an item offers it on each hero it can help (a bubble on the hero); with none
-/// left, tapping the item offers to buy one.
+/// left, tapping a bubble offers to buy one.
 /// </summary>
 public class DungeonExplorerHUD : MonoBehaviour
 {
@@ -25,8 +24,8 @@ public class DungeonExplorerHUD : MonoBehaviour
     public tk2dTextMesh LootCountText;
 
     public GameObject Target;
-    [NonSerialized] public DungeonExplorerScene Des;
-    [NonSerialized] public BattleScene HordeBattleScene;
+    public DungeonExplorerScene Des;
+    public BattleScene HordeBattleScene;
     public bool isHordeRestArea;
     public bool IsHorde;
 
@@ -109,8 +108,9 @@ public class DungeonExplorerHUD : MonoBehaviour
     }
 
     /// <summary>
-    /// Offers the item on every hero (each slot shows it only where it helps); tapping the same
-    /// item again takes the offer back. With none held, the purchase popup opens instead.
+    /// Offers the item on every hero (each slot shows it only where it helps; with none held, a
+    /// tap on the bubble offers to buy one and uses it); tapping the same item again takes the
+    /// offer back.
     /// </summary>
     public void OnItemClicked(string resourceName)
     {
@@ -119,53 +119,34 @@ public class DungeonExplorerHUD : MonoBehaviour
             gameObject.Shake();
             return;
         }
-        double quantity = GameState.Player.GetResourceValue(resourceName);
-        if (quantity <= 0)
-        {
-            ConfirmPurchasePopupBehavior popup = ConfirmPurchasePopupBehavior.Open();
-            popup.ObjectToBuy = ServiceLocator.EntityTemplates.getEntityTemplateByName(resourceName);
-            popup.CallBackTarget = gameObject;
-            popup.SuccessMessage = "OnItemPurchased";
-            popup.FailMessage = "OnItemPurchaseFailed";
-            popup.Layout();
-            return;
-        }
         InventoryItem item = null;
         if (m_SelectedItem == null || m_SelectedItem.Resource != resourceName)
         {
-            item = new InventoryItem(resourceName, quantity);
+            item = new InventoryItem(resourceName, GameState.Player.GetResourceValue(resourceName));
         }
-        m_SelectedItem = item;
-        foreach (DungeonProgressionSlot slot in Slots)
-        {
-            slot.InventoryItemHit(item);
-        }
-    }
-
-    public void OnItemPurchased(ResourceComponent resource)
-    {
-        UpdateItemCounts();
-    }
-
-    public void OnItemPurchaseFailed()
-    {
-        UpdateItemCounts();
+        offer(item);
     }
 
     /// <summary>
-    /// Sent by a slot that used (or bought and used) an item; the offer stays up with the new count,
-    /// so a further tap with none left offers to buy one.
+    /// Sent by a slot that used (or bought and used) an item: the offer closes and the counts
+    /// and bars show the change.
     /// </summary>
     public void ItemConsumed(bool lastOne)
     {
-        if (m_SelectedItem != null)
-        {
-            m_SelectedItem.Quantity = GameState.Player.GetResourceValue(m_SelectedItem.Resource);
-        }
+        offer(null);
         UpdateItemCounts();
         foreach (DungeonProgressionSlot slot in Slots)
         {
             slot.UpdateSlot();
+        }
+    }
+
+    private void offer(InventoryItem item)
+    {
+        m_SelectedItem = item;
+        foreach (DungeonProgressionSlot slot in Slots)
+        {
+            slot.InventoryItemHit(item);
         }
     }
 

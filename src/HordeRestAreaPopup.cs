@@ -9,9 +9,7 @@ using UnityEngine;
 /// </summary>
 public class HordeRestAreaPopup : MonoBehaviour
 {
-    [NonSerialized]
     public BattleScene ParentScene;
-    [NonSerialized]
     public DungeonExplorerHUD DungeonExplorerHUD;
     public GameObject RestAreaTitle;
     public GameObject CurrentWaveTitle;

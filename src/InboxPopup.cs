@@ -60,11 +60,6 @@ public class InboxPopup : PopupBehavior
                 Destroy(go);
                 continue;
             }
-            entry.ActionButton.targetObject = go;
-            entry.ActionButton.messageName = "OnRevengeClicked";
-            tk2dButton viewButton = entry.ViewSquadButtonObject.GetComponent<tk2dButton>();
-            viewButton.targetObject = go;
-            viewButton.messageName = "OnViewClicked";
             Entries.Add(entry);
         }
         EmptyText.text = Entries.Count == 0 ? HB.Loc("inbox_empty") : string.Empty;

@@ -10,7 +10,6 @@ public class InstantTreasureOpenPopup : PopupBehavior
 {
     private const float ENTRY_WIDTH = 165f;
     private const float ICON_SIZE = 88f;
-    [NonSerialized]
     public DungeonExplorerScene ParentDungeonExplorer;
     public GameObject AlphaUnderlay;
     public GameObject NextButton;

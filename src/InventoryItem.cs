@@ -16,11 +16,11 @@ public class InventoryItem
 
     /// <summary>
     /// Whether using the item on this hero does anything: a revive only on a fallen hero, any
-    /// other consumable only on a hurt, living one.
+    /// other consumable only on a hurt, living one. With none held it is offered to be bought.
     /// </summary>
     public bool CanApply(Slot actor)
     {
-        if (actor == null || actor.EntityInstance == null || Quantity <= 0)
+        if (actor == null || actor.EntityInstance == null)
         {
             return false;
         }

@@ -5,14 +5,12 @@ using UnityEngine;
 /// <summary>
 /// One row of the inbox. A message from the server reads {"messageId", "type",
 /// "senderUserId", "senderScreenName", "championLevel", "timestamp", "args": {...}}; the
-/// subclass shows its type's args. ActionButton is the row's main button, labelled by
-/// ButtonTextObject.
+/// subclass shows its type's args; ButtonTextObject labels the row's main button.
 /// </summary>
 public class PlayerInboxEntry : MonoBehaviour
 {
     public GameObject TitleTextObject;
     public GameObject ButtonTextObject;
-    public tk2dButton ActionButton;
     [NonSerialized] public InboxPopup parentPopup;
 
     public string messageId;

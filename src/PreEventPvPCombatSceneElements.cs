@@ -9,7 +9,6 @@ using System.Collections.Generic;
 /// </summary>
 public class PreEventPvpCombatSceneElements : MonoBehaviour
 {
-	[System.NonSerialized]
 	public BattleScene Controller;
 	public GameObject BattleButton;
 	public GameObject BoostButton;

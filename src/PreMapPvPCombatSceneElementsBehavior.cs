@@ -7,7 +7,6 @@ using System.Collections.Generic;
 /// </summary>
 public class PreMapPvpCombatSceneElementsBehavior : MonoBehaviour
 {
-	[System.NonSerialized]
 	public BattleScene Controller;
 	
 	public GameObject BattleButton;

@@ -51,7 +51,6 @@ public class TreasureChestLoot
             popup.ThisGrant = Grant.CreateFromData(t.ResultsRaw.GetSubtree("grant"));
             popup.isRare = IsRare;
             popup.ParentDungeonExplorer = scene;
-            popup.AlphaUnderlay.GetComponent<tk2dButton>().targetObject = popup.gameObject;
             ServiceLocator.Popups.OpenPopup(popup);
             if (scene.HUD != null)
             {

@@ -86,7 +86,7 @@ namespace GameServer
         public static Dictionary<string, object> Consume(Call call)
         {
             string resource = call.Args.GetOrDefault("resource") as string;
-            if (PlayerState.Component(call.Store, resource, "Resource") == null)
+            if (PlayerState.Component(call.Store, resource, "Resource") == null && PlayerState.Component(call.Store, resource, "ConsumableResource") == null)
             {
                 return Refuse("UnknownResource");
             }
