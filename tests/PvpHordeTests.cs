@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using MiniJSON;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class PvpHordeTests
+{
+    [Fact]
+    public void MapPvpShowsBothSidesFleeLeavesAndAFoughtBattleIsSettled()
+    {
+        using (GameHarness game = Boot("{}"))
+        {
+            PreMapPvpCombatSceneElementsBehavior screen = FindOpponent<PreMapPvpCombatSceneElementsBehavior>(game, PvpManager.FIGHT_MAP);
+            PvpPlayerData opponent = ServiceLocator.PvpManager.currentOpponent;
+            Assert.Equal(opponent.ScreenName, Text(screen.OppName));
+            Assert.Equal(GameState.Authentication.ScreenName, Text(screen.MyName));
+            Assert.Equal(opponent.battleStakes["xpReward"].ToString(), Text(screen.XPRewardNum));
+            Assert.Equal(opponent.battleStakes["goldReward"].ToString(), Text(screen.CoinRewardNum));
+            Assert.Equal(GameState.Deck.Squad.Commander, screen.PlayerContainer.transform.GetChild(0).GetComponent<HeroChickletButton>().Card);
+            Assert.Equal(opponent.Squad.Commander, screen.OpponentContainer.transform.GetChild(0).GetComponent<HeroChickletButton>().Card);
+
+            screen.SendMessage("OnFleeClicked");
+            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "DungeonExplorerScene");
+            Assert.Empty(game.Server.Store.Section("pvpBattles"));
+
+            screen = FindOpponent<PreMapPvpCombatSceneElementsBehavior>(game, PvpManager.FIGHT_MAP);
+            Dictionary<string, object> defender = game.Server.Store.FindByScreenName(ServiceLocator.PvpManager.currentOpponent.ScreenName);
+            int messages = Inbox(defender).Count;
+            screen.SendMessage("OnBattleClicked");
+            game.RunUntil(() => Inbox(defender).Count > messages, 600);
+            Assert.Equal(GameState.Authentication.ScreenName, ((Dictionary<string, object>)Inbox(defender)[0])["senderScreenName"]);
+        }
+    }
+
+    [Fact]
+    public void EventPvpBoostSpendsTokensAndFightsOrWithTooFewOpensTheOutOfResourcePopup()
+    {
+        using (GameHarness game = Boot("{\"player\": {\"resources\": {\"e_resource_mega_battle_token\": 3}}}"))
+        {
+            game.RunUntil(() => GameState.Player.CurrentPVPEvent != null);
+            PreEventPvpCombatSceneElements screen = FindOpponent<PreEventPvpCombatSceneElements>(game, PvpManager.FIGHT_EVENT);
+            Assert.Equal(ServiceLocator.PvpManager.currentOpponent.ScreenName, Text(screen.OppName));
+            Assert.Equal("1", Text(screen.NumPacksAvailable));
+            Assert.Equal(GameState.Deck.CommanderLevel, screen.CommSlotLevel.level);
+            Assert.Equal(ServiceLocator.PvpManager.currentOpponent.ChampionLevel, screen.OppCommSlotLevel.level);
+
+            screen.SendMessage("OnBoostClicked");
+            game.RunUntil(() => ServiceLocator.PvpManager.CurrentBattleId != null);
+            Assert.True(screen == null);
+            Assert.Equal(0, GameState.Player.GetResourceValue("e_resource_mega_battle_token"));
+            Assert.Equal(0, Held(game, "e_resource_mega_battle_token"));
+
+            screen = FindOpponent<PreEventPvpCombatSceneElements>(game, PvpManager.FIGHT_EVENT);
+            screen.SendMessage("OnBoostClicked");
+            game.RunUntil(() => Object.FindObjectOfType<OutOfResourcePopupBehavior>() != null);
+            Assert.Equal(3, Object.FindObjectOfType<OutOfResourcePopupBehavior>().AmountRequired);
+            Engine.Run(2f);
+            Assert.True(screen != null);
+        }
+    }
+
+    [Fact]
+    public void InboxShowsADefeatWithItsHonorViewsTheAttackerAndRevengesWhileEnergyLasts()
+    {
+        using (GameHarness game = Boot("{\"player\": {\"resources\": {\"e_resource_pvp_energy\": 1, \"e_resource_pvp_energy_regen\": 0}}, \"inbox\": {\"messages\": [{\"messageId\": \"m1\", " +
+            "\"type\": \"battle\", \"senderUserId\": \"urival1\", \"senderScreenName\": \"IronWarden\", \"championLevel\": 5, " +
+            "\"args\": {\"battleId\": \"b1\", \"winningTeam\": \"urival1\", \"honorDelta\": -5, \"battleTimestamp\": 1700000000000}}]}}"))
+        {
+            BattleInboxEntry entry = OpenInbox(game);
+            Assert.True(entry.LoseBackgroundObject.activeSelf && !entry.WinBackgroundObject.activeSelf);
+            Assert.Equal("-5", Text(entry.HonorTextObject));
+            entry.SendMessage("OnViewClicked");
+            game.RunUntil(() => Object.FindObjectOfType<OpponentSquadPopup>() != null);
+            Assert.Equal("Commander Aldric Lvl 5\nRimeholm Knight Lvl 4\nRunewood Archer Lvl 4\n", Object.FindObjectOfType<OpponentSquadPopup>().SquadText.text);
+
+            OpenInbox(game).SendMessage("OnRevengeClicked");
+            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "BattleScene" && ServiceLocator.PvpManager.currentOpponent != null);
+            Assert.Equal("IronWarden", ServiceLocator.PvpManager.currentOpponent.ScreenName);
+            Assert.Equal(0, Held(game, "e_resource_pvp_energy"));
+
+            OpenInbox(game).SendMessage("OnRevengeClicked");
+            Engine.Frame();
+            Assert.Equal("e_resource_pvp_energy", Object.FindObjectOfType<OutOfResourcePopupBehavior>().ResourceRequired);
+        }
+    }
+
+    [Fact]
+    public void AWonHordeWaveOpensTheRestAreaWhoseBonusShowsOnTheHudAndContinueStartsTheNextWave()
+    {
+        using (GameHarness game = Boot("{}"))
+        {
+            Dictionary<string, object> firstWave = (Dictionary<string, object>)((List<object>)game.Server.Store.Section("hordes").GetSubtree("e_events_horde1")["waves"])[0];
+            firstWave["encounter"] = Json.Deserialize("{\"Foes\": [{\"Name\": \"e_9000_havenhuman_rog_c1_1\", \"Level\": 1}]}");
+            HordeState.StartRun("e_events_horde1", null);
+            game.RunUntil(() => Object.FindObjectOfType<HordeBonusItem>() != null, 300);
+            HordeState horde = GameState.Player.CurrentHorde;
+            Assert.Equal("1 / 2", Text(ServiceLocator.HordeHUD.ProgressBarText));
+
+            Object.FindObjectOfType<HordeBonusItem>().SendMessage("OnBoxClicked");
+            game.RunUntil(() => ServiceLocator.HordeHUD.BuffPanel.transform.childCount == 1);
+            Assert.Equal("e_horde_bonus_attack", ServiceLocator.HordeHUD.BuffPanel.transform.GetChild(0).GetComponent<HordeBonusItem>().BonusId);
+
+            Object.FindObjectOfType<HordeRestAreaPopup>().SendMessage("OnContinue");
+            game.RunUntil(() => Text(ServiceLocator.HordeHUD.ProgressBarText) == "2 / 2");
+            Assert.Equal(1, horde.CurrentWave);
+            Assert.Equal(15, GameState.Player.GetResourceValue("e_resource_horde1_currency"));
+            game.RunUntil(() => Held(game, "e_resource_horde1_currency") == 15);
+        }
+    }
+
+    [Fact]
+    public void ARevivedAndAHealedHeroUseUpTheirItemsAndWithNoneLeftTheBubbleOffersToBuy()
+    {
+        using (GameHarness game = Boot("{\"player\": {\"resources\": {\"e_consumable_healing_potion\": 1, \"e_consumable_revive_scroll\": 1}}}"))
+        {
+            DungeonExplorerHUD hud = EnterMap(game).HUD;
+            Slot fallen = hud.Slots[1].CurrentActor;
+            Slot hurt = hud.Slots[2].CurrentActor;
+            fallen.DamageTaken = fallen.DerivedMaxHp;
+            hurt.DamageTaken = 50;
+
+            hud.SendMessage("OnReviveScrollClicked");
+            hud.Slots[1].SendMessage("BubbleHit");
+            Assert.True(fallen.CurrentHp > 0);
+            hud.SendMessage("OnHealingPotionClicked");
+            hud.Slots[2].SendMessage("BubbleHit");
+            Assert.Equal(0, hurt.DamageTaken);
+            Assert.Equal("0", hud.HealingPotionCount.text);
+            game.RunUntil(() => Held(game, "e_consumable_healing_potion") == 0 && Held(game, "e_consumable_revive_scroll") == 0);
+
+            hurt.DamageTaken = 50;
+            hud.SendMessage("OnHealingPotionClicked");
+            hud.Slots[2].SendMessage("BubbleHit");
+            Assert.NotNull(Object.FindObjectOfType<ConfirmPurchasePopupBehavior>());
+            Assert.Equal(50, hurt.DamageTaken);
+        }
+    }
+
+    [Fact]
+    public void AnOpenedChestGrantsItsRollToThePlayer()
+    {
+        using (GameHarness game = Boot("{}"))
+        {
+            Dictionary<string, double> before = new Dictionary<string, double>(GameState.Player.Resources);
+            EnterMap(game).OpenChest("e_loot_chest_common", TreasureChestLoot.COMMON_CHEST);
+            game.RunUntil(() => Object.FindObjectOfType<InstantTreasureOpenPopup>() != null && Object.FindObjectOfType<InstantTreasureOpenPopup>().ItemNameText.activeSelf);
+            Grant grant = InstantTreasureOpenPopup.Instance.ThisGrant;
+            double expected = before.GetOrDefault(grant.EntityTemplateId) + grant.Quantity;
+            Assert.Equal(expected, GameState.Player.GetResourceValue(grant.EntityTemplateId));
+            Assert.Equal(expected, Held(game, grant.EntityTemplateId));
+        }
+    }
+
+    /// <summary>
+    /// Boots a new account made from the seed's plus the given account data (JSON), on a map.
+    /// </summary>
+    private static GameHarness Boot(string accountJson)
+    {
+        GameHarness game = new GameHarness();
+        GameServer.Store.Merge(game.Server.Store.Section("newAccount"), (Dictionary<string, object>)Json.Deserialize(accountJson));
+        GameServer.Store.Merge(game.Server.Store.Section("newAccount"), (Dictionary<string, object>)Json.Deserialize("{\"player\": {\"currentMap\": {\"mapName\": \"e_map_world_1_1\"}}}"));
+        game.Boot();
+        return game;
+    }
+
+    private static T FindOpponent<T>(GameHarness game, string fightType) where T : MonoBehaviour
+    {
+        ServiceLocator.PvpManager.FindOpponent(fightType);
+        game.RunUntil(() => Object.FindObjectOfType<T>() != null);
+        return Object.FindObjectOfType<T>();
+    }
+
+    private static BattleInboxEntry OpenInbox(GameHarness game)
+    {
+        InboxPopup inbox = InboxPopup.Open();
+        game.RunUntil(() => inbox.Entries.Count > 0 && inbox.Entries[0] is BattleInboxEntry);
+        return (BattleInboxEntry)inbox.Entries[0];
+    }
+
+    private static DungeonExplorerScene EnterMap(GameHarness game)
+    {
+        ServiceLocator.SceneManager.showMapScene();
+        game.RunUntil(() => DungeonExplorerScene.Instance != null);
+        return DungeonExplorerScene.Instance;
+    }
+
+    private static List<object> Inbox(Dictionary<string, object> account)
+    {
+        return account.GetSubtree("inbox") != null ? (List<object>)account.GetSubtree("inbox")["messages"] : new List<object>();
+    }
+
+    private static string Text(GameObject go)
+    {
+        return go.GetComponent<tk2dTextMesh>().text;
+    }
+
+    /// <summary>
+    /// What the server holds of a resource for the signed-in player.
+    /// </summary>
+    private static double Held(GameHarness game, string resource)
+    {
+        Dictionary<string, object> account = game.Server.Store.FindByScreenName(GameState.Authentication.ScreenName);
+        return account.GetSubtree("player").GetSubtree("resources").SafeGetDouble(resource, 0);
+    }
+}
