@@ -215,6 +215,7 @@ public partial class BattleScene : BaseScene
             HordeHUDBehaviorScript.SetupHud();
             addObjectToScene(ServiceLocator.HordeHUD.gameObject);
             ServiceLocator.HordeHUD.HUDEnabled = true;
+            ServiceLocator.HordeHUD.ShowPremiumCurrency(false);
             ServiceLocator.HordeHUD.SetProgressbar(GameState.Player.CurrentHorde.Progress);
             ServiceLocator.HordeHUD.SetupBuffs();
         }
