@@ -165,9 +165,16 @@ public partial class BattleScene : BaseScene
         }
     }
 
-    public override void OnHide()
+    /// <summary>
+    /// The debug launcher's flag lasts as long as its battle, however the scene ends.
+    /// </summary>
+    void OnDestroy()
     {
         GameConstants.BATTLE_SCENE_DEBUG = m_PreviousDebugFlag;
+    }
+
+    public override void OnHide()
+    {
         EasyTouch.SetEnabled(true);
         tk2dUIManager.Instance.InputEnabled = true;
         if (GameState.CrossSceneState.CurrentBattleScene == this)

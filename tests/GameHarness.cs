@@ -53,7 +53,7 @@ public class GameHarness : IDisposable
             }
             Engine.Frame();
         }
-        Assert.True(condition(), "the game did not get there in " + maxSeconds + " s of game time");
+        Assert.True(condition(), "the game did not get there in " + maxSeconds + " s of game time; scene " + (ServiceLocator.SceneManager != null ? ServiceLocator.SceneManager.ActiveScene : "none") + ", popups " + (ServiceLocator.Popups != null ? ServiceLocator.Popups.PopupsOpened : 0));
     }
 
     /// <summary>
