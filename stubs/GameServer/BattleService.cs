@@ -32,13 +32,6 @@ namespace GameServer
             return value != null ? Convert.ToDouble(value) : defaultValue;
         }
 
-        private static Dictionary<string, object> Refuse(string reason)
-        {
-            Dictionary<string, object> reply = new Dictionary<string, object>();
-            reply["error"] = reason;
-            return reply;
-        }
-
         /// <summary>
         /// Notes the encounter being fought: {"battle": {"encounterId"}} on the account.
         /// </summary>
@@ -47,7 +40,7 @@ namespace GameServer
             string encounterId = call.Args.GetOrDefault("encounterId") as string;
             if (PlayerState.Component(call.Store, encounterId, "Encounter") == null)
             {
-                return Refuse("UnknownEncounter");
+                return Server.Refuse("UnknownEncounter");
             }
             Dictionary<string, object> battle = new Dictionary<string, object>();
             battle["encounterId"] = encounterId;
@@ -66,7 +59,7 @@ namespace GameServer
             Dictionary<string, object> battle = call.Account.GetSubtree("battle");
             if (battle == null || battle.GetOrDefault("encounterId") as string != encounterId)
             {
-                return Refuse("NoEncounterBegun");
+                return Server.Refuse("NoEncounterBegun");
             }
             call.Account.Remove("battle");
             Dictionary<string, object> reply = new Dictionary<string, object>();
@@ -213,11 +206,11 @@ namespace GameServer
             Dictionary<string, object> reply;
             if (capture == null || PlayerState.Resource(call.Account, itemId) < 1)
             {
-                reply = Refuse("NoCaptureItem");
+                reply = Server.Refuse("NoCaptureItem");
             }
             else if (battle == null || !IsFoeOf(call.Store, battle.GetOrDefault("encounterId") as string, heroId) || !PlayerState.Tags(call.Store, heroId).Contains("card"))
             {
-                reply = Refuse("NotCapturable");
+                reply = Server.Refuse("NotCapturable");
             }
             else
             {

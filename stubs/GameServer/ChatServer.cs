@@ -19,7 +19,7 @@ namespace GameServer
         {
             Dictionary<string, object> request = Json.Deserialize(body) as Dictionary<string, object> ?? new Dictionary<string, object>();
             Dictionary<string, object> chat = store.Section("chat");
-            Dictionary<string, object> sessions = Part(chat, "sessions");
+            Dictionary<string, object> sessions = PlayerState.Section(chat, "sessions");
             Dictionary<string, object> reply = new Dictionary<string, object>();
             string op = request.GetOrDefault("op") as string;
             if (op == "connect")
@@ -103,7 +103,7 @@ namespace GameServer
                 live["user"] = user;
                 live["msTime"] = entry["msTime"];
                 live["message"] = entry["message"];
-                foreach (object other in Part(chat, "sessions").Values)
+                foreach (object other in PlayerState.Section(chat, "sessions").Values)
                 {
                     Dictionary<string, object> otherSession = (Dictionary<string, object>)other;
                     if (otherSession != session && ((List<object>)otherSession["rooms"]).Contains(room))
@@ -132,21 +132,12 @@ namespace GameServer
 
         private static List<object> History(Dictionary<string, object> chat, string room)
         {
-            Dictionary<string, object> rooms = Part(chat, "rooms");
+            Dictionary<string, object> rooms = PlayerState.Section(chat, "rooms");
             if (!(rooms.GetOrDefault(room) is List<object>))
             {
                 rooms[room] = new List<object>();
             }
             return (List<object>)rooms[room];
-        }
-
-        private static Dictionary<string, object> Part(Dictionary<string, object> parent, string name)
-        {
-            if (parent.GetSubtree(name) == null)
-            {
-                parent[name] = new Dictionary<string, object>();
-            }
-            return parent.GetSubtree(name);
         }
 
         private static void Queue(Dictionary<string, object> session, string name, object data)

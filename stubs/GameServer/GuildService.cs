@@ -44,21 +44,21 @@ namespace GameServer
             string name = (call.Args.GetOrDefault("name") as string ?? "").Trim();
             if (MyGuild(call) != null)
             {
-                return Refuse("AlreadyInGuild");
+                return Server.Refuse("AlreadyInGuild");
             }
             if (name.Length < 4)
             {
-                return Refuse("Please enter a guild name with atleast 4 characters");
+                return Server.Refuse("Please enter a guild name with atleast 4 characters");
             }
             if (FindByName(call.Store, name) != null)
             {
-                return Refuse("A guild with that name already exists, please try another name.");
+                return Server.Refuse("A guild with that name already exists, please try another name.");
             }
             Dictionary<string, object> resources = Player(call.Account).GetSubtree("resources");
             double cost = GuildCost(call.Store);
             if (Number(resources, COIN) < cost)
             {
-                return Refuse("You don't have enough coins to create a guild.");
+                return Server.Refuse("You don't have enough coins to create a guild.");
             }
             resources[COIN] = Number(resources, COIN) - cost;
 
@@ -95,7 +95,7 @@ namespace GameServer
             Dictionary<string, object> guild = MyGuild(call);
             if (guild == null || !IsOfficer(guild, UserId(call.Account)))
             {
-                return Refuse("NotAllowed");
+                return Server.Refuse("NotAllowed");
             }
             guild["motd"] = call.Args.GetOrDefault("motd") as string ?? "";
             guild["description"] = call.Args.GetOrDefault("description") as string ?? "";
@@ -158,23 +158,23 @@ namespace GameServer
             Dictionary<string, object> guild = call.Store.Section("guilds").GetSubtree(call.Args.GetOrDefault("guildId") as string ?? "");
             if (MyGuild(call) != null)
             {
-                return Refuse("AlreadyInGuild");
+                return Server.Refuse("AlreadyInGuild");
             }
             if (guild == null || IsDeleted(guild))
             {
-                return Refuse("NotFound");
+                return Server.Refuse("NotFound");
             }
             if (Members(guild).Count >= Capacity(call.Store, guild))
             {
-                return Refuse("Full");
+                return Server.Refuse("Full");
             }
             if (guild["policy"] as string == "Approval")
             {
                 Dictionary<string, object> request = new Dictionary<string, object>();
                 request["requestedOn"] = Now();
-                Part(guild, "requests")[userId] = request;
+                PlayerState.Section(guild, "requests")[userId] = request;
                 Sync(call.Store, guild);
-                return Refuse("PendingApproval");
+                return Server.Refuse("PendingApproval");
             }
             AddMember(call.Store, guild, userId, "MEMBER");
             Dictionary<string, object> reply = new Dictionary<string, object>();
@@ -192,11 +192,11 @@ namespace GameServer
             string userId = UserId(call.Account);
             if (guild == null)
             {
-                return Refuse("NotInGuild");
+                return Server.Refuse("NotInGuild");
             }
             if (Role(guild, userId) == "MASTER" && Members(guild).Count > 1)
             {
-                return Refuse("MasterCannotLeave");
+                return Server.Refuse("MasterCannotLeave");
             }
             RemoveMember(call.Store, guild, userId);
             if (Members(guild).Count == 0)
@@ -212,9 +212,9 @@ namespace GameServer
             string userId = call.Args.GetOrDefault("userId") as string ?? "";
             if (guild == null || !IsOfficer(guild, UserId(call.Account)))
             {
-                return Refuse("NotAllowed");
+                return Server.Refuse("NotAllowed");
             }
-            Dictionary<string, object> requests = Part(guild, "requests");
+            Dictionary<string, object> requests = PlayerState.Section(guild, "requests");
             Dictionary<string, object> applicant = call.Store.Accounts.GetSubtree(userId);
             string result;
             if (Members(guild).ContainsKey(userId))
@@ -253,9 +253,9 @@ namespace GameServer
             Dictionary<string, object> guild = MyGuild(call);
             if (guild == null || !IsOfficer(guild, UserId(call.Account)))
             {
-                return Refuse("NotAllowed");
+                return Server.Refuse("NotAllowed");
             }
-            Part(guild, "requests").Remove(call.Args.GetOrDefault("userId") as string ?? "");
+            PlayerState.Section(guild, "requests").Remove(call.Args.GetOrDefault("userId") as string ?? "");
             Sync(call.Store, guild);
             return new Dictionary<string, object>();
         }
@@ -341,12 +341,12 @@ namespace GameServer
         {
             Dictionary<string, object> guild = MyGuild(call);
             string relicId = call.Args.GetOrDefault("relicId") as string ?? "";
-            Dictionary<string, object> market = Component(call.Store, relicId, "Market");
+            Dictionary<string, object> market = PlayerState.Component(call.Store, relicId, "Market");
             if (guild == null || !IsOfficer(guild, UserId(call.Account)) || market == null || Owns(guild, relicId))
             {
                 return Result("Error");
             }
-            Dictionary<string, object> resources = Part(guild, "resources");
+            Dictionary<string, object> resources = PlayerState.Section(guild, "resources");
             List<object> costs = RequirementList(market.GetSubtree("Costs"), "Purchase");
             foreach (object costObj in costs)
             {
@@ -388,7 +388,7 @@ namespace GameServer
             {
                 return Result("Error");
             }
-            Dictionary<string, object> resources = Part(guild, "resources");
+            Dictionary<string, object> resources = PlayerState.Section(guild, "resources");
             List<object> relics = (List<object>)guild["relics"];
             if (Number(resources, relicId) < 1)
             {
@@ -424,19 +424,19 @@ namespace GameServer
             Dictionary<string, object> guild = MyGuild(call);
             string raidId = call.Args.GetOrDefault("raidId") as string ?? "";
             string userId = UserId(call.Account);
-            Dictionary<string, object> raid = guild == null ? null : Part(guild, "raids").GetSubtree(raidId);
-            Dictionary<string, object> raidData = Component(call.Store, raidId, "Raid");
+            Dictionary<string, object> raid = guild == null ? null : PlayerState.Section(guild, "raids").GetSubtree(raidId);
+            Dictionary<string, object> raidData = PlayerState.Component(call.Store, raidId, "Raid");
             if (raid == null || raidData == null)
             {
-                return Refuse("NotFound");
+                return Server.Refuse("NotFound");
             }
             double start = Number(raid, "startTime");
             bool won = Number(raid, "victoryTime") > start;
             if (!won && start + Number(raidData, "Duration") > Now())
             {
-                return Refuse("RaidRunning");
+                return Server.Refuse("RaidRunning");
             }
-            Dictionary<string, object> claims = Part(Part(guild, "raidRewards"), raidId);
+            Dictionary<string, object> claims = PlayerState.Section(PlayerState.Section(guild, "raidRewards"), raidId);
             Dictionary<string, object> claim = claims.GetSubtree(userId);
             bool granted = false;
             if (claim == null || Number(claim, "rewardTime") < start)
@@ -444,12 +444,12 @@ namespace GameServer
                 claim = new Dictionary<string, object>();
                 claim["rewardTime"] = Now();
                 List<object> grants = new List<object>();
-                Dictionary<string, object> attacker = Part(raid, "attackers").GetSubtree(userId);
+                Dictionary<string, object> attacker = PlayerState.Section(raid, "attackers").GetSubtree(userId);
                 if (won && attacker != null && Number(attacker, "timeStamp") > 0)
                 {
                     grants = (List<object>)Store.Copy(raidData.GetOrDefault("Rewards") ?? new List<object>());
                     GrantToPlayer(call.Account, grants);
-                    Part(Player(call.Account), "raidRewardLog")[raidId] = Store.Copy(grants);
+                    PlayerState.Section(Player(call.Account), "raidRewardLog")[raidId] = Store.Copy(grants);
                 }
                 claim["grants"] = grants;
                 claims[userId] = claim;
@@ -469,18 +469,18 @@ namespace GameServer
         {
             Dictionary<string, object> guild = MyGuild(call);
             string eventId = Player(call.Account).GetOrDefault("primaryEvent") as string ?? "";
-            Dictionary<string, object> events = Component(call.Store, eventId, "Events");
+            Dictionary<string, object> events = PlayerState.Component(call.Store, eventId, "Events");
             if (guild == null || events == null || !IsOfficer(guild, UserId(call.Account)))
             {
-                return Refuse("NotAllowed");
+                return Server.Refuse("NotAllowed");
             }
-            Dictionary<string, object> resources = Part(guild, "resources");
+            Dictionary<string, object> resources = PlayerState.Section(guild, "resources");
             string[] keys = new string[] { "EventKey1", "EventKey2", "EventKey3", "EventKey4" };
             foreach (string key in keys)
             {
                 if (Number(resources, events.GetOrDefault(key) as string ?? "") < 1)
                 {
-                    return Refuse("NotEnoughKeys");
+                    return Server.Refuse("NotEnoughKeys");
                 }
             }
             foreach (string key in keys)
@@ -517,7 +517,7 @@ namespace GameServer
             }
             view["members"] = members;
             Dictionary<string, object> requests = new Dictionary<string, object>();
-            foreach (KeyValuePair<string, object> request in Part(guild, "requests"))
+            foreach (KeyValuePair<string, object> request in PlayerState.Section(guild, "requests"))
             {
                 Dictionary<string, object> account = store.Accounts.GetSubtree(request.Key);
                 if (account != null)
@@ -530,7 +530,7 @@ namespace GameServer
             }
             view["requests"] = requests;
             Dictionary<string, object> rewards = new Dictionary<string, object>();
-            foreach (string raidId in Part(guild, "raids").Keys)
+            foreach (string raidId in PlayerState.Section(guild, "raids").Keys)
             {
                 rewards[raidId] = RewardView(guild, raidId, forUser);
             }
@@ -554,8 +554,8 @@ namespace GameServer
         /// </summary>
         private static Dictionary<string, object> RewardView(Dictionary<string, object> guild, string raidId, string userId)
         {
-            Dictionary<string, object> claim = Part(Part(guild, "raidRewards"), raidId).GetSubtree(userId) ?? new Dictionary<string, object>();
-            Dictionary<string, object> attackers = Part(Part(Part(guild, "raids"), raidId), "attackers");
+            Dictionary<string, object> claim = PlayerState.Section(PlayerState.Section(guild, "raidRewards"), raidId).GetSubtree(userId) ?? new Dictionary<string, object>();
+            Dictionary<string, object> attackers = PlayerState.Section(PlayerState.Section(PlayerState.Section(guild, "raids"), raidId), "attackers");
             List<string> ranked = new List<string>(attackers.Keys);
             ranked.Sort(delegate(string a, string b) { return Number(attackers.GetSubtree(b), "damage").CompareTo(Number(attackers.GetSubtree(a), "damage")); });
             Dictionary<string, object> rankedAttackers = new Dictionary<string, object>();
@@ -607,7 +607,7 @@ namespace GameServer
             foreach (object cardObj in cards)
             {
                 Dictionary<string, object> card = (Dictionary<string, object>)cardObj;
-                Dictionary<string, object> stats = Component(store, card.GetOrDefault("template_name") as string ?? "", "Statistics");
+                Dictionary<string, object> stats = PlayerState.Component(store, card.GetOrDefault("template_name") as string ?? "", "Statistics");
                 if (stats != null && stats.GetOrDefault("ClassType") as string == "commander")
                 {
                     social["commanderEntityId"] = card["template_name"];
@@ -629,7 +629,7 @@ namespace GameServer
             member["lastActive"] = Now();
             member["donations"] = new Dictionary<string, object>();
             Members(guild)[userId] = member;
-            Part(guild, "requests").Remove(userId);
+            PlayerState.Section(guild, "requests").Remove(userId);
             Sync(store, guild);
         }
 
@@ -640,7 +640,7 @@ namespace GameServer
             if (account != null)
             {
                 Player(account).Remove("guild");
-                Part(Part(Player(account), "chat"), "channels").Remove("Alliance");
+                PlayerState.Section(PlayerState.Section(Player(account), "chat"), "channels").Remove("Alliance");
             }
             Sync(store, guild);
         }
@@ -656,7 +656,7 @@ namespace GameServer
                 if (account != null)
                 {
                     Player(account)["guild"] = View(store, guild, userId);
-                    Part(Part(Player(account), "chat"), "channels")["Alliance"] = guild["channel"];
+                    PlayerState.Section(PlayerState.Section(Player(account), "chat"), "channels")["Alliance"] = guild["channel"];
                 }
             }
         }
@@ -672,7 +672,7 @@ namespace GameServer
             foreach (object guildObj in store.Section("guilds").Values)
             {
                 Dictionary<string, object> guild = (Dictionary<string, object>)guildObj;
-                foreach (object raidObj in Part(guild, "raids").Values)
+                foreach (object raidObj in PlayerState.Section(guild, "raids").Values)
                 {
                     Dictionary<string, object> raid = (Dictionary<string, object>)raidObj;
                     raid["startTime"] = Relative(Number(raid, "startTime"), now);
@@ -680,7 +680,7 @@ namespace GameServer
                     {
                         raid["victoryTime"] = now + Number(raid, "victoryTime");
                     }
-                    foreach (object attackerObj in Part(raid, "attackers").Values)
+                    foreach (object attackerObj in PlayerState.Section(raid, "attackers").Values)
                     {
                         Dictionary<string, object> attacker = (Dictionary<string, object>)attackerObj;
                         if (Number(attacker, "timeStamp") < 0)
@@ -704,7 +704,7 @@ namespace GameServer
 
         private static void GrantToPlayer(Dictionary<string, object> account, List<object> grants)
         {
-            Dictionary<string, object> resources = Part(Player(account), "resources");
+            Dictionary<string, object> resources = PlayerState.Section(Player(account), "resources");
             foreach (object grantObj in grants)
             {
                 Dictionary<string, object> grant = (Dictionary<string, object>)grantObj;
@@ -764,15 +764,6 @@ namespace GameServer
             return reply;
         }
 
-        /// <summary>
-        /// A component's data of a catalog entity, or null.
-        /// </summary>
-        private static Dictionary<string, object> Component(Store store, string entityId, string component)
-        {
-            Dictionary<string, object> entity = store.Catalog.GetSubtree(entityId);
-            return entity == null ? null : (entity.GetSubtree("components") ?? new Dictionary<string, object>()).GetSubtree(component);
-        }
-
         private static List<object> RequirementList(Dictionary<string, object> collection, string setName)
         {
             return collection == null ? new List<object>() : collection.GetOrDefault(setName) as List<object> ?? new List<object>();
@@ -780,7 +771,7 @@ namespace GameServer
 
         private static int LevelCurve(Store store, Dictionary<string, object> guild, string curve)
         {
-            List<object> values = (Component(store, "e_guild_level_curve", "GuildLevelCurve") ?? new Dictionary<string, object>()).GetOrDefault(curve) as List<object>;
+            List<object> values = (PlayerState.Component(store, "e_guild_level_curve", "GuildLevelCurve") ?? new Dictionary<string, object>()).GetOrDefault(curve) as List<object>;
             int level = Convert.ToInt32(guild["level"]);
             return Convert.ToInt32(values[Math.Max(0, Math.Min(level, values.Count) - 1)]);
         }
@@ -797,17 +788,17 @@ namespace GameServer
 
         private static double GuildCost(Store store)
         {
-            return Convert.ToDouble((Component(store, "e_game_tuning", "GameTuning") ?? new Dictionary<string, object>()).GetOrDefault("GuildCost"));
+            return Convert.ToDouble((PlayerState.Component(store, "e_game_tuning", "GameTuning") ?? new Dictionary<string, object>()).GetOrDefault("GuildCost"));
         }
 
         private static bool Owns(Dictionary<string, object> guild, string relicId)
         {
-            return Number(Part(guild, "resources"), relicId) > 0 || ((List<object>)guild["relics"]).Contains(relicId);
+            return Number(PlayerState.Section(guild, "resources"), relicId) > 0 || ((List<object>)guild["relics"]).Contains(relicId);
         }
 
         private static Dictionary<string, object> Members(Dictionary<string, object> guild)
         {
-            return Part(guild, "members");
+            return PlayerState.Section(guild, "members");
         }
 
         private static string Role(Dictionary<string, object> guild, string userId)
@@ -844,29 +835,13 @@ namespace GameServer
 
         private static Dictionary<string, object> Player(Dictionary<string, object> account)
         {
-            return Part(account, "player");
-        }
-
-        private static Dictionary<string, object> Part(Dictionary<string, object> parent, string name)
-        {
-            if (parent.GetSubtree(name) == null)
-            {
-                parent[name] = new Dictionary<string, object>();
-            }
-            return parent.GetSubtree(name);
+            return PlayerState.Section(account, "player");
         }
 
         private static double Number(Dictionary<string, object> dict, string key)
         {
             object value = dict == null ? null : dict.GetOrDefault(key);
             return value == null ? 0 : Convert.ToDouble(value);
-        }
-
-        private static Dictionary<string, object> Refuse(string reason)
-        {
-            Dictionary<string, object> reply = new Dictionary<string, object>();
-            reply["error"] = reason;
-            return reply;
         }
 
         private static Dictionary<string, object> Result(string result)

@@ -24,23 +24,23 @@ namespace GameServer
         public static Dictionary<string, object> OpenCardPack(Call call)
         {
             string packId = call.Args.GetOrDefault("cardPackId") as string;
-            Dictionary<string, object> pack = Component(call.Store, packId, "CardPack");
+            Dictionary<string, object> pack = PlayerState.Component(call.Store, packId, "CardPack");
             if (pack == null)
             {
-                return Refusal("UnknownCardPack");
+                return Server.Refuse("UnknownCardPack");
             }
             if (!HasRoom(call.Account, pack))
             {
-                return Refusal("LibraryFull");
+                return Server.Refuse("LibraryFull");
             }
-            Dictionary<string, object> resources = PlayerPart(call.Account, "resources");
+            Dictionary<string, object> resources = PlayerState.Part(call.Account, "resources");
             List<object> costs = PurchaseCosts(call.Store, packId);
             foreach (object costObj in costs)
             {
                 Dictionary<string, object> cost = (Dictionary<string, object>)costObj;
                 if (Number(resources.GetOrDefault(cost["CounterName"] as string)) < Number(cost["Value"]))
                 {
-                    return Refusal("NotEnoughResources");
+                    return Server.Refuse("NotEnoughResources");
                 }
             }
             Dictionary<string, object> balances = new Dictionary<string, object>();
@@ -63,33 +63,33 @@ namespace GameServer
         public static Dictionary<string, object> ClaimCardCollection(Call call)
         {
             string packId = call.Args.GetOrDefault("cardPackId") as string;
-            Dictionary<string, object> pack = Component(call.Store, packId, "CardPack");
+            Dictionary<string, object> pack = PlayerState.Component(call.Store, packId, "CardPack");
             if (pack == null)
             {
-                return Refusal("UnknownCardPack");
+                return Server.Refuse("UnknownCardPack");
             }
             List<object> collection = pack.GetOrDefault("Collection") as List<object> ?? new List<object>();
-            Dictionary<string, object> history = PlayerPart(call.Account, "history");
+            Dictionary<string, object> history = PlayerState.Part(call.Account, "history");
             if (collection.Count == 0)
             {
-                return Refusal("NoCollection");
+                return Server.Refuse("NoCollection");
             }
             foreach (object heroId in collection)
             {
                 if (Number(history.GetOrDefault(heroId + "_owned")) <= 0)
                 {
-                    return Refusal("CollectionIncomplete");
+                    return Server.Refuse("CollectionIncomplete");
                 }
             }
-            Dictionary<string, object> counters = PlayerPart(call.Account, "counters");
+            Dictionary<string, object> counters = PlayerState.Part(call.Account, "counters");
             string counterName = packId.Replace("_multi", string.Empty) + "_collection";
             if (Number(counters.GetOrDefault(counterName)) > 0)
             {
-                return Refusal("AlreadyClaimed");
+                return Server.Refuse("AlreadyClaimed");
             }
             if (!HasRoom(call.Account, pack))
             {
-                return Refusal("LibraryFull");
+                return Server.Refuse("LibraryFull");
             }
             counters[counterName] = 1;
             return Roll(call, pack);
@@ -97,7 +97,7 @@ namespace GameServer
 
         public static Dictionary<string, object> CreateTestCard(Call call)
         {
-            return Refusal("AdminGrantRefused");
+            return Server.Refuse("AdminGrantRefused");
         }
 
         /// <summary>
@@ -106,10 +106,10 @@ namespace GameServer
         /// </summary>
         private static Dictionary<string, object> Roll(Call call, Dictionary<string, object> pack)
         {
-            Dictionary<string, object> loot = Component(call.Store, pack.GetOrDefault("LootTable") as string, "Loot");
+            Dictionary<string, object> loot = PlayerState.Component(call.Store, pack.GetOrDefault("LootTable") as string, "Loot");
             List<object> rolls = loot != null ? loot.GetOrDefault("Rolls") as List<object> : null;
             List<object> deckCards = DeckCards(call.Account);
-            Dictionary<string, object> history = PlayerPart(call.Account, "history");
+            Dictionary<string, object> history = PlayerState.Part(call.Account, "history");
             List<object> cards = new List<object>();
             int quantity = (int)Number(pack.GetOrDefault("Quantity") ?? 1);
             for (int i = 0; rolls != null && rolls.Count > 0 && i < quantity; i++)
@@ -179,34 +179,14 @@ namespace GameServer
 
         private static bool HasRoom(Dictionary<string, object> account, Dictionary<string, object> pack)
         {
-            double capacity = Number(PlayerPart(account, "resources").GetOrDefault("e_resource_library_capacity"));
+            double capacity = Number(PlayerState.Part(account, "resources").GetOrDefault("e_resource_library_capacity"));
             return DeckCards(account).Count + Number(pack.GetOrDefault("Quantity") ?? 1) <= capacity;
         }
 
         private static List<object> PurchaseCosts(Store store, string entityId)
         {
-            Dictionary<string, object> costs = Component(store, entityId, "Market").GetSubtree("Costs");
+            Dictionary<string, object> costs = PlayerState.Component(store, entityId, "Market").GetSubtree("Costs");
             return costs != null ? costs.GetOrDefault("Purchase") as List<object> ?? new List<object>() : new List<object>();
-        }
-
-        private static Dictionary<string, object> Component(Store store, string entityId, string component)
-        {
-            Dictionary<string, object> entity = entityId != null ? store.Catalog.GetSubtree(entityId) : null;
-            return entity != null ? entity.GetSubtree("components").GetSubtree(component) : null;
-        }
-
-        private static Dictionary<string, object> PlayerPart(Dictionary<string, object> account, string part)
-        {
-            if (account.GetSubtree("player") == null)
-            {
-                account["player"] = new Dictionary<string, object>();
-            }
-            Dictionary<string, object> player = account.GetSubtree("player");
-            if (player.GetSubtree(part) == null)
-            {
-                player[part] = new Dictionary<string, object>();
-            }
-            return player.GetSubtree(part);
         }
 
         private static List<object> DeckCards(Dictionary<string, object> account)
@@ -226,13 +206,6 @@ namespace GameServer
         private static double Number(object value)
         {
             return value == null ? 0 : Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
-        }
-
-        private static Dictionary<string, object> Refusal(string reason)
-        {
-            Dictionary<string, object> reply = new Dictionary<string, object>();
-            reply["error"] = reason;
-            return reply;
         }
     }
 }

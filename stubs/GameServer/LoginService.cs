@@ -22,7 +22,7 @@ namespace GameServer
             Dictionary<string, object> account = call.Store.FindByMapping("email", email ?? "");
             if (account == null)
             {
-                return TownService.Refusal("UnknownEmail");
+                return Server.Refuse("UnknownEmail");
             }
             account.GetSubtree("mappings").GetSubtree("email").GetSubtree(email)["resetRequested"] = PlayerState.NowMs();
             return new Dictionary<string, object>();
@@ -38,12 +38,12 @@ namespace GameServer
             string password = call.Args.GetOrDefault("password") as string;
             if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password))
             {
-                return TownService.Refusal("Missing");
+                return Server.Refuse("Missing");
             }
             Dictionary<string, object> owner = call.Store.FindByMapping("email", email);
             if (owner != null && owner != call.Account)
             {
-                return TownService.Refusal("EmailTaken");
+                return Server.Refuse("EmailTaken");
             }
             Dictionary<string, object> data = new Dictionary<string, object>();
             data["password"] = password;
@@ -59,12 +59,12 @@ namespace GameServer
             string screenName = (call.Args.GetOrDefault("screenName") as string ?? "").Trim();
             if (screenName.Length < 3 || screenName.Length > 16)
             {
-                return TownService.Refusal("length");
+                return Server.Refuse("length");
             }
             Dictionary<string, object> owner = call.Store.FindByScreenName(screenName);
             if (owner != null && owner != call.Account)
             {
-                return TownService.Refusal("taken");
+                return Server.Refuse("taken");
             }
             call.Account["screenName"] = screenName;
             Dictionary<string, object> reply = new Dictionary<string, object>();

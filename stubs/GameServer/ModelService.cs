@@ -22,13 +22,6 @@ namespace GameServer
             server.Handlers["events.loadNextBountyMission"] = LoadNextBountyMission;
         }
 
-        private static Dictionary<string, object> Refuse(string reason)
-        {
-            Dictionary<string, object> reply = new Dictionary<string, object>();
-            reply["error"] = reason;
-            return reply;
-        }
-
         private static Dictionary<string, object> Ok()
         {
             return new Dictionary<string, object>();
@@ -39,7 +32,7 @@ namespace GameServer
             string name = call.Args.GetOrDefault("name") as string;
             if (string.IsNullOrEmpty(name))
             {
-                return Refuse("NoFlagName");
+                return Server.Refuse("NoFlagName");
             }
             PlayerState.Part(call.Account, "flags")[name] = Convert.ToInt32(call.Args.GetOrDefault("value") ?? 0);
             return Ok();
@@ -50,7 +43,7 @@ namespace GameServer
             string name = call.Args.GetOrDefault("name") as string;
             if (string.IsNullOrEmpty(name))
             {
-                return Refuse("NoCounterName");
+                return Server.Refuse("NoCounterName");
             }
             PlayerState.AddToCounter(call.Account, name, Convert.ToInt32(call.Args.GetOrDefault("amount") ?? 1));
             return Ok();
@@ -64,7 +57,7 @@ namespace GameServer
             Dictionary<string, object> ticker = PlayerState.Part(call.Account, "tickers").GetSubtree(call.Args.GetOrDefault("name") as string ?? "");
             if (ticker == null)
             {
-                return Refuse("NoSuchTicker");
+                return Server.Refuse("NoSuchTicker");
             }
             bool paused = Convert.ToBoolean(call.Args.GetOrDefault("paused") ?? false);
             bool wasPaused = Convert.ToBoolean(ticker.GetOrDefault("paused") ?? false);
@@ -88,11 +81,11 @@ namespace GameServer
             string resource = call.Args.GetOrDefault("resource") as string;
             if (PlayerState.Component(call.Store, resource, "Resource") == null && PlayerState.Component(call.Store, resource, "ConsumableResource") == null)
             {
-                return Refuse("UnknownResource");
+                return Server.Refuse("UnknownResource");
             }
             if (PlayerState.Resource(call.Account, resource) < 1)
             {
-                return Refuse("NotEnoughResource");
+                return Server.Refuse("NotEnoughResource");
             }
             PlayerState.Grant(call.Account, resource, -1);
             return Ok();
@@ -112,15 +105,15 @@ namespace GameServer
             Dictionary<string, object> reply = Ok();
             if (level <= 0 || PlayerState.Counter(call.Account, "pvpTitleLevel") < level)
             {
-                reply = Refuse("TitleNotReached");
+                reply = Server.Refuse("TitleNotReached");
             }
             else if (history.ContainsKey(collectedKey))
             {
-                reply = Refuse("TitleAlreadyCollected");
+                reply = Server.Refuse("TitleAlreadyCollected");
             }
             else if (grants == null)
             {
-                reply = Refuse("NoTitleReward");
+                reply = Server.Refuse("NoTitleReward");
             }
             else
             {
@@ -156,7 +149,7 @@ namespace GameServer
             {
                 if (!owned.Contains(entityId))
                 {
-                    return Refuse("NotYourCard");
+                    return Server.Refuse("NotYourCard");
                 }
             }
             Dictionary<string, object> squad = new Dictionary<string, object>();
@@ -232,11 +225,11 @@ namespace GameServer
             Dictionary<string, object> playerEvent = PlayerState.Part(call.Account, "events").GetSubtree(eventId ?? "");
             if (ec == null || playerEvent == null)
             {
-                return Refuse("NoSuchEvent");
+                return Server.Refuse("NoSuchEvent");
             }
             if (playerEvent.GetOrDefault("status") as string == "over")
             {
-                return Refuse("EventOver");
+                return Server.Refuse("EventOver");
             }
             Dictionary<string, object> extraData = PlayerState.Section(playerEvent, "extraData");
             string currency = ec.GetOrDefault("EventCurrencyId") as string;

@@ -55,7 +55,7 @@ namespace GameServer
             }
             if (opponent == null || opponent == call.Account || SquadCards(opponent).Count == 0)
             {
-                return Refuse("NoOpponent");
+                return Server.Refuse("NoOpponent");
             }
             string messageId = call.Args.GetOrDefault("messageId") as string;
             if (Convert.ToBoolean(call.Args.GetOrDefault("isRevenge") ?? false) && messageId != null)
@@ -71,9 +71,9 @@ namespace GameServer
             data["screenName"] = opponent["screenName"];
             data["championLevel"] = CommanderLevel(call.Store, opponent);
             data["commanderEntityId"] = CommanderEntityId(call.Store, opponent);
-            Dictionary<string, object> guild = PlayerPart(opponent, null).GetSubtree("guild");
+            Dictionary<string, object> guild = PlayerState.Section(opponent, "player").GetSubtree("guild");
             data["guildBanner"] = guild != null ? guild.GetOrDefault("banner") : null;
-            data["honor"] = Number(PlayerPart(opponent, "resources").GetOrDefault("e_resource_honor"));
+            data["honor"] = Number(PlayerState.Part(opponent, "resources").GetOrDefault("e_resource_honor"));
             Dictionary<string, object> deckData = new Dictionary<string, object>();
             deckData["squad"] = SquadData(opponent);
             data["deckData"] = deckData;
@@ -92,7 +92,7 @@ namespace GameServer
             Dictionary<string, object> opponent = call.Store.Accounts.GetSubtree(call.Args.GetOrDefault("opponentUserId") as string ?? "");
             if (opponent == null || opponent == call.Account)
             {
-                return Refuse("NoOpponent");
+                return Server.Refuse("NoOpponent");
             }
             string battleId = Guid.NewGuid().ToString("N");
             Dictionary<string, object> battle = new Dictionary<string, object>();
@@ -117,7 +117,7 @@ namespace GameServer
             Dictionary<string, object> battle = call.Store.Section("pvpBattles").GetSubtree(call.Args.GetOrDefault("battleId") as string ?? "");
             if (battle == null || battle["attacker"] as string != call.Account["userId"] as string || battle.ContainsKey("won"))
             {
-                return Refuse("NoSuchBattle");
+                return Server.Refuse("NoSuchBattle");
             }
             bool won = Convert.ToBoolean(call.Args.GetOrDefault("won") ?? false);
             battle["won"] = won;
@@ -127,12 +127,12 @@ namespace GameServer
             int honorWin = (int)Number(settings.GetOrDefault("honorWin"));
             int honorLoss = (int)Number(settings.GetOrDefault("honorLoss"));
             Dictionary<string, object> changed = new Dictionary<string, object>();
-            Dictionary<string, object> resources = PlayerPart(call.Account, "resources");
-            int defenderDelta = won ? -Math.Min(honorLoss, (int)Number(PlayerPart(defender, "resources").GetOrDefault("e_resource_honor"))) : honorWin;
+            Dictionary<string, object> resources = PlayerState.Part(call.Account, "resources");
+            int defenderDelta = won ? -Math.Min(honorLoss, (int)Number(PlayerState.Part(defender, "resources").GetOrDefault("e_resource_honor"))) : honorWin;
             Grant(resources, "e_resource_honor", won ? honorWin : -Math.Min(honorLoss, (int)Number(resources.GetOrDefault("e_resource_honor"))), changed);
-            Grant(PlayerPart(defender, "resources"), "e_resource_honor", defenderDelta, new Dictionary<string, object>());
+            Grant(PlayerState.Part(defender, "resources"), "e_resource_honor", defenderDelta, new Dictionary<string, object>());
             string eventCurrency = battle["fightType"] as string == "event" ? stakes.GetOrDefault("eventCurrency") as string : null;
-            Dictionary<string, object> counters = PlayerPart(call.Account, "counters");
+            Dictionary<string, object> counters = PlayerState.Part(call.Account, "counters");
             if (won)
             {
                 Grant(resources, "e_resource_coin", Number(stakes.GetOrDefault("goldReward")), changed);
@@ -176,7 +176,7 @@ namespace GameServer
         /// </summary>
         public static Dictionary<string, object> EventBoost(Call call)
         {
-            Dictionary<string, object> tuning = Component(call.Store, "e_game_tuning", "GameTuning");
+            Dictionary<string, object> tuning = PlayerState.Component(call.Store, "e_game_tuning", "GameTuning");
             return Spend(call.Account, "e_resource_mega_battle_token", Number(tuning.GetOrDefault("megaBattleCost")), "NotEnoughTokens");
         }
 
@@ -202,7 +202,7 @@ namespace GameServer
                 blob["screenName"] = sender["screenName"];
                 blob["championLevel"] = CommanderLevel(call.Store, sender);
                 blob["commanderEntityId"] = CommanderEntityId(call.Store, sender);
-                blob["honorScore"] = (int)Number(PlayerPart(sender, "resources").GetOrDefault("e_resource_honor"));
+                blob["honorScore"] = (int)Number(PlayerState.Part(sender, "resources").GetOrDefault("e_resource_honor"));
                 blobs[sender["screenName"] as string] = blob;
             }
             Dictionary<string, object> reply = new Dictionary<string, object>();
@@ -224,22 +224,22 @@ namespace GameServer
             Dictionary<string, object> horde = call.Store.Section("hordes").GetSubtree(eventId ?? "");
             if (horde == null)
             {
-                return Refuse("UnknownHorde");
+                return Server.Refuse("UnknownHorde");
             }
-            Dictionary<string, object> player = PlayerPart(call.Account, null);
+            Dictionary<string, object> player = PlayerState.Section(call.Account, "player");
             if (player.GetSubtree("horde") != null)
             {
-                return Refuse("HordeInProgress");
+                return Server.Refuse("HordeInProgress");
             }
             bool skirmish = Convert.ToBoolean(horde.GetOrDefault("skirmish") ?? false);
             Dictionary<string, object> changed = new Dictionary<string, object>();
             if (!skirmish)
             {
                 string key = horde.GetOrDefault("key") as string ?? "e_resource_horde_key";
-                Dictionary<string, object> resources = PlayerPart(call.Account, "resources");
+                Dictionary<string, object> resources = PlayerState.Part(call.Account, "resources");
                 if (Number(resources.GetOrDefault(key)) < 1)
                 {
-                    return Refuse("NoHordeKey");
+                    return Server.Refuse("NoHordeKey");
                 }
                 Grant(resources, key, -1, changed);
             }
@@ -265,18 +265,18 @@ namespace GameServer
         /// </summary>
         public static Dictionary<string, object> ChooseBonus(Call call)
         {
-            Dictionary<string, object> run = PlayerPart(call.Account, null).GetSubtree("horde");
+            Dictionary<string, object> run = PlayerState.Section(call.Account, "player").GetSubtree("horde");
             string bonusId = call.Args.GetOrDefault("bonusId") as string;
             Dictionary<string, object> wave = CurrentWave(run);
             if (wave == null || bonusId == null)
             {
-                return Refuse("NoRestArea");
+                return Server.Refuse("NoRestArea");
             }
             List<object> offered = wave.GetOrDefault("bonuses") as List<object> ?? new List<object>();
             List<object> owned = run.GetOrDefault("currentBonuses") as List<object>;
             if (!offered.Contains(bonusId) || owned.Contains(bonusId))
             {
-                return Refuse("BonusNotOffered");
+                return Server.Refuse("BonusNotOffered");
             }
             bool hasPicked = false;
             foreach (object bonus in offered)
@@ -286,12 +286,12 @@ namespace GameServer
             Dictionary<string, object> changed = new Dictionary<string, object>();
             if (hasPicked || bonusId != offered[0] as string)
             {
-                Dictionary<string, object> buff = Component(call.Store, bonusId, "HordeBonusBuff");
+                Dictionary<string, object> buff = PlayerState.Component(call.Store, bonusId, "HordeBonusBuff");
                 double cost = Number(buff.GetOrDefault("Cost"));
-                Dictionary<string, object> resources = PlayerPart(call.Account, "resources");
+                Dictionary<string, object> resources = PlayerState.Part(call.Account, "resources");
                 if (Number(resources.GetOrDefault("e_resource_premiumgem")) < cost)
                 {
-                    return Refuse("NotEnoughGems");
+                    return Server.Refuse("NotEnoughGems");
                 }
                 Grant(resources, "e_resource_premiumgem", -cost, changed);
             }
@@ -305,17 +305,17 @@ namespace GameServer
         /// </summary>
         public static Dictionary<string, object> WaveComplete(Call call)
         {
-            Dictionary<string, object> run = PlayerPart(call.Account, null).GetSubtree("horde");
+            Dictionary<string, object> run = PlayerState.Section(call.Account, "player").GetSubtree("horde");
             Dictionary<string, object> wave = CurrentWave(run);
             if (wave == null || (int)Number(call.Args.GetOrDefault("wave")) != (int)Number(run["currentWave"]))
             {
-                return Refuse("WrongWave");
+                return Server.Refuse("WrongWave");
             }
             Dictionary<string, object> changed = new Dictionary<string, object>();
             double reward = Number(wave.GetOrDefault("reward"));
             if (reward > 0 && run.GetOrDefault("currency") is string)
             {
-                Grant(PlayerPart(call.Account, "resources"), (string)run["currency"], reward, changed);
+                Grant(PlayerState.Part(call.Account, "resources"), (string)run["currency"], reward, changed);
                 run["earned"] = Number(run.GetOrDefault("earned")) + reward;
             }
             run["currentWave"] = (int)Number(run["currentWave"]) + 1;
@@ -327,14 +327,14 @@ namespace GameServer
         /// </summary>
         public static Dictionary<string, object> EndHorde(Call call)
         {
-            Dictionary<string, object> player = PlayerPart(call.Account, null);
+            Dictionary<string, object> player = PlayerState.Section(call.Account, "player");
             Dictionary<string, object> run = player.GetSubtree("horde");
             if (run == null)
             {
-                return Refuse("NoHorde");
+                return Server.Refuse("NoHorde");
             }
             player.Remove("horde");
-            Dictionary<string, object> playerEvent = PlayerPart(call.Account, "events").GetSubtree(run.GetOrDefault("eventId") as string ?? "");
+            Dictionary<string, object> playerEvent = PlayerState.Part(call.Account, "events").GetSubtree(run.GetOrDefault("eventId") as string ?? "");
             if (playerEvent != null)
             {
                 if (playerEvent.GetSubtree("extraData") == null)
@@ -356,20 +356,20 @@ namespace GameServer
         /// </summary>
         public static Dictionary<string, object> OpenChest(Call call)
         {
-            if (PlayerPart(call.Account, null).GetSubtree("currentMap") == null)
+            if (PlayerState.Section(call.Account, "player").GetSubtree("currentMap") == null)
             {
-                return Refuse("NotOnMap");
+                return Server.Refuse("NotOnMap");
             }
-            Dictionary<string, object> loot = Component(call.Store, call.Args.GetOrDefault("lootTable") as string, "Loot");
+            Dictionary<string, object> loot = PlayerState.Component(call.Store, call.Args.GetOrDefault("lootTable") as string, "Loot");
             List<object> rolls = loot != null ? loot.GetOrDefault("Rolls") as List<object> : null;
             if (rolls == null || rolls.Count == 0)
             {
-                return Refuse("UnknownLootTable");
+                return Server.Refuse("UnknownLootTable");
             }
             Dictionary<string, object> entry = Pick(((Dictionary<string, object>)rolls[0]).GetOrDefault("Contents") as List<object>);
             if (entry == null)
             {
-                return Refuse("EmptyLootTable");
+                return Server.Refuse("EmptyLootTable");
             }
             Dictionary<string, object> parameters = entry.GetSubtree("Params") ?? new Dictionary<string, object>();
             Dictionary<string, object> grant = new Dictionary<string, object>();
@@ -377,7 +377,7 @@ namespace GameServer
             grant["EntityTemplateId"] = parameters.GetOrDefault("EntityTemplateId");
             grant["Quantity"] = parameters.GetOrDefault("Quantity") ?? 1;
             Dictionary<string, object> changed = new Dictionary<string, object>();
-            Grant(PlayerPart(call.Account, "resources"), grant["EntityTemplateId"] as string, Number(grant["Quantity"]), changed);
+            Grant(PlayerState.Part(call.Account, "resources"), grant["EntityTemplateId"] as string, Number(grant["Quantity"]), changed);
             Dictionary<string, object> reply = new Dictionary<string, object>();
             reply["grant"] = grant;
             reply["resources"] = changed;
@@ -463,7 +463,7 @@ namespace GameServer
                 int myRank = Rank(store, me, currency);
                 int oppRank = Rank(store, opponent, currency);
                 int baseValor = (int)Number(settings.GetOrDefault("baseValor"));
-                int streakBonus = (int)Number(PlayerPart(me, "counters").GetOrDefault("eventPvpWinStreak")) * (int)Number(settings.GetOrDefault("streakBonusPerWin"));
+                int streakBonus = (int)Number(PlayerState.Part(me, "counters").GetOrDefault("eventPvpWinStreak")) * (int)Number(settings.GetOrDefault("streakBonusPerWin"));
                 int fighterBonus = oppRank < myRank ? (myRank - oppRank) * (int)Number(settings.GetOrDefault("fighterBonusPerRank")) : 0;
                 stakes["eventCurrency"] = currency;
                 stakes["startingValorRewards"] = baseValor;
@@ -472,7 +472,7 @@ namespace GameServer
                 stakes["valorRewards"] = baseValor + streakBonus + fighterBonus;
                 stakes["myRank"] = myRank;
                 stakes["oppRank"] = oppRank;
-                stakes["oppTotalCurrency"] = (int)Number(PlayerPart(opponent, "resources").GetOrDefault(currency));
+                stakes["oppTotalCurrency"] = (int)Number(PlayerState.Part(opponent, "resources").GetOrDefault(currency));
             }
             return stakes;
         }
@@ -482,9 +482,9 @@ namespace GameServer
         /// </summary>
         private static string PvpEventCurrency(Store store, Dictionary<string, object> account)
         {
-            foreach (KeyValuePair<string, object> pair in PlayerPart(account, "events"))
+            foreach (KeyValuePair<string, object> pair in PlayerState.Part(account, "events"))
             {
-                Dictionary<string, object> events = Component(store, pair.Key, "Events");
+                Dictionary<string, object> events = PlayerState.Component(store, pair.Key, "Events");
                 Dictionary<string, object> state = pair.Value as Dictionary<string, object>;
                 if (events != null && events.GetOrDefault("EventType") as string == "pvp" && (state == null || state.GetOrDefault("status") as string != "over"))
                 {
@@ -499,12 +499,12 @@ namespace GameServer
         /// </summary>
         private static int Rank(Store store, Dictionary<string, object> account, string currency)
         {
-            double mine = Number(PlayerPart(account, "resources").GetOrDefault(currency));
+            double mine = Number(PlayerState.Part(account, "resources").GetOrDefault(currency));
             int rank = 1;
             foreach (object otherObj in store.Accounts.Values)
             {
                 Dictionary<string, object> other = (Dictionary<string, object>)otherObj;
-                if (other != account && Number(PlayerPart(other, "resources").GetOrDefault(currency)) > mine)
+                if (other != account && Number(PlayerState.Part(other, "resources").GetOrDefault(currency)) > mine)
                 {
                     rank++;
                 }
@@ -565,7 +565,7 @@ namespace GameServer
             foreach (object cardObj in cards)
             {
                 Dictionary<string, object> card = (Dictionary<string, object>)cardObj;
-                Dictionary<string, object> stats = Component(store, card.GetOrDefault("template_name") as string, "Statistics");
+                Dictionary<string, object> stats = PlayerState.Component(store, card.GetOrDefault("template_name") as string, "Statistics");
                 if (stats != null && stats.GetOrDefault("ClassType") as string == "commander")
                 {
                     return card;
@@ -616,10 +616,10 @@ namespace GameServer
 
         private static Dictionary<string, object> Spend(Dictionary<string, object> account, string resource, double amount, string refusal)
         {
-            Dictionary<string, object> resources = PlayerPart(account, "resources");
+            Dictionary<string, object> resources = PlayerState.Part(account, "resources");
             if (amount <= 0 || Number(resources.GetOrDefault(resource)) < amount)
             {
-                return Refuse(refusal);
+                return Server.Refuse(refusal);
             }
             Dictionary<string, object> changed = new Dictionary<string, object>();
             Grant(resources, resource, -amount, changed);
@@ -638,33 +638,6 @@ namespace GameServer
             changed[resource] = resources[resource];
         }
 
-        private static Dictionary<string, object> Component(Store store, string entityId, string component)
-        {
-            Dictionary<string, object> entity = store.Catalog.GetSubtree(entityId ?? "");
-            return entity != null && entity.GetSubtree("components") != null ? entity.GetSubtree("components").GetSubtree(component) : null;
-        }
-
-        /// <summary>
-        /// The account's "player" part, or the named part of it (made empty when missing).
-        /// </summary>
-        private static Dictionary<string, object> PlayerPart(Dictionary<string, object> account, string part)
-        {
-            if (account.GetSubtree("player") == null)
-            {
-                account["player"] = new Dictionary<string, object>();
-            }
-            Dictionary<string, object> player = account.GetSubtree("player");
-            if (part == null)
-            {
-                return player;
-            }
-            if (player.GetSubtree(part) == null)
-            {
-                player[part] = new Dictionary<string, object>();
-            }
-            return player.GetSubtree(part);
-        }
-
         private static long Now()
         {
             return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
@@ -673,13 +646,6 @@ namespace GameServer
         private static double Number(object value)
         {
             return value == null ? 0 : Convert.ToDouble(value, CultureInfo.InvariantCulture);
-        }
-
-        private static Dictionary<string, object> Refuse(string reason)
-        {
-            Dictionary<string, object> reply = new Dictionary<string, object>();
-            reply["error"] = reason;
-            return reply;
         }
     }
 }

@@ -28,18 +28,18 @@ namespace GameServer
             Dictionary<string, object> quest = PlayerState.Component(call.Store, questId, "Quest");
             if (quest == null)
             {
-                return TownService.Refusal("UnknownQuest");
+                return Server.Refuse("UnknownQuest");
             }
             Dictionary<string, object> active = Active(call.Account);
             if (active.ContainsKey(questId))
             {
-                return TownService.Refusal("AlreadyActive");
+                return Server.Refuse("AlreadyActive");
             }
             List<object> cards = call.Args.GetOrDefault("cards") as List<object> ?? new List<object>();
             List<object> requiredCards = quest.GetOrDefault("RequiredCards") as List<object> ?? new List<object>();
             if (cards.Count < requiredCards.Count)
             {
-                return TownService.Refusal("MissingHeroes");
+                return Server.Refuse("MissingHeroes");
             }
             foreach (object other in active.Values)
             {
@@ -47,7 +47,7 @@ namespace GameServer
                 {
                     if (cards.Contains(card))
                     {
-                        return TownService.Refusal("HeroBusy");
+                        return Server.Refuse("HeroBusy");
                     }
                 }
             }
@@ -57,7 +57,7 @@ namespace GameServer
                 Dictionary<string, object> cost = costObj as Dictionary<string, object>;
                 if (PlayerState.Resource(call.Account, cost["CounterName"] as string) < Convert.ToDouble(cost["Value"]))
                 {
-                    return TownService.Refusal("NotEnoughResources");
+                    return Server.Refuse("NotEnoughResources");
                 }
             }
             foreach (object costObj in costs)
@@ -87,11 +87,11 @@ namespace GameServer
             Dictionary<string, object> quest = PlayerState.Component(call.Store, questId, "Quest");
             if (running == null || quest == null)
             {
-                return TownService.Refusal("NotActive");
+                return Server.Refuse("NotActive");
             }
             if (Convert.ToDouble(running["endTime"]) > PlayerState.NowMs())
             {
-                return TownService.Refusal("NotFinished");
+                return Server.Refuse("NotFinished");
             }
             Dictionary<string, object> grants = new Dictionary<string, object>();
             foreach (object rewardObj in quest.GetOrDefault("BaseReward") as List<object> ?? new List<object>())

@@ -41,22 +41,22 @@ namespace GameServer
             Dictionary<string, object> researcher = Researcher(call);
             if (research == null || researcher == null)
             {
-                return TownService.Refusal("Unknown");
+                return Server.Refuse("Unknown");
             }
             if (researcher.GetOrDefault("status") as string == "active")
             {
-                return TownService.Refusal("ResearcherBusy");
+                return Server.Refuse("ResearcherBusy");
             }
             if (Completed(call.Account).Contains(researchId))
             {
-                return TownService.Refusal("AlreadyResearched");
+                return Server.Refuse("AlreadyResearched");
             }
             foreach (object other in PlayerState.Part(call.Account, "research").GetSubtree("researchers").Values)
             {
                 Dictionary<string, object> otherResearcher = other as Dictionary<string, object>;
                 if (otherResearcher.GetOrDefault("status") as string == "active" && otherResearcher.GetOrDefault("research_name") as string == researchId)
                 {
-                    return TownService.Refusal("AlreadyRunning");
+                    return Server.Refuse("AlreadyRunning");
                 }
             }
             Dictionary<string, object> costs = research.GetSubtree("Costs") ?? new Dictionary<string, object>();
@@ -64,7 +64,7 @@ namespace GameServer
             {
                 if (PlayerState.Resource(call.Account, cost.Key) < Convert.ToDouble(cost.Value))
                 {
-                    return TownService.Refusal("NotEnoughResources");
+                    return Server.Refuse("NotEnoughResources");
                 }
             }
             foreach (KeyValuePair<string, object> cost in costs)
@@ -92,7 +92,7 @@ namespace GameServer
             Dictionary<string, object> researcher = Researcher(call);
             if (researcher == null || researcher.GetOrDefault("status") as string != "active")
             {
-                return TownService.Refusal("NothingToCollect");
+                return Server.Refuse("NothingToCollect");
             }
             string researchId = researcher["research_name"] as string;
             double secondsLeft = Math.Floor(Math.Max(0, (Convert.ToDouble(researcher["time_end"]) - PlayerState.NowMs()) / 1000));
@@ -105,7 +105,7 @@ namespace GameServer
             }
             if (PlayerState.Resource(call.Account, "e_resource_premiumgem") < gemCost)
             {
-                return TownService.Refusal("NotEnoughGems");
+                return Server.Refuse("NotEnoughGems");
             }
             PlayerState.Grant(call.Account, "e_resource_premiumgem", -gemCost);
             Dictionary<string, object> research = PlayerState.Component(call.Store, researchId, "Research") ?? new Dictionary<string, object>();

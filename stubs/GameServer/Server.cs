@@ -218,6 +218,16 @@ namespace GameServer
             return handler(call);
         }
 
+        /// <summary>
+        /// A business refusal: the client's call completes unsuccessfully with this reason.
+        /// </summary>
+        public static Dictionary<string, object> Refuse(string reason)
+        {
+            Dictionary<string, object> reply = new Dictionary<string, object>();
+            reply["error"] = reason;
+            return reply;
+        }
+
         public static Dictionary<string, object> Error(int errorCode, string message)
         {
             Dictionary<string, object> data = new Dictionary<string, object>();

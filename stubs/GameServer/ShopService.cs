@@ -22,12 +22,12 @@ namespace GameServer
         /// </summary>
         public static Dictionary<string, object> RefusePurchase(Call call)
         {
-            return Refuse("Purchase could not be verified");
+            return Server.Refuse("Purchase could not be verified");
         }
 
         public static Dictionary<string, object> RefuseAdminGrant(Call call)
         {
-            return Refuse("Admin grants are not allowed");
+            return Server.Refuse("Admin grants are not allowed");
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace GameServer
             Dictionary<string, object> components = call.Store.Catalog.GetSubtree(itemId ?? "").GetSubtree("components");
             if (components == null || quantity <= 0)
             {
-                return Refuse("Unknown item");
+                return Server.Refuse("Unknown item");
             }
             Dictionary<string, object> resources = PlayerResources(call.Account);
 
@@ -57,7 +57,7 @@ namespace GameServer
                 double rate = Number(resource.GetOrDefault("PremiumConversionRate"));
                 if (rate <= 0)
                 {
-                    return Refuse("Item is not for sale");
+                    return Server.Refuse("Item is not for sale");
                 }
                 costs["e_resource_premiumgem"] = Math.Ceiling(rate * quantity);
             }
@@ -65,7 +65,7 @@ namespace GameServer
             {
                 if (Number(resources.GetOrDefault(cost.Key)) < cost.Value)
                 {
-                    return Refuse("Not enough " + cost.Key);
+                    return Server.Refuse("Not enough " + cost.Key);
                 }
             }
 
@@ -148,13 +148,6 @@ namespace GameServer
         private static double Number(object value)
         {
             return value == null ? 0 : Convert.ToDouble(value, CultureInfo.InvariantCulture);
-        }
-
-        private static Dictionary<string, object> Refuse(string reason)
-        {
-            Dictionary<string, object> reply = new Dictionary<string, object>();
-            reply["error"] = reason;
-            return reply;
         }
     }
 }

@@ -24,7 +24,7 @@ namespace GameServer
             Dictionary<string, object> harvest = PlayerState.Component(call.Store, harvesterId, "Harvest");
             if (harvest == null)
             {
-                return Refusal("UnknownHarvester");
+                return Server.Refuse("UnknownHarvester");
             }
             string resource = harvest["ResourceName"] as string;
             double rate = Convert.ToDouble(harvest["ProductionRate"]);
@@ -37,7 +37,7 @@ namespace GameServer
             double amount = Math.Min(produced, room);
             if (amount <= 0)
             {
-                return Refusal(room <= 0 ? "StorageFull" : "NothingToHarvest");
+                return Server.Refuse(room <= 0 ? "StorageFull" : "NothingToHarvest");
             }
             PlayerState.Grant(call.Account, resource, amount);
             state["lastHarvest"] = now;
@@ -57,11 +57,11 @@ namespace GameServer
             Dictionary<string, object> reward = call.Store.Settings.GetSubtree("rateAppReward");
             if (reward == null)
             {
-                return Refusal("NoReward");
+                return Server.Refuse("NoReward");
             }
             if (PlayerState.Counter(call.Account, "rate_app_rewarded") > 0)
             {
-                return Refusal("AlreadyRewarded");
+                return Server.Refuse("AlreadyRewarded");
             }
             PlayerState.Grant(call.Account, reward["resource"] as string, Convert.ToDouble(reward["amount"]));
             PlayerState.AddToCounter(call.Account, "rate_app_rewarded", 1);
@@ -79,18 +79,11 @@ namespace GameServer
             string counter = call.Args.GetOrDefault("counter") as string ?? "";
             if (!counter.StartsWith("achievement_"))
             {
-                return Refusal("NotAnAchievement");
+                return Server.Refuse("NotAnAchievement");
             }
             int value = Convert.ToInt32(call.Args.GetOrDefault("value") ?? 0);
             PlayerState.AddToCounter(call.Account, counter, Math.Max(0, value - PlayerState.Counter(call.Account, counter)));
             return new Dictionary<string, object>();
-        }
-
-        public static Dictionary<string, object> Refusal(string reason)
-        {
-            Dictionary<string, object> reply = new Dictionary<string, object>();
-            reply["error"] = reason;
-            return reply;
         }
     }
 }
