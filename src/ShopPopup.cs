@@ -63,6 +63,8 @@ public class ShopPopup : PopupBehavior
         popup.LoadBundles();
         ServiceLocator.Popups.OpenPopup(popup);
         popup.ShowTab(tab);
+        // Callers that open the shop behind the loading screen leave it to the shop to lift it.
+        ServiceLocator.LoadingScreen.BeginHide();
         return popup;
     }
 
