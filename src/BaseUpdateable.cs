@@ -30,11 +30,6 @@ public abstract class BaseUpdateable
         }
     }
 
-    public void RemoveFromUpdates()
-    {
-        s_Queued.Remove(this);
-    }
-
     public static void UpdateAll()
     {
         foreach (BaseUpdateable updateable in s_Queued.ToArray())

@@ -35,17 +35,6 @@ public class DungeonExplorerScene : BaseScene
     }
 
     /// <summary>
-    /// The party reached a node: a chest there is opened.
-    /// </summary>
-    public void OnNodeReached(MapNode node)
-    {
-        if (node.TreasureChestLoot != null)
-        {
-            node.TreasureChestLoot.Open(this);
-        }
-    }
-
-    /// <summary>
     /// Opens a chest of the given loot table and kind ("TreasureChest", "TreasureChestUber" or
     /// "EventTreasureChest").
     /// </summary>

@@ -37,11 +37,6 @@ public class HateList
         }
     }
 
-    public double GetHate(Slot actor)
-    {
-        return m_Hate.ContainsKey(actor) ? m_Hate[actor] : 0;
-    }
-
     public Slot GetTarget()
     {
         Slot target = null;

@@ -58,11 +58,6 @@ public class HordeState
         }
     }
 
-    public int WaveCount
-    {
-        get { return Waves.Count; }
-    }
-
     public bool IsComplete
     {
         get { return CurrentWave >= Waves.Count; }
