@@ -79,7 +79,7 @@ namespace GameServer
             }
             float avgEnemyLevel = foes.Count > 0 ? (float)levels / foes.Count : 1f;
             List<object> cardIds = call.Args.GetOrDefault("cards") as List<object> ?? new List<object>();
-            foreach (object cardObj in DeckCards(call.Account))
+            foreach (object cardObj in PlayerState.List(call.Account, "deck", "cards"))
             {
                 Dictionary<string, object> card = cardObj as Dictionary<string, object>;
                 string entityId = card.GetOrDefault("entityId") as string;
@@ -89,12 +89,6 @@ namespace GameServer
                 }
             }
             return reply;
-        }
-
-        private static List<object> DeckCards(Dictionary<string, object> account)
-        {
-            Dictionary<string, object> deck = account.GetSubtree("deck");
-            return (deck != null ? deck.GetOrDefault("cards") as List<object> : null) ?? new List<object>();
         }
 
         /// <summary>
@@ -221,7 +215,7 @@ namespace GameServer
                 if (captured)
                 {
                     ModelService.AddCard(call.Account, heroId, Guid.NewGuid().ToString("N"));
-                    List<object> cards = DeckCards(call.Account);
+                    List<object> cards = PlayerState.List(call.Account, "deck", "cards");
                     Dictionary<string, object> card = cards[cards.Count - 1] as Dictionary<string, object>;
                     PlayerState.Section(PlayerState.Section(card, "persistentData"), "LevelUp")["currentLevel"] = Math.Max(1, level);
                     reply["card"] = Store.Copy(card);

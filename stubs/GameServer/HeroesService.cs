@@ -38,7 +38,7 @@ namespace GameServer
             foreach (object costObj in costs)
             {
                 Dictionary<string, object> cost = (Dictionary<string, object>)costObj;
-                if (Number(resources.GetOrDefault(cost["CounterName"] as string)) < Number(cost["Value"]))
+                if (PlayerState.Number(resources.GetOrDefault(cost["CounterName"] as string)) < PlayerState.Number(cost["Value"]))
                 {
                     return Server.Refuse("NotEnoughResources");
                 }
@@ -48,7 +48,7 @@ namespace GameServer
             {
                 Dictionary<string, object> cost = (Dictionary<string, object>)costObj;
                 string currency = cost["CounterName"] as string;
-                resources[currency] = Number(resources.GetOrDefault(currency)) - Number(cost["Value"]);
+                resources[currency] = PlayerState.Number(resources.GetOrDefault(currency)) - PlayerState.Number(cost["Value"]);
                 balances[currency] = resources[currency];
             }
             Dictionary<string, object> reply = Roll(call, pack);
@@ -76,14 +76,14 @@ namespace GameServer
             }
             foreach (object heroId in collection)
             {
-                if (Number(history.GetOrDefault(heroId + "_owned")) <= 0)
+                if (PlayerState.Number(history.GetOrDefault(heroId + "_owned")) <= 0)
                 {
                     return Server.Refuse("CollectionIncomplete");
                 }
             }
             Dictionary<string, object> counters = PlayerState.Part(call.Account, "counters");
             string counterName = packId.Replace("_multi", string.Empty) + "_collection";
-            if (Number(counters.GetOrDefault(counterName)) > 0)
+            if (PlayerState.Number(counters.GetOrDefault(counterName)) > 0)
             {
                 return Server.Refuse("AlreadyClaimed");
             }
@@ -108,10 +108,10 @@ namespace GameServer
         {
             Dictionary<string, object> loot = PlayerState.Component(call.Store, pack.GetOrDefault("LootTable") as string, "Loot");
             List<object> rolls = loot != null ? loot.GetOrDefault("Rolls") as List<object> : null;
-            List<object> deckCards = DeckCards(call.Account);
+            List<object> deckCards = PlayerState.List(call.Account, "deck", "cards");
             Dictionary<string, object> history = PlayerState.Part(call.Account, "history");
             List<object> cards = new List<object>();
-            int quantity = (int)Number(pack.GetOrDefault("Quantity") ?? 1);
+            int quantity = (int)PlayerState.Number(pack.GetOrDefault("Quantity") ?? 1);
             for (int i = 0; rolls != null && rolls.Count > 0 && i < quantity; i++)
             {
                 Dictionary<string, object> roll = (Dictionary<string, object>)rolls[i % rolls.Count];
@@ -131,7 +131,7 @@ namespace GameServer
                 card["persistentData"] = persistentData;
                 deckCards.Add(card);
                 cards.Add(Store.Copy(card));
-                history[templateName + "_owned"] = Number(history.GetOrDefault(templateName + "_owned")) + 1;
+                history[templateName + "_owned"] = PlayerState.Number(history.GetOrDefault(templateName + "_owned")) + 1;
             }
             Dictionary<string, object> reply = new Dictionary<string, object>();
             reply["cards"] = cards;
@@ -168,7 +168,7 @@ namespace GameServer
         private static double Weight(object entry)
         {
             Dictionary<string, object> dict = entry as Dictionary<string, object>;
-            return dict != null && dict.ContainsKey("Weight") ? Number(dict["Weight"]) : 1;
+            return dict != null && dict.ContainsKey("Weight") ? PlayerState.Number(dict["Weight"]) : 1;
         }
 
         private static string TemplateOf(object entry)
@@ -179,8 +179,8 @@ namespace GameServer
 
         private static bool HasRoom(Dictionary<string, object> account, Dictionary<string, object> pack)
         {
-            double capacity = Number(PlayerState.Part(account, "resources").GetOrDefault("e_resource_library_capacity"));
-            return DeckCards(account).Count + Number(pack.GetOrDefault("Quantity") ?? 1) <= capacity;
+            double capacity = PlayerState.Number(PlayerState.Part(account, "resources").GetOrDefault("e_resource_library_capacity"));
+            return PlayerState.List(account, "deck", "cards").Count + PlayerState.Number(pack.GetOrDefault("Quantity") ?? 1) <= capacity;
         }
 
         private static List<object> PurchaseCosts(Store store, string entityId)
@@ -189,23 +189,5 @@ namespace GameServer
             return costs != null ? costs.GetOrDefault("Purchase") as List<object> ?? new List<object>() : new List<object>();
         }
 
-        private static List<object> DeckCards(Dictionary<string, object> account)
-        {
-            if (account.GetSubtree("deck") == null)
-            {
-                account["deck"] = new Dictionary<string, object>();
-            }
-            Dictionary<string, object> deck = account.GetSubtree("deck");
-            if (!(deck.GetOrDefault("cards") is List<object>))
-            {
-                deck["cards"] = new List<object>();
-            }
-            return (List<object>)deck["cards"];
-        }
-
-        private static double Number(object value)
-        {
-            return value == null ? 0 : Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
-        }
     }
 }

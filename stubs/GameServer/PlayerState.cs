@@ -1,6 +1,7 @@
 // Stand-in for the game server's player model: reads and changes an account's player data and reads the catalog's components.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace GameServer
 {
@@ -27,6 +28,24 @@ namespace GameServer
                 parent[name] = new Dictionary<string, object>();
             }
             return parent.GetSubtree(name);
+        }
+
+        /// <summary>
+        /// A list in a part of the account (e.g. "deck", "cards"), created empty when missing.
+        /// </summary>
+        public static List<object> List(Dictionary<string, object> account, string part, string name)
+        {
+            Dictionary<string, object> section = Section(account, part);
+            if (!(section.GetOrDefault(name) is List<object>))
+            {
+                section[name] = new List<object>();
+            }
+            return (List<object>)section[name];
+        }
+
+        public static double Number(object value)
+        {
+            return value == null ? 0 : Convert.ToDouble(value, CultureInfo.InvariantCulture);
         }
 
         public static double Resource(Dictionary<string, object> account, string resourceId)

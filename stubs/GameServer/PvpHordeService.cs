@@ -73,7 +73,7 @@ namespace GameServer
             data["commanderEntityId"] = CommanderEntityId(call.Store, opponent);
             Dictionary<string, object> guild = PlayerState.Section(opponent, "player").GetSubtree("guild");
             data["guildBanner"] = guild != null ? guild.GetOrDefault("banner") : null;
-            data["honor"] = Number(PlayerState.Part(opponent, "resources").GetOrDefault("e_resource_honor"));
+            data["honor"] = PlayerState.Number(PlayerState.Part(opponent, "resources").GetOrDefault("e_resource_honor"));
             Dictionary<string, object> deckData = new Dictionary<string, object>();
             deckData["squad"] = SquadData(opponent);
             data["deckData"] = deckData;
@@ -124,22 +124,22 @@ namespace GameServer
             Dictionary<string, object> defender = call.Store.Accounts.GetSubtree(battle["defender"] as string);
             Dictionary<string, object> stakes = battle.GetSubtree("stakes");
             Dictionary<string, object> settings = call.Store.Section("pvp");
-            int honorWin = (int)Number(settings.GetOrDefault("honorWin"));
-            int honorLoss = (int)Number(settings.GetOrDefault("honorLoss"));
+            int honorWin = (int)PlayerState.Number(settings.GetOrDefault("honorWin"));
+            int honorLoss = (int)PlayerState.Number(settings.GetOrDefault("honorLoss"));
             Dictionary<string, object> changed = new Dictionary<string, object>();
             Dictionary<string, object> resources = PlayerState.Part(call.Account, "resources");
-            int defenderDelta = won ? -Math.Min(honorLoss, (int)Number(PlayerState.Part(defender, "resources").GetOrDefault("e_resource_honor"))) : honorWin;
-            Grant(resources, "e_resource_honor", won ? honorWin : -Math.Min(honorLoss, (int)Number(resources.GetOrDefault("e_resource_honor"))), changed);
+            int defenderDelta = won ? -Math.Min(honorLoss, (int)PlayerState.Number(PlayerState.Part(defender, "resources").GetOrDefault("e_resource_honor"))) : honorWin;
+            Grant(resources, "e_resource_honor", won ? honorWin : -Math.Min(honorLoss, (int)PlayerState.Number(resources.GetOrDefault("e_resource_honor"))), changed);
             Grant(PlayerState.Part(defender, "resources"), "e_resource_honor", defenderDelta, new Dictionary<string, object>());
             string eventCurrency = battle["fightType"] as string == "event" ? stakes.GetOrDefault("eventCurrency") as string : null;
             Dictionary<string, object> counters = PlayerState.Part(call.Account, "counters");
             if (won)
             {
-                Grant(resources, "e_resource_coin", Number(stakes.GetOrDefault("goldReward")), changed);
+                Grant(resources, "e_resource_coin", PlayerState.Number(stakes.GetOrDefault("goldReward")), changed);
                 if (eventCurrency != null)
                 {
-                    Grant(resources, eventCurrency, Number(stakes.GetOrDefault("valorRewards")), changed);
-                    counters["eventPvpWinStreak"] = (int)Number(counters.GetOrDefault("eventPvpWinStreak")) + 1;
+                    Grant(resources, eventCurrency, PlayerState.Number(stakes.GetOrDefault("valorRewards")), changed);
+                    counters["eventPvpWinStreak"] = (int)PlayerState.Number(counters.GetOrDefault("eventPvpWinStreak")) + 1;
                 }
             }
             else if (eventCurrency != null)
@@ -159,7 +159,7 @@ namespace GameServer
             message["championLevel"] = CommanderLevel(call.Store, call.Account);
             message["timestamp"] = Now();
             message["args"] = args;
-            Messages(defender).Insert(0, message);
+            PlayerState.List(defender, "inbox", "messages").Insert(0, message);
             Dictionary<string, object> reply = new Dictionary<string, object>();
             reply["resources"] = changed;
             return reply;
@@ -167,7 +167,7 @@ namespace GameServer
 
         public static Dictionary<string, object> SpendEnergy(Call call)
         {
-            return Spend(call.Account, "e_resource_pvp_energy", Number(call.Args.GetOrDefault("amount") ?? 1), "NoPvpEnergy");
+            return Spend(call.Account, "e_resource_pvp_energy", PlayerState.Number(call.Args.GetOrDefault("amount") ?? 1), "NoPvpEnergy");
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace GameServer
         public static Dictionary<string, object> EventBoost(Call call)
         {
             Dictionary<string, object> tuning = PlayerState.Component(call.Store, "e_game_tuning", "GameTuning");
-            return Spend(call.Account, "e_resource_mega_battle_token", Number(tuning.GetOrDefault("megaBattleCost")), "NotEnoughTokens");
+            return Spend(call.Account, "e_resource_mega_battle_token", PlayerState.Number(tuning.GetOrDefault("megaBattleCost")), "NotEnoughTokens");
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace GameServer
         /// </summary>
         public static Dictionary<string, object> GetMessages(Call call)
         {
-            List<object> messages = Messages(call.Account);
+            List<object> messages = PlayerState.List(call.Account, "inbox", "messages");
             Dictionary<string, object> blobs = new Dictionary<string, object>();
             foreach (object messageObj in messages)
             {
@@ -202,7 +202,7 @@ namespace GameServer
                 blob["screenName"] = sender["screenName"];
                 blob["championLevel"] = CommanderLevel(call.Store, sender);
                 blob["commanderEntityId"] = CommanderEntityId(call.Store, sender);
-                blob["honorScore"] = (int)Number(PlayerState.Part(sender, "resources").GetOrDefault("e_resource_honor"));
+                blob["honorScore"] = (int)PlayerState.Number(PlayerState.Part(sender, "resources").GetOrDefault("e_resource_honor"));
                 blobs[sender["screenName"] as string] = blob;
             }
             Dictionary<string, object> reply = new Dictionary<string, object>();
@@ -237,7 +237,7 @@ namespace GameServer
             {
                 string key = horde.GetOrDefault("key") as string ?? "e_resource_horde_key";
                 Dictionary<string, object> resources = PlayerState.Part(call.Account, "resources");
-                if (Number(resources.GetOrDefault(key)) < 1)
+                if (PlayerState.Number(resources.GetOrDefault(key)) < 1)
                 {
                     return Server.Refuse("NoHordeKey");
                 }
@@ -287,9 +287,9 @@ namespace GameServer
             if (hasPicked || bonusId != offered[0] as string)
             {
                 Dictionary<string, object> buff = PlayerState.Component(call.Store, bonusId, "HordeBonusBuff");
-                double cost = Number(buff.GetOrDefault("Cost"));
+                double cost = PlayerState.Number(buff.GetOrDefault("Cost"));
                 Dictionary<string, object> resources = PlayerState.Part(call.Account, "resources");
-                if (Number(resources.GetOrDefault("e_resource_premiumgem")) < cost)
+                if (PlayerState.Number(resources.GetOrDefault("e_resource_premiumgem")) < cost)
                 {
                     return Server.Refuse("NotEnoughGems");
                 }
@@ -307,18 +307,18 @@ namespace GameServer
         {
             Dictionary<string, object> run = PlayerState.Section(call.Account, "player").GetSubtree("horde");
             Dictionary<string, object> wave = CurrentWave(run);
-            if (wave == null || (int)Number(call.Args.GetOrDefault("wave")) != (int)Number(run["currentWave"]))
+            if (wave == null || (int)PlayerState.Number(call.Args.GetOrDefault("wave")) != (int)PlayerState.Number(run["currentWave"]))
             {
                 return Server.Refuse("WrongWave");
             }
             Dictionary<string, object> changed = new Dictionary<string, object>();
-            double reward = Number(wave.GetOrDefault("reward"));
+            double reward = PlayerState.Number(wave.GetOrDefault("reward"));
             if (reward > 0 && run.GetOrDefault("currency") is string)
             {
                 Grant(PlayerState.Part(call.Account, "resources"), (string)run["currency"], reward, changed);
-                run["earned"] = Number(run.GetOrDefault("earned")) + reward;
+                run["earned"] = PlayerState.Number(run.GetOrDefault("earned")) + reward;
             }
-            run["currentWave"] = (int)Number(run["currentWave"]) + 1;
+            run["currentWave"] = (int)PlayerState.Number(run["currentWave"]) + 1;
             return HordeReply(run, changed);
         }
 
@@ -342,7 +342,7 @@ namespace GameServer
                     playerEvent["extraData"] = new Dictionary<string, object>();
                 }
                 Dictionary<string, object> extra = playerEvent.GetSubtree("extraData");
-                extra["bestCurrencyRun"] = Math.Max(Number(extra.GetOrDefault("bestCurrencyRun")), Number(run.GetOrDefault("earned")));
+                extra["bestCurrencyRun"] = Math.Max(PlayerState.Number(extra.GetOrDefault("bestCurrencyRun")), PlayerState.Number(run.GetOrDefault("earned")));
             }
             return new Dictionary<string, object>();
         }
@@ -377,7 +377,7 @@ namespace GameServer
             grant["EntityTemplateId"] = parameters.GetOrDefault("EntityTemplateId");
             grant["Quantity"] = parameters.GetOrDefault("Quantity") ?? 1;
             Dictionary<string, object> changed = new Dictionary<string, object>();
-            Grant(PlayerState.Part(call.Account, "resources"), grant["EntityTemplateId"] as string, Number(grant["Quantity"]), changed);
+            Grant(PlayerState.Part(call.Account, "resources"), grant["EntityTemplateId"] as string, PlayerState.Number(grant["Quantity"]), changed);
             Dictionary<string, object> reply = new Dictionary<string, object>();
             reply["grant"] = grant;
             reply["resources"] = changed;
@@ -426,13 +426,13 @@ namespace GameServer
         private static double Weight(object entry)
         {
             Dictionary<string, object> dict = entry as Dictionary<string, object>;
-            return dict != null && dict.ContainsKey("Weight") ? Number(dict["Weight"]) : 1;
+            return dict != null && dict.ContainsKey("Weight") ? PlayerState.Number(dict["Weight"]) : 1;
         }
 
         private static Dictionary<string, object> CurrentWave(Dictionary<string, object> run)
         {
             List<object> waves = run != null ? run.GetOrDefault("waves") as List<object> : null;
-            int current = run != null ? (int)Number(run.GetOrDefault("currentWave")) : 0;
+            int current = run != null ? (int)PlayerState.Number(run.GetOrDefault("currentWave")) : 0;
             return waves != null && current < waves.Count ? waves[current] as Dictionary<string, object> : null;
         }
 
@@ -455,16 +455,16 @@ namespace GameServer
             Dictionary<string, object> settings = store.Section("pvp");
             int level = CommanderLevel(store, opponent);
             Dictionary<string, object> stakes = new Dictionary<string, object>();
-            stakes["xpReward"] = (int)Number(settings.GetOrDefault("xpPerLevel")) * level;
-            stakes["goldReward"] = (int)Number(settings.GetOrDefault("goldPerLevel")) * level;
+            stakes["xpReward"] = (int)PlayerState.Number(settings.GetOrDefault("xpPerLevel")) * level;
+            stakes["goldReward"] = (int)PlayerState.Number(settings.GetOrDefault("goldPerLevel")) * level;
             string currency = PvpEventCurrency(store, me);
             if (currency != null)
             {
                 int myRank = Rank(store, me, currency);
                 int oppRank = Rank(store, opponent, currency);
-                int baseValor = (int)Number(settings.GetOrDefault("baseValor"));
-                int streakBonus = (int)Number(PlayerState.Part(me, "counters").GetOrDefault("eventPvpWinStreak")) * (int)Number(settings.GetOrDefault("streakBonusPerWin"));
-                int fighterBonus = oppRank < myRank ? (myRank - oppRank) * (int)Number(settings.GetOrDefault("fighterBonusPerRank")) : 0;
+                int baseValor = (int)PlayerState.Number(settings.GetOrDefault("baseValor"));
+                int streakBonus = (int)PlayerState.Number(PlayerState.Part(me, "counters").GetOrDefault("eventPvpWinStreak")) * (int)PlayerState.Number(settings.GetOrDefault("streakBonusPerWin"));
+                int fighterBonus = oppRank < myRank ? (myRank - oppRank) * (int)PlayerState.Number(settings.GetOrDefault("fighterBonusPerRank")) : 0;
                 stakes["eventCurrency"] = currency;
                 stakes["startingValorRewards"] = baseValor;
                 stakes["streakBonus"] = streakBonus;
@@ -472,7 +472,7 @@ namespace GameServer
                 stakes["valorRewards"] = baseValor + streakBonus + fighterBonus;
                 stakes["myRank"] = myRank;
                 stakes["oppRank"] = oppRank;
-                stakes["oppTotalCurrency"] = (int)Number(PlayerState.Part(opponent, "resources").GetOrDefault(currency));
+                stakes["oppTotalCurrency"] = (int)PlayerState.Number(PlayerState.Part(opponent, "resources").GetOrDefault(currency));
             }
             return stakes;
         }
@@ -499,12 +499,12 @@ namespace GameServer
         /// </summary>
         private static int Rank(Store store, Dictionary<string, object> account, string currency)
         {
-            double mine = Number(PlayerState.Part(account, "resources").GetOrDefault(currency));
+            double mine = PlayerState.Number(PlayerState.Part(account, "resources").GetOrDefault(currency));
             int rank = 1;
             foreach (object otherObj in store.Accounts.Values)
             {
                 Dictionary<string, object> other = (Dictionary<string, object>)otherObj;
-                if (other != account && Number(PlayerState.Part(other, "resources").GetOrDefault(currency)) > mine)
+                if (other != account && PlayerState.Number(PlayerState.Part(other, "resources").GetOrDefault(currency)) > mine)
                 {
                     rank++;
                 }
@@ -584,26 +584,12 @@ namespace GameServer
         {
             Dictionary<string, object> card = CommanderCard(store, account);
             Dictionary<string, object> levelUp = card != null && card.GetSubtree("persistentData") != null ? card.GetSubtree("persistentData").GetSubtree("LevelUp") : null;
-            return levelUp != null ? (int)Number(levelUp.GetOrDefault("currentLevel") ?? 1) : 1;
-        }
-
-        private static List<object> Messages(Dictionary<string, object> account)
-        {
-            if (account.GetSubtree("inbox") == null)
-            {
-                account["inbox"] = new Dictionary<string, object>();
-            }
-            Dictionary<string, object> inbox = account.GetSubtree("inbox");
-            if (!(inbox.GetOrDefault("messages") is List<object>))
-            {
-                inbox["messages"] = new List<object>();
-            }
-            return (List<object>)inbox["messages"];
+            return levelUp != null ? (int)PlayerState.Number(levelUp.GetOrDefault("currentLevel") ?? 1) : 1;
         }
 
         private static Dictionary<string, object> FindMessage(Dictionary<string, object> account, string messageId)
         {
-            foreach (object messageObj in Messages(account))
+            foreach (object messageObj in PlayerState.List(account, "inbox", "messages"))
             {
                 Dictionary<string, object> message = (Dictionary<string, object>)messageObj;
                 if (message.GetOrDefault("messageId") as string == messageId)
@@ -617,7 +603,7 @@ namespace GameServer
         private static Dictionary<string, object> Spend(Dictionary<string, object> account, string resource, double amount, string refusal)
         {
             Dictionary<string, object> resources = PlayerState.Part(account, "resources");
-            if (amount <= 0 || Number(resources.GetOrDefault(resource)) < amount)
+            if (amount <= 0 || PlayerState.Number(resources.GetOrDefault(resource)) < amount)
             {
                 return Server.Refuse(refusal);
             }
@@ -634,7 +620,7 @@ namespace GameServer
             {
                 return;
             }
-            resources[resource] = Number(resources.GetOrDefault(resource)) + amount;
+            resources[resource] = PlayerState.Number(resources.GetOrDefault(resource)) + amount;
             changed[resource] = resources[resource];
         }
 
@@ -643,9 +629,5 @@ namespace GameServer
             return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
         }
 
-        private static double Number(object value)
-        {
-            return value == null ? 0 : Convert.ToDouble(value, CultureInfo.InvariantCulture);
-        }
     }
 }

@@ -49,12 +49,12 @@ namespace GameServer
             Dictionary<string, double> costs = new Dictionary<string, double>();
             foreach (Dictionary<string, object> cost in Requirements(components.GetSubtree("Market").GetSubtree("Costs"), "Purchase"))
             {
-                Add(costs, cost.GetOrDefault("CounterName") as string, Number(cost.GetOrDefault("Value")) * quantity);
+                Add(costs, cost.GetOrDefault("CounterName") as string, PlayerState.Number(cost.GetOrDefault("Value")) * quantity);
             }
             Dictionary<string, object> resource = components.GetSubtree("Resource") ?? components.GetSubtree("ConsumableResource");
             if (costs.Count == 0)
             {
-                double rate = Number(resource.GetOrDefault("PremiumConversionRate"));
+                double rate = PlayerState.Number(resource.GetOrDefault("PremiumConversionRate"));
                 if (rate <= 0)
                 {
                     return Server.Refuse("Item is not for sale");
@@ -63,7 +63,7 @@ namespace GameServer
             }
             foreach (KeyValuePair<string, double> cost in costs)
             {
-                if (Number(resources.GetOrDefault(cost.Key)) < cost.Value)
+                if (PlayerState.Number(resources.GetOrDefault(cost.Key)) < cost.Value)
                 {
                     return Server.Refuse("Not enough " + cost.Key);
                 }
@@ -80,7 +80,7 @@ namespace GameServer
                 foreach (object grantObj in contents)
                 {
                     Dictionary<string, object> grant = grantObj as Dictionary<string, object>;
-                    Add(changes, grant.GetOrDefault("EntityTemplateId") as string, Number(grant.GetOrDefault("Quantity")) * quantity);
+                    Add(changes, grant.GetOrDefault("EntityTemplateId") as string, PlayerState.Number(grant.GetOrDefault("Quantity")) * quantity);
                 }
             }
             else
@@ -91,7 +91,7 @@ namespace GameServer
             Dictionary<string, object> changed = new Dictionary<string, object>();
             foreach (KeyValuePair<string, double> change in changes)
             {
-                resources[change.Key] = Number(resources.GetOrDefault(change.Key)) + change.Value;
+                resources[change.Key] = PlayerState.Number(resources.GetOrDefault(change.Key)) + change.Value;
                 changed[change.Key] = resources[change.Key];
             }
             Dictionary<string, object> reply = new Dictionary<string, object>();
@@ -145,9 +145,5 @@ namespace GameServer
             totals[key] = total + amount;
         }
 
-        private static double Number(object value)
-        {
-            return value == null ? 0 : Convert.ToDouble(value, CultureInfo.InvariantCulture);
-        }
     }
 }
