@@ -78,9 +78,4 @@ public class CardCollectionPopup : PopupBehavior
     {
         Close();
     }
-
-    public override string PopupName
-    {
-        get { return "CardCollectionPopup"; }
-    }
 }

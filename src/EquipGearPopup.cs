@@ -85,9 +85,4 @@ public class EquipGearPopup : PopupBehavior
     {
         Close();
     }
-
-    public override string PopupName
-    {
-        get { return "EquipGearPopup"; }
-    }
 }

@@ -39,9 +39,4 @@ public class EventPackInfoPopup : PopupBehavior
     {
         Close();
     }
-
-    public override string PopupName
-    {
-        get { return "EventPackInfoPopup"; }
-    }
 }

@@ -146,9 +146,4 @@ public class EventsPopup : PopupBehavior
     {
         Close();
     }
-
-    public override string PopupName
-    {
-        get { return "EventsPopup"; }
-    }
 }

@@ -40,9 +40,4 @@ public class GenericEventPackInfoPopup : PopupBehavior
     {
         Close();
     }
-
-    public override string PopupName
-    {
-        get { return "GenericEventPackInfoPopup"; }
-    }
 }

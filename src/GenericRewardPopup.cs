@@ -42,9 +42,4 @@ public class GenericRewardPopup : PopupBehavior
     {
         Close();
     }
-
-    public override string PopupName
-    {
-        get { return "GenericRewardPopup"; }
-    }
 }

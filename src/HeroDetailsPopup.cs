@@ -93,9 +93,4 @@ public class HeroDetailsPopup : PopupBehavior
     {
         get { return true; }
     }
-
-    public override string PopupName
-    {
-        get { return "HeroDetailsPopup"; }
-    }
 }

@@ -27,9 +27,4 @@ public class ModifiersInfoPopup : PopupBehavior
     {
         Close();
     }
-
-    public override string PopupName
-    {
-        get { return "ModifiersInfoPopup"; }
-    }
 }

@@ -45,9 +45,4 @@ public class RaidFailedPopup : PopupBehavior
             popup.RaidTab.updateAllRaids();
         }
     }
-
-    public override string PopupName
-    {
-        get { return "RaidFailedPopup"; }
-    }
 }

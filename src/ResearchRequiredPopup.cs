@@ -34,9 +34,4 @@ public class ResearchRequiredPopup : PopupBehavior
         StatsLogOk();
         Close();
     }
-
-    public override string PopupName
-    {
-        get { return "ResearchRequiredPopup"; }
-    }
 }

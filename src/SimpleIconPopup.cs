@@ -74,9 +74,4 @@ public class SimpleIconPopup : PopupBehavior
     {
         Close();
     }
-
-    public override string PopupName
-    {
-        get { return "SimpleIconPopup"; }
-    }
 }

@@ -97,9 +97,4 @@ public class SquadFormationPopup : PopupBehavior
         m_Instance = null;
         Destroy(gameObject);
     }
-
-    public override string PopupName
-    {
-        get { return "SquadFormationPopup"; }
-    }
 }
