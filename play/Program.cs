@@ -130,6 +130,10 @@ public static class Program
 				TypeText(rest);
 				Frames(1);
 				break;
+			case "key":
+				Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+				Frames(FramesAfterCommand);
+				break;
 			case "wait":
 				Wait(float.Parse(rest, CultureInfo.InvariantCulture));
 				break;
@@ -138,7 +142,7 @@ public static class Program
 				Frames(FramesAfterCommand);
 				break;
 			default:
-				Console.WriteLine("error: unknown command '" + cmd + "' (show, tap, type, wait, call, quit)");
+				Console.WriteLine("error: unknown command '" + cmd + "' (show, tap, type, key, wait, call, quit)");
 				break;
 		}
 	}

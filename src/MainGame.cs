@@ -91,9 +91,25 @@ public class MainGame : BaseScreenController
         ServiceLocator.SceneManager.showScene("TownScene");
     }
 
+    /// <summary>
+    /// Each frame: the timed updates, then the device's back key goes to the top popup or, with
+    /// none on screen, to the scene.
+    /// </summary>
     public override void OnUpdate()
     {
         BaseUpdateable.UpdateAll();
+        if (Input.GetKeyDown(KeyCode.Escape))
+        {
+            PopupBehavior top = ServiceLocator.Popups.TopPopup;
+            if (top != null)
+            {
+                top.HandleEscapeIntent();
+            }
+            else if (ServiceLocator.SceneManager.getActiveScene() != null)
+            {
+                ServiceLocator.SceneManager.getActiveScene().HandleEscapeIntent();
+            }
+        }
     }
 
     /// <summary>

@@ -98,6 +98,24 @@ public class PopupManager
         ServiceLocator.HUD.HUDEnabled = top != null ? top.ShowHUD : scene != null && scene.HUDEnabled;
     }
 
+    /// <summary>
+    /// The newest popup on screen; a popup kept open while hidden is passed over.
+    /// </summary>
+    public PopupBehavior TopPopup
+    {
+        get
+        {
+            for (int i = m_Popups.Count - 1; i >= 0; i--)
+            {
+                if (m_Popups[i] != null && m_Popups[i].gameObject.activeSelf)
+                {
+                    return m_Popups[i];
+                }
+            }
+            return null;
+        }
+    }
+
     public T GetShownPopup<T>() where T : PopupBehavior
     {
         for (int i = m_Popups.Count - 1; i >= 0; i--)

@@ -3,8 +3,9 @@ using UnityEngine;
 
 /// <summary>
 /// The town's buildings and badges: the gold mine and ember harvester, the tavern (quests), the
-/// academy (research), the world map gate, the shop, the news board, the guild banner and the
-/// limited-time offer badge. Each building is a button that opens its feature.
+/// academy (research), the world map gate, the shop, the news board, the guild hall with its
+/// banner, the arena, the rituals, the squad, the inbox, the inventory and the limited-time offer
+/// badge. Each building is a button that opens its feature.
 /// </summary>
 public class TownElementsBehavior : MonoBehaviour
 {
@@ -20,6 +21,12 @@ public class TownElementsBehavior : MonoBehaviour
     public tk2dButton ShopButton;
     public tk2dButton NewsButton;
     public tk2dButton SettingsButton;
+    public tk2dButton GuildHallButton;
+    public tk2dButton ArenaButton;
+    public tk2dButton RitualsButton;
+    public tk2dButton SquadButton;
+    public tk2dButton InboxButton;
+    public tk2dButton InventoryButton;
     public GameObject NewsBadge;
     public GameObject QuestReadyBadge;
     public GameObject GuildBannerAnchor;
@@ -41,6 +48,12 @@ public class TownElementsBehavior : MonoBehaviour
         Wire(ShopButton, "OnShopClicked", true);
         Wire(NewsButton, "OnNewsClicked", false);
         Wire(SettingsButton, "OnSettingsClicked", false);
+        Wire(GuildHallButton, "OnGuildClicked", false);
+        Wire(ArenaButton, "OnArenaClicked", false);
+        Wire(RitualsButton, "OnRitualsClicked", false);
+        Wire(SquadButton, "OnSquadClicked", false);
+        Wire(InboxButton, "OnInboxClicked", false);
+        Wire(InventoryButton, "OnInventoryClicked", false);
 
         EmberHarvesterButton.gameObject.SetActive(GameState.Player.IsResearchUnlocked(EMBER_RESEARCH));
         checkForAnimatedHarvestButton(null);
@@ -154,6 +167,52 @@ public class TownElementsBehavior : MonoBehaviour
     public void OnSettingsClicked()
     {
         SettingsPopup.Open();
+    }
+
+    /// <summary>
+    /// The guild hall: the player's own guild for a member, the guild search and creation otherwise.
+    /// </summary>
+    public void OnGuildClicked()
+    {
+        if (GameState.Player.Guild == null)
+        {
+            GuildEditPopup.Open(false);
+        }
+        else
+        {
+            GuildManagementPopup.Open(GameState.Player.Guild);
+        }
+    }
+
+    public void OnArenaClicked()
+    {
+        ServiceLocator.SceneManager.showScene("PreCombatScene");
+    }
+
+    /// <summary>
+    /// The rituals scene lifts the loading screen once its elements are loaded.
+    /// </summary>
+    public void OnRitualsClicked()
+    {
+        ServiceLocator.LoadingScreen.BeginShow(delegate
+        {
+            ServiceLocator.SceneManager.showScene("HeroManagementScene");
+        });
+    }
+
+    public void OnSquadClicked()
+    {
+        SquadManagementPopup.Instance.Show();
+    }
+
+    public void OnInboxClicked()
+    {
+        InboxPopup.Open();
+    }
+
+    public void OnInventoryClicked()
+    {
+        InventoryPopupBehavior.Open();
     }
 
     /// <summary>

@@ -4,11 +4,13 @@ using UnityEngine;
 /// <summary>
 /// The world map: a flag per world mission and a tile per visible map of it, placed at the map's
 /// Position. Tapping a tile shows that map's details. A mission unlocked since the last visit
-/// raises its flag with an animation; a player who asked for help gets the tip once.
+/// raises its flag with an animation; a player who asked for help gets the tip once. Beside the
+/// map, a banner per running world event opens that event.
 /// </summary>
 public class WorldMapScene : BaseScene
 {
     public const string WORLD_MISSION_TYPE = "world";
+    public const float EVENT_BANNER_HEIGHT = 100f;
 
     public GameObject MapRoot;
 
@@ -27,6 +29,14 @@ public class WorldMapScene : BaseScene
             if (mission != null && mission.Type == WORLD_MISSION_TYPE)
             {
                 AddMission(missionTemplate.GetEntityTemplateId(), mission);
+            }
+        }
+        int events = 0;
+        foreach (GameObject eventTemplate in ServiceLocator.EntityTemplates.Index.GetEntitiesByTag("worldEvents"))
+        {
+            if (GameState.Player.IsEventRunning(eventTemplate.GetEntityTemplateId()))
+            {
+                AddEvent(eventTemplate.GetEntityTemplateId(), eventTemplate.GetComponent<EventsComponent>(), events++);
             }
         }
         GameObject worldMapOpen = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_triggerevents_world_map_open", true);
@@ -84,6 +94,41 @@ public class WorldMapScene : BaseScene
         {
             GameState.Player.setFlag(seenFlag, 1);
             flag.GetComponent<UnlockNewMissionBehavior>().start();
+        }
+    }
+
+    /// <summary>
+    /// A running event's banner, named after the event, shows its title; tapping it opens the
+    /// event.
+    /// </summary>
+    private void AddEvent(string eventId, EventsComponent ec, int index)
+    {
+        GameObject banner = ServiceLocator.ResourceCache.Create("EventBanner");
+        banner.name = eventId;
+        addObjectToScene(banner);
+        banner.transform.localPosition = new Vector3(0f, -index * EVENT_BANNER_HEIGHT, -10f);
+        tk2dTextMesh title = banner.GetComponent<tk2dTextMesh>();
+        title.text = HB.Loc(ec.LocPrefix + "_event_main_logo", "Events");
+        title.Commit();
+        tk2dButton button = banner.GetComponent<tk2dButton>();
+        button.targetObject = gameObject;
+        button.messageName = "OnEventClicked";
+        button.PastSelfAsArg = true;
+    }
+
+    /// <summary>
+    /// An event's banner was tapped: the bounty event shows its promo, the others their page.
+    /// </summary>
+    public void OnEventClicked(tk2dButton button)
+    {
+        ServiceLocator.Stats.Count("WorldMap.Event", button.name);
+        if (ServiceLocator.EntityTemplates.getEntityTemplateByName(button.name).GetComponent<EventsComponent>().EventType == "bounty")
+        {
+            BountyEventPopup.Open();
+        }
+        else
+        {
+            EventsPopup.Open(button.name);
         }
     }
 

@@ -290,6 +290,26 @@ public class TownTests
         }
     }
 
+    [Fact]
+    public void TheBackKeyGoesToTheTopPopupOnScreenAndWithNoneToTheScene()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            Tap("TownScene/TownElements/GoldMineButton");
+            Press(KeyCode.Escape);
+            Assert.Null(GameObject.Find("HarvestPopup"));
+            Assert.Equal("TownScene", ServiceLocator.SceneManager.ActiveScene);
+
+            // The rituals keep their hero library open but hidden: the key passes it over.
+            Tap("TownScene/TownElements/RitualsButton");
+            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "HeroManagementScene" && !ServiceLocator.LoadingScreen.IsShowing);
+            Assert.Equal(1, ServiceLocator.Popups.PopupsOpened);
+            Press(KeyCode.Escape);
+            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "TownScene");
+        }
+    }
+
     private static Dictionary<string, object> NewPlayer(GameHarness game)
     {
         return PlayerState.Section(game.Server.Store.Section("newAccount"), "player");
@@ -333,6 +353,12 @@ public class TownTests
     private static void Tap(string path)
     {
         GameObject.Find(path).GetComponent<tk2dButton>().Tap();
+        Frames(0.1f);
+    }
+
+    private static void Press(KeyCode key)
+    {
+        Input.PressKey(key);
         Frames(0.1f);
     }
 

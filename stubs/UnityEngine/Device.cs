@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine's SystemInfo, Screen, Input, QualitySettings and Handheld: a headless device with no input.
+// Stand-in for UnityEngine's SystemInfo, Screen, Input, QualitySettings and Handheld: a headless device whose only input is a key the start presses.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -39,7 +40,12 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		public static bool GetKeyDown(KeyCode key) { return false; }
+		internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
+
+		// Pressed between frames, a key is down for the whole of the next frame.
+		public static void PressKey(KeyCode key) { down.Add(key); }
+
+		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 		public static bool GetKeyDown(string name) { return false; }
 		public static bool GetKey(KeyCode key) { return false; }
 		public static bool GetKey(string name) { return false; }

@@ -67,6 +67,7 @@ namespace UnityEngine
 			{
 				inFrame = false;
 				inEndOfFrame = false;
+				Input.down.Clear();
 			}
 		}
 
