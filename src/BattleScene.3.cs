@@ -800,6 +800,11 @@ public partial class BattleScene : BaseScene
             if (PlayerWon)
             {
                 lines = grantBattleXP();
+                if (GameState.CrossSceneState.MapNodePlayerOn != null)
+                {
+                    // The party stands on a beaten node, as the server keeps it.
+                    GameState.CrossSceneState.MapNodePlayerOn.Type = MapNode.NODE_TYPE_BEAT;
+                }
             }
             List<string> cardIds = new List<string>();
             foreach (Slot actor in PlayerActors)

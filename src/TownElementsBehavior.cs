@@ -90,12 +90,14 @@ public class TownElementsBehavior : MonoBehaviour
     }
 
     /// <summary>
-    /// A mine taken by bandits is won back in its dungeon, reached from the world map.
+    /// A mine taken by bandits (the harvest entity's mission) is won back in its dungeon: the
+    /// details of the gold mine's map, to enter it.
     /// </summary>
     public void OnMineReclaimClicked(string harvestEntity)
     {
         ServiceLocator.Stats.Count("Mine.Reclaim", harvestEntity);
-        OnWorldMapClicked(null);
+        HarvestComponent mine = ServiceLocator.EntityTemplates.getEntityTemplateByName(GOLD_MINE).GetComponent<HarvestComponent>();
+        DungeonDetailsPopup.Instance.Show(mine.DungeonName, null, null, null, harvestEntity);
     }
 
     /// <summary>

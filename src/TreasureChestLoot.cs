@@ -29,7 +29,8 @@ public class TreasureChestLoot
     }
 
     /// <summary>
-    /// Opens the chest once: the grant the server rolled is shown (and granted) by the chest popup.
+    /// Opens the chest once: the grant the server rolled is shown (and granted) by the chest popup,
+    /// and the party HUD counts it once the popup closes.
     /// </summary>
     public void Open(DungeonExplorerScene scene)
     {
@@ -55,6 +56,7 @@ public class TreasureChestLoot
             if (scene.HUD != null)
             {
                 scene.HUD.OnLootFound(ChestType);
+                popup.OnPopupClosed += scene.HUD.UpdateItemCounts;
             }
         };
         transaction.queue();

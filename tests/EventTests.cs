@@ -132,8 +132,8 @@ public class EventTests
             Assert.Equal("e_resource_bounty1_key", noKey.ResourceRequired);
             Engine.Frame();
             noKey.SendMessage("OnOkClicked");
-            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "CryptScene");
-            Assert.Equal("e_map_bounty1_1", GameState.CrossSceneState.ScenarioRequested);
+            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "CryptScene" && GameState.Player.CurrentMap != null);
+            Assert.Equal("e_map_bounty1_1", GameState.Player.CurrentMap.MapName);
             Assert.Equal(0, GameState.Player.GetResourceValue("e_resource_bounty1_key"));
 
             BountyEndSequence again = BountyEndSequence.Open("e_map_bounty1_1", "e_events_bounty1", 120, null, null);

@@ -139,17 +139,51 @@ public class PvpHordeTests
     }
 
     [Fact]
-    public void AnOpenedChestGrantsItsRollToThePlayer()
+    public void BanditRoadIsWalkedNodeToNodeThroughItsFightAndChestToItsEnd()
     {
-        using (GameHarness game = Boot("{}"))
+        using (GameHarness game = new GameHarness())
         {
-            Dictionary<string, double> before = new Dictionary<string, double>(GameState.Player.Resources);
-            EnterMap(game).OpenChest("e_loot_chest_common", TreasureChestLoot.COMMON_CHEST);
-            game.RunUntil(() => Object.FindObjectOfType<InstantTreasureOpenPopup>() != null && Object.FindObjectOfType<InstantTreasureOpenPopup>().ItemNameText.activeSelf);
-            Grant grant = InstantTreasureOpenPopup.Instance.ThisGrant;
-            double expected = before.GetOrDefault(grant.EntityTemplateId) + grant.Quantity;
-            Assert.Equal(expected, GameState.Player.GetResourceValue(grant.EntityTemplateId));
-            Assert.Equal(expected, Held(game, grant.EntityTemplateId));
+            game.Boot();
+            Tap(game, "TownScene/TownElements/WorldMapButton");
+            Tap(game, "WorldMapScene/MapRoot/e_map_world_1_1");
+            Tap(game, "DungeonDetailsPopup/EnterButton");
+            game.RunUntil(() => GameObject.Find("DungeonExplorerScene/MapRoot/Node0_0/PartyMarker") != null);
+            Tap(game, "DungeonExplorerScene/MapRoot/Node2_0");
+            Assert.NotNull(GameObject.Find("DungeonExplorerScene/MapRoot/Node0_0/PartyMarker"));
+
+            Tap(game, "DungeonExplorerScene/MapRoot/Node1_0");
+            Assert.Equal("Victory!", Result(game));
+            Tap(game, "OKPopup/OkButton");
+            game.RunUntil(() => GameObject.Find("DungeonExplorerScene/MapRoot/Node1_0/PartyMarker") != null);
+            Assert.Equal("map_node_beat", GameObject.Find("DungeonExplorerScene/MapRoot/Node1_0").GetComponent<tk2dSprite>().SpriteName);
+
+            Tap(game, "DungeonExplorerScene/MapRoot/Node2_0");
+            game.RunUntil(() => GameObject.Find("InstantTreasureOpenPopup/ItemNameText") != null);
+            GameObject.Find("InstantTreasureOpenPopup").SendMessage("OnNextClicked");
+            Assert.Equal("2", DungeonExplorerScene.Instance.HUD.HealingPotionCount.text);
+            game.RunUntil(() => Held(game, "e_consumable_healing_potion") == 2);
+
+            Tap(game, "DungeonExplorerScene/MapRoot/Node3_0");
+            Tap(game, "WorldMapScene/MapRoot/e_map_world_1_2");
+            Dictionary<string, object> player = game.Server.Store.FindByScreenName(GameState.Authentication.ScreenName).GetSubtree("player");
+            game.RunUntil(() => player.GetSubtree("currentMap") == null);
+            Assert.Equal(1, player.GetSubtree("counters").SafeGetInt("e_map_world_1_1_complete", 0));
+        }
+    }
+
+    [Fact]
+    public void ALostMapBattleClearsTheMapForTheWorldMap()
+    {
+        using (GameHarness game = Boot("{\"player\": {\"currentMap\": {\"nodes\": [{\"x\": 0, \"y\": 0, \"type\": \"start\"}, " +
+            "{\"x\": 1, \"y\": 0, \"type\": \"encounter\", \"data\": {\"EncounterTemplateId\": \"e_encounter_test_ogre\"}}]}}}"))
+        {
+            EnterMap(game);
+            Tap(game, "DungeonExplorerScene/MapRoot/Node1_0");
+            Assert.Equal("Defeat", Result(game));
+            Tap(game, "OKPopup/OkButton");
+            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "WorldMapScene");
+            Assert.Null(GameState.Player.CurrentMap);
+            game.RunUntil(() => game.Server.Store.FindByScreenName(GameState.Authentication.ScreenName).GetSubtree("player").GetSubtree("currentMap") == null);
         }
     }
 
@@ -170,6 +204,21 @@ public class PvpHordeTests
         ServiceLocator.PvpManager.FindOpponent(fightType);
         game.RunUntil(() => Object.FindObjectOfType<T>() != null);
         return Object.FindObjectOfType<T>();
+    }
+
+    private static void Tap(GameHarness game, string path)
+    {
+        game.RunUntil(() => GameObject.Find(path) != null);
+        GameObject.Find(path).GetComponent<tk2dButton>().Tap();
+    }
+
+    /// <summary>
+    /// The fight's result, once its popup shows it.
+    /// </summary>
+    private static string Result(GameHarness game)
+    {
+        game.RunUntil(() => GameObject.Find("OKPopup/TitleText") != null && Text(GameObject.Find("OKPopup/TitleText")).Length > 0, 120);
+        return Text(GameObject.Find("OKPopup/TitleText"));
     }
 
     private static BattleInboxEntry OpenInbox(GameHarness game)

@@ -69,7 +69,7 @@ public class TownTests
     }
 
     [Fact]
-    public void ACapturedMineSendsThePlayerToTheWorldMapToReclaimIt()
+    public void ACapturedMinesFightLeadsToItsMapWhoseEndFreesTheMine()
     {
         using (GameHarness game = new GameHarness())
         {
@@ -79,7 +79,16 @@ public class TownTests
             Tap("TownScene/TownElements/GoldMineButton");
             Assert.Equal("Recommended level 3-5", Text("HarvestPopup/RecommendedLevelText"));
             Tap("HarvestPopup/ActionButton");
-            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "WorldMapScene");
+            Assert.Equal("Old Gold Mine", Text("DungeonDetailsPopup/TitleText"));
+            Tap("DungeonDetailsPopup/EnterButton");
+            game.RunUntil(() => GameObject.Find("DungeonExplorerScene/MapRoot/Node1_0") != null);
+            Tap("DungeonExplorerScene/MapRoot/Node1_0");
+            game.RunUntil(() => GameObject.Find("OKPopup/TitleText") != null && Text("OKPopup/TitleText") == "Victory!", 120);
+            Tap("OKPopup/OkButton");
+            game.RunUntil(() => GameObject.Find("DungeonExplorerScene/MapRoot/Node2_0") != null);
+            Tap("DungeonExplorerScene/MapRoot/Node2_0");
+            Assert.Equal(0, GameState.Player.GetFlagValue("goldmine_captured"));
+            game.RunUntil(() => PlayerState.Part(Account(game), "flags")["goldmine_captured"].Equals(0));
         }
     }
 

@@ -49,9 +49,10 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Settles the encounter begun. On a win each named squad card gains the XP the foes are
-        /// worth at its level; it answers {"cards": {entityId: {"currentLevel", "xpInLevel"}},
-        /// "resources": {id: amount}} (the commander's level-up rewards).
+        /// Settles the encounter begun. On a win the map's encounter node the party stands on is
+        /// beaten, and each named squad card gains the XP the foes are worth at its level; it
+        /// answers {"cards": {entityId: {"currentLevel", "xpInLevel"}}, "resources": {id: amount}}
+        /// (the commander's level-up rewards).
         /// </summary>
         public static Dictionary<string, object> EndEncounter(Call call)
         {
@@ -70,6 +71,11 @@ namespace GameServer
             if (!(call.Args.GetOrDefault("won") is bool) || !(bool)call.Args["won"])
             {
                 return reply;
+            }
+            Dictionary<string, object> node = MapService.CurrentNode(call.Account);
+            if (node != null && node.GetOrDefault("type") as string == "encounter")
+            {
+                node["type"] = "beat";
             }
             List<object> foes = PlayerState.Component(call.Store, encounterId, "Encounter").GetOrDefault("Foes") as List<object> ?? new List<object>();
             int levels = 0;

@@ -351,8 +351,8 @@ namespace GameServer
 
         /// <summary>
         /// Opens a chest on the player's current map: one entry of the loot table's first roll is
-        /// picked by weight and granted. Replies {"grant": {GrantType, EntityTemplateId, Quantity},
-        /// "resources": {id: balance}}.
+        /// picked by weight and granted, and the loot node the party stands on is opened. Replies
+        /// {"grant": {GrantType, EntityTemplateId, Quantity}, "resources": {id: balance}}.
         /// </summary>
         public static Dictionary<string, object> OpenChest(Call call)
         {
@@ -378,6 +378,11 @@ namespace GameServer
             grant["Quantity"] = parameters.GetOrDefault("Quantity") ?? 1;
             Dictionary<string, object> changed = new Dictionary<string, object>();
             Grant(PlayerState.Part(call.Account, "resources"), grant["EntityTemplateId"] as string, PlayerState.Number(grant["Quantity"]), changed);
+            Dictionary<string, object> node = MapService.CurrentNode(call.Account);
+            if (node != null && node.GetOrDefault("type") as string == "loot")
+            {
+                node.GetSubtree("data")["opened"] = true;
+            }
             Dictionary<string, object> reply = new Dictionary<string, object>();
             reply["grant"] = grant;
             reply["resources"] = changed;

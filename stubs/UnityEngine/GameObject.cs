@@ -197,7 +197,7 @@ namespace UnityEngine
 				if (go.name != parts[0] || !go.activeInHierarchy) continue;
 				if (rooted && (object)go.transform.parentT != null) continue;
 				if (parts.Length == 1) return go;
-				Transform t = go.transform.Find(parts[1]);
+				Transform t = go.transform.Find(parts[1], false);
 				if ((object)t != null && t.go.activeInHierarchy) return t.go;
 			}
 			return null;
@@ -311,7 +311,7 @@ namespace UnityEngine
 			return true;
 		}
 
-		static object MakeChild(Transform parent, string name, Type ft)
+		internal static object MakeChild(Transform parent, string name, Type ft)
 		{
 			GameObject child = new GameObject(name, true);
 			child.IsPlaceholder = true;

@@ -52,7 +52,10 @@ namespace UnityEngine
 
 		public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
 
-		public Transform Find(string name)
+		// A placeholder holds the parts the code finds on it: a missing child gets a blank placeholder of that name.
+		public Transform Find(string name) { return Find(name, true); }
+
+		internal Transform Find(string name, bool placeholderParts)
 		{
 			Transform t = this;
 			foreach (string part in name.Split('/'))
@@ -63,6 +66,7 @@ namespace UnityEngine
 				else
 					foreach (Transform c in t.children)
 						if (c.name == part) { found = c; break; }
+				if ((object)found == null && placeholderParts && t.go.IsPlaceholder && !t.go.destroyed && part != "..") found = ((GameObject)Placeholders.MakeChild(t, part, typeof(GameObject))).transform;
 				if ((object)found == null) return null;
 				t = found;
 			}
