@@ -31,8 +31,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Buys quantity of an item: its Market "Purchase" costs each time, or, for a resource
-        /// without costs, its premium conversion rate in gems. A wallet consumable grants its
+        /// Buys quantity of an item: its Market "Purchase" costs each time (a cost names its
+        /// resource by CounterName or ResourceName, as the client's Requirement reads it), or, for
+        /// a resource without costs, its premium conversion rate in gems. A wallet consumable grants its
         /// OnOpen contents, anything else the item itself. Replies with the changed resources.
         /// </summary>
         public static Dictionary<string, object> BuyConsumable(Call call)
@@ -49,7 +50,7 @@ namespace GameServer
             Dictionary<string, double> costs = new Dictionary<string, double>();
             foreach (Dictionary<string, object> cost in Requirements(components.GetSubtree("Market").GetSubtree("Costs"), "Purchase"))
             {
-                Add(costs, cost.GetOrDefault("CounterName") as string, PlayerState.Number(cost.GetOrDefault("Value")) * quantity);
+                Add(costs, (cost.GetOrDefault("CounterName") ?? cost.GetOrDefault("ResourceName")) as string, PlayerState.Number(cost.GetOrDefault("Value")) * quantity);
             }
             Dictionary<string, object> resource = components.GetSubtree("Resource") ?? components.GetSubtree("ConsumableResource");
             if (costs.Count == 0)
