@@ -208,6 +208,10 @@ public partial class BattleScene : BaseScene
         setupMusic();
         setupBackgroundAndForeground();
         setupAbilityBar();
+        if (IsPvpBattle || IsMapPvpBattle)
+        {
+            setupNameBars();
+        }
         if (IsHordeBattle)
         {
             // The run's HUD: its buffs and wave progress, gone with the scene.
@@ -496,6 +500,30 @@ public partial class BattleScene : BaseScene
         m_SelectTargetText.AddComponent<tk2dTextMesh>();
         addObjectToScene(m_SelectTargetText);
         m_SelectTargetText.SetActive(false);
+    }
+
+    /// <summary>
+    /// The fighters' name bars: the player's on the left, the opponent's on the right, each laid
+    /// out for its guild banner.
+    /// </summary>
+    protected void setupNameBars()
+    {
+        PvpPlayerData opponent = ServiceLocator.PvpManager.currentOpponent;
+        Guild guild = GameState.Player.Guild;
+        PlayerScreennameUI = createNameBar("PlayerScreennameUI", true, GameState.Authentication.ScreenName, guild != null ? guild.Herald : null);
+        OpponentUI = createNameBar("OpponentUI", false, opponent.ScreenName, opponent.GuildBanner);
+    }
+
+    private PvpOpponentUIBehavior createNameBar(string barName, bool isLeft, string screenName, string guildBanner)
+    {
+        GameObject bar = ServiceLocator.ResourceCache.Create("PvpOpponentUI");
+        bar.name = barName;
+        addObjectToScene(bar);
+        PvpOpponentUIBehavior nameBar = bar.GetComponent<PvpOpponentUIBehavior>();
+        nameBar.isLeft = isLeft;
+        nameBar.OpponentNameTextMesh.GetComponent<tk2dTextMesh>().text = screenName;
+        nameBar.Layout(guildBanner);
+        return nameBar;
     }
 
     /// <summary>
@@ -815,6 +843,10 @@ public partial class BattleScene : BaseScene
         }
         else if ((IsPvpBattle || IsMapPvpBattle) && !IsSparBattle)
         {
+            if (PlayerWon && IsMapPvpBattle)
+            {
+                lines = grantBattleXP();
+            }
             ServiceLocator.PvpManager.BattleEnded(PlayerWon);
         }
         showResult(lines);
@@ -860,8 +892,9 @@ public partial class BattleScene : BaseScene
     }
 
     /// <summary>
-    /// Gives each hero of the squad the XP LevelUpComponent works out for the foes beaten;
-    /// returns a line per hero for the result.
+    /// Gives each hero of the squad the XP LevelUpComponent works out for the foes beaten (in a
+    /// map PvP fight, the XP stake the pre-fight screen showed); returns a line per hero for the
+    /// result.
     /// </summary>
     protected List<string> grantBattleXP()
     {
@@ -889,7 +922,7 @@ public partial class BattleScene : BaseScene
                 levelUp.CurrentLevel = levelUp.CurrentLevel - levelUp.LevelBonus;
             }
             int levelBefore = levelUp.CurrentLevel;
-            int xp = levelUp.XPFormula(numEnemies, avgEnemyLevel, 0, 1);
+            int xp = IsMapPvpBattle ? ServiceLocator.PvpManager.currentOpponent.battleStakes.SafeGetInt("xpReward", 0) : levelUp.XPFormula(numEnemies, avgEnemyLevel, 0, 1);
             levelUp.GrantXP(xp);
             string key = levelUp.CurrentLevel > levelBefore ? "battle_xp_level_up" : "battle_xp_gained";
             lines.Add(HB.LocWithParams(key, "Battle", Hash.Create("hero", actor.DisplayName, "xp", xp, "level", levelUp.CurrentLevel)));
@@ -909,22 +942,32 @@ public partial class BattleScene : BaseScene
             GameLog.warn("Encounter not settled on the server: " + settled.ErrorMessage);
             return;
         }
-        if (settled.Cards != null)
+        applyCards(settled.Cards);
+        applyResources(settled.Resources);
+    }
+
+    /// <summary>
+    /// The server's levels and XP for the heroes it names ({entityId: {"currentLevel",
+    /// "xpInLevel"}}).
+    /// </summary>
+    public static void applyCards(Dictionary<string, object> cards)
+    {
+        if (cards == null)
         {
-            foreach (GameObject card in GameState.Deck.GetAllCardsSorted(false))
+            return;
+        }
+        foreach (GameObject card in GameState.Deck.GetAllCardsSorted(false))
+        {
+            Dictionary<string, object> levelUpData = cards.GetSubtree(card.GetEntityId() ?? string.Empty);
+            if (levelUpData != null && card.GetData() != null)
             {
-                Dictionary<string, object> levelUpData = settled.Cards.GetSubtree(card.GetEntityId() ?? string.Empty);
-                if (levelUpData != null && card.GetData() != null)
+                if (card.GetData().LevelUp == null)
                 {
-                    if (card.GetData().LevelUp == null)
-                    {
-                        card.GetData().LevelUp = new LevelUpData();
-                    }
-                    card.GetData().LevelUp.LoadPersistentData(levelUpData);
+                    card.GetData().LevelUp = new LevelUpData();
                 }
+                card.GetData().LevelUp.LoadPersistentData(levelUpData);
             }
         }
-        applyResources(settled.Resources);
     }
 
     private static void applyResources(Dictionary<string, object> resources)

@@ -18,6 +18,7 @@ public class PreMapPvpCombatSceneElementsBehavior : MonoBehaviour
 	public GameObject EnergyLeftText;
 	public GameObject MyName;
 	public GameObject OppName;
+	public PVPNarrator Narrator;
 	
 	protected float lastUpdate;
 	

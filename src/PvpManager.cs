@@ -123,7 +123,8 @@ public class PvpManager
     /// <summary>
     /// Settles the fight that StartFight recorded: a win pays its stakes (gold, and valor in the
     /// event currency for an event fight) and raises the event win streak; a loss ends the streak.
-    /// Honor moves from loser to winner; the server's balances are the ones kept. The opponent
+    /// Honor moves from loser to winner; the server's balances are the ones kept, and so are its
+    /// squad levels after a won map fight's XP stake (which BattleScene grants). The opponent
     /// finds the battle in their inbox.
     /// </summary>
     public void BattleEnded(bool playerWon)
@@ -149,6 +150,7 @@ public class PvpManager
         PvpResultTransaction transaction = new PvpResultTransaction(CurrentBattleId, playerWon);
         transaction.SuccessCallback = delegate(BaseTransaction t)
         {
+            BattleScene.applyCards(t.Successful ? t.ResultsRaw.GetSubtree("cards") : null);
             Dictionary<string, object> resources = t.Successful ? t.ResultsRaw.GetSubtree("resources") : null;
             if (resources != null)
             {

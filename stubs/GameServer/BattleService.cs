@@ -92,12 +92,50 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The client's LevelUpComponent.XPFormula (no random part, base multiplier 1) and its
-        /// level-ups: a level each time the XP covers the next level's step, up to the rank's cap
-        /// (10 + 10 per rank), where XP is held one short of the next step. A commander's level-up
-        /// refills energy and PvP energy and gives a gem (5 at every fifth level).
+        /// The client's LevelUpComponent.XPFormula (no random part, base multiplier 1), added to
+        /// the card as AddXP does.
         /// </summary>
         private static Dictionary<string, object> GrantXP(Store store, Dictionary<string, object> account, Dictionary<string, object> card, int numEnemies, float avgEnemyLevel, Dictionary<string, object> resources)
+        {
+            int level = Int(PlayerState.Section(PlayerState.Section(card, "persistentData"), "LevelUp"), "currentLevel", 1);
+            Dictionary<string, object> tuning = PlayerState.Component(store, TUNING_ENTITY, "GameTuning") ?? new Dictionary<string, object>();
+            float baseXp = (float)Number(tuning, "GlobalBaseXP", 0);
+            float globalMulti = (float)Number(tuning, "GlobalXPMod", 1);
+            float maxXp = (float)Number(tuning, "MaxXpGrant", 0);
+            float minXp = (float)Number(tuning, "MinXpGrant", 0);
+            float finalMulti = 1f;
+            float xp = finalMulti * numEnemies * (baseXp + baseXp * ((avgEnemyLevel - level) / level));
+            float clampedXP = Math.Min(Math.Max(xp, minXp), maxXp);
+            return AddXP(store, account, card, (int)Math.Ceiling(globalMulti * clampedXP), resources);
+        }
+
+        /// <summary>
+        /// Gives each card of the squad the same XP (a won map PvP fight's stake); answers
+        /// {entityId: {"currentLevel", "xpInLevel"}}.
+        /// </summary>
+        public static Dictionary<string, object> GrantSquadXP(Store store, Dictionary<string, object> account, int xp, Dictionary<string, object> resources)
+        {
+            Dictionary<string, object> cards = new Dictionary<string, object>();
+            Dictionary<string, object> slots = PlayerState.Section(PlayerState.Section(account, "deck"), "squad").GetSubtree("slots") ?? new Dictionary<string, object>();
+            foreach (object cardObj in PlayerState.List(account, "deck", "cards"))
+            {
+                Dictionary<string, object> card = cardObj as Dictionary<string, object>;
+                string entityId = card.GetOrDefault("entityId") as string;
+                if (entityId != null && slots.ContainsKey(entityId))
+                {
+                    cards[entityId] = AddXP(store, account, card, xp, resources);
+                }
+            }
+            return cards;
+        }
+
+        /// <summary>
+        /// The client's level-ups: a level each time the XP covers the next level's step, up to
+        /// the rank's cap (10 + 10 per rank), where XP is held one short of the next step. A
+        /// commander's level-up refills energy and PvP energy and gives a gem (5 at every fifth
+        /// level).
+        /// </summary>
+        private static Dictionary<string, object> AddXP(Store store, Dictionary<string, object> account, Dictionary<string, object> card, int xpToAdd, Dictionary<string, object> resources)
         {
             string templateId = card.GetOrDefault("template_name") as string;
             Dictionary<string, object> persistent = PlayerState.Section(card, "persistentData");
@@ -106,20 +144,10 @@ namespace GameServer
             int xpInLevel = Int(levelUp, "xpInLevel", 0);
             Dictionary<string, object> training = persistent.GetSubtree("Training");
             int levelCap = 10 + 10 * (training != null ? Int(training, "RankLevel", 0) : 0);
-            Dictionary<string, object> tuning = PlayerState.Component(store, TUNING_ENTITY, "GameTuning") ?? new Dictionary<string, object>();
             Dictionary<string, object> cardLevelUp = PlayerState.Component(store, templateId, "LevelUp");
             string curve = (cardLevelUp != null ? cardLevelUp.GetOrDefault("CurveName") as string : null) ?? DEFAULT_CURVE;
             Dictionary<string, object> stats = PlayerState.Component(store, templateId, "Statistics");
             bool isCommander = stats != null && stats.GetOrDefault("ClassType") as string == "commander";
-
-            float baseXp = (float)Number(tuning, "GlobalBaseXP", 0);
-            float globalMulti = (float)Number(tuning, "GlobalXPMod", 1);
-            float maxXp = (float)Number(tuning, "MaxXpGrant", 0);
-            float minXp = (float)Number(tuning, "MinXpGrant", 0);
-            float finalMulti = 1f;
-            float xp = finalMulti * numEnemies * (baseXp + baseXp * ((avgEnemyLevel - level) / level));
-            float clampedXP = Math.Min(Math.Max(xp, minXp), maxXp);
-            int xpToAdd = (int)Math.Ceiling(globalMulti * clampedXP);
 
             xpInLevel += xpToAdd;
             while (true)

@@ -72,7 +72,7 @@ namespace GameServer
             data["championLevel"] = CommanderLevel(call.Store, opponent);
             data["commanderEntityId"] = CommanderEntityId(call.Store, opponent);
             Dictionary<string, object> guild = PlayerState.Section(opponent, "player").GetSubtree("guild");
-            data["guildBanner"] = guild != null ? guild.GetOrDefault("banner") : null;
+            data["guildBanner"] = guild != null ? guild.GetOrDefault("herald") : null;
             data["honor"] = PlayerState.Number(PlayerState.Part(opponent, "resources").GetOrDefault("e_resource_honor"));
             Dictionary<string, object> deckData = new Dictionary<string, object>();
             deckData["squad"] = SquadData(opponent);
@@ -109,7 +109,8 @@ namespace GameServer
 
         /// <summary>
         /// Settles a recorded fight once. The winner gains honor and the loser loses some; a won
-        /// fight pays its gold, and an event fight its valor in the event currency and a step of
+        /// fight pays its gold, a map fight its XP to each squad card ("cards", as the battle
+        /// service answers), and an event fight its valor in the event currency and a step of
         /// the win streak (a lost one ends the streak). The defender gets the battle in their inbox.
         /// </summary>
         public static Dictionary<string, object> EndBattle(Call call)
@@ -133,9 +134,14 @@ namespace GameServer
             Grant(PlayerState.Part(defender, "resources"), "e_resource_honor", defenderDelta, new Dictionary<string, object>());
             string eventCurrency = battle["fightType"] as string == "event" ? stakes.GetOrDefault("eventCurrency") as string : null;
             Dictionary<string, object> counters = PlayerState.Part(call.Account, "counters");
+            Dictionary<string, object> reply = new Dictionary<string, object>();
             if (won)
             {
                 Grant(resources, "e_resource_coin", PlayerState.Number(stakes.GetOrDefault("goldReward")), changed);
+                if (battle["fightType"] as string == "map")
+                {
+                    reply["cards"] = BattleService.GrantSquadXP(call.Store, call.Account, (int)PlayerState.Number(stakes.GetOrDefault("xpReward")), changed);
+                }
                 if (eventCurrency != null)
                 {
                     Grant(resources, eventCurrency, PlayerState.Number(stakes.GetOrDefault("valorRewards")), changed);
@@ -160,7 +166,6 @@ namespace GameServer
             message["timestamp"] = Now();
             message["args"] = args;
             PlayerState.List(defender, "inbox", "messages").Insert(0, message);
-            Dictionary<string, object> reply = new Dictionary<string, object>();
             reply["resources"] = changed;
             return reply;
         }
