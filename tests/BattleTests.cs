@@ -151,6 +151,28 @@ public class BattleTests
         }
     }
 
+    [Fact]
+    public void AStoneBoughtInBattleIsPaidOnTheServerAndTheHeroItCapturesIsKept()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            Begin(game, "e_encounter_test_bandits");
+            game.RunUntil(() => GameObject.Find("BattleScene/BattleInventoryPanel/e_consumable_capture_stone") != null);
+            GameObject.Find("BattleScene/BattleInventoryPanel/e_consumable_capture_stone").GetComponent<tk2dButton>().Tap();
+            GameObject.Find("ConfirmPurchasePopup/BuyButton").GetComponent<tk2dButton>().Tap();
+            game.RunUntil(() => GameState.Deck.Bench.Count == 1, 120);
+            Result(game);
+
+            Dictionary<string, object> account = game.Server.Store.Accounts.GetSubtree(GameState.Authentication.PlatformUserId);
+            Dictionary<string, object> resources = account.GetSubtree("player").GetSubtree("resources");
+            // 50 less the stone's 5, plus the gem of the commander's level 2.
+            Assert.Equal(46, System.Convert.ToInt32(resources["e_resource_premiumgem"]));
+            Assert.Equal(0, System.Convert.ToInt32(resources["e_consumable_capture_stone"]));
+            Assert.NotNull(StoredCard(game, GameState.Deck.Bench[0].GetEntityId()));
+        }
+    }
+
     // Opens the debug launcher, taps the encounter and runs until the fight has begun.
     private static BattleScene Begin(GameHarness game, string encounterId)
     {

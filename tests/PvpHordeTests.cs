@@ -35,6 +35,33 @@ public class PvpHordeTests
     }
 
     [Fact]
+    public void AWonMapPvpPaysTheShownXPStakeToEachHeroAndTheServerKeepsIt()
+    {
+        using (GameHarness game = Boot("{}"))
+        {
+            PreMapPvpCombatSceneElementsBehavior screen = FindOpponent<PreMapPvpCombatSceneElementsBehavior>(game, PvpManager.FIGHT_MAP);
+            string stake = Text(screen.XPRewardNum);
+            screen.SendMessage("OnBattleClicked");
+            BattleScene battle = GameState.CrossSceneState.CurrentBattleScene;
+            game.RunUntil(() => battle.AbilityBarLeft.gameObject.activeSelf);
+            foreach (Slot foe in battle.FoeTeam.Squad.Slots)
+            {
+                foe.DamageTaken = foe.DerivedMaxHp;
+            }
+            game.RunUntil(() => GameObject.Find("OKPopup") != null, 120);
+            Engine.Run(2f);
+
+            Assert.Contains("Captain Brannoc +" + stake + " XP", GameObject.Find("OKPopup").GetComponent<OKPopupBehavior>().BodyText.text);
+            LevelUpComponent commander = GameState.Deck.Squad.Commander.GetComponent<LevelUpComponent>();
+            Assert.True(commander.CurrentLevel > 1 || commander.XpInLevel > 0);
+            Dictionary<string, object> account = game.Server.Store.FindByScreenName(GameState.Authentication.ScreenName);
+            Dictionary<string, object> stored = ((List<object>)account.GetSubtree("deck")["cards"]).ConvertAll(c => (Dictionary<string, object>)c).Find(c => c["entityId"] as string == "starter_commander").GetSubtree("persistentData").GetSubtree("LevelUp");
+            Assert.Equal(commander.CurrentLevel, Convert.ToInt32(stored["currentLevel"]));
+            Assert.Equal(commander.XpInLevel, Convert.ToInt32(stored["xpInLevel"]));
+        }
+    }
+
+    [Fact]
     public void EventPvpBoostSpendsTokensAndFightsOrWithTooFewOpensTheOutOfResourcePopup()
     {
         using (GameHarness game = Boot("{\"player\": {\"resources\": {\"e_resource_mega_battle_token\": 3}}}"))
