@@ -208,15 +208,6 @@ public partial class BattleScene : BaseScene
         setupMusic();
         setupBackgroundAndForeground();
         setupAbilityBar();
-        if (IsHordeBattle)
-        {
-            // The run's HUD: its buffs and wave progress, gone with the scene.
-            HordeHUDBehaviorScript.SetupHud();
-            addObjectToScene(ServiceLocator.HordeHUD.gameObject);
-            ServiceLocator.HordeHUD.HUDEnabled = true;
-            ServiceLocator.HordeHUD.SetupBuffs();
-            ServiceLocator.HordeHUD.SetProgressbar(GameState.Player.CurrentHorde.Progress);
-        }
         foreach (Slot slot in PlayerTeam.Squad.Slots)
         {
             addMapCharacter(slot.Animation, slot, slot.Animation.RigScaleX, 1);
@@ -228,12 +219,17 @@ public partial class BattleScene : BaseScene
         startCombatSimulation();
         if (IsHordeBattle)
         {
+            // The run's HUD: its buffs, wave progress and the wave's loot, gone with the scene;
+            // the party HUD counts the chests found.
             HordeHUDBehaviorScript.SetupHud();
             addObjectToScene(ServiceLocator.HordeHUD.gameObject);
             ServiceLocator.HordeHUD.HUDEnabled = true;
             ServiceLocator.HordeHUD.ShowPremiumCurrency(false);
             ServiceLocator.HordeHUD.SetProgressbar(GameState.Player.CurrentHorde.Progress);
             ServiceLocator.HordeHUD.SetupBuffs();
+            ServiceLocator.HordeHUD.UpdateLootIcon(GameState.Player.CurrentHorde.LootChestType);
+            DungeonExplorerHUD = DungeonExplorerHUD.Show(true);
+            addObjectToScene(DungeonExplorerHUD.gameObject);
         }
 
         if (IsMapBattle && !IsMapPvpBattle)
@@ -781,13 +777,16 @@ public partial class BattleScene : BaseScene
             {
                 HordeEndState = true;
                 endFight();
-                GameState.Player.CurrentHorde.WaveComplete(null);
-                GameState.Player.CurrentHorde.EndRun();
-                showResult(new List<string>());
+                showHordeLoot(delegate
+                {
+                    GameState.Player.CurrentHorde.WaveComplete(null);
+                    nextHordeWave();
+                });
             }
             else
             {
-                openHordeRestArea();
+                HordeRestState = true;
+                showHordeLoot(openHordeRestArea);
             }
             return;
         }
@@ -939,6 +938,21 @@ public partial class BattleScene : BaseScene
         }
     }
 
+    /// <summary>
+    /// A won wave's loot shows on the horde HUD (its chest pulses, then the party HUD's); then
+    /// the run goes on.
+    /// </summary>
+    protected void showHordeLoot(LootAnimCompleteCallback next)
+    {
+        string chestType = GameState.Player.CurrentHorde.LootChestType;
+        if (chestType == null)
+        {
+            next();
+            return;
+        }
+        ServiceLocator.HordeHUD.OnLootFound(chestType, next);
+    }
+
     protected void openHordeRestArea()
     {
         HordeRestState = true;
@@ -957,12 +971,32 @@ public partial class BattleScene : BaseScene
 
     /// <summary>
     /// Brings on the horde's next wave (the run's current wave): the old foes leave, the new ones
-    /// run in after the wave banner, and the fight goes on.
+    /// run in after the wave banner, and the fight goes on; after the last wave the run ends.
+    /// The wave just completed is saved first, and the streak rewards the server granted for it
+    /// show before (their OK, ClaimedStreakRewards, comes back here).
     /// </summary>
     public void nextHordeWave(bool animate = true)
     {
         HordeRestState = false;
+        HordeState horde = GameState.Player.CurrentHorde;
+        if (horde.StreakRewardsToShow == null)
+        {
+            this.SetTimeout(0.1f, delegate { nextHordeWave(animate); });
+            return;
+        }
+        if (horde.StreakRewardsToShow.Count > 0)
+        {
+            ShowStreakRewards();
+            return;
+        }
+        if (horde.IsComplete)
+        {
+            horde.EndRun();
+            showResult(new List<string>());
+            return;
+        }
         ServiceLocator.HordeHUD.SetProgressbar(GameState.Player.CurrentHorde.Progress);
+        ServiceLocator.HordeHUD.UpdateLootIcon(GameState.Player.CurrentHorde.LootChestType);
         foreach (Slot foe in FoeActors)
         {
             foe.Animation.UnloadAssets();

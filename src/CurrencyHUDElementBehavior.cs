@@ -93,6 +93,10 @@ public class CurrencyHUDElementBehavior : MonoBehaviour
             {
                 MaxValue = GameState.Player.GetMaxValue("e_resource_pvp_energy");
             }
+            else if (!isLeaderboard && name != "e_resource_aether_basic")
+            {
+                MaxValue = GameState.Player.GetMaxValue(name);
+            }
 
 			if (CurrencyFill != null)
 			{
@@ -152,6 +156,10 @@ public class CurrencyHUDElementBehavior : MonoBehaviour
                 current = GameState.Player.Guild.GetResourceValue(name, true);
                 SetCurrentValue(System.Convert.ToInt32(current), false);
                 MaxValue = GameState.Player.Guild.GetMaxValue("e_resource_aether_basic");
+            }
+            else if (!isLeaderboard)
+            {
+                MaxValue = GameState.Player.GetMaxValue(name);
             }
 
             if (CurrencyFill != null)

@@ -21,7 +21,7 @@ public class HordeBonusItem : MonoBehaviour
     public string BonusId;
 
     /// <summary>
-    /// A closed box; tapping it takes the rest area's free bonus.
+    /// A closed box; tapping it takes the bonus it holds (the one offered for its place) free.
     /// </summary>
     public void SetupLocked()
     {
@@ -68,7 +68,7 @@ public class HordeBonusItem : MonoBehaviour
             return;
         }
         HordeState horde = GameState.Player.CurrentHorde;
-        horde.ChooseBonus(horde.AvailableBonuses[0]);
+        horde.ChooseBonus(horde.AvailableBonuses[(int)LocationInContainer]);
         ParentPopup.HasSelectedFirstBuff = true;
         ParentPopup.FirstBuffLocation = LocationInContainer;
         ParentPopup.CloseNonSelectedBonuses();

@@ -5,7 +5,8 @@ using UnityEngine;
 /// <summary>
 /// The player's horde run, as the server keeps it (sign-in data "horde" and each horde reply):
 /// {"eventId", "skirmish", "currency", "currentWave", "waves": [{"encounter": {...}, "bonuses":
-/// [bonus ids], "nextBG": "bundle:asset", "reward": n, "boss": bool}], "currentBonuses": [ids],
+/// [bonus ids], "nextBG": "bundle:asset", "reward": n, "loot": [grants], "chestType", "boss": bool}],
+/// "currentBonuses": [ids],
 /// "playerMana", "manaInc", "turnNumber", "enemyBuffPercent"}. Wave numbers count from 0; the
 /// rest area after a wave offers that wave's bonuses and shows its next background.
 /// </summary>
@@ -21,7 +22,7 @@ public class HordeState
     public int ManaInc;
     public int TurnNumber;
     public float EnemyBuffPercent;
-    public List<Grant> StreakRewardsToShow;
+    public List<Grant> StreakRewardsToShow = new List<Grant>();
 
     public HordeState(Dictionary<string, object> data)
     {
@@ -108,6 +109,10 @@ public class HordeState
         }
     }
 
+    /// <summary>
+    /// The bonuses offered after the current wave, those already taken first (the rest area lays
+    /// the first one out where the player picked it).
+    /// </summary>
     public List<string> AvailableBonuses
     {
         get
@@ -118,11 +123,37 @@ public class HordeState
             {
                 foreach (object bonus in bonuses)
                 {
-                    result.Add(bonus as string);
+                    result.Insert(CurrentBonuses.Contains(bonus as string) ? 0 : result.Count, bonus as string);
                 }
             }
             return result;
         }
+    }
+
+    /// <summary>
+    /// The current wave's loot, read as a map node reads its own; null when it has none.
+    /// </summary>
+    public MapLoot CurrentLoot
+    {
+        get
+        {
+            if (IsComplete || !CurrentWaveData.ContainsKey("loot"))
+            {
+                return null;
+            }
+            MapLoot loot = new MapLoot();
+            loot.loadFromServerObject(CurrentWaveData["loot"] as List<object>);
+            return loot;
+        }
+    }
+
+    /// <summary>
+    /// The chest the current wave's loot comes in (a common one unless the wave says otherwise);
+    /// null when the wave has no loot.
+    /// </summary>
+    public string LootChestType
+    {
+        get { return CurrentLoot == null ? null : CurrentWaveData.GetOrDefault("chestType") as string ?? TreasureChestLoot.COMMON_CHEST; }
     }
 
     public string NextBattleBG
@@ -202,8 +233,10 @@ public class HordeState
     }
 
     /// <summary>
-    /// Ends the current wave: its reward of horde currency is granted and the next wave begins.
-    /// The server keeps the same count; onSaved runs once it has.
+    /// Ends the current wave: its reward of horde currency and its loot are granted and the next
+    /// wave begins. The server keeps the same count; the streak rewards it grants for the wave
+    /// are granted here too and wait in StreakRewardsToShow (null until the server has replied).
+    /// onSaved runs once it has.
     /// </summary>
     public void WaveComplete(Callback onSaved)
     {
@@ -216,9 +249,29 @@ public class HordeState
         {
             GameState.Player.GrantResource(HordeCurrencyEntityName, reward);
         }
+        MapLoot loot = CurrentLoot;
+        if (loot != null)
+        {
+            foreach (Grant grant in loot.Grants)
+            {
+                grant.DoGrant("horde_loot");
+            }
+        }
+        StreakRewardsToShow = null;
         HordeWaveCompleteTransaction transaction = new HordeWaveCompleteTransaction(CurrentWave);
         transaction.SuccessCallback = delegate(BaseTransaction t)
         {
+            StreakRewardsToShow = new List<Grant>();
+            List<object> streakRewards = t.Successful ? t.ResultsRaw.GetOrDefault("streakRewards") as List<object> : null;
+            if (streakRewards != null)
+            {
+                foreach (object data in streakRewards)
+                {
+                    Grant grant = Grant.CreateFromData(data as Dictionary<string, object>);
+                    grant.DoGrant("horde_streak");
+                    StreakRewardsToShow.Add(grant);
+                }
+            }
             if (onSaved != null)
             {
                 onSaved();
@@ -229,11 +282,26 @@ public class HordeState
     }
 
     /// <summary>
-    /// Ends the run, won or lost, on the server and here.
+    /// Ends the run, won or lost, on the server and here; the server's reply brings the event's
+    /// totals (the run's currency added).
     /// </summary>
     public void EndRun()
     {
-        new HordeEndTransaction().queue();
+        HordeEndTransaction transaction = new HordeEndTransaction();
+        string eventId = EventEntityName;
+        transaction.SuccessCallback = delegate(BaseTransaction t)
+        {
+            Dictionary<string, object> extraData = t.Successful ? t.ResultsRaw.GetSubtree("extraData") : null;
+            PlayerEvent playerEvent = GameState.Player.CurrentEvents.GetOrDefault(eventId);
+            if (extraData != null && playerEvent != null)
+            {
+                foreach (KeyValuePair<string, object> pair in extraData)
+                {
+                    playerEvent.ExtraData[pair.Key] = pair.Value is double || pair.Value is long ? (object)Convert.ToInt32(pair.Value) : pair.Value;
+                }
+            }
+        };
+        transaction.queue();
         if (GameState.Player.CurrentHorde == this)
         {
             GameState.Player.CurrentHorde = null;

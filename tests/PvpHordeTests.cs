@@ -87,26 +87,66 @@ public class PvpHordeTests
     }
 
     [Fact]
-    public void AWonHordeWaveOpensTheRestAreaWhoseBonusShowsOnTheHudAndContinueStartsTheNextWave()
+    public void AHordeRunStartsWithTheTuningsManaAndGainsItEachTurn()
     {
         using (GameHarness game = Boot("{}"))
         {
-            Dictionary<string, object> firstWave = (Dictionary<string, object>)((List<object>)game.Server.Store.Section("hordes").GetSubtree("e_events_horde1")["waves"])[0];
-            firstWave["encounter"] = Json.Deserialize("{\"Foes\": [{\"Name\": \"e_9000_havenhuman_rog_c1_1\", \"Level\": 1}]}");
             HordeState.StartRun("e_events_horde1", null);
-            game.RunUntil(() => Object.FindObjectOfType<HordeBonusItem>() != null, 300);
+            game.RunUntil(() => Battle() != null && Battle().PlayerTeam != null);
+            BattleScene battle = Battle();
+            game.RunUntil(() => battle.GetMana(battle.PlayerTeam) == ServiceLocator.GameTuningManager.InitialRoundMana + ServiceLocator.GameTuningManager.ManaPerTurn);
+            Assert.Equal(ServiceLocator.GameTuningManager.ManaPerTurn, battle.PlayerTeam.ManaInc);
+        }
+    }
+
+    [Fact]
+    public void AWonHordeWaveShowsItsLootOpensTheRestAreaWhoseChosenBoxShowsOnTheHudAndContinueStartsTheNextWave()
+    {
+        using (GameHarness game = Boot("{}"))
+        {
+            HordeRestAreaPopup restArea = WinFirstWave(game);
             HordeState horde = GameState.Player.CurrentHorde;
             Assert.Equal("1 / 2", Text(ServiceLocator.HordeHUD.ProgressBarText));
+            Assert.True(ServiceLocator.HordeHUD.CommonTreasureIcon.activeSelf);
+            Assert.Equal("1", Battle().DungeonExplorerHUD.LootCountText.text);
 
-            Object.FindObjectOfType<HordeBonusItem>().SendMessage("OnBoxClicked");
+            restArea.BonusItems[2].SendMessage("OnBoxClicked");
             game.RunUntil(() => ServiceLocator.HordeHUD.BuffPanel.transform.childCount == 1);
-            Assert.Equal("e_horde_bonus_attack", ServiceLocator.HordeHUD.BuffPanel.transform.GetChild(0).GetComponent<HordeBonusItem>().BonusId);
+            Assert.Equal("e_horde_bonus_magic", ServiceLocator.HordeHUD.BuffPanel.transform.GetChild(0).GetComponent<HordeBonusItem>().BonusId);
 
-            Object.FindObjectOfType<HordeRestAreaPopup>().SendMessage("OnContinue");
+            restArea.SendMessage("OnContinue");
             game.RunUntil(() => Text(ServiceLocator.HordeHUD.ProgressBarText) == "2 / 2");
             Assert.Equal(1, horde.CurrentWave);
             Assert.Equal(15, GameState.Player.GetResourceValue("e_resource_horde1_currency"));
-            game.RunUntil(() => Held(game, "e_resource_horde1_currency") == 15);
+            Assert.Equal(1, GameState.Player.GetResourceValue("e_consumable_healing_potion"));
+            game.RunUntil(() => Held(game, "e_resource_horde1_currency") == 15 && Held(game, "e_consumable_healing_potion") == 1);
+            Assert.Equal(GameState.Player.GetResourceValue("e_resource_premiumgem"), Held(game, "e_resource_premiumgem"));
+        }
+    }
+
+    [Fact]
+    public void MarksThatReachAPrizeShowItBeforeTheNextWaveAndTheRunsMarksRaiseTheEventTotal()
+    {
+        using (GameHarness game = Boot("{\"player\": {\"events\": {\"e_events_horde1\": {\"extraData\": {\"totalCurrencyEarned\": 40}}}}}"))
+        {
+            double coins = GameState.Player.GetResourceValue("e_resource_coin");
+            HordeRestAreaPopup restArea = WinFirstWave(game);
+            restArea.BonusItems[0].SendMessage("OnBoxClicked");
+            restArea.SendMessage("OnContinue");
+            game.RunUntil(() => ServiceLocator.Popups.GetShownPopup<OKPopupBehavior>() != null);
+            Assert.Equal("300x Gold", ServiceLocator.Popups.GetShownPopup<OKPopupBehavior>().Body);
+            Assert.Equal(coins + 300, GameState.Player.GetResourceValue("e_resource_coin"));
+            Assert.Equal(coins + 300, Held(game, "e_resource_coin"));
+
+            ServiceLocator.Popups.GetShownPopup<OKPopupBehavior>().SendMessage("OnOkClicked");
+            game.RunUntil(() => Text(ServiceLocator.HordeHUD.ProgressBarText) == "2 / 2");
+            ServiceLocator.HordeHUD.OnExitConfirm();
+            game.RunUntil(() => Convert.ToInt32(GameState.Player.CurrentEvents["e_events_horde1"].ExtraData["totalCurrencyEarned"]) == 55);
+            ServiceLocator.Popups.CloseAllPopups();
+            EventsPopup tab = EventsPopup.Open("e_events_horde1");
+            game.RunUntil(() => tab.HordeTab.gameObject.activeSelf);
+            Assert.Equal("55", Text(tab.HordeTab.RightRewardHeaderValue));
+            Assert.Equal("150", Text(tab.HordeTab.RightRewardObjectiveText));
         }
     }
 
@@ -163,6 +203,23 @@ public class PvpHordeTests
         GameServer.Store.Merge(game.Server.Store.Section("newAccount"), (Dictionary<string, object>)Json.Deserialize("{\"player\": {\"currentMap\": {\"mapName\": \"e_map_world_1_1\"}}}"));
         game.Boot();
         return game;
+    }
+
+    /// <summary>
+    /// Starts a horde run whose first wave is one weak foe and waits for its rest area.
+    /// </summary>
+    private static HordeRestAreaPopup WinFirstWave(GameHarness game)
+    {
+        Dictionary<string, object> firstWave = (Dictionary<string, object>)((List<object>)game.Server.Store.Section("hordes").GetSubtree("e_events_horde1")["waves"])[0];
+        firstWave["encounter"] = Json.Deserialize("{\"Foes\": [{\"Name\": \"e_9000_havenhuman_rog_c1_1\", \"Level\": 1}]}");
+        HordeState.StartRun("e_events_horde1", null);
+        game.RunUntil(() => Object.FindObjectOfType<HordeBonusItem>() != null, 300);
+        return Object.FindObjectOfType<HordeRestAreaPopup>();
+    }
+
+    private static BattleScene Battle()
+    {
+        return ServiceLocator.SceneManager.getActiveScene() as BattleScene;
     }
 
     private static T FindOpponent<T>(GameHarness game, string fightType) where T : MonoBehaviour

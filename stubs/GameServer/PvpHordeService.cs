@@ -237,6 +237,7 @@ namespace GameServer
             {
                 string key = horde.GetOrDefault("key") as string ?? "e_resource_horde_key";
                 Dictionary<string, object> resources = PlayerState.Part(call.Account, "resources");
+                ModelService.ApplyRegen(call.Store, call.Account, key);
                 if (PlayerState.Number(resources.GetOrDefault(key)) < 1)
                 {
                     return Server.Refuse("NoHordeKey");
@@ -250,8 +251,9 @@ namespace GameServer
             run["currentWave"] = 0;
             run["waves"] = Store.Copy(horde.GetOrDefault("waves") ?? new List<object>());
             run["currentBonuses"] = new List<object>();
-            run["playerMana"] = 0;
-            run["manaInc"] = 0;
+            Dictionary<string, object> tuning = PlayerState.Component(call.Store, "e_game_tuning", "GameTuning");
+            run["playerMana"] = PlayerState.Number(tuning.GetOrDefault("InitialRoundMana"));
+            run["manaInc"] = PlayerState.Number(tuning.GetOrDefault("ManaPerTurn"));
             run["turnNumber"] = 0;
             run["enemyBuffPercent"] = horde.GetOrDefault("enemyBuffPercent") ?? 0;
             run["earned"] = 0;
@@ -284,7 +286,7 @@ namespace GameServer
                 hasPicked |= owned.Contains(bonus);
             }
             Dictionary<string, object> changed = new Dictionary<string, object>();
-            if (hasPicked || bonusId != offered[0] as string)
+            if (hasPicked)
             {
                 Dictionary<string, object> buff = PlayerState.Component(call.Store, bonusId, "HordeBonusBuff");
                 double cost = PlayerState.Number(buff.GetOrDefault("Cost"));
@@ -300,8 +302,10 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The current wave was won: its "reward" of horde currency is granted and the run moves
-        /// to the next wave.
+        /// The current wave was won: its "reward" of horde currency and its "loot" are granted, and
+        /// the run moves to the next wave. The prizes of the event's currency-total table that the
+        /// event's total plus this run's earnings now reach are granted too, and replied as
+        /// "streakRewards".
         /// </summary>
         public static Dictionary<string, object> WaveComplete(Call call)
         {
@@ -313,17 +317,39 @@ namespace GameServer
             }
             Dictionary<string, object> changed = new Dictionary<string, object>();
             double reward = PlayerState.Number(wave.GetOrDefault("reward"));
+            double before = PlayerState.Number(EventExtraData(call).GetOrDefault("totalCurrencyEarned")) + PlayerState.Number(run.GetOrDefault("earned"));
             if (reward > 0 && run.GetOrDefault("currency") is string)
             {
                 Grant(PlayerState.Part(call.Account, "resources"), (string)run["currency"], reward, changed);
                 run["earned"] = PlayerState.Number(run.GetOrDefault("earned")) + reward;
             }
+            foreach (object grant in wave.GetOrDefault("loot") as List<object> ?? new List<object>())
+            {
+                ModelService.ApplyGrant(call.Store, call.Account, grant as Dictionary<string, object>, s_Random);
+            }
+            List<object> streakRewards = new List<object>();
+            Dictionary<string, object> ec = PlayerState.Component(call.Store, run.GetOrDefault("eventId") as string, "Events");
+            foreach (KeyValuePair<string, object> pair in ModelService.RewardTable(call.Store, ec != null ? ec.GetOrDefault("CurrencyTotalRewards") as string : null))
+            {
+                double threshold = double.Parse(pair.Key, CultureInfo.InvariantCulture);
+                if (before < threshold && threshold <= before + reward)
+                {
+                    foreach (object grant in pair.Value as List<object> ?? new List<object> { pair.Value })
+                    {
+                        ModelService.ApplyGrant(call.Store, call.Account, grant as Dictionary<string, object>, s_Random);
+                        streakRewards.Add(grant);
+                    }
+                }
+            }
             run["currentWave"] = (int)PlayerState.Number(run["currentWave"]) + 1;
-            return HordeReply(run, changed);
+            Dictionary<string, object> reply = HordeReply(run, changed);
+            reply["streakRewards"] = streakRewards;
+            return reply;
         }
 
         /// <summary>
-        /// Ends the run; its currency earned becomes the event's "bestCurrencyRun" when higher.
+        /// Ends the run; its currency earned adds to the event's "totalCurrencyEarned" and becomes
+        /// its "bestCurrencyRun" when higher. Replies {"extraData": the event's}.
         /// </summary>
         public static Dictionary<string, object> EndHorde(Call call)
         {
@@ -333,18 +359,14 @@ namespace GameServer
             {
                 return Server.Refuse("NoHorde");
             }
+            Dictionary<string, object> extra = EventExtraData(call);
             player.Remove("horde");
-            Dictionary<string, object> playerEvent = PlayerState.Part(call.Account, "events").GetSubtree(run.GetOrDefault("eventId") as string ?? "");
-            if (playerEvent != null)
-            {
-                if (playerEvent.GetSubtree("extraData") == null)
-                {
-                    playerEvent["extraData"] = new Dictionary<string, object>();
-                }
-                Dictionary<string, object> extra = playerEvent.GetSubtree("extraData");
-                extra["bestCurrencyRun"] = Math.Max(PlayerState.Number(extra.GetOrDefault("bestCurrencyRun")), PlayerState.Number(run.GetOrDefault("earned")));
-            }
-            return new Dictionary<string, object>();
+            double earned = PlayerState.Number(run.GetOrDefault("earned"));
+            extra["totalCurrencyEarned"] = PlayerState.Number(extra.GetOrDefault("totalCurrencyEarned")) + earned;
+            extra["bestCurrencyRun"] = Math.Max(PlayerState.Number(extra.GetOrDefault("bestCurrencyRun")), earned);
+            Dictionary<string, object> reply = new Dictionary<string, object>();
+            reply["extraData"] = extra;
+            return reply;
         }
 
         // Dungeon
@@ -434,6 +456,17 @@ namespace GameServer
             List<object> waves = run != null ? run.GetOrDefault("waves") as List<object> : null;
             int current = run != null ? (int)PlayerState.Number(run.GetOrDefault("currentWave")) : 0;
             return waves != null && current < waves.Count ? waves[current] as Dictionary<string, object> : null;
+        }
+
+        /// <summary>
+        /// The extraData of the event the player's horde run belongs to (made when missing; a
+        /// throwaway one when the player has no such event).
+        /// </summary>
+        private static Dictionary<string, object> EventExtraData(Call call)
+        {
+            Dictionary<string, object> run = PlayerState.Section(call.Account, "player").GetSubtree("horde");
+            Dictionary<string, object> playerEvent = PlayerState.Part(call.Account, "events").GetSubtree(run.GetOrDefault("eventId") as string ?? "");
+            return playerEvent != null ? PlayerState.Section(playerEvent, "extraData") : new Dictionary<string, object>();
         }
 
         private static Dictionary<string, object> HordeReply(Dictionary<string, object> run, Dictionary<string, object> changed)
