@@ -121,9 +121,10 @@ public class HordeState
             List<object> bonuses = IsComplete ? null : CurrentWaveData.GetOrDefault("bonuses") as List<object>;
             if (bonuses != null)
             {
+                int taken = 0;
                 foreach (object bonus in bonuses)
                 {
-                    result.Insert(CurrentBonuses.Contains(bonus as string) ? 0 : result.Count, bonus as string);
+                    result.Insert(CurrentBonuses.Contains(bonus as string) ? taken++ : result.Count, bonus as string);
                 }
             }
             return result;
