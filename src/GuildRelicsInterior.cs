@@ -54,6 +54,16 @@ public class GuildRelicsInterior : PopupBehavior
     {
         List<GearComponent> relics_equipped = GameState.Player.Guild.ActiveRelics;
 
+        // Each slot's frame is its button, named by its index for OnActiveRelicSlotClicked.
+        for (int i = 0; i < GuildRelicsInterior.relicOrder.Length; i++)
+        {
+            RelicBackgrounds[i].name = i.ToString();
+            tk2dButton slotButton = RelicBackgrounds[i].gameObject.AddComponent<tk2dButton>();
+            slotButton.targetObject = gameObject;
+            slotButton.messageName = "OnActiveRelicSlotClicked";
+            slotButton.PastSelfAsArg = true;
+        }
+
         ShowRelicState();
         DisplayAetherValues(false);
 

@@ -222,12 +222,15 @@ public class GuildTests
             game.RunUntil(() => Relic(relics, "e_relic_tide_chalice").ButtonLabel.text == "equip");
 
             Relic(relics, "e_relic_tide_chalice").OnBuyEquipClicked();
-            tk2dButton firstSlot = new GameObject("0").AddComponent<tk2dButton>();
-            relics.OnActiveRelicSlotClicked(firstSlot);
+            relics.RelicBackgrounds[0].GetComponent<tk2dButton>().Tap();
             game.RunUntil(() => (string)equipped[0] == "e_relic_tide_chalice");
             Assert.Equal(new object[] { "e_relic_tide_chalice", "e_relic_ember_idol" }, equipped);
             Assert.Equal(1.0, Server(game, "guilds", "g_iron_wolves", "resources")["e_relic_wolf_fang"]);
             Assert.Equal("e_relic_tide_chalicefxDesc", relics.RelicDescriptions[0].text);
+
+            relics.RelicBackgrounds[1].GetComponent<tk2dButton>().Tap();
+            Relic(relics, "e_relic_wolf_fang").OnBuyEquipClicked();
+            game.RunUntil(() => (string)equipped[1] == "e_relic_wolf_fang");
 
             SignIn(game, "gu2");
             relics = Relics(game);
