@@ -37,10 +37,28 @@ public class GuildEventsInterior : MonoBehaviour
         return primary != null && primary.EventType == "guild" ? primary : null;
     }
 
-    /// <summary>
-    /// The map is drawn from the event's promo bundle, which is loaded first.
-    /// </summary>
     public void OnAssaultMapClicked()
+    {
+        string eventId = GuildEvent().GetEntityTemplateId();
+        LoadPromo(delegate(CompositeBundle loaded)
+        {
+            GuildAssaultMapPopup.Open(eventId, gameObject);
+        });
+    }
+
+    public void OnEventInfoClicked()
+    {
+        string eventId = GuildEvent().GetEntityTemplateId();
+        LoadPromo(delegate(CompositeBundle loaded)
+        {
+            EventRulesPopup.Open(eventId);
+        });
+    }
+
+    /// <summary>
+    /// The map and the rules page are drawn from the event's promo bundle, which is loaded first.
+    /// </summary>
+    private void LoadPromo(BundleLoaded onLoaded)
     {
         EventsComponent guildEvent = GuildEvent();
         string eventId = guildEvent.GetEntityTemplateId();
@@ -51,15 +69,7 @@ public class GuildEventsInterior : MonoBehaviour
             GameState.CrossSceneState.EventPromoBundles[eventId] = promo;
             GameState.CrossSceneState.BundleToEventMap[guildEvent.BundleName] = eventId;
         }
-        promo.Load(delegate(CompositeBundle loaded)
-        {
-            GuildAssaultMapPopup.Open(eventId, gameObject);
-        });
-    }
-
-    public void OnEventInfoClicked()
-    {
-        EventRulesPopup.Open(GuildEvent().GetEntityTemplateId());
+        promo.Load(onLoaded);
     }
 
     /// <summary>
