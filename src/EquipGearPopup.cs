@@ -68,8 +68,9 @@ public class EquipGearPopup : PopupBehavior
     /// <summary>
     /// Sent by an item's button; the tapped item becomes the selection, a second tap clears it.
     /// </summary>
-    public void SelectGear(InventoryButtonItem item)
+    public void SelectGear(tk2dButton button)
     {
+        InventoryButtonItem item = button.GetComponent<InventoryButtonItem>();
         if (m_selected != null)
         {
             m_selected.ToggleSelect();

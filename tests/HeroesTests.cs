@@ -193,4 +193,22 @@ public class HeroesTests
             }
         }
     }
+
+    [Fact]
+    public void TappingAGearRowSelectsItAndASecondTapClearsIt()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            BootAsHeroKeeper(game, 1200);
+            Slot actor = new Slot();
+            actor.EntityInstance = GameState.Deck.Squad.Cards[0];
+            EquipGearPopup gear = EquipGearPopup.Open(actor);
+            InventoryButtonItem row = gear.ScrollPanel.contentContainer.transform.Find("e_gear_sword_of_valor").GetComponent<InventoryButtonItem>();
+
+            row.GetComponent<tk2dButton>().Tap();
+            Assert.True(row.SelectedHighlight.activeSelf);
+            row.GetComponent<tk2dButton>().Tap();
+            Assert.False(row.SelectedHighlight.activeSelf);
+        }
+    }
 }
