@@ -1396,25 +1396,34 @@ public class HeroRevealPopup : PopupBehavior
 	{
 		ServiceLocator.Stats.Count("Packs."+cardPackRarity+".BuyMore");
 
-		int packQuantity = CardPackEntity.GetComponent<CardPackComponent>().Quantity;
-		int libraryCapacity = (int)GameState.Player.GetResourceValue("e_resource_library_capacity");
-		// The whole pack must fit. With 95 cards, a 10-card pack and capacity 100, the library
-		// expansion is offered instead.
-		if (GameState.Deck.CardCount() + packQuantity <= libraryCapacity) {
+		if (PackFitsLibrary(CardPackEntity, gameObject, "onImpulseBuyClosed")) {
 			BuyMorePanel.SetActive(false);
 			BackButton.gameObject.SetActive(false);
             HomeButton.gameObject.SetActive(false);
 
 			BuyCardPack();
-		} else {
-			GameObject expand_library = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_consumable_library_capacity_10", false);
-			if (expand_library.GetComponent<MarketComponent>().RequirementsMet) {
-				ImpulseBuyPopup.Open("e_consumable_library_capacity_10", gameObject, "onImpulseBuyClosed", HB.Loc("expand_library_standard_title", "General"),HB.Loc("expand_library_standard_body", "General"));
-			}
-			else {
-				OKPopupBehavior.Open(HB.Loc("expand_library_max_title", "General"), HB.Loc("expand_library_max_body","General"));
-			}
 		}
+	}
+
+	/// <summary>
+	/// The whole pack must fit. With 95 cards, a 10-card pack and capacity 100, the library
+	/// expansion is offered instead (its popup sends closedMessage to target) and this is false.
+	/// </summary>
+	public static bool PackFitsLibrary(GameObject cardPack, GameObject target, string closedMessage)
+	{
+		int packQuantity = cardPack.GetComponent<CardPackComponent>().Quantity;
+		int libraryCapacity = (int)GameState.Player.GetResourceValue("e_resource_library_capacity");
+		if (GameState.Deck.CardCount() + packQuantity <= libraryCapacity) {
+			return true;
+		}
+		GameObject expand_library = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_consumable_library_capacity_10", false);
+		if (expand_library.GetComponent<MarketComponent>().RequirementsMet) {
+			ImpulseBuyPopup.Open("e_consumable_library_capacity_10", target, closedMessage, HB.Loc("expand_library_standard_title", "General"),HB.Loc("expand_library_standard_body", "General"));
+		}
+		else {
+			OKPopupBehavior.Open(HB.Loc("expand_library_max_title", "General"), HB.Loc("expand_library_max_body","General"));
+		}
+		return false;
 	}
 
 	protected void onImpulseBuyClosed()

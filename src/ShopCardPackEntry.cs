@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// A card pack's row on the shop's heroes page: name, price, how much of the paying currency the
 /// player holds, and a buy button. Buying takes the pack's cost and opens the reveal; with too
-/// little currency it opens the out-of-resource popup.
+/// little currency it opens the out-of-resource popup. A pack that would overfill the library
+/// offers the library expansion instead.
 /// </summary>
 public class ShopCardPackEntry : MonoBehaviour
 {
@@ -68,6 +69,10 @@ public class ShopCardPackEntry : MonoBehaviour
     public void OnBuyClicked()
     {
         MarketComponent market = m_cardPack.GetComponent<MarketComponent>();
+        if (!HeroRevealPopup.PackFitsLibrary(m_cardPack, null, null))
+        {
+            return;
+        }
         if (market.CanPurchase)
         {
             market.DoCosts();

@@ -120,6 +120,27 @@ public class HeroesTests
     }
 
     [Fact]
+    public void AShopPackThatWouldOverfillTheLibraryOffersTheExpansionAndSpendsNothing()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            BootAsHeroKeeper(game, 1200);
+            ShopPopup shop = ShopPopup.Open("Heroes");
+            foreach (int cards in new[] { 5, 6 })
+            {
+                shop.Entries.Find(e => e.name == Pack).GetComponent<ShopCardPackEntry>().BuyButton.Tap();
+                game.RunUntil(() => GameState.Deck.CardCount() == cards && Shown<HeroRevealPopup>() != null);
+                Shown<HeroRevealPopup>().OnCloseButtonClicked();
+            }
+
+            shop.Entries.Find(e => e.name == Pack + "_multi").GetComponent<ShopCardPackEntry>().BuyButton.Tap();
+            Assert.Equal("Expand Library", Shown<ImpulseBuyPopup>().TitleTextObject.GetComponent<tk2dTextMesh>().text);
+            Assert.Equal(60, GameState.Player.GetResourceValue("e_resource_premiumgem"));
+            Assert.Null(Shown<HeroRevealPopup>());
+        }
+    }
+
+    [Fact]
     public void TheSquadTakesABenchHeroAndSavesItButItsCommanderSlotRefusesAnyoneElse()
     {
         using (GameHarness game = new GameHarness())
