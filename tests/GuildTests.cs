@@ -275,17 +275,17 @@ public class GuildTests
         {
             game.Boot();
             SignIn(game, "gu4");
-            Assert.Equal("shop_item_locked", AssaultMap(game).BossEnterText.text);
+            Assert.Equal("Locked", AssaultMap(game).BossEnterText.text);
 
             SignIn(game, "gu1");
             GuildAssaultMapPopup map = AssaultMap(game);
-            Assert.Equal("armory_unlock", map.BossEnterText.text);
+            Assert.Equal("Unlock", map.BossEnterText.text);
             Assert.Equal(4, map.guildAssaultMapPopupFlagBehavior.FlagNodes.FindAll(flag => flag.name.StartsWith("e_mission_assault_")).Count);
             Assert.Equal("1", map.Key4Text.text);
             map.SendMessage("OnFlagClickedNoLock");
             Confirm(game);
             game.RunUntil(() => Equals(Server(game, "guilds", "g_iron_wolves")["eventBossNodeUnlocked"], true));
-            Assert.Equal("button_label_enter", map.BossEnterText.text);
+            Assert.Equal("Enter", map.BossEnterText.text);
             Assert.Equal("0", map.Key1Text.text);
         }
     }
