@@ -222,12 +222,15 @@ public class GuildTests
             game.RunUntil(() => Relic(relics, "e_relic_tide_chalice").ButtonLabel.text == "equip");
 
             Relic(relics, "e_relic_tide_chalice").OnBuyEquipClicked();
-            tk2dButton firstSlot = new GameObject("0").AddComponent<tk2dButton>();
-            relics.OnActiveRelicSlotClicked(firstSlot);
+            relics.RelicBackgrounds[0].GetComponent<tk2dButton>().Tap();
             game.RunUntil(() => (string)equipped[0] == "e_relic_tide_chalice");
             Assert.Equal(new object[] { "e_relic_tide_chalice", "e_relic_ember_idol" }, equipped);
             Assert.Equal(1.0, Server(game, "guilds", "g_iron_wolves", "resources")["e_relic_wolf_fang"]);
             Assert.Equal("e_relic_tide_chalicefxDesc", relics.RelicDescriptions[0].text);
+
+            relics.RelicBackgrounds[1].GetComponent<tk2dButton>().Tap();
+            Relic(relics, "e_relic_wolf_fang").OnBuyEquipClicked();
+            game.RunUntil(() => (string)equipped[1] == "e_relic_wolf_fang");
 
             SignIn(game, "gu2");
             relics = Relics(game);
@@ -272,17 +275,17 @@ public class GuildTests
         {
             game.Boot();
             SignIn(game, "gu4");
-            Assert.Equal("shop_item_locked", AssaultMap(game).BossEnterText.text);
+            Assert.Equal("Locked", AssaultMap(game).BossEnterText.text);
 
             SignIn(game, "gu1");
             GuildAssaultMapPopup map = AssaultMap(game);
-            Assert.Equal("armory_unlock", map.BossEnterText.text);
+            Assert.Equal("Unlock", map.BossEnterText.text);
             Assert.Equal(4, map.guildAssaultMapPopupFlagBehavior.FlagNodes.FindAll(flag => flag.name.StartsWith("e_mission_assault_")).Count);
             Assert.Equal("1", map.Key4Text.text);
             map.SendMessage("OnFlagClickedNoLock");
             Confirm(game);
             game.RunUntil(() => Equals(Server(game, "guilds", "g_iron_wolves")["eventBossNodeUnlocked"], true));
-            Assert.Equal("button_label_enter", map.BossEnterText.text);
+            Assert.Equal("Enter", map.BossEnterText.text);
             Assert.Equal("0", map.Key1Text.text);
         }
     }

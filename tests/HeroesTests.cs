@@ -120,6 +120,27 @@ public class HeroesTests
     }
 
     [Fact]
+    public void AShopPackThatWouldOverfillTheLibraryOffersTheExpansionAndSpendsNothing()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            BootAsHeroKeeper(game, 1200);
+            ShopPopup shop = ShopPopup.Open("Heroes");
+            foreach (int cards in new[] { 5, 6 })
+            {
+                shop.Entries.Find(e => e.name == Pack).GetComponent<ShopCardPackEntry>().BuyButton.Tap();
+                game.RunUntil(() => GameState.Deck.CardCount() == cards && Shown<HeroRevealPopup>() != null);
+                Shown<HeroRevealPopup>().OnCloseButtonClicked();
+            }
+
+            shop.Entries.Find(e => e.name == Pack + "_multi").GetComponent<ShopCardPackEntry>().BuyButton.Tap();
+            Assert.Equal("Expand Library", Shown<ImpulseBuyPopup>().TitleTextObject.GetComponent<tk2dTextMesh>().text);
+            Assert.Equal(60, GameState.Player.GetResourceValue("e_resource_premiumgem"));
+            Assert.Null(Shown<HeroRevealPopup>());
+        }
+    }
+
+    [Fact]
     public void TheSquadTakesABenchHeroAndSavesItButItsCommanderSlotRefusesAnyoneElse()
     {
         using (GameHarness game = new GameHarness())
@@ -191,6 +212,24 @@ public class HeroesTests
                 Assert.Equal(heroId == "hk_war" ? "Item_Indent" : "", sprite);
                 gear.OnCloseClicked();
             }
+        }
+    }
+
+    [Fact]
+    public void TappingAGearRowSelectsItAndASecondTapClearsIt()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            BootAsHeroKeeper(game, 1200);
+            Slot actor = new Slot();
+            actor.EntityInstance = GameState.Deck.Squad.Cards[0];
+            EquipGearPopup gear = EquipGearPopup.Open(actor);
+            InventoryButtonItem row = gear.ScrollPanel.contentContainer.transform.Find("e_gear_sword_of_valor").GetComponent<InventoryButtonItem>();
+
+            row.GetComponent<tk2dButton>().Tap();
+            Assert.True(row.SelectedHighlight.activeSelf);
+            row.GetComponent<tk2dButton>().Tap();
+            Assert.False(row.SelectedHighlight.activeSelf);
         }
     }
 }
