@@ -302,6 +302,10 @@ public partial class BattleScene : BaseScene
         {
             foreach (Slot slot in ServiceLocator.PvpManager.currentOpponent.Squad.Slots)
             {
+                if (slot.EntityInstance == null)
+                {
+                    continue;
+                }
                 prepareSlot(slot);
                 slot.DamageTaken = 0;
                 squad.Slots.Add(slot);
