@@ -152,9 +152,19 @@ public static class Program
 		for (int i = 0; i < n && !Engine.QuitRequested; i++) Engine.Frame();
 	}
 
+	// In a path, "name#n" is the nth (from 1) active object of that name under the same parent, as show numbers them.
 	static GameObject Find(string path)
 	{
-		GameObject go = GameObject.Find(path);
+		int hash = path.IndexOf('#'), slash = hash < 0 ? -1 : path.LastIndexOf('/', hash);
+		GameObject go = hash < 0 ? GameObject.Find(path) : null;
+		IEnumerable<GameObject> level = slash < 0 ? Engine.RootObjects : Find(path.Substring(0, slash)).transform.Cast<Transform>().Select(t => t.gameObject);
+		foreach (string part in hash < 0 ? new string[0] : path.Substring(slash + 1).Split('/'))
+		{
+			string[] nth = part.Split('#');
+			go = level.Where(g => g.name == nth[0] && g.activeInHierarchy).ElementAtOrDefault(nth.Length > 1 ? int.Parse(nth[1]) - 1 : 0);
+			if (go == null) break;
+			level = go.transform.Cast<Transform>().Select(t => t.gameObject);
+		}
 		if (go == null) throw new Exception("no active object at '" + path + "'");
 		return go;
 	}
@@ -168,14 +178,19 @@ public static class Program
 		Console.Write(sb.Length > 0 ? sb.ToString() : "(nothing to show)\n");
 	}
 
-	static bool Render(GameObject go, int depth, StringBuilder sb)
+	static bool Render(GameObject go, int depth, StringBuilder sb, int nth = 1)
 	{
 		StringBuilder children = new StringBuilder();
+		Dictionary<string, int> seen = new Dictionary<string, int>();
 		foreach (Transform child in go.transform)
-			if (child.gameObject.activeInHierarchy) Render(child.gameObject, depth + 1, children);
+			if (child.gameObject.activeInHierarchy)
+			{
+				seen[child.name] = seen.GetValueOrDefault(child.name) + 1;
+				Render(child.gameObject, depth + 1, children, seen[child.name]);
+			}
 		string details = Describe(go);
 		if (details.Length == 0 && children.Length == 0) return false;
-		sb.Append(new string(' ', depth * 2)).Append(go.name).Append(details).Append('\n').Append(children);
+		sb.Append(new string(' ', depth * 2)).Append(go.name).Append(nth > 1 ? "#" + nth : "").Append(details).Append('\n').Append(children);
 		return true;
 	}
 

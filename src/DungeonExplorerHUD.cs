@@ -29,7 +29,7 @@ public class DungeonExplorerHUD : MonoBehaviour
     public bool isHordeRestArea;
     public bool IsHorde;
 
-    public List<DungeonProgressionSlot> Slots = new List<DungeonProgressionSlot>();
+    [System.NonSerialized] public List<DungeonProgressionSlot> Slots = new List<DungeonProgressionSlot>();
     private InventoryItem m_SelectedItem;
     private int m_LootFound;
 
