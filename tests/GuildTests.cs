@@ -203,7 +203,7 @@ public class GuildTests
             Assert.Equal(200.0, aether["e_resource_aether_basic"]);
             Assert.Equal(50.0, aether["e_resource_aether_water"]);
             Assert.False(aether.ContainsKey("e_relic_oak_crown"));
-            Assert.Equal("equip", Relic(relics, "e_relic_tide_chalice").ButtonLabel.text);
+            Assert.Equal(HB.Loc("equip"), Relic(relics, "e_relic_tide_chalice").ButtonLabel.text);
         }
     }
 
@@ -219,14 +219,14 @@ public class GuildTests
             Relic(relics, "e_relic_ember_idol").OnBuyEquipClicked();
             game.RunUntil(() => equipped.Count == 2);
             Relic(relics, "e_relic_tide_chalice").OnBuyEquipClicked();
-            game.RunUntil(() => Relic(relics, "e_relic_tide_chalice").ButtonLabel.text == "equip");
+            game.RunUntil(() => Relic(relics, "e_relic_tide_chalice").ButtonLabel.text == HB.Loc("equip"));
 
             Relic(relics, "e_relic_tide_chalice").OnBuyEquipClicked();
             relics.RelicBackgrounds[0].GetComponent<tk2dButton>().Tap();
             game.RunUntil(() => (string)equipped[0] == "e_relic_tide_chalice");
             Assert.Equal(new object[] { "e_relic_tide_chalice", "e_relic_ember_idol" }, equipped);
             Assert.Equal(1.0, Server(game, "guilds", "g_iron_wolves", "resources")["e_relic_wolf_fang"]);
-            Assert.Equal("e_relic_tide_chalicefxDesc", relics.RelicDescriptions[0].text);
+            Assert.Equal(HB.Loc("e_relic_tide_chalicefxDesc", "Gear"), relics.RelicDescriptions[0].text);
 
             relics.RelicBackgrounds[1].GetComponent<tk2dButton>().Tap();
             Relic(relics, "e_relic_wolf_fang").OnBuyEquipClicked();
