@@ -367,14 +367,22 @@ public class BountyEndSequence : PopupBehavior
 
         // Force best dungeon when it's a bounty event, otherwise go as a choice
         string mapName = GameState.Player.CurrentEvents[EventID].ExtraData["currentMission"].ToString();
+        EnterEventMission(GameState.Player.PrimaryEvent, mapName, gameObject, "OnOORSuccess", Close);
+    }
+
+    /// <summary>
+    /// Enters the event's linked mission's one map: its Consumes are spent, or the first one
+    /// short is offered (a purchase sends retryMessage to caller). The event's page enters its
+    /// map the same way.
+    /// </summary>
+    public static void EnterEventMission(EventsComponent ec, string mapName, GameObject caller, string retryMessage, Action leave)
+    {
         string requestedScenario = null;
         bool goodToGo = false;
 
         string eventType = null;
 
         List<MapComponent> mapComps = GameState.Player.GetMapsForMission(mapName);
-        
-        EventsComponent ec = GameState.Player.PrimaryEvent;
 
         eventType = ec.EventType;
 
@@ -415,8 +423,8 @@ public class BountyEndSequence : PopupBehavior
                         goodToGo = false;
                         OutOfResourcePopupBehavior resPopup = OutOfResourcePopupBehavior.Open(consumedResourceName,
                             (int)(numberToConsume - GameState.Player.GetResourceValue(consumedResourceName)));
-                        resPopup.OnCloseTarget = gameObject;
-                        resPopup.OnClosePurchaseSuccessfulMessageName = "OnOORSuccess";
+                        resPopup.OnCloseTarget = caller;
+                        resPopup.OnClosePurchaseSuccessfulMessageName = retryMessage;
                         resPopup.OnClosePurchaseDidNothingMessageName = "OnOORFail";
                         // A z of -1800 pulls the popup toward the camera so it draws over this
                         // one.
@@ -431,9 +439,9 @@ public class BountyEndSequence : PopupBehavior
         {
             ServiceLocator.LoadingScreen.BeginShow(() =>
             {
-                Close();
+                leave();
                 // Perform this at the end of the transition, so it happens behind the scenes
-                if(eventType == "bounty" || GameState.Player.PrimaryEvent.EventSubType == "bounties"){
+                if(eventType == "bounty" || ec.EventSubType == "bounties"){
                     ServiceLocator.SceneManager.showScene("CryptScene");
                 }else{
                     ServiceLocator.SceneManager.showScene("DungeonExplorerScene");

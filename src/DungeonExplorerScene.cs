@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -6,7 +7,9 @@ using UnityEngine;
 /// with the party on its node, the party HUD and the map's chests. Tapping a node next to the
 /// party's moves the party there, and the node acts: an encounter starts its map battle, a PvP
 /// encounter looks for a map PvP opponent, a loot node opens its chest and the end node finishes
-/// the map. HUD and user input can be switched off while a popup of the run is up.
+/// the map (an event's map ends in the event's wrap-up). While the party is on an event's map,
+/// that event is the player's primary one. HUD and user input can be switched off while a popup
+/// of the run is up.
 /// </summary>
 public class DungeonExplorerScene : BaseScene
 {
@@ -17,6 +20,9 @@ public class DungeonExplorerScene : BaseScene
     public DungeonExplorerHUD HUD;
     public GameObject MapRoot;
     public GameObject PartyMarker;
+
+    private bool m_OnEventMap;
+    private string m_PrimaryEventId;
 
     public PlayerMap CurrentMap
     {
@@ -55,6 +61,24 @@ public class DungeonExplorerScene : BaseScene
         {
             Instance = null;
         }
+        if (m_OnEventMap)
+        {
+            m_OnEventMap = false;
+            GameState.Player.PrimaryEventId = m_PrimaryEventId;
+        }
+    }
+
+    /// <summary>
+    /// The running event whose mission the map is, or null.
+    /// </summary>
+    private string MapEventId
+    {
+        get
+        {
+            GameObject mission = GameState.Player.CurrentMission;
+            MissionComponent mc = mission != null ? mission.GetComponent<MissionComponent>() : null;
+            return mc != null && mc.Type == "event" && GameState.Player.IsEventRunning(mc.LinkedEvent) ? mc.LinkedEvent : null;
+        }
     }
 
     private void onMapEntered(BaseTransaction transaction)
@@ -66,7 +90,45 @@ public class DungeonExplorerScene : BaseScene
             return;
         }
         GameState.Player.CurrentMap = new PlayerMap(transaction.ResultsRaw.GetSubtree("currentMap"));
+        foreach (MapNode node in CurrentMap.Nodes)
+        {
+            if (node.TreasureChestLoot != null && !node.TreasureChestLoot.IsOpened)
+            {
+                PrefetchLoot(CurrentMap, node.TreasureChestLoot.LootTable);
+            }
+        }
         LayoutMap();
+    }
+
+    /// <summary>
+    /// A chest's icons that come from a bundle are fetched ahead, one for each item it may hold,
+    /// for the chest popup to take.
+    /// </summary>
+    private static void PrefetchLoot(PlayerMap map, string lootTable)
+    {
+        GameObject table = ServiceLocator.EntityTemplates.getEntityTemplateByName(lootTable, true);
+        LootComponent loot = table != null ? table.GetComponent<LootComponent>() : null;
+        if (loot == null || loot.Rolls == null)
+        {
+            return;
+        }
+        foreach (string itemId in loot.Rolls)
+        {
+            IconComponent icon = ServiceLocator.EntityTemplates.getEntityTemplateByName(itemId).GetComponent<IconComponent>();
+            string iconName = string.IsNullOrEmpty(icon.Large) ? icon.Default : icon.Large;
+            if (iconName != null && iconName.Contains(":"))
+            {
+                ServiceLocator.ResourceCache.FetchIconComponentAsset(iconName, null, delegate(GameObject item)
+                {
+                    item.SetActive(false);
+                    if (!map.PrefetchedLoot.ContainsKey(iconName))
+                    {
+                        map.PrefetchedLoot[iconName] = new Stack<GameObject>();
+                    }
+                    map.PrefetchedLoot[iconName].Push(item);
+                });
+            }
+        }
     }
 
     /// <summary>
@@ -74,6 +136,13 @@ public class DungeonExplorerScene : BaseScene
     /// </summary>
     private void LayoutMap()
     {
+        string eventId = MapEventId;
+        if (eventId != null)
+        {
+            m_OnEventMap = true;
+            m_PrimaryEventId = GameState.Player.PrimaryEventId;
+            GameState.Player.PrimaryEventId = eventId;
+        }
         foreach (MapNode node in CurrentMap.Nodes)
         {
             GameObject tile = new GameObject("Node" + node.XPosition + "_" + node.YPosition);
@@ -143,11 +212,13 @@ public class DungeonExplorerScene : BaseScene
 
     /// <summary>
     /// The end node: the map is complete and the counters it resets are back to 0 (as the server
-    /// keeps them on the move), and the player leaves it for the world map.
+    /// keeps them on the move), and the player leaves it for the event's wrap-up, with the
+    /// player's event currency, or else for the world map.
     /// </summary>
     private void FinishMap()
     {
         MapComponent map = CurrentMap.Config;
+        string eventId = MapEventId;
         GameState.Player.Counters[map.MapName + "_complete"] = GameState.Player.GetCounterValue(map.MapName + "_complete") + 1;
         foreach (string counter in map.ResetCounters)
         {
@@ -156,6 +227,11 @@ public class DungeonExplorerScene : BaseScene
         }
         GameState.Player.CurrentMap = null;
         GameState.CrossSceneState.MapNodePlayerOn = null;
+        if (eventId != null)
+        {
+            BountyEndSequence.Open(map.MapName, eventId, (int)GameState.Player.GetResourceValue(GameState.Player.PrimaryEvent.EventCurrencyId), gameObject, null);
+            return;
+        }
         ServiceLocator.SceneManager.showScene("WorldMapScene");
     }
 }

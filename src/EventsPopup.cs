@@ -68,7 +68,7 @@ public class EventsPopup : PopupBehavior
         {
             HordeTab.gameObject.SetActive(true);
             wire(HordeTab.GoButton, gameObject, null);
-            wire(HordeTab.EnlistButton, HordeTab.gameObject, "OnEnlistClicked");
+            wire(HordeTab.EnlistButton, EventObj.GetComponent<EventsComponent>().EventType == "bounty" ? gameObject : HordeTab.gameObject, "OnEnlistClicked");
             wire(HordeTab.PrizeContainer, HordeTab.gameObject, "OnAllPrizesClicked");
             wire(HordeTab.RightRewardIcon, HordeTab.gameObject, "OnInfoClicked");
             wire(HordeTab.MainLogo, HordeTab.gameObject, "OnEventInfoClicked");
@@ -91,7 +91,8 @@ public class EventsPopup : PopupBehavior
     }
 
     /// <summary>
-    /// Enters the event: a horde run starts (spending a key), a pvp event goes to its match-up.
+    /// Enters the event: a horde run starts (spending a key), a pvp event goes to its match-up,
+    /// a bounty event's map is entered as the bounty wrap-up's Next enters it (or resumed).
     /// </summary>
     public void OnEnterClicked()
     {
@@ -102,6 +103,16 @@ public class EventsPopup : PopupBehavior
             ServiceLocator.PvpManager.FightType = PvpManager.FIGHT_EVENT;
             Close();
             ServiceLocator.SceneManager.showScene("PreCombatScene");
+            return;
+        }
+        if (ec.EventType == "bounty" && GameState.Player.CurrentMap != null && GameState.Player.CurrentMap.MissionName == ec.LinkedMission)
+        {
+            OnGoNowClicked();
+            return;
+        }
+        if (ec.EventType == "bounty")
+        {
+            BountyEndSequence.EnterEventMission(ec, ec.LinkedMission, gameObject, "OnEnterClicked", Close);
             return;
         }
         HordeState.StartRun(EventEntityID, delegate(HordeState state)
@@ -140,6 +151,14 @@ public class EventsPopup : PopupBehavior
         OutOfResourcePopupBehavior popup = OutOfResourcePopupBehavior.Open(ItemRequirementEntityId, 1);
         popup.OnCloseTarget = gameObject;
         popup.OnClosePurchaseSuccessfulMessageName = "OnEnterClicked";
+    }
+
+    /// <summary>
+    /// The bounty event's Enlist: the bounty hunters' promo.
+    /// </summary>
+    public void OnEnlistClicked()
+    {
+        BountyEventPopup.Open();
     }
 
     public void OnCloseClicked()

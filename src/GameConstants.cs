@@ -53,7 +53,7 @@ public static class GameConstants
     public static bool ENABLE_RITUALS = false;
     public static bool ENABLE_PREMIUM_PURCHASES = false;
     public static bool CAN_BUY_PREMIUMGEMS = true;
-    public static bool ENABLE_GUILD_EVENT_COMING_SOON = false;
+    public static bool ENABLE_GUILD_EVENT_COMING_SOON = true;
     public static bool GUILD_MEMBERSHIP_SUSPENDED = false;
     public static bool USE_EXT_LEADERBOARD = false;
     public static bool USE_EXT_PERSIST = false;

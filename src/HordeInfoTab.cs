@@ -67,13 +67,21 @@ public class HordeInfoTab : MonoBehaviour
         }
     }
 
+    private string EntryKey
+    {
+        get
+        {
+            return EventObj.GetComponent<EventsComponent>().EntryKey;
+        }
+    }
+
     /// <summary>
     /// Runs every 0.5 s. With no keys and the event over, neither branch runs, so the containers
     /// keep whatever Setup left.
     /// </summary>
     public void Sync()
     {
-        double count = GameState.Player.GetResourceValue("e_resource_horde_key");
+        double count = GameState.Player.GetResourceValue(EntryKey);
     
         if (count > 0)
         {
@@ -90,7 +98,7 @@ public class HordeInfoTab : MonoBehaviour
             this.AvailableContainer.SetActive(false);
             this.NextKeyContainer.SetActive(true);
             
-            int timeMs = GameState.Player.GetTimeUntilNextTick("e_resource_horde_key");
+            int timeMs = GameState.Player.GetTimeUntilNextTick(EntryKey);
             // Milliseconds are converted to seconds. For example, 90500 becomes 90.5.
             this.NextKeyTime.GetComponent<tk2dTextMesh>().text = Util.FormatTime(Convert.ToDouble(timeMs)/1000);
             this.NextKeyTime.GetComponent<tk2dTextMesh>().Commit();
@@ -173,9 +181,9 @@ public class HordeInfoTab : MonoBehaviour
 
         updateTimeLeft();
 
-        double count = GameState.Player.GetResourceValue("e_resource_horde_key");
-        // This tells the parent popup that entry requires horde keys.
-        this.ParentPopup.ItemRequirementEntityId = "e_resource_horde_key";
+        double count = GameState.Player.GetResourceValue(EntryKey);
+        // This tells the parent popup that entry requires the event's keys.
+        this.ParentPopup.ItemRequirementEntityId = EntryKey;
         //goto prize button text
         if (count > 0)
         {

@@ -117,19 +117,12 @@ public class WorldMapScene : BaseScene
     }
 
     /// <summary>
-    /// An event's banner was tapped: the bounty event shows its promo, the others their page.
+    /// An event's banner was tapped: the event's page.
     /// </summary>
     public void OnEventClicked(tk2dButton button)
     {
         ServiceLocator.Stats.Count("WorldMap.Event", button.name);
-        if (ServiceLocator.EntityTemplates.getEntityTemplateByName(button.name).GetComponent<EventsComponent>().EventType == "bounty")
-        {
-            BountyEventPopup.Open();
-        }
-        else
-        {
-            EventsPopup.Open(button.name);
-        }
+        EventsPopup.Open(button.name);
     }
 
     /// <summary>

@@ -145,6 +145,61 @@ public class EventTests
     }
 
     [Fact]
+    public void TheBountyEventsGoSpendsAKeyAndItsMapsEndShowsTheWrapUpWithTheSigilsItsChestPaid()
+    {
+        using (GameHarness game = Boot(Player("{\"resources\": {\"e_resource_bounty1_key\": 1}}")))
+        {
+            Tap(game, "TownScene/TownElements/WorldMapButton");
+            Tap(game, "WorldMapScene/e_events_bounty1");
+            game.RunUntil(() => GameObject.Find("EventsPopup/HordeTab/GoButton") != null);
+            Engine.Frame();
+            Tap(game, "EventsPopup/HordeTab/GoButton");
+            Tap(game, "CryptScene/MapRoot/Node1_0");
+            Assert.Equal(0.0, ServerPlayer(game).GetSubtree("resources")["e_resource_bounty1_key"]);
+            game.RunUntil(() => GameObject.Find("OKPopup/TitleText") != null && Text(GameObject.Find("OKPopup/TitleText")) == "Victory!", 120);
+            Tap(game, "OKPopup/OkButton");
+            Tap(game, "DungeonExplorerScene/MapRoot/Node2_0");
+            game.RunUntil(() => GameObject.Find("InstantTreasureOpenPopup/ItemNameText") != null);
+            GameObject.Find("InstantTreasureOpenPopup").SendMessage("OnNextClicked");
+            Tap(game, "DungeonExplorerScene/MapRoot/Node3_0");
+
+            game.RunUntil(() => ServiceLocator.Popups.GetShownPopup<BountyEndSequence>() != null);
+            BountyEndSequence wrapUp = ServiceLocator.Popups.GetShownPopup<BountyEndSequence>();
+            game.RunUntil(() => GameState.Player.CurrentEvents["e_events_bounty1"].ExtraData.ContainsKey("currentMission"));
+            Assert.Equal("150", Text(wrapUp.TotalSigilText));
+            Assert.Equal("110", Text(wrapUp.SigilText));
+            Assert.Equal(150.0, ServerPlayer(game).GetSubtree("resources")["e_resource_bounty1_sigil"]);
+            Assert.Equal(150, ServerPlayer(game).GetSubtree("events").GetSubtree("e_events_bounty1").GetSubtree("extraData")["streakLevel"]);
+        }
+    }
+
+    [Fact]
+    public void TheBountyEventsGoWithoutAKeyOffersOneWhosePurchaseEntersTheMap()
+    {
+        string now = PlayerState.NowMs().ToString();
+        using (GameHarness game = Boot(Player("{\"tickers\": {\"e_resource_bounty1_key\": {\"start\": " + now + "}}}")))
+        {
+            EventsPopup bounty = OpenEvent(game, "e_events_bounty1");
+            Assert.Equal("59m", Text(bounty.HordeTab.NextKeyTime));
+            bounty.HordeTab.GoButton.GetComponent<tk2dButton>().Tap();
+            Engine.Frame();
+            OutOfResourcePopupBehavior offer = ServiceLocator.Popups.GetShownPopup<OutOfResourcePopupBehavior>();
+            Assert.Equal("e_resource_bounty1_key", offer.ResourceRequired);
+            offer.SendMessage("OnOkClicked");
+            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "CryptScene" && GameState.Player.CurrentMap != null);
+            Assert.Equal("e_map_bounty1_1", GameState.Player.CurrentMap.MapName);
+            Assert.Equal(0.0, ServerPlayer(game).GetSubtree("resources")["e_resource_bounty1_key"]);
+            Assert.Equal(80.0, ServerPlayer(game).GetSubtree("resources")["e_resource_premiumgem"]);
+        }
+    }
+
+    private static void Tap(GameHarness game, string path)
+    {
+        game.RunUntil(() => GameObject.Find(path) != null);
+        GameObject.Find(path).GetComponent<tk2dButton>().Tap();
+    }
+
+    [Fact]
     public void TitleUpShowsAndGrantsAReachedTitlesRewardOnce()
     {
         using (GameHarness game = Boot(null))

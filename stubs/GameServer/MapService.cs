@@ -15,8 +15,10 @@ namespace GameServer
 
         /// <summary>
         /// Puts the player on the named map, at its start node, as the player's "currentMap":
-        /// {"mapName", "missionName", "nodes" (the catalog's), "position": the party's node}; the
-        /// map the player is already on is resumed as it stands. Replies {"currentMap"}.
+        /// {"mapName", "missionName", "nodes" (the catalog's), "position": the party's node}, and
+        /// spends the map's Consumes ("event_key" is the key of the event the map's mission is
+        /// linked to); the map the player is already on is resumed as it stands. Replies
+        /// {"currentMap"}.
         /// </summary>
         public static Dictionary<string, object> EnterMap(Call call)
         {
@@ -32,6 +34,22 @@ namespace GameServer
             {
                 List<object> nodes = (List<object>)Store.Copy(map.GetOrDefault("Nodes") ?? new List<object>());
                 int start = nodes.FindIndex(node => ((Dictionary<string, object>)node).GetOrDefault("type") as string == "start");
+                Dictionary<string, object> resources = PlayerState.Part(call.Account, "resources");
+                List<object> consumes = map.GetOrDefault("Consumes") as List<object> ?? new List<object>();
+                foreach (object requirementObj in consumes)
+                {
+                    string name = ConsumedResource(call.Store, map, (Dictionary<string, object>)requirementObj);
+                    ModelService.ApplyRegen(call.Store, call.Account, name);
+                    if (PlayerState.Resource(call.Account, name) < PlayerState.Number(((Dictionary<string, object>)requirementObj)["Value"]))
+                    {
+                        return Server.Refuse("NotEnough:" + name);
+                    }
+                }
+                foreach (object requirementObj in consumes)
+                {
+                    Dictionary<string, object> requirement = (Dictionary<string, object>)requirementObj;
+                    PlayerState.Grant(call.Account, ConsumedResource(call.Store, map, requirement), -PlayerState.Number(requirement["Value"]));
+                }
                 currentMap = new Dictionary<string, object>();
                 currentMap["mapName"] = mapName;
                 currentMap["missionName"] = map.GetOrDefault("MissionName");
@@ -78,6 +96,22 @@ namespace GameServer
                 player.Remove("currentMap");
             }
             return new Dictionary<string, object>();
+        }
+
+        /// <summary>
+        /// A map's consumed resource: "event_key" is the entry key of the event its mission is
+        /// linked to.
+        /// </summary>
+        private static string ConsumedResource(Store store, Dictionary<string, object> map, Dictionary<string, object> requirement)
+        {
+            string name = requirement.GetOrDefault("CounterName") as string;
+            if (name == "event_key")
+            {
+                Dictionary<string, object> mission = PlayerState.Component(store, map.GetOrDefault("MissionName") as string, "Mission");
+                Dictionary<string, object> linked = PlayerState.Component(store, mission.GetOrDefault("LinkedEvent") as string, "Events");
+                name = linked.GetOrDefault("EntryKey") as string ?? "e_resource_coin";
+            }
+            return name;
         }
 
         /// <summary>

@@ -378,8 +378,10 @@ namespace GameServer
 
         /// <summary>
         /// Opens a chest on the player's current map: one entry of the loot table's first roll is
-        /// picked by weight and granted, and the loot node the party stands on is opened. Replies
-        /// {"grant": {GrantType, EntityTemplateId, Quantity}, "resources": {id: balance}}.
+        /// picked by weight and granted, and the loot node the party stands on is opened. The
+        /// currency of the event whose mission the map is comes with the event's bonus, as the
+        /// client's chest applies it. Replies {"grant": {GrantType, EntityTemplateId, Quantity},
+        /// "resources": {id: balance}}.
         /// </summary>
         public static Dictionary<string, object> OpenChest(Call call)
         {
@@ -404,7 +406,9 @@ namespace GameServer
             grant["EntityTemplateId"] = parameters.GetOrDefault("EntityTemplateId");
             grant["Quantity"] = parameters.GetOrDefault("Quantity") ?? 1;
             Dictionary<string, object> changed = new Dictionary<string, object>();
-            Grant(PlayerState.Part(call.Account, "resources"), grant["EntityTemplateId"] as string, PlayerState.Number(grant["Quantity"]), changed);
+            Dictionary<string, object> linked = LinkedEvent(call.Store, call.Account);
+            double bonus = linked != null && linked.GetOrDefault("EventCurrencyId") as string == grant["EntityTemplateId"] as string ? EventBonusMultiplier(linked, call.Account) : 1;
+            Grant(PlayerState.Part(call.Account, "resources"), grant["EntityTemplateId"] as string, PlayerState.Number(grant["Quantity"]) * bonus, changed);
             Dictionary<string, object> node = MapService.CurrentNode(call.Account);
             if (node != null && node.GetOrDefault("type") as string == "loot")
             {
@@ -417,6 +421,40 @@ namespace GameServer
         }
 
         // Helpers
+
+        /// <summary>
+        /// The player's event whose LinkedMission is the current map's mission, or null.
+        /// </summary>
+        private static Dictionary<string, object> LinkedEvent(Store store, Dictionary<string, object> account)
+        {
+            object missionName = PlayerState.Section(account, "player").GetSubtree("currentMap").GetOrDefault("missionName");
+            foreach (string eventId in PlayerState.Part(account, "events").Keys)
+            {
+                Dictionary<string, object> ec = PlayerState.Component(store, eventId, "Events");
+                if (ec != null && ec.GetOrDefault("LinkedMission") != null && ec.GetOrDefault("LinkedMission").Equals(missionName))
+                {
+                    return ec;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// One plus the event's HeroCurrencyBonus for each squad hero its script names.
+        /// </summary>
+        private static double EventBonusMultiplier(Dictionary<string, object> ec, Dictionary<string, object> account)
+        {
+            double multiplier = 1;
+            foreach (object cardObj in SquadCards(account))
+            {
+                string heroId = ((Dictionary<string, object>)cardObj).GetOrDefault("template_name") as string ?? "";
+                if (ec.GetSubtree("CombatBuffs").GetOrDefault(heroId) != null || ec.GetSubtree("StaticBuffs").GetOrDefault(heroId) != null)
+                {
+                    multiplier += PlayerState.Number(ec.GetOrDefault("HeroCurrencyBonus"));
+                }
+            }
+            return multiplier;
+        }
 
         /// <summary>
         /// A loot entry is {"Weight": n, "GrantType", "Params": {"EntityTemplateId", "Quantity"}}
