@@ -152,4 +152,9 @@ public class WorldMapScene : BaseScene
         Vector3 root = MapRoot.transform.position;
         MapRoot.transform.position = new Vector3(root.x - middle.x, root.y - middle.y, root.z);
     }
+
+    public override void HandleEscapeIntent()
+    {
+        ServiceLocator.SceneManager.showScene("TownScene");
+    }
 }

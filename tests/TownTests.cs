@@ -235,6 +235,20 @@ public class TownTests
     }
 
     [Fact]
+    public void TheBackKeyOnTheWorldMapGoesToTheTown()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            Tap("TownScene/TownElements/WorldMapButton");
+            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "WorldMapScene");
+
+            Press(KeyCode.Escape);
+            game.RunUntil(() => ServiceLocator.SceneManager.ActiveScene == "TownScene");
+        }
+    }
+
+    [Fact]
     public void TheDifficultyTipShowsOnTheWorldMapOnce()
     {
         using (GameHarness game = new GameHarness())

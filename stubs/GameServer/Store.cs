@@ -31,6 +31,26 @@ namespace GameServer
             }
             Settings = Section("settings");
             Accounts = Section("accounts");
+            // A seeded account gets every resource of a new account that it does not set itself, and
+            // the new account's regen ticker of a resource so added.
+            Dictionary<string, object> newResources = PlayerState.Part(Section("newAccount"), "resources");
+            Dictionary<string, object> newTickers = PlayerState.Part(Section("newAccount"), "tickers");
+            foreach (object accountObj in Accounts.Values)
+            {
+                Dictionary<string, object> account = (Dictionary<string, object>)accountObj;
+                Dictionary<string, object> resources = PlayerState.Part(account, "resources");
+                foreach (KeyValuePair<string, object> pair in newResources)
+                {
+                    if (!resources.ContainsKey(pair.Key))
+                    {
+                        resources[pair.Key] = pair.Value;
+                        if (newTickers.ContainsKey(pair.Key) && !PlayerState.Part(account, "tickers").ContainsKey(pair.Key))
+                        {
+                            PlayerState.Part(account, "tickers")[pair.Key] = Copy(newTickers[pair.Key]);
+                        }
+                    }
+                }
+            }
         }
 
         /// <summary>
