@@ -215,8 +215,8 @@ namespace GameServer
         /// The bounty wrap-up's claim: grants every streak reward of the event's currency-total
         /// table crossed since the last claim, up to what the player holds of the event currency
         /// (card rewards become level-1 cards with the entity ids the client made, in order; in a
-        /// guild event every reward is a card), records the new streak level and readies the
-        /// event's mission as the next one.
+        /// guild event every reward is a card), records the new streak level and the currency
+        /// earned, and readies the event's mission as the next one.
         /// </summary>
         public static Dictionary<string, object> LoadNextBountyMission(Call call)
         {
@@ -273,6 +273,7 @@ namespace GameServer
                 extraData["streakLevel"] = total;
             }
             extraData["currentMission"] = ec.GetOrDefault("LinkedMission");
+            extraData["totalCurrencyEarned"] = PlayerState.Resource(call.Account, currency);
             Dictionary<string, object> reply = new Dictionary<string, object>();
             reply["extraData"] = extraData;
             reply["resources"] = PlayerState.Part(call.Account, "resources");
