@@ -105,14 +105,16 @@ public class EventsPopup : PopupBehavior
             ServiceLocator.SceneManager.showScene("PreCombatScene");
             return;
         }
-        if (ec.EventType == "bounty" && GameState.Player.CurrentMap != null && GameState.Player.CurrentMap.MissionName == ec.LinkedMission)
-        {
-            OnGoNowClicked();
-            return;
-        }
         if (ec.EventType == "bounty")
         {
-            BountyEndSequence.EnterEventMission(ec, ec.LinkedMission, gameObject, "OnEnterClicked", Close);
+            if (GameState.Player.CurrentMap != null && GameState.Player.CurrentMap.MissionName == ec.LinkedMission)
+            {
+                OnGoNowClicked();
+            }
+            else
+            {
+                BountyEndSequence.EnterEventMission(ec, ec.LinkedMission, gameObject, "OnEnterClicked", Close);
+            }
             return;
         }
         HordeState.StartRun(EventEntityID, delegate(HordeState state)

@@ -7,13 +7,14 @@ public class EventTests
 {
     /// <summary>
     /// Boots a new device whose new account is the seeded event runner (model@example.com), changed
-    /// by the given player data, and runs until the live events are in.
+    /// by the given player data (and deck data), and runs until the live events are in.
     /// </summary>
-    private static GameHarness Boot(Dictionary<string, object> player)
+    private static GameHarness Boot(Dictionary<string, object> player, Dictionary<string, object> deck = null)
     {
         GameHarness game = new GameHarness();
         Dictionary<string, object> account = (Dictionary<string, object>)Store.Copy(game.Server.Store.Accounts["umodel"]);
         Store.Merge(account.GetSubtree("player"), player ?? new Dictionary<string, object>());
+        Store.Merge(account.GetSubtree("deck"), deck ?? new Dictionary<string, object>());
         game.Server.Store.Seed["newAccount"] = account;
         game.Boot();
         game.RunUntil(() => GameState.Player.CurrentEvents.Count > 0);
@@ -147,7 +148,9 @@ public class EventTests
     [Fact]
     public void TheBountyEventsGoSpendsAKeyAndItsMapsEndShowsTheWrapUpWithTheSigilsItsChestPaid()
     {
-        using (GameHarness game = Boot(Player("{\"resources\": {\"e_resource_bounty1_key\": 1}}")))
+        Dictionary<string, object> eventHeroInSquad = Player("{\"cards\": [{\"template_name\": \"e_9100_havenhuman_cmd_h1_1\", \"entityId\": \"er_cmd\", \"persistentData\": {\"LevelUp\": {\"currentLevel\": 8}}}, " +
+            "{\"template_name\": \"e_9200_havenhuman_rog_r1_1\", \"entityId\": \"er_rog\", \"persistentData\": {\"LevelUp\": {\"currentLevel\": 4}}}], \"squad\": {\"slots\": {\"er_cmd\": 0, \"er_rog\": 1}}}");
+        using (GameHarness game = Boot(Player("{\"resources\": {\"e_resource_bounty1_key\": 1}}"), eventHeroInSquad))
         {
             Tap(game, "TownScene/TownElements/WorldMapButton");
             Tap(game, "WorldMapScene/e_events_bounty1");
@@ -166,10 +169,10 @@ public class EventTests
             game.RunUntil(() => ServiceLocator.Popups.GetShownPopup<BountyEndSequence>() != null);
             BountyEndSequence wrapUp = ServiceLocator.Popups.GetShownPopup<BountyEndSequence>();
             game.RunUntil(() => GameState.Player.CurrentEvents["e_events_bounty1"].ExtraData.ContainsKey("currentMission"));
-            Assert.Equal("150", Text(wrapUp.TotalSigilText));
-            Assert.Equal("110", Text(wrapUp.SigilText));
-            Assert.Equal(150.0, ServerPlayer(game).GetSubtree("resources")["e_resource_bounty1_sigil"]);
-            Assert.Equal(150, ServerPlayer(game).GetSubtree("events").GetSubtree("e_events_bounty1").GetSubtree("extraData")["streakLevel"]);
+            Assert.Equal("165", Text(wrapUp.TotalSigilText));
+            Assert.Equal("125", Text(wrapUp.SigilText));
+            Assert.Equal(165.0, ServerPlayer(game).GetSubtree("resources")["e_resource_bounty1_sigil"]);
+            Assert.Equal(165, ServerPlayer(game).GetSubtree("events").GetSubtree("e_events_bounty1").GetSubtree("extraData")["streakLevel"]);
         }
     }
 

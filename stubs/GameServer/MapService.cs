@@ -34,7 +34,6 @@ namespace GameServer
             {
                 List<object> nodes = (List<object>)Store.Copy(map.GetOrDefault("Nodes") ?? new List<object>());
                 int start = nodes.FindIndex(node => ((Dictionary<string, object>)node).GetOrDefault("type") as string == "start");
-                Dictionary<string, object> resources = PlayerState.Part(call.Account, "resources");
                 List<object> consumes = map.GetOrDefault("Consumes") as List<object> ?? new List<object>();
                 foreach (object requirementObj in consumes)
                 {
