@@ -36,12 +36,16 @@ public static class Program
 		"CryptScene DungeonExplorerScene",
 	};
 
+	// The prefabs' fields that are left empty: the game makes those parts itself.
+	static readonly string[] EmptyFields = { "GuildAssaultMapPopupFlagBehavior.MissionInfoBox" };
+
 	const int FramesAfterCommand = 3;
 
-	// Unity's part before the first scene: the build target and the scene table.
+	// Unity's part before the first scene: the build target, the prefabs' empty fields and the scene table.
 	public static void SetUpEngine()
 	{
 		Engine.Platform = ReadPlatform();
+		Engine.EmptyFields.UnionWith(EmptyFields);
 		foreach (string line in SceneTable)
 		{
 			string[] parts = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);

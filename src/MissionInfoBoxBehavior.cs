@@ -50,10 +50,11 @@ public class MissionInfoBoxBehavior : MonoBehaviour
 
     public void OnCloseClicked()
     {
-        gameObject.SetActive(false);
+        // ClearMap sets the box up again for its flag, so it is hidden after.
         if (isOnAssaultPop && ParentPop != null)
         {
             ParentPop.ClearMap(CloseButton.name);
         }
+        gameObject.SetActive(false);
     }
 }

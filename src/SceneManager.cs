@@ -38,11 +38,15 @@ public class SceneManager
 
     /// <summary>
     /// The map the player is on (Player.CurrentMap) or asked for (CrossSceneState.ScenarioRequested),
-    /// explored in the dungeon explorer.
+    /// explored in the dungeon explorer; a bounty event's map in its crypt, as BountyEndSequence enters it.
     /// </summary>
     public void showMapScene()
     {
-        showScene("DungeonExplorerScene");
+        GameObject mission = GameState.Player.CurrentMission;
+        MissionComponent mc = mission != null ? mission.GetComponent<MissionComponent>() : null;
+        GameObject linked = mc != null && !string.IsNullOrEmpty(mc.LinkedEvent) ? ServiceLocator.EntityTemplates.getEntityTemplateByName(mc.LinkedEvent, true) : null;
+        EventsComponent ec = linked != null ? linked.GetComponent<EventsComponent>() : null;
+        showScene(ec != null && (ec.EventType == "bounty" || ec.EventSubType == "bounties") ? "CryptScene" : "DungeonExplorerScene");
     }
 
     public void showScene(string sceneName)

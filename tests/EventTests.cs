@@ -161,10 +161,11 @@ public class EventTests
             Assert.Equal(0.0, ServerPlayer(game).GetSubtree("resources")["e_resource_bounty1_key"]);
             game.RunUntil(() => GameObject.Find("OKPopup/TitleText") != null && Text(GameObject.Find("OKPopup/TitleText")) == "Victory!", 120);
             Tap(game, "OKPopup/OkButton");
-            Tap(game, "DungeonExplorerScene/MapRoot/Node2_0");
+            Tap(game, "CryptScene/MapRoot/Node2_0");
+            Assert.Equal("CryptScene", ServiceLocator.SceneManager.ActiveScene);
             game.RunUntil(() => GameObject.Find("InstantTreasureOpenPopup/ItemNameText") != null);
             GameObject.Find("InstantTreasureOpenPopup").SendMessage("OnNextClicked");
-            Tap(game, "DungeonExplorerScene/MapRoot/Node3_0");
+            Tap(game, "CryptScene/MapRoot/Node3_0");
 
             game.RunUntil(() => ServiceLocator.Popups.GetShownPopup<BountyEndSequence>() != null);
             BountyEndSequence wrapUp = ServiceLocator.Popups.GetShownPopup<BountyEndSequence>();

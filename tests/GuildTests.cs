@@ -290,6 +290,31 @@ public class GuildTests
         }
     }
 
+    [Fact]
+    public void ClosingAnAssaultMissionsBoxShowsAllFlagsAndTheNextFlagOpensItsOwnMap()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            SignIn(game, "gu2");
+            GuildAssaultMapPopup map = AssaultMap(game);
+            GameObject.Find("GuildAssaultMapPopup/e_mission_assault_1/e_mission_assault_1").GetComponent<tk2dButton>().Tap();
+            Engine.Frame();
+            MissionInfoBoxBehavior box = map.guildAssaultMapPopupFlagBehavior.MissionInfoBox.GetComponent<MissionInfoBoxBehavior>();
+            Assert.NotNull(GameObject.Find("GuildAssaultMapPopup/Gameboard/e_map_assault_1_1"));
+            box.CloseButton.GetComponent<tk2dButton>().Tap();
+            Engine.Frame();
+            Assert.False(box.gameObject.activeSelf);
+            Assert.Equal(4, map.guildAssaultMapPopupFlagBehavior.FlagNodes.FindAll(flag => flag.name.StartsWith("e_mission_assault_") && flag.activeSelf).Count);
+            Assert.Null(GameObject.Find("GuildAssaultMapPopup/Gameboard/e_map_assault_1_1"));
+
+            GameObject.Find("GuildAssaultMapPopup/e_mission_assault_3/e_mission_assault_3").GetComponent<tk2dButton>().Tap();
+            Engine.Frame();
+            Assert.Equal("Yellow Hollow", box.TitleText.text);
+            Assert.NotNull(GameObject.Find("GuildAssaultMapPopup/Gameboard/e_map_assault_3_1"));
+        }
+    }
+
     /// <summary>
     /// Signs in to a seeded account by email, as the player does; the game restarts into it.
     /// </summary>

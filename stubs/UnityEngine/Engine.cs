@@ -11,6 +11,8 @@ namespace UnityEngine
 		public const float FrameTime = 1f / 30f;
 
 		public static readonly Dictionary<string, Type[]> Scenes = new Dictionary<string, Type[]>();
+		// Fields ("Type.Field") that the prefabs leave empty, because the game makes those parts itself.
+		public static readonly HashSet<string> EmptyFields = new HashSet<string>();
 		public static RuntimePlatform Platform = RuntimePlatform.Android;
 		public static bool QuitRequested;
 

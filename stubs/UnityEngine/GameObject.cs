@@ -265,6 +265,7 @@ namespace UnityEngine
 						if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
 						if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly) continue;
 						if (t.Assembly == typeof(GameObject).Assembly && !f.IsDefined(typeof(PlaceholderChild), false)) continue;
+						if (Engine.EmptyFields.Contains(t.Name + "." + f.Name)) continue;
 						Type ft = f.FieldType;
 						if (f.GetValue(mb) == null)
 						{
