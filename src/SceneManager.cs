@@ -42,10 +42,7 @@ public class SceneManager
     /// </summary>
     public void showMapScene()
     {
-        GameObject mission = GameState.Player.CurrentMission;
-        MissionComponent mc = mission != null ? mission.GetComponent<MissionComponent>() : null;
-        GameObject linked = mc != null && !string.IsNullOrEmpty(mc.LinkedEvent) ? ServiceLocator.EntityTemplates.getEntityTemplateByName(mc.LinkedEvent, true) : null;
-        EventsComponent ec = linked != null ? linked.GetComponent<EventsComponent>() : null;
+        EventsComponent ec = GameState.Player.CurrentMap != null ? GameState.Player.CurrentMap.GetLinkedEvent() : null;
         showScene(ec != null && (ec.EventType == "bounty" || ec.EventSubType == "bounties") ? "CryptScene" : "DungeonExplorerScene");
     }
 
