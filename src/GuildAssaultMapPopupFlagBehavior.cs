@@ -99,6 +99,7 @@ public class GuildAssaultMapPopupFlagBehavior : MonoBehaviour {
 		for (int i = 0; i < MapNodes.Count; i++) {
 			GameObject.Destroy(MapNodes[i]);
 		}
+		MapNodes.Clear();
 		ClearDots();
 		MapViewActive = false;
 	}
@@ -299,10 +300,13 @@ public class GuildAssaultMapPopupFlagBehavior : MonoBehaviour {
 			VictorySparkle.transform.parent = newObj.transform;
 			VictorySparkle.transform.localPosition = new Vector3(0, 0, -5);
 			VictorySparkle.SetActive(false);
+			// LoadMapsForMission resets RepeatedMapComplete before the loading screen opens, so the
+			// callback keeps this completion's value.
+			bool repeated = RepeatedMapComplete;
 			ShowLoadingAndAssetRequests loadscreen = ServiceLocator.LoadingScreen;
 			loadscreen.addOpenDoneCallback(() => {
 				VictorySparkle.SetActive(true);
-				if (!RepeatedMapComplete) {
+				if (!repeated) {
 					clickableFill.GetComponent<tk2dSprite>().SetSprite("bluebutton");
 				}
 			});

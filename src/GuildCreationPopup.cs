@@ -74,6 +74,7 @@ public class GuildCreationPopup : MonoBehaviour
         // new edit guild
         EditCloseButton.SetActive(false);
         ConfirmButtonIcon.SetActive(true);
+        ConfirmButton.GetComponent<tk2dButton>().messageName = "OnCreateClicked";
         double cost = ServiceLocator.GameTuningManager.GuildCost;
         // N0 adds group separators and no decimals, so a cost of 15000 shows as "15,000" under an
         // English culture.
@@ -262,8 +263,9 @@ public class GuildCreationPopup : MonoBehaviour
     }
 
     /// <summary>
-    /// Validates the description, applies the changes to local guild state before sending the
-    /// request, and broadcasts MOTD and herald changes only when they differ from the old values.
+    /// Validates the description and sends the request. OnGuildEditReturned applies a saved edit to
+    /// local guild state, and broadcasts MOTD and herald changes only when they differ from the old
+    /// values.
     /// </summary>
     public void OnEditConfirmClicked()
     {
@@ -276,39 +278,46 @@ public class GuildCreationPopup : MonoBehaviour
             return;
         }
 
-        // remember to broadcast guild MOTD and Herald changes to members, as they are not included in the edit guild request
-
-        // MOTD
-        string oldMOTD = GameState.Player.Guild.GuildMOTD;
-        GameState.Player.Guild.GuildMOTD = motd;
-
-        if (oldMOTD != motd)
-        {
-            GameState.Player.Guild.BroadcastMOTDUpdate(motd);
-        }
-
-        // DESC
-        GameState.Player.Guild.Description = desc;
-
-        // POLICY
-        GameState.Player.Guild.Policy = CurrentPolicy;
-
-        // HERALD
-        string oldHerald = GameState.Player.Guild.Herald;
-        GameState.Player.Guild.Herald = CurrentHeraldChoice;
-
-        if (oldHerald != CurrentHeraldChoice)
-        {
-            GameState.Player.Guild.BroadcastHeraldUpdate(CurrentHeraldChoice);
-        }
-
         WaitingScreen.OpenScreen(HB.Loc("guildmemberentry_loading"));
         new EditGuildTransaction(motd, CurrentHeraldChoice, desc, CurrentPolicy) { SuccessCallback = OnGuildEditReturned }.queue();
     }
 
     public void OnGuildEditReturned(BaseTransaction transaction)
     {
-        // This broadcast runs before the Successful check below.
+        // Only a saved edit reaches the local guild state and the members.
+        if (transaction.Successful)
+        {
+            string motd = transaction.Args["motd"] as string;
+            string herald = transaction.Args["herald"] as string;
+
+            // remember to broadcast guild MOTD and Herald changes to members, as they are not included in the edit guild request
+
+            // MOTD
+            string oldMOTD = GameState.Player.Guild.GuildMOTD;
+            GameState.Player.Guild.GuildMOTD = motd;
+
+            if (oldMOTD != motd)
+            {
+                GameState.Player.Guild.BroadcastMOTDUpdate(motd);
+            }
+
+            // DESC
+            GameState.Player.Guild.Description = transaction.Args["description"] as string;
+
+            // POLICY
+            GameState.Player.Guild.Policy = transaction.Args["policy"] as string;
+
+            // HERALD
+            string oldHerald = GameState.Player.Guild.Herald;
+            GameState.Player.Guild.Herald = herald;
+
+            if (oldHerald != herald)
+            {
+                GameState.Player.Guild.BroadcastHeraldUpdate(herald);
+            }
+        }
+
+        // This broadcast runs whatever the result, before the result is shown below.
         GameState.Player.Guild.BroadcastUpdate();
 
         // The result is handled in the close callback, so the alert or the next popup appears

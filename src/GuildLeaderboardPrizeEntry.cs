@@ -54,14 +54,15 @@ public class GuildLeaderboardPrizeEntry : MonoBehaviour
             GameObject entityTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(grant.EntityTemplateId);
             String IconName = "IAPGinormousGemCollection";
             var IconAssetRef = String.Empty;
-            // Resource-type icons load asynchronously. AddPrizeIcon takes the next free anchor
-            // when it is called, so icon slots follow call order, not the grant index.
+            // Resource-type icons load asynchronously, so each icon is given its grant's slot
+            // (a copy of i, which moves on before the icon arrives).
+            int slot = i;
             if ((grant.GrantType == "ResourceGrant" || grant.GrantType == "LootTableGrant" || grant.GrantType == "GuildResourceGrant"))
             {
                 IconName = entityTemplate.GetComponent<IconComponent>().Default;
                 ServiceLocator.ResourceCache.FetchIconComponentAsset(IconName, GuildPrizeAnchor1GO, (GameObject prefab) =>
                 {
-                    AddPrizeIcon(prefab, 0.7272727f);
+                    AddPrizeIcon(prefab, 0.7272727f, slot);
                 });
             }
             if(grant.GrantType == "CardGrant")
@@ -81,7 +82,7 @@ public class GuildLeaderboardPrizeEntry : MonoBehaviour
                 card.GetComponent<CardPreviewChiclet>().LoadChiclet(cardid, () => { });
 
                 card.SetLayerRecursively(this.gameObject.layer);
-                AddPrizeIcon(card, 1);
+                AddPrizeIcon(card, 1, slot);
             }
             GameObject thisPrizeGrantAmountGO = null;
 
@@ -129,7 +130,7 @@ public class GuildLeaderboardPrizeEntry : MonoBehaviour
     }
 
     // HELPER
-    public void AddPrizeIcon(GameObject IconObject, float ScaleMod)
+    public void AddPrizeIcon(GameObject IconObject, float ScaleMod, int slot)
     {
         if (this == null) // the entry may already be destroyed: toss icon
         {
@@ -141,17 +142,17 @@ public class GuildLeaderboardPrizeEntry : MonoBehaviour
         var prizeOffset = 0f;
         GameObject AnchorGO = null;
 
-        // Anchors fill in order. A fourth or later icon is destroyed, but numIcons still counts
-        // it.
-        if (numIcons == 0)
+        // Each icon goes to its grant's slot, beside that grant's amount. An icon of a fourth or
+        // later slot is destroyed, but numIcons still counts it.
+        if (slot == 0)
         {
             AnchorGO = GuildPrizeAnchor1GO;
         }
-        if (numIcons == 1)
+        if (slot == 1)
         {
             AnchorGO = GuildPrizeAnchor2GO;
         }
-        if (numIcons == 2)
+        if (slot == 2)
         {
             AnchorGO = GuildPrizeAnchor3GO;
         }

@@ -589,13 +589,13 @@ public class GuildManagementPopup : PopupBehavior
 			num++;
 		}
 		entryCount = num;
+		recalcScrollArea();
 	}
 
 	private List<GuildMember> SortGuildMembers(List<GuildMember> Members)
 	{
 		// Members are ordered MASTER first, then OFFICER, then every other role; within one role,
-		// higher ChampionLevel comes first. Any two different roles that are neither MASTER nor
-		// OFFICER return 1 both ways, so their relative order is not stable.
+		// and among the other roles, higher ChampionLevel comes first.
 		Members.Sort(delegate(GuildMember A, GuildMember B)
 		{
 			if (A.Role == B.Role)
@@ -608,7 +608,7 @@ public class GuildManagementPopup : PopupBehavior
 			{
 				return -1;
 			}
-			return (B.Role == "MASTER") ? 1 : ((A.Role == "OFFICER") ? (-1) : 1);
+			return (B.Role == "MASTER") ? 1 : ((A.Role == "OFFICER") ? (-1) : ((B.Role == "OFFICER") ? 1 : (B.UserData.ChampionLevel - A.UserData.ChampionLevel)));
 		});
 		return Members;
 	}
@@ -886,9 +886,10 @@ public class GuildManagementPopup : PopupBehavior
 		ServiceLocator.Chat.ShowView();
 		StatsLogCancel();
 		Close();
-		// Closing a guild the player is not in reopens GuildEditPopup with false. Leaving after a
-		// join goes through PostJoinClose instead, which skips this.
-		if (!GuildToShow.IsPlayerGuild)
+		// Closing a guild the player is not in (still loading: by its GuildId) reopens
+		// GuildEditPopup with false. Leaving after a join goes through PostJoinClose instead, which
+		// skips this.
+		if (GuildToShow != null ? !GuildToShow.IsPlayerGuild : (GameState.Player.Guild == null || GameState.Player.Guild.GuildId != GuildId))
 		{
 			GuildEditPopup.Open(false);
 		}

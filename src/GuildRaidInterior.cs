@@ -94,7 +94,7 @@ public class GuildRaidInterior : MonoBehaviour
 			{
 				string[] result = data.Split( ':' );
 
-				if ( result.Length > 1 )
+				if ( result.Length > 2 )
 				{
 					if ( Owner.PopupName == result[ 0 ] )
 					{
@@ -419,9 +419,9 @@ public class GuildRaidInterior : MonoBehaviour
 
 	public void OnRaidBundleLoaded( CompositeBundle cb )
 	{
-		// The bundle loads asynchronously. If the panel was closed first, no background is made
-		// and the next open loads it again.
-		if ( gameObject != null && RaidInfoPopup.activeSelf )
+		// The bundle loads asynchronously. If the tab was destroyed or the panel closed first, no
+		// background is made and the next open loads it again.
+		if ( this != null && RaidInfoPopup.activeSelf )
 		{
 			RaidInfoBG = cb.CreateObject( "bg_popup_info_raids", false );
 			RaidInfoBG.transform.parent = RaidInfoPopup.transform;

@@ -194,10 +194,12 @@ public class GuildRelicsInterior : PopupBehavior
                     GameObject.Destroy(child.gameObject);
                 }
 
+                // The icon arrives after the loop has moved on, so it keeps its own slot.
+                int slot = i;
                 ServiceLocator.ResourceCache.FetchIconComponentAsset(smallIcon, gameObject, new AssetReady((GameObject inventoryItemIcon) =>
                 {
-                    inventoryItemIcon.transform.parent = RelicAnchors[i].gameObject.transform;
-                    inventoryItemIcon.layer = RelicAnchors[i].gameObject.layer;
+                    inventoryItemIcon.transform.parent = RelicAnchors[slot].gameObject.transform;
+                    inventoryItemIcon.layer = RelicAnchors[slot].gameObject.layer;
                     inventoryItemIcon.transform.localPosition = Vector3.back;
                     inventoryItemIcon.GetComponent<tk2dSprite>().scale = 0.7f * Vector3.one;
                 }));
@@ -311,8 +313,8 @@ public class GuildRelicsInterior : PopupBehavior
         {
             RelicToSwapOut = completedId;
             RelicStates[completedId].SetSprite("relic_slot_equipped_overlay");
-            // If a relic was chosen first, picking the slot completes the swap at once.
-            if (!string.IsNullOrEmpty(RelicToEquip))
+            // If a relic was chosen first, picking a filled slot completes the swap at once.
+            if (!string.IsNullOrEmpty(RelicToEquip) && completedId < GameState.Player.Guild.ActiveRelics.Count)
             {
                 DoSwap();
             }

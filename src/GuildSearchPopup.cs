@@ -110,6 +110,10 @@ public class GuildSearchPopup : MonoBehaviour {
 	
 	public void SetupRecoGuilds(CompositeBundle BannerBundle) {
 		SearchTextGO.SetActive(false);
+		// The entries of an earlier show go first (Destroy takes effect at the end of the frame).
+		foreach(Transform oldEntry in ScrollContentContainer.transform) {
+			Destroy(oldEntry.gameObject);
+		}
 		int count = 0;
 		foreach(GuildDigest g in RecoGuilds) {
 			// Deleted guilds take no slot, so shown entry n sits at y = -n*90, e.g. the third

@@ -23,6 +23,11 @@ public class GuildTests
                 recommended.Add(Text(row.GetComponent<GuildInfoEntry>().GuildName));
             }
             Assert.Equal(new[] { "Iron Wolves", "Silent Owls" }, recommended);
+            search.GEP.OnCreateTabClicked();
+            search.GEP.OnSearchTabClicked();
+            game.RunUntil(() => !search.SearchTextGO.activeSelf);
+            Engine.Frame();
+            Assert.Equal(2, search.ScrollContentContainer.transform.childCount);
 
             Type(search.GuildNameSearchInputGO, " Owl ");
             search.OnSearchClicked();
@@ -107,6 +112,38 @@ public class GuildTests
     }
 
     [Fact]
+    public void AnEditTheServerRefusesLeavesTheGuildAsItWas()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            Server(game, "guilds", "g_iron_wolves", "members", "gu2")["role"] = "OFFICER";
+            SignIn(game, "gu2");
+            GuildCreationPopup form = GuildEditPopup.Open(true).EditContainer.GetComponent<GuildCreationPopup>();
+            Server(game, "guilds", "g_iron_wolves", "members", "gu2")["role"] = "MEMBER";
+            Type(form.MOTDInputGO, "Muster at dawn");
+            form.OnEditConfirmClicked();
+            OKPopupBehavior alert = Shown<OKPopupBehavior>(game);
+            Assert.Equal("You do not have edit privileges.", alert.Body);
+            Assert.Equal("Raid the golem before the weekend!", GameState.Player.Guild.GuildMOTD);
+        }
+    }
+
+    [Fact]
+    public void TheBackKeyOnAGuildStillLoadingReopensTheSearch()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            GuildManagementPopup view = GuildManagementPopup.OpenWithGuildID("g_silent_owls");
+            Engine.Frame();
+            Assert.Null(view.LinkedGuild);
+            view.HandleEscapeIntent();
+            Shown<GuildEditPopup>(game);
+        }
+    }
+
+    [Fact]
     public void APlayerJoinsAnOpenGuildLeavesItAsksAnApprovalGuildAndItsMasterApprovesOrDeclines()
     {
         using (GameHarness game = new GameHarness())
@@ -167,6 +204,7 @@ public class GuildTests
             Assert.Equal("Brenna is no longer in Iron Wolves.", Alert(game));
             Assert.False(Server(game, "guilds", "g_iron_wolves", "members").ContainsKey("gu2"));
             Assert.Single(view.RosterMembers);
+            Assert.Equal(75f * 1.02f, view.ScrollPanel.ContentLength);
         }
     }
 
@@ -227,6 +265,8 @@ public class GuildTests
             Assert.Equal(new object[] { "e_relic_tide_chalice", "e_relic_ember_idol" }, equipped);
             Assert.Equal(1.0, Server(game, "guilds", "g_iron_wolves", "resources")["e_relic_wolf_fang"]);
             Assert.Equal(HB.Loc("e_relic_tide_chalicefxDesc", "Gear"), relics.RelicDescriptions[0].text);
+            Assert.NotEqual(0, relics.RelicAnchors[0].transform.childCount);
+            Assert.NotEqual(0, relics.RelicAnchors[1].transform.childCount);
 
             relics.RelicBackgrounds[1].GetComponent<tk2dButton>().Tap();
             Relic(relics, "e_relic_wolf_fang").OnBuyEquipClicked();
@@ -312,6 +352,7 @@ public class GuildTests
             Engine.Frame();
             Assert.Equal("Yellow Hollow", box.TitleText.text);
             Assert.NotNull(GameObject.Find("GuildAssaultMapPopup/Gameboard/e_map_assault_3_1"));
+            Assert.DoesNotContain(map.guildAssaultMapPopupFlagBehavior.MapNodes, node => node == null);
         }
     }
 
