@@ -42,7 +42,7 @@ public class MOTDButton : MonoBehaviour
 			string seen = PlayerPrefs.GetString("MOTD_SEEN_CSV", string.Empty);
 			// Read ids are kept as one comma-separated string in PlayerPrefs. The first id goes in
 			// without a leading comma.
-			if (seen.Contains(MOTDId) == false)
+			if (("," + seen + ",").Contains("," + MOTDId + ",") == false)
 			{
 				if (string.IsNullOrEmpty(seen))
 				{

@@ -126,7 +126,7 @@ public class MOTDPopupBehavior : PopupBehavior
 					parentComponent.ManuallySetParent( this.ScrollPanel.gameObject.GetComponent<tk2dUIItem>() );
 
 					motdButtonGO.GetComponent<MOTDButton>().Setup(
-						entry["asset"].ToString(), entry["promo"].ToString(),  entry["id"].ToString(), !motdViewedString.Contains(entry["id"].ToString()), this);
+						entry["asset"].ToString(), entry["promo"].ToString(),  entry["id"].ToString(), !("," + motdViewedString + ",").Contains("," + entry["id"].ToString() + ","), this);
 					motdButtonGO.SetActive(true);
 					++numAdded;
 
@@ -270,6 +270,10 @@ public class MOTDPopupBehavior : PopupBehavior
 						if (entryDict.ContainsKey("actionParam") && entryDict["actionParam"] != null)
 						{
 							this.actionParam = entryDict["actionParam"].ToString();
+						}
+						else
+						{
+							this.actionParam = null;
 						}
 					}
 					else
@@ -705,7 +709,7 @@ public class MOTDPopupBehavior : PopupBehavior
 							show = true;
 						}
 
-						if (motdViewedString.Contains(pair.Key))
+						if (("," + motdViewedString + ",").Contains("," + pair.Key + ","))
 						{
 							currentMotdIds.Add(pair.Key);
 						}

@@ -61,4 +61,26 @@ public class StartTests
             Assert.Equal("no", answer);
         }
     }
+
+    [Fact]
+    public void ANewsIdInsideAnotherSeenIdStaysUnreadUntilItsOwnEntryIsRead()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Server.GameSettings["MOTDV2_MATRIX"] = "{\"Platforms\": {\"Android\": {" +
+                "\"n_1\": {\"asset\": \"a\", \"promo\": \"One\", \"title\": \"One\", \"body\": \"\", \"startTime\": 1500000000, \"endTime\": 2000000000, \"forceOpen\": false}, " +
+                "\"n_10\": {\"asset\": \"a\", \"promo\": \"Ten\", \"title\": \"Ten\", \"body\": \"\", \"startTime\": 1500100000, \"endTime\": 2000000000, \"forceOpen\": false}}}}";
+            PlayerPrefs.SetString("MOTD_SEEN_CSV", "n_10");
+            game.Boot();
+            Assert.Equal("n_10", PlayerPrefs.GetString("MOTD_SEEN_CSV"));
+
+            MOTDPopupBehavior.Open();
+            Engine.Frame();
+            MOTDButton[] entries = GameObject.Find("MOTDPopup/ScrollPanel").GetComponentsInChildren<MOTDButton>();
+            Assert.Equal("One", entries[1].Label.text);
+            Assert.True(entries[1].NewBanner.activeSelf);
+            entries[1].SendMessage("OnClick");
+            Assert.Equal("n_10,n_1", PlayerPrefs.GetString("MOTD_SEEN_CSV"));
+        }
+    }
 }
