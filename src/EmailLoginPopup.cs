@@ -19,7 +19,7 @@ public class EmailLoginPopup : PopupBehavior
     public GameObject PasswordErrorGO;
 
     /// <summary>
-    /// Set only when a Facebook id comes back. OnCheckFbMapping judges success by it alone.
+    /// Set only when a Facebook id comes back. OnCheckFbMapping judges success by it and the account data.
     /// </summary>
     private string fbid = string.Empty;
     private Action fbSessionOpened;
@@ -236,8 +236,8 @@ public class EmailLoginPopup : PopupBehavior
         WaitingScreen.CloseScreen(new Callback(()=>{
             
             string email = string.Empty;
-            // Success here depends only on fbid being set, not on the returned data.
-            if(fbid != string.Empty)
+            // Success needs fbid set and account data returned for it.
+            if(fbid != string.Empty && data != null)
             {
                 ServiceLocator.Stats.Count("Account.LoginSuccess.FB");
                 ServiceLocator.userIdManager.StoreMapping(UserIdentificationManager.FB_MAPPING_TYPE, fbid);

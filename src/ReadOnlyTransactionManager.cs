@@ -138,7 +138,7 @@ public class ReadOnlyTransactionManager : BaseUpdateable
                         trans.onBatched();
                         m_CurrentBatch.Enqueue(trans);
 
-                        if (m_CurrentBatch.Count > GameConstants.TRANSACTION_MAX_BATCH_SIZE)
+                        if (m_CurrentBatch.Count >= GameConstants.TRANSACTION_MAX_BATCH_SIZE)
                         {
                             break;
                         }

@@ -115,6 +115,56 @@ public class LoginTests
         }
     }
 
+    [Fact]
+    public void AFacebookIdWithNoAccountSaysSoAndKeepsTheDevicesAccount()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            string userId = GameState.Authentication.PlatformUserId;
+            EmailLoginPopup popup = EmailLoginPopup.Open();
+            Engine.Frame();
+            FacebookManager.OpenSession();
+            Facebook.instance.Me = new FacebookMeResult { id = "fb_nobody" };
+            try
+            {
+                popup.SendMessage("OnFbClicked");
+
+                Assert.Equal("No Account", AwaitAlert(game).TitleText.text);
+                Assert.Equal(userId, GameState.Authentication.PlatformUserId);
+                Assert.NotEqual("fb", PlayerPrefs.GetString("UserMappingType"));
+            }
+            finally
+            {
+                FacebookManager.IsSessionOpen = false;
+                Facebook.instance.Me = null;
+            }
+        }
+    }
+
+    [Fact]
+    public void ALongQueueGoesOutInBatchesOfAtMostTheMaximumSize()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            Dictionary<string, int> batches = new Dictionary<string, int>();
+            game.Server.Handlers["test.echo"] = call =>
+            {
+                string id = call.Batch["batchId"].ToString();
+                batches[id] = batches.GetValueOrDefault(id) + 1;
+                return new Dictionary<string, object>();
+            };
+            for (int i = 0; i < GameConstants.TRANSACTION_MAX_BATCH_SIZE; i++)
+            {
+                new BaseTransaction("test", "echo").queue();
+            }
+            game.Send(new BaseTransaction("test", "echo"));
+
+            Assert.Equal(new[] { GameConstants.TRANSACTION_MAX_BATCH_SIZE, 1 }, new List<int>(batches.Values));
+        }
+    }
+
     private static string[] TryLogin(EmailLoginPopup popup, string email, string password)
     {
         popup.EmailTextField.Text = email;
