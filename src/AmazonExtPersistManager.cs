@@ -71,7 +71,9 @@ public class AmazonExtPersistManager : IExtPersistManager
 
             using (AGSSyncableString syncString = gameData.GetLatestString(key))
             {
-                syncString.Set(val);
+                if (syncString != null){
+					syncString.Set(val);
+				}
             }
         }
 

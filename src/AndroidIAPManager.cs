@@ -178,8 +178,8 @@ public class AndroidIAPManager : IIAPManager
 				{
 					itm.FormattedPrice = sku.price;
 					// Keeps the title up to the space before the first '(', so "100 Gems (Game)"
-					// becomes "100 Gems".
-					itm.ItemName = sku.title.Substring(0, sku.title.IndexOf('(') - 1);
+					// becomes "100 Gems"; a title without one is kept whole.
+					itm.ItemName = sku.title.IndexOf('(') > 0 ? sku.title.Substring(0, sku.title.IndexOf('(') - 1) : sku.title;
 					itm.ItemDescription = sku.description;
 					itm.DeriveCurrencyCodeAndPrice();
 					orderedList.Add(itm);
@@ -292,7 +292,10 @@ public class AndroidIAPManager : IIAPManager
 			
 			// The caller is told the purchase succeeded once confirmation is queued, before the
 			// server has answered.
-			m_CompleteCallback(result);
+			if(m_CompleteCallback!=null)
+			{
+				m_CompleteCallback(result);
+			}
 			
 			// The slot is freed only inside the close callback. Until the waiting screen closes,
 			// BeginPurchase keeps rejecting new purchases.

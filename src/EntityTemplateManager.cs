@@ -711,7 +711,7 @@ public class EntityTemplateManager  {
             {
                 GameObject eventTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(act_event);
                 EventsComponent ec = eventTemplate.GetComponent<EventsComponent>();
-                if (ec.IsGeneric && ec.EventPackCurrencyId != null)
+                if (ec.IsGeneric && ec.EventKey1 != null)
                 {
                     resourceName = ec.EventKey1;
                 }
@@ -732,7 +732,7 @@ public class EntityTemplateManager  {
             {
                 GameObject eventTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(act_event);
                 EventsComponent ec = eventTemplate.GetComponent<EventsComponent>();
-                if (ec.IsGeneric && ec.EventPackCurrencyId != null)
+                if (ec.IsGeneric && ec.EventKey2 != null)
                 {
                     resourceName = ec.EventKey2;
                 }
@@ -753,7 +753,7 @@ public class EntityTemplateManager  {
             {
                 GameObject eventTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(act_event);
                 EventsComponent ec = eventTemplate.GetComponent<EventsComponent>();
-                if (ec.IsGeneric && ec.EventPackCurrencyId != null)
+                if (ec.IsGeneric && ec.EventKey3 != null)
                 {
                     resourceName = ec.EventKey3;
                 }
@@ -774,7 +774,7 @@ public class EntityTemplateManager  {
             {
                 GameObject eventTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(act_event);
                 EventsComponent ec = eventTemplate.GetComponent<EventsComponent>();
-                if (ec.IsGeneric && ec.EventPackCurrencyId != null)
+                if (ec.IsGeneric && ec.EventKey4 != null)
                 {
                     resourceName = ec.EventKey4;
                 }

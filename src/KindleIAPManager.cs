@@ -51,6 +51,12 @@ public class KindleIAPManager : IIAPManager
 
     public void Reset(Callback callback)
     {
+        // Every handler is removed before Init adds it again, so each store event runs it once.
+        AmazonIAPManager.itemDataRequestFailedEvent -= queryInventoryFailedEvent;
+        AmazonIAPManager.itemDataRequestFinishedEvent -= queryInventorySucceededEvent;
+        AmazonIAPManager.purchaseFailedEvent -= purchaseFailedEvent;
+        AmazonIAPManager.purchaseSuccessfulEvent -= purchaseSuccessfulEvent;
+        AmazonIAPManager.onGetUserIdResponseEvent -= onGetUserIdResponseEvent;
         // Clearing m_Initted lets loadCatalogFromAmazon query the store again.
         m_Initted = false;
         Init(callback);
@@ -261,7 +267,10 @@ public class KindleIAPManager : IIAPManager
 			
 			// The caller is told the purchase succeeded once confirmation is queued, before the
 			// server answers.
-			m_CompleteCallback(result);
+			if(m_CompleteCallback!=null)
+			{
+				m_CompleteCallback(result);
+			}
 			
 			m_PurchaseInProgress = false;
 			m_CurrentItem = null;
@@ -296,8 +305,7 @@ public class KindleIAPManager : IIAPManager
 #region Purchase Process methods
 
 	/// <summary>
-	/// Unlike the Google path, AttemptedPurchase is left null, and m_CompleteCallback is called
-	/// without a null check.
+	/// Unlike the Google path, AttemptedPurchase is left null.
 	/// </summary>
 	private void purchaseFailedEvent(string error)
 	{
@@ -309,7 +317,10 @@ public class KindleIAPManager : IIAPManager
 			result.Successful = false;
 			result.Message = error;
 			
-			m_CompleteCallback(result);
+			if(m_CompleteCallback!=null)
+			{
+				m_CompleteCallback(result);
+			}
 			m_CurrentItem = null;
 			m_PurchaseInProgress = false;
 		});

@@ -93,7 +93,7 @@ public class ShopConfigurationComponent : BaseComponent
                                 data.NewTime = dict[ "NewTime" ].ToString();
                             }
                             
-                            if( dict.ContainsKey(  "ExpiresOn" ) )
+                            if( dict.ContainsKey(  "ExpiresOn" ) && dict.ContainsKey( "Item" ) )
                             {
                                 handleExpiration( dict[ "Item" ].ToString(), dict[ "ExpiresOn" ].ToString() );
                             }

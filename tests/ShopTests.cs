@@ -82,6 +82,58 @@ public class ShopTests
     }
 
     [Fact]
+    public void APurchaseWithoutACallbackLeavesEachStoreFreeForTheNext()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            game.RunUntil(() => ServiceLocator.IAP.GetAvailablePurchases().Count > 0);
+            IIAPManager kindle = Ready(game, new KindleIAPManager());
+            InAppPurchaseComponent pack = ServiceLocator.IAP.GetAvailablePurchases()[0];
+
+            GoogleIAB.Paid = true;
+            try
+            {
+                ServiceLocator.IAP.BeginPurchase(pack, null, null);
+                game.RunUntil(() => GameObject.Find("WaitingScreen") == null);
+            }
+            finally
+            {
+                GoogleIAB.Paid = false;
+            }
+            kindle.BeginPurchase(pack, null, null);
+            game.RunUntil(() => GameObject.Find("WaitingScreen") == null);
+
+            foreach (IIAPManager store in new IIAPManager[] { ServiceLocator.IAP, kindle })
+            {
+                List<IAPResult> results = Buy(game, store, pack, 1);
+                Assert.NotEqual("Purchase already in progress", results[0].Message);
+            }
+        }
+    }
+
+    [Fact]
+    public void ANewsEntryWithoutAShopPageOpensTheShopFrontAfterOneWithAPage()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Server.GameSettings["MOTDV2_MATRIX"] = "{\"Platforms\": {\"Android\": {" +
+                "\"gems\": {\"asset\": \"a\", \"promo\": \"Gems\", \"title\": \"Gems\", \"body\": \"\", \"startTime\": 1500100000, \"endTime\": 2000000000, \"forceOpen\": false, \"action\": \"OpenShopPage\", \"actionParam\": \"Treasures\"}, " +
+                "\"shop\": {\"asset\": \"a\", \"promo\": \"Shop\", \"title\": \"Shop\", \"body\": \"\", \"startTime\": 1500000000, \"endTime\": 2000000000, \"forceOpen\": false, \"action\": \"OpenShopPage\"}}}}";
+            game.Boot();
+            MOTDPopupBehavior news = MOTDPopupBehavior.Open();
+            Engine.Frame();
+            MOTDButton[] entries = GameObject.Find("MOTDPopup/ScrollPanel").GetComponentsInChildren<MOTDButton>();
+            entries[0].SendMessage("OnClick");
+            entries[1].SendMessage("OnClick");
+            news.SendMessage("OpenShopPage");
+            game.RunUntil(() => Popup<ShopPopup>("ShopPopup") != null);
+
+            Assert.Equal("StoreFront", Popup<ShopPopup>("ShopPopup").CurrentTab);
+        }
+    }
+
+    [Fact]
     public void APaidGooglePurchaseIsRecordedAndSentForConfirmationButGrantsNoGemsItself()
     {
         using (GameHarness game = new GameHarness())
