@@ -180,9 +180,8 @@ public class HeroChickletButton : MonoBehaviour {
 			
 			// Depth -5 sits between the background at -1 and the outline at -200.
 			Chiclet.transform.localPosition = new Vector3(0f, 0f, -5);
-			// Rotation goes straight into the quaternion's y component, not as an angle in
-			// degrees.
-			Chiclet.transform.localRotation = new Quaternion(0f, Rotation, 0f, 0f);
+			// Rotation is an angle in degrees about the y axis.
+			Chiclet.transform.localRotation = Quaternion.Euler(0f, Rotation, 0f);
 			Chiclet.transform.localScale = new Vector3(1f, 1f, 1f);
 		}
 	}

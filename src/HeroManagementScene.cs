@@ -41,10 +41,9 @@ public class HeroManagementScene : BaseScene
                         foreach(KeyValuePair<string,string> kv in evBundles)
                         {
                             string bName = kv.Value;
-                            // Bundle names containing "Town" are neither counted nor loaded here.
+                            // Bundle names containing "Town" are neither kept nor loaded here.
                             if (!bName.Contains("Town"))
                             {               
-                                eventBundleLoadCount ++;
                                 // EventPromoBundles is keyed by event template id, so a later
                                 // bundle of the same event replaces the earlier entry.
                                 GameState.CrossSceneState.BundleToEventMap[bName] = ec.GetEntityTemplateId(); 
@@ -56,12 +55,15 @@ public class HeroManagementScene : BaseScene
                 }
             }         
      
-            // Loading starts only after every active event has been walked, so the count is
-            // complete before any load begins.
+            // Loading starts only after every active event has been walked, and the count is the
+            // number of bundles loaded below, one per event; with none, the scene goes on at once.
+            eventBundleLoadCount = GameState.CrossSceneState.EventPromoBundles.Count;
             foreach(CompositeBundle cb in GameState.CrossSceneState.EventPromoBundles.Values)
             {
                 cb.Load(new BundleLoaded(onEventPromoLoaded));
             }
+            if (eventBundleLoadCount == 0)
+                onEventPromoLoaded();
         }
         else
         {

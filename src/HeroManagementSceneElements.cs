@@ -94,6 +94,8 @@ public class HeroManagementSceneElements : MonoBehaviour {
 	private tk2dSprite m_narratorSprite;
 
     private CompositeBundle m_heroManagementBackground;
+    private CompositeBundle m_ritualsFloorlight;
+    private CompositeBundle m_ritualsNarratorCommon;
     private tk2dSprite m_ritualsFloorLightSprite;
 
     private PopupBehavior m_openedSubPopup;
@@ -143,13 +145,13 @@ public class HeroManagementSceneElements : MonoBehaviour {
         m_heroManagementBackground.bundleName = "Town-HeroManagementBackground";
         m_heroManagementBackground.Load(onHeroManagementBackgroundLoaded);
 
-        CompositeBundle ritualsFloorlight = new CompositeBundle();
-        ritualsFloorlight.bundleName = "Town-RitualsFloorlight";
-        ritualsFloorlight.Load(onRitualsFloorLightLoaded);
+        m_ritualsFloorlight = new CompositeBundle();
+        m_ritualsFloorlight.bundleName = "Town-RitualsFloorlight";
+        m_ritualsFloorlight.Load(onRitualsFloorLightLoaded);
 
-        CompositeBundle ritualsNarratorCommon = new CompositeBundle();
-        ritualsNarratorCommon.bundleName = "Narrators-All";
-        ritualsNarratorCommon.Load(onNarratorSpriteBundleLoaded);
+        m_ritualsNarratorCommon = new CompositeBundle();
+        m_ritualsNarratorCommon.bundleName = "Narrators-All";
+        m_ritualsNarratorCommon.Load(onNarratorSpriteBundleLoaded);
 
         // The library popup opens only when all three ritual popups exist. Otherwise
         // m_libraryPopupPrefetched stays false and the completion callback is never reached. Show
@@ -432,7 +434,7 @@ public class HeroManagementSceneElements : MonoBehaviour {
         ServiceLocator.HUD.HUDEnabled = true;
         // Puts the HUD back on layer 21 at z -50 and turns it on again.
         ServiceLocator.HUD.MoveToLayer(ServiceLocator.HUD.transform, 21);
-        ServiceLocator.HUD.transform.localPosition = new Vector3(ServiceLocator.HUD.transform.position.x, ServiceLocator.HUD.transform.position.y, -50f);
+        ServiceLocator.HUD.transform.localPosition = new Vector3(ServiceLocator.HUD.transform.localPosition.x, ServiceLocator.HUD.transform.localPosition.y, -50f);
 
         
         // Any open ritual popup is closed before this object is destroyed.
@@ -441,6 +443,11 @@ public class HeroManagementSceneElements : MonoBehaviour {
             ServiceLocator.Popups.ClosePopup(m_openedSubPopup);
         }
         
+        // The bundles PrefetchAssets loaded are let go; the next visit loads them again.
+        m_heroManagementBackground.Eject();
+        m_ritualsFloorlight.Eject();
+        m_ritualsNarratorCommon.Eject();
+
         gameObject.SetActive(true);
         DestroyObject(gameObject);
         // Clearing the static lets Instance build a fresh copy on the next visit.
@@ -666,7 +673,7 @@ public class HeroManagementSceneElements : MonoBehaviour {
     {
         m_dimLightsCompleteCallBack = onCompleteCallback;
         
-        LightDimmerSprite.gameObject.SetActive(true);
+        LightFlashSprite.gameObject.SetActive(true);
         
         Color from;
         Color to;

@@ -1322,9 +1322,9 @@ public class HeroRevealPopup : PopupBehavior
 	
     private void updateStatsTween(float val) {
         statsUI.transform.setLocalX(val);
-		// The description moves at minus half the stats X: -810 when the stats are at 1620, and
-		// -210 at 420.
-		CharacterDescription.transform.setLocalX(-val/2);
+		// The description moves with the stats, from its start -400 when the stats are at 1620 to
+		// its final place 0 at 420.
+		CharacterDescription.transform.setLocalX(X_STARTING_OFFSET * (val - X_STATS_FINAL_OFFSET) / (X_STATS_STARTING_OFFSET - X_STATS_FINAL_OFFSET));
     }
 
 	protected void UpdateFlavorAlpha(float alpha) {
@@ -1428,9 +1428,9 @@ public class HeroRevealPopup : PopupBehavior
 
 	protected void onImpulseBuyClosed()
 	{
-		// Runs when the expansion popup closes, bought or not. If the deck is still full, the
-		// buttons are restored.
-		if (!GameState.Deck.IsFull()) {
+		// Runs when the expansion popup closes, bought or not. If the whole pack still does not
+		// fit, the buttons are restored.
+		if (GameState.Deck.CardCount() + CardPackEntity.GetComponent<CardPackComponent>().Quantity <= (int)GameState.Player.GetResourceValue("e_resource_library_capacity")) {
 			BuyCardPack();
 		} else {
 			BuyMorePanel.SetActive(true);

@@ -232,4 +232,78 @@ public class HeroesTests
             Assert.False(row.SelectedHighlight.activeSelf);
         }
     }
+
+    // Rituals, reveal and chiclet mends (issue 33a).
+
+    [Fact]
+    public void TheRitualsOpenWhenEveryEventIsOver()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            Dictionary<string, object> schedule = game.Server.Store.Section("eventSchedule");
+            foreach (string eventId in new List<string>(schedule.Keys))
+            {
+                if (eventId != "e_events_pvp0")
+                    schedule.Remove(eventId);
+            }
+            game.Boot();
+
+            ServiceLocator.SceneManager.showScene("HeroManagementScene");
+            game.RunUntil(() => HeroManagementSceneElements.Instance.gameObject.activeSelf && !ServiceLocator.LoadingScreen.IsShowing);
+        }
+    }
+
+    [Fact]
+    public void ASingleHerosDescriptionEndsTheIntroInItsPlace()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            BootAsHeroKeeper(game, 1200);
+            BountyEventPopup.Open().OnCardPackClick();
+            HeroRevealPopup reveal = Shown<HeroRevealPopup>();
+            game.RunUntil(() => reveal.CardEntities.Count > 0);
+            game.RunUntil(() => reveal.BackButton.gameObject.activeSelf);
+            Engine.Run(1f);
+
+            Assert.Equal(0f, reveal.CharacterDescription.transform.localPosition.x);
+        }
+    }
+
+    [Fact]
+    public void ClosingTheLibraryExpansionUnboughtBuysNoMorePacksThanTheLibraryHolds()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            ((Dictionary<string, object>)game.Server.Store.Accounts["uheroes"]).GetSubtree("player").GetSubtree("resources")["e_resource_premiumgem"] = 100;
+            BootAsHeroKeeper(game, 1200);
+            ShopPopup.Open("Heroes").Entries.Find(e => e.name == Pack + "_multi").GetComponent<ShopCardPackEntry>().OnBuyClicked();
+            HeroRevealPopup reveal = Shown<HeroRevealPopup>();
+            game.RunUntil(() => GameState.Deck.CardCount() == 7 && reveal.BackButton.gameObject.activeSelf);
+
+            reveal.OnBuyMoreClicked();
+            Shown<ImpulseBuyPopup>().onExitClicked();
+            Engine.Run(2f);
+            Assert.Equal(7, GameState.Deck.CardCount());
+            Assert.Equal(60, GameState.Player.GetResourceValue("e_resource_premiumgem"));
+            Assert.Equal(reveal, Shown<HeroRevealPopup>());
+        }
+    }
+
+    [Fact]
+    public void TheMapPvpCommanderChicletsStandUprightMineAndTurnedAboutTheirs()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            ServiceLocator.PvpManager.FindOpponent(PvpManager.FIGHT_MAP);
+            game.RunUntil(() => Object.FindObjectOfType<PreMapPvpCombatSceneElementsBehavior>() != null);
+            PreMapPvpCombatSceneElementsBehavior screen = Object.FindObjectOfType<PreMapPvpCombatSceneElementsBehavior>();
+            HeroChickletButton mine = screen.PlayerContainer.transform.GetChild(0).GetComponent<HeroChickletButton>();
+            HeroChickletButton theirs = screen.OpponentContainer.transform.GetChild(0).GetComponent<HeroChickletButton>();
+            game.RunUntil(() => mine.Chiclet != null && theirs.Chiclet != null);
+
+            Assert.Equal(1f, mine.Chiclet.transform.localRotation.w, 4);
+            Assert.Equal(1f, theirs.Chiclet.transform.localRotation.y, 4);
+        }
+    }
 }
