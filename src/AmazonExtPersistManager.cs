@@ -71,9 +71,10 @@ public class AmazonExtPersistManager : IExtPersistManager
 
             using (AGSSyncableString syncString = gameData.GetLatestString(key))
             {
-                if (syncString != null){
-					syncString.Set(val);
-				}
+                if (syncString != null)
+                {
+                    syncString.Set(val);
+                }
             }
         }
 
