@@ -46,8 +46,9 @@ public class CurrencyHUDElementBehavior : MonoBehaviour
 			// and resource labeling, aka *guild bound is treated the same as *legacy
 			if(name == "e_resource_aether_basic")
 			{   
-				currentCount = GameState.Player.Guild.GetResourceValue(name, true);
-				MaxValue = GameState.Player.Guild.GetMaxValue("e_resource_aether_basic");
+				// Without a guild there is no aether, as for a leaderboard resource below.
+				currentCount = GameState.Player.Guild != null ? GameState.Player.Guild.GetResourceValue(name, true) : 0;
+				MaxValue = GameState.Player.Guild != null ? GameState.Player.Guild.GetMaxValue("e_resource_aether_basic") : 0;
 			}
 			else if(isLeaderboard)
 			{
@@ -152,10 +153,10 @@ public class CurrencyHUDElementBehavior : MonoBehaviour
             else if (name == "e_resource_aether_basic")
             {
                 // Aether comes from the guild and replaces the player value set above; this second
-                // set only takes effect if the numbers differ.
-                current = GameState.Player.Guild.GetResourceValue(name, true);
+                // set only takes effect if the numbers differ. Without a guild there is none.
+                current = GameState.Player.Guild != null ? GameState.Player.Guild.GetResourceValue(name, true) : 0;
                 SetCurrentValue(System.Convert.ToInt32(current), false);
-                MaxValue = GameState.Player.Guild.GetMaxValue("e_resource_aether_basic");
+                MaxValue = GameState.Player.Guild != null ? GameState.Player.Guild.GetMaxValue("e_resource_aether_basic") : 0;
             }
             else if (!isLeaderboard)
             {
@@ -292,8 +293,9 @@ public class CurrencyHUDElementBehavior : MonoBehaviour
 	
 	protected void UpdateFill()
 	{
-		// Float division: 475 of 500 gives a clip width of 0.95 of the sprite.
-		float fillValue = ((float)CurrentlyDisplayedFill / (float)MaxValue);
+		// Float division: 475 of 500 gives a clip width of 0.95 of the sprite. With no maximum
+		// (a leaderboard resource at zero) the bar is empty.
+		float fillValue = MaxValue != 0 ? ((float)CurrentlyDisplayedFill / (float)MaxValue) : 0f;
 		
         if (CurrencyFill != null && !IsFillTweening)
         {

@@ -184,8 +184,11 @@ public class EnergyHUDElementBehavior : CurrencyHUDElementBehavior
 			// The shine starts 0.75 s into the 1 s fill, just before it completes.
 			this.SetTimeout(0.75f, () =>
 			{
-				this.RefillShinePFX.gameObject.SetActive(true);
-				this.RefillShinePFX.Play();
+				if (this.RefillShinePFX != null)
+				{
+					this.RefillShinePFX.gameObject.SetActive(true);
+					this.RefillShinePFX.Play();
+				}
 			});
 		}
 	}

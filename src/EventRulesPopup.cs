@@ -417,11 +417,17 @@ public class EventRulesPopup : PopupBehavior
     }
 
     /// <summary>
-    /// Runs one deferred tick after CharLoaded. It re-shows the rig, then scales and places it.
+    /// Runs one deferred tick after CharLoaded. It re-shows the rig, then scales and places it;
+    /// if the popup is gone by then, the rig is cleared instead.
     /// </summary>
     public void AlignHero1ToContainer()
     {
         AnimationComponent rig = HeroEntity1.GetComponent<AnimationComponent>();
+        if (this == null)
+        {
+            rig.ClearCharacterRig();
+            return;
+        }
         rig.gameObject.SetActive(true);
 
         rig.AnimationPrefab.renderer.castShadows = false; // for some reason the rig is casting shadows

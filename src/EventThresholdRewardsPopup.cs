@@ -46,10 +46,9 @@ public class EventThresholdRewardsPopup : PopupBehavior
                 GameObject rewardItem = ServiceLocator.ResourceCache.Create("ThresholdRewardItem");
                 // colorize if the level is < that the player has
                 bool isAchieved = false;
-                // A tier counts as reached when it is at or below the earned total.
-                // Convert.ToInt32 first rounds that total to the nearest integer (halves go to
-                // even), so 99.6 earned counts as 100.
-                if (level <= Convert.ToInt32(CurrentCurencyEarned))
+                // A tier counts as reached when it is at or below the earned total, as the
+                // rewards are granted, so 99.6 earned does not reach 100.
+                if (level <= CurrentCurencyEarned)
                 {
                     isAchieved = true;
                 }

@@ -102,12 +102,14 @@ public class HordeHUDBehaviorScript : MonoBehaviour
             Destroy(child.gameObject);
         }
 
-        // The death and revive handlers are subscribed only when a BattleScene is active.
-        // OnExitConfirm removes them.
+        // The death and revive handlers are subscribed only when a BattleScene is active, once
+        // however often Init runs. OnExitConfirm removes them.
         if (ServiceLocator.SceneManager != null && ServiceLocator.SceneManager.getActiveScene() != null && ServiceLocator.SceneManager.getActiveScene() is BattleScene)
         {
             BattleScene bs = ServiceLocator.SceneManager.getActiveScene() as BattleScene;
+            bs.OnPlayerDeath -= handlePlayerDeath;
             bs.OnPlayerDeath += handlePlayerDeath;
+            bs.OnPlayerRevive -= handlePlayerRevive;
             bs.OnPlayerRevive += handlePlayerRevive;
         }        
     }

@@ -41,6 +41,7 @@ public class HordeRestAreaPopup : MonoBehaviour
     private float RewardPixelWidth = 250f;
     private float RewardPixelPadding = 50f;
     protected bool hasRendered;
+    protected bool backgroundLoaded;
 
 
 
@@ -94,17 +95,18 @@ public class HordeRestAreaPopup : MonoBehaviour
         gameObject.transform.parent = this.Background.transform;
         gameObject.transform.position = new Vector3(this.Background.transform.position.x, this.Background.transform.position.y, -10f);
         this.ParentScene.SetupNewHordeBackground(GameState.Player.CurrentHorde.NextBattleBG);
+        this.backgroundLoaded = true;
         this.MarqueeHiddenDelay();
     }
 
     /// <summary>
     /// Called from the bundle callback and from the marquee timeout. It polls every 0.1 s until
-    /// marqueeDelayed is set, and hasRendered makes the body run only once even when both polling
-    /// chains arrive.
+    /// marqueeDelayed is set and the background has loaded, and hasRendered makes the body run
+    /// only once even when both polling chains arrive.
     /// </summary>
     protected void MarqueeHiddenDelay()
     {
-        if (!this.marqueeDelayed)
+        if (!this.marqueeDelayed || !this.backgroundLoaded)
         {
             this.SetTimeout(0.1f, this.MarqueeHiddenDelay);
             return;

@@ -140,7 +140,7 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 		// the fight starts.
 		GameState.CrossSceneState.CurrentBattleScene.CurrentEvent = currentEvent; // Set this event to be the currently running event.
 
-		MyEventCurrency.GetComponent<tk2dTextMesh>().text = String.Format("{0:n0}", GameState.Player.GetResourceValue(currentEvent.EventCurrencyId).ToString("g"));
+		MyEventCurrency.GetComponent<tk2dTextMesh>().text = String.Format("{0:n0}", GameState.Player.GetResourceValue(currentEvent.EventCurrencyId));
 		MyEventCurrency.GetComponent<tk2dTextMesh>().Commit();
 
 		Dictionary<string, object> battleStakes = ServiceLocator.PvpManager.currentOpponent.battleStakes; // Get the stakes.
@@ -287,7 +287,7 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 				
 				setCommSquadSlotChiclet(cardData, true);
 			}
-			else
+			else if (card != null)
 			{
 				Dictionary<string, object> cardData = new Dictionary<string, object>();
 				
@@ -448,7 +448,7 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 			PromoBG.transform.localPosition = Vector3.zero;
 			PromoBG.layer = Background.layer;
 			PromoBG.GetComponent<tk2dSprite>().scale = new Vector3(159.14f, 129.58f, 1f);
-			PromoBG.GetComponent<tk2dSprite>().color = new Color(PromoBG.GetComponent<tk2dSprite>().color.r, PromoBG.GetComponent<tk2dSprite>().color.g, PromoBG.GetComponent<tk2dSprite>().color.b, 243f);
+			PromoBG.GetComponent<tk2dSprite>().color = new Color(PromoBG.GetComponent<tk2dSprite>().color.r, PromoBG.GetComponent<tk2dSprite>().color.g, PromoBG.GetComponent<tk2dSprite>().color.b, 243f / 255f);
 			
 			GameObject VSText = go.CreateObject("events_pvp_vs_symbol");
 			this.VsText.AddChild(VSText);

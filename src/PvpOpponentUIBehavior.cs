@@ -84,6 +84,7 @@ public class PvpOpponentUIBehavior : MonoBehaviour
 	public void DoLeftNoGuildLayout()
 	{
 		ContainerGO.GetComponent<tk2dSprite>().pixelPerfectScaleY = 1;
+		ContainerGO.GetComponent<tk2dSprite>().MakePixelPerfect();
 		ContainerGO.transform.setLocalY(0);
 		GuildBannerTextGO.SetActive(false);
 		// Left-side texts sit at x -60 without a guild and -10 with one. The right side mirrors

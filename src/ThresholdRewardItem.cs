@@ -273,6 +273,9 @@ else{
 			GameObject promoAsset = go.CreateObject(bundledAssetName);
 			PrizeIcon.AddChild(promoAsset);
 			promoAsset.transform.localPosition = new Vector3(0,0,-10);
+			if(HaveIEarned){
+				SetObjectTransparent(promoAsset);
+			}
 		}
 		}
 		else{

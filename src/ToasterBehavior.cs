@@ -109,10 +109,10 @@ public class ToasterBehavior : MonoBehaviour
                 offset = new Vector2(0, -1 * offsetPercentage * travelDistance);
                 break;
             case tk2dCameraAnchor.Anchor.MiddleLeft:
-                offset = new Vector2(-1 * offsetPercentage * travelDistance, 0);
+                offset = new Vector2(offsetPercentage * travelDistance, 0);
                 break;
             case tk2dCameraAnchor.Anchor.MiddleRight:
-                offset = new Vector2(offsetPercentage * travelDistance, 0);
+                offset = new Vector2(-1 * offsetPercentage * travelDistance, 0);
                 break;
         }
 

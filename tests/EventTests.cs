@@ -220,4 +220,28 @@ public class EventTests
             Assert.Equal(125.0, ServerPlayer(game).GetSubtree("resources")["e_resource_premiumgem"]);
         }
     }
+
+    [Fact]
+    public void ThePrizeListDimsOnlyTheTiersTheTotalReachesAndWithThemTheirEventBundledIcons()
+    {
+        using (GameHarness game = Boot(Player("{\"resources\": {\"e_resource_pvp1_valor\": 499.6}}")))
+        {
+            OpenEvent(game, "e_events_pvp1").PvPTab.PrizeContainer.GetComponent<tk2dButton>().Tap();
+            game.RunUntil(() => ServiceLocator.Popups.GetShownPopup<EventThresholdRewardsPopup>() != null);
+            Engine.Frame();
+            List<GameObject> items = ServiceLocator.Popups.GetShownPopup<EventThresholdRewardsPopup>().RewardItems;
+            Assert.Equal(0.5f, items[1].GetComponent<ThresholdRewardItem>().PrizeName.GetComponent<tk2dTextMesh>().color.a);
+            Assert.Equal(1f, items[2].GetComponent<ThresholdRewardItem>().PrizeName.GetComponent<tk2dTextMesh>().color.a);
+            ServiceLocator.Popups.CloseAllPopups();
+
+            GameState.Player.GrantResource("e_resource_pvp1_valor", 0.4);
+            OpenEvent(game, "e_events_pvp1").PvPTab.PrizeContainer.GetComponent<tk2dButton>().Tap();
+            game.RunUntil(() => ServiceLocator.Popups.GetShownPopup<EventThresholdRewardsPopup>() != null);
+            Engine.Frame();
+            ThresholdRewardItem keys = ServiceLocator.Popups.GetShownPopup<EventThresholdRewardsPopup>().RewardItems[3].GetComponent<ThresholdRewardItem>();
+            Assert.Equal("Arena Key x2", Text(keys.PrizeName));
+            Assert.Equal(0.5f, keys.PrizeName.GetComponent<tk2dTextMesh>().color.a);
+            Assert.Equal(0.5f, keys.PrizeIcon.transform.GetChild(0).GetComponent<tk2dSprite>().color.a);
+        }
+    }
 }

@@ -89,6 +89,21 @@ public class PvpHordeTests
     }
 
     [Fact]
+    public void EventPvpShowsMyEventCurrencyGroupedMyHeroesPastAnEmptySlotAndAFaintPromoBackground()
+    {
+        using (GameHarness game = Boot("{\"player\": {\"resources\": {\"e_resource_pvp1_valor\": 12345}}}"))
+        {
+            game.RunUntil(() => GameState.Player.CurrentPVPEvent != null);
+            GameState.Deck.persistSquadConfiguration(GameState.Deck.Squad.SquadConfiguration, new Dictionary<string, int> { { "starter_commander", 0 }, { "starter_cleric", 2 } });
+            PreEventPvpCombatSceneElements screen = FindOpponent<PreEventPvpCombatSceneElements>(game, PvpManager.FIGHT_EVENT);
+            Assert.Equal("12,345", Text(screen.MyEventCurrency));
+            Assert.Equal("Chicklet_ClericIcon", screen.MySlotClassSprites[0].SpriteName);
+            Assert.False(screen.MySquadSlotRoots[1].activeSelf);
+            Assert.True(screen.Background.transform.Find("events_pvp_promo_bg_swipe").GetComponent<tk2dSprite>().color.a < 1f);
+        }
+    }
+
+    [Fact]
     public void InboxShowsADefeatWithItsHonorViewsTheAttackerAndRevengesWhileEnergyLasts()
     {
         using (GameHarness game = Boot("{\"player\": {\"resources\": {\"e_resource_pvp_energy\": 1, \"e_resource_pvp_energy_regen\": 0}}, \"inbox\": {\"messages\": [{\"messageId\": \"m1\", " +

@@ -156,6 +156,22 @@ public class TownTests
     }
 
     [Fact]
+    public void AToasterAtTheLeftEdgeSlidesInFromOffScreenOntoIt()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            TestToaster toaster = TestToaster.Create();
+            toaster.Position = tk2dCameraAnchor.Anchor.MiddleLeft;
+            toaster.EnqueueSelf();
+            Engine.Frame();
+            Assert.True(toaster.GetComponent<tk2dCameraAnchor>().offset.x < 0);
+            Frames(1.2f);
+            Assert.Equal(new Vector2(50, 0), toaster.GetComponent<tk2dCameraAnchor>().offset);
+        }
+    }
+
+    [Fact]
     public void TheIntroCutscenePlaysItsPanelsInTurnAndCloses()
     {
         using (GameHarness game = new GameHarness())
