@@ -64,6 +64,10 @@ public class ArmorySlotCostsComponent : BaseComponent
 				costCollection.Initialize(slotCostsCollection);
 				CostsValues.Add(costCollection);
 			}
+			else
+			{
+				CostsValues.Add(null);
+			}
 		}
 	}
 }

@@ -99,7 +99,7 @@ public class LevelUpComponent : BaseComponent
         int currLevel = 1;
 
         // Uses the stored level without LevelBonus, unlike CurrentLevel.
-        if (EntityData != null)
+        if (EntityData != null && EntityData.LevelUp != null)
             currLevel = this.EntityData.LevelUp.currentLevel;
 
         // randomMod is added after clamping, so the result can fall below MinXpGrant or rise above
@@ -267,10 +267,10 @@ public class LevelUpComponent : BaseComponent
         if (EntityData.LevelUp.xpInLevel < 0)
         {
             // Check if we can level down
-            if (CurrentLevel > 1)
+            if (EntityData.LevelUp.currentLevel > 1)
             {
                 // Figure out how the amount the xpRequired changes after level down
-                int xp_requiredForCurrentLevel = ServiceLocator.GrowthCurveManager.GetXpRequiredForLevel(CurveName, CurrentLevel);
+                int xp_requiredForCurrentLevel = ServiceLocator.GrowthCurveManager.GetXpRequiredForLevel(CurveName, EntityData.LevelUp.currentLevel);
                 
                 // Level down and adjust the XP
                 CurrentLevel = EntityData.LevelUp.currentLevel - 1;
@@ -303,7 +303,7 @@ public class LevelUpComponent : BaseComponent
     {
         get
         {
-            if (EntityData != null)
+            if (EntityData != null && EntityData.LevelUp != null)
             {
                 if (EntityData.LevelUp.xpInLevel == 0)
                 {

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Both values live in a SecureDictionary created on first access. A getter seeds the default (0
-/// XP, level 1) only when it creates the dictionary.
+/// Both values live in a SecureDictionary created on first access. Whichever accessor creates the
+/// dictionary seeds the level default of 1; XP reads 0 until set.
 /// </summary>
 public class LevelUpData : BaseComponentPersistentData
 {
@@ -19,6 +19,7 @@ public class LevelUpData : BaseComponentPersistentData
             {
                 SecureDict = new SecureDictionary("levelUpData");
                 SecureDict.setIntVal("xpInLevel", xpInLevel);
+                SecureDict.setIntVal("level", 1);
             }
 
             return SecureDict.getIntVal("xpInLevel");
@@ -29,6 +30,7 @@ public class LevelUpData : BaseComponentPersistentData
             if (SecureDict == null)
             {
                 SecureDict = new SecureDictionary("levelUpData");
+                SecureDict.setIntVal("level", 1);
             }
 
             SecureDict.setIntVal("xpInLevel", value);

@@ -299,6 +299,8 @@ public class LibraryPopup : PopupBehavior
     public void ClearChiclets()
     {
         selectedElement = null;
+        // Hidden chiclets are brought back first so they are destroyed with the rest.
+        ShowAllChiclets();
         // destroyChiclet removes the chiclet from m_shownChiclets, so index 0 is always the next
         // one and the loop ends when the list is empty.
         while(m_shownChiclets.Count > 0) {

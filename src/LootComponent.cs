@@ -10,7 +10,7 @@ public class LootComponent : BaseComponent
     public double IconXOffset;
     public double IconYOffset;
     /// <summary>
-    /// Replaced for each dictionary roll, so only the last such roll's entries remain.
+    /// The entries of every dictionary roll, in order.
     /// </summary>
     public List<string> Rolls;
     public string Open;
@@ -29,6 +29,8 @@ public class LootComponent : BaseComponent
             
             if (rolls != null)
             {
+                Rolls = new List<string>();
+
                 for (int i = 0; i < rolls.Count; i++)
                 {
                     if (rolls[i] is Dictionary<string, object>)
@@ -38,8 +40,6 @@ public class LootComponent : BaseComponent
 
                         if (roll != null)
                         {
-                            Rolls = new List<string>();
-
                             for (int j = 0; j < contents.Count; j++)
                             {
                                 if (contents[j] is string)

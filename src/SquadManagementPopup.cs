@@ -265,11 +265,11 @@ public class SquadManagementPopup : PopupBehavior {
 	}
 	
 	private void ClearDeck() {
-		this.m_sccComponent.ClearCardList();
-		
 		foreach (SquadDragElement sde in this.m_sccComponent.CardList) {
 			this.clearClickListeners(sde);
 		}
+		
+		this.m_sccComponent.ClearCardList();
 	}
 	
 	private void RenderDeck()

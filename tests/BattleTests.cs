@@ -123,6 +123,56 @@ public class BattleTests
     }
 
     [Fact]
+    public void LostXPTakesTheStoredLevelDownByItsOwnStepsAndStopsAtOneWhateverTheBonus()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            LevelUpComponent knight = GameState.Deck.Squad.Slots.Find(s => s.EntityId == "starter_knight").EntityInstance.GetComponent<LevelUpComponent>();
+            LevelUpComponent cleric = GameState.Deck.Squad.Slots.Find(s => s.EntityId == "starter_cleric").EntityInstance.GetComponent<LevelUpComponent>();
+            knight.GrantXP(130);
+            knight.LevelBonus = 2;
+            cleric.LevelBonus = 2;
+
+            // Stored level 3 back to 2 gives back level 3's 75 XP.
+            knight.GrantXP(-10);
+            Assert.Equal(4, knight.CurrentLevel);
+            Assert.Equal(70, knight.XpInLevel);
+            Assert.False(cleric.GrantXP(-10));
+            Assert.Equal(3, cleric.CurrentLevel);
+            Assert.Equal(0, cleric.XpInLevel);
+        }
+    }
+
+    [Fact]
+    public void AHeroWithNoLevelDataYetWalksAMapAndFightsFromLevelOne()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            Dictionary<string, object> account = (Dictionary<string, object>)GameServer.Store.Copy(game.Server.Store.Seed["newAccount"]);
+            foreach (object card in (List<object>)account.GetSubtree("deck")["cards"])
+            {
+                ((Dictionary<string, object>)card).Remove("persistentData");
+            }
+            game.Server.Store.Seed["newAccount"] = account;
+            game.Boot();
+            foreach (string path in new[] { "TownScene/TownElements/WorldMapButton", "WorldMapScene/MapRoot/e_map_world_1_1", "DungeonDetailsPopup/EnterButton" })
+            {
+                game.RunUntil(() => GameObject.Find(path) != null);
+                GameObject.Find(path).GetComponent<tk2dButton>().Tap();
+            }
+            game.RunUntil(() => GameObject.Find("DungeonExplorerScene/MapRoot/Node0_0/PartyMarker") != null);
+            game.RunUntil(() => DungeonExplorerScene.Instance.HUD.Slots.Count == 3);
+
+            GameObject.Find("DungeonExplorerScene/MapRoot/Node1_0").GetComponent<tk2dButton>().Tap();
+            Assert.Equal("Victory!", Result(game).TitleText.text);
+            Dictionary<string, object> levelUp = StoredCard(game, "starter_knight").GetSubtree("persistentData").GetSubtree("LevelUp");
+            Assert.Equal(1, System.Convert.ToInt32(levelUp["currentLevel"]));
+            Assert.Equal(20, System.Convert.ToInt32(levelUp["xpInLevel"]));
+        }
+    }
+
+    [Fact]
     public void AnOwnedItemIsQueuedAndSpentOnACaptureWhileOneNotOwnedOffersItsPrice()
     {
         using (GameHarness game = new GameHarness())
