@@ -105,8 +105,10 @@ public class AvailableQuestsPopup : PopupBehavior
 	private static int CompareQuestObjects(ProceduralQuestObject x, ProceduralQuestObject y) {
 		if (x.QuestComponent.DurationMinutes < y.QuestComponent.DurationMinutes)
 			return -1;
-		else
+		else if (x.QuestComponent.DurationMinutes > y.QuestComponent.DurationMinutes)
 			return 1;
+		else
+			return 0;
 	}
 	
 	
@@ -137,7 +139,7 @@ public class AvailableQuestsPopup : PopupBehavior
 		double nextNeeded = ServiceLocator.QuestManager.GetRenownNeededForLevel( regionName, level + 1 );
 		if ( nextNeeded > 0 ) {
 			double currentNeeded = ServiceLocator.QuestManager.GetRenownNeededForLevel( regionName, level );
-			renownFillPercent = (nextNeeded - renownToNextLevel) / (nextNeeded - currentNeeded);
+			renownFillPercent = (nextNeeded - renownToNextLevel - currentNeeded) / (nextNeeded - currentNeeded);
 		}
 		RegionRenownMeter.ClipRect = new Rect(0, 0, (float)renownFillPercent, 1.0f);
 		GameObject regionTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(regionName);

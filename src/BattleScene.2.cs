@@ -482,7 +482,7 @@ public partial class BattleScene : BaseScene
                 {
                     ServiceLocator.SceneManager.showMapScene();
                 }
-                else if (!PlayerWon && !IsMapPvpBattle)
+                else if (!PlayerWon && !PlayerFled && !IsMapPvpBattle)
                 {
                     // A lost non-PvP map battle clears the map on the server side and locally,
                     // then returns to the world map.

@@ -194,9 +194,9 @@ public partial class BattleScene : BaseScene
 		bool aa = a.SortAsDead;
 		bool ab = b.SortAsDead;
 
-		if (aa == true) {
+		if (aa == true && ab == false) {
 			return -1;
-		} else if (ab == true) {
+		} else if (ab == true && aa == false) {
 			return 1;
 		} else if (aY < bY) {
 			return 1;

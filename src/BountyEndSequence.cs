@@ -396,6 +396,11 @@ public class BountyEndSequence : PopupBehavior
             }
         }
 
+        if (requestedScenario == null)
+        {
+            return;
+        }
+
         GameObject dungeonGameObject = ServiceLocator.EntityTemplates.getEntityTemplateByName(requestedScenario, false);
         MapComponent dungeonMapComponent = dungeonGameObject.GetComponent<MapComponent>();
         RequirementCollection setOfRequirmentSets = dungeonMapComponent.Consumes;
@@ -411,12 +416,11 @@ public class BountyEndSequence : PopupBehavior
                     double numberToConsume = consumeSet.Requirements[j].Value;
 
 
-                    // Each requirement is deducted as soon as it passes. A shortfall opens the
-                    // out-of-resource popup instead.
+                    // Every requirement is checked first and deducted below only once all pass. The
+                    // first shortfall opens the out-of-resource popup instead.
                     if (GameState.Player.GetResourceValue(consumedResourceName) >= numberToConsume)
                     {
                         //success
-                        GameState.Player.GrantResource(consumedResourceName, -1 * numberToConsume);
                     }
                     else
                     {
@@ -430,7 +434,12 @@ public class BountyEndSequence : PopupBehavior
                         // one.
                         resPopup.transform.localPosition = new Vector3(resPopup.transform.localPosition.x,
                             resPopup.transform.localPosition.y, -1800);
+                        break;
                     }
+                }
+                for (int j = 0; goodToGo && j < consumeSet.Requirements.Length; j++)
+                {
+                    GameState.Player.GrantResource(ServiceLocator.EntityTemplates.ConvertSpecialResource(consumeSet.Requirements[j].CounterName), -1 * consumeSet.Requirements[j].Value);
                 }
             }
         }
@@ -454,8 +463,8 @@ public class BountyEndSequence : PopupBehavior
     protected void OnOORSuccess()
     {
         ServiceLocator.Stats.Count("Event.horde.BuyKey", "EventPopup");
-        // After a purchase the whole click is replayed, so the requirements are checked and
-        // consumed again.
+        // After a purchase the whole click is replayed, so the requirements are checked again and
+        // consumed once all pass.
         OnNextDungeonClicked();
     }
 

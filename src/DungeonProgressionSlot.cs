@@ -114,10 +114,9 @@ public class DungeonProgressionSlot : MonoBehaviour
      */ 
     public void SetXPBar()
     {
-        // Without a LevelUpComponent the bar is drawn full. EntityInstance must be set here, since
-        // it is read without a check.
+        // Without a LevelUpComponent (or without an entity, an empty slot) the bar is drawn full.
         double value = 1.0f;
-        LevelUpComponent lc = CurrentActor.EntityInstance.GetComponent<LevelUpComponent>();
+        LevelUpComponent lc = CurrentActor.EntityInstance != null ? CurrentActor.EntityInstance.GetComponent<LevelUpComponent>() : null;
         if (lc != null)
         {
             value = lc.XPRatio;
@@ -131,7 +130,7 @@ public class DungeonProgressionSlot : MonoBehaviour
      */
     public void SetLevelIndicator()
     {
-        LevelUpComponent lc = CurrentActor.EntityInstance.GetComponent<LevelUpComponent>();
+        LevelUpComponent lc = CurrentActor.EntityInstance != null ? CurrentActor.EntityInstance.GetComponent<LevelUpComponent>() : null;
         // Nothing changes unless both the badge and a LevelUpComponent exist.
         if (LevelIndicator != null && lc != null)
         {
@@ -157,7 +156,7 @@ public class DungeonProgressionSlot : MonoBehaviour
     {
         // Unity's overloaded == treats a destroyed object as null, so the chiclet goes back to the
         // pool instead of under a dead parent.
-        if (this.gameObject == null)
+        if (this == null)
         {
             chiclet.ReturnToPool();
             return;

@@ -299,13 +299,13 @@ public class DungeonProgressionUI : MonoBehaviour
 	/// </summary>
 	public void Update()
 	{
-		if(Input.GetKeyDown(KeyCode.D))
+		if(Input.GetKeyDown(KeyCode.D) && m_selectedHSB != null)
 		{
 			m_selectedHSB.Slot.CurrentHp -= 10;
 			updateHeroStatusBars();
 		}
 
-		if(Input.GetKeyDown(KeyCode.E))
+		if(Input.GetKeyDown(KeyCode.E) && m_selectedHSB != null)
 		{
 			DebugPrintHeroHP(m_selectedHSB);
 		}
@@ -315,7 +315,7 @@ public class DungeonProgressionUI : MonoBehaviour
 			updateHeroStatusBars();
 		}
 
-		if(Input.GetKeyDown(KeyCode.K))
+		if(Input.GetKeyDown(KeyCode.K) && m_selectedHSB != null)
 		{
 			// Subtracting the current HP from itself leaves exactly zero.
 			m_selectedHSB.Slot.CurrentHp -= m_selectedHSB.Slot.CurrentHp;

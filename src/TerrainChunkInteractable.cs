@@ -28,7 +28,7 @@ public class TerrainChunkInteractable : MonoBehaviour
         // example, a scale of 2 gives a collider size of 40x80.
         float touchWidth = 80 / gameObject.transform.localScale.x;
         float touchHeight = 160 / gameObject.transform.localScale.y;
-        float yPosition = 80 / gameObject.transform.localScale.x;
+        float yPosition = 80 / gameObject.transform.localScale.y;
         float xPosition = -10 / gameObject.transform.localScale.x;
         gameObject.AddComponent<BoxCollider>().size = new Vector3(touchWidth, touchHeight, 25f);
         gameObject.GetComponent<BoxCollider>().center = new Vector3(xPosition, yPosition, 0f);

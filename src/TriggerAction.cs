@@ -449,15 +449,15 @@ public class TriggerAction
 
             if(offsetX != null)
             {
-                offsetXF = (float)Convert.ToDouble(offsetX);
+                offsetXF = (float)Convert.ToDouble(offsetX, System.Globalization.CultureInfo.InvariantCulture);
             }
             if(offsetY != null)
             {
-                offsetYF = (float)Convert.ToDouble(offsetY);
+                offsetYF = (float)Convert.ToDouble(offsetY, System.Globalization.CultureInfo.InvariantCulture);
             }
             if(scale != null)
             {
-                scaleF = (float)Convert.ToDouble(scale);
+                scaleF = (float)Convert.ToDouble(scale, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             if(target != null)
