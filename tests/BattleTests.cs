@@ -173,6 +173,23 @@ public class BattleTests
         }
     }
 
+    [Fact]
+    public void TwoFallenHeroesKeepOneDepthOrderFromFrameToFrame()
+    {
+        using (GameHarness game = new GameHarness())
+        {
+            game.Boot();
+            BattleScene battle = Begin(game, "e_encounter_test_ogre");
+            game.RunUntil(() => battle.PlayerTeam.Squad.Slots.FindAll(s => s.IsDead).Count >= 2, 120);
+            List<Slot> fallen = battle.PlayerTeam.Squad.Slots.FindAll(s => s.IsDead);
+
+            Engine.Frame();
+            bool firstInFront = fallen[0].Animation.AnimationContainer.transform.position.z < fallen[1].Animation.AnimationContainer.transform.position.z;
+            Engine.Frame();
+            Assert.Equal(firstInFront, fallen[0].Animation.AnimationContainer.transform.position.z < fallen[1].Animation.AnimationContainer.transform.position.z);
+        }
+    }
+
     // Opens the debug launcher, taps the encounter and runs until the fight has begun.
     private static BattleScene Begin(GameHarness game, string encounterId)
     {

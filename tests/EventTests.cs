@@ -220,4 +220,20 @@ public class EventTests
             Assert.Equal(125.0, ServerPlayer(game).GetSubtree("resources")["e_resource_premiumgem"]);
         }
     }
+
+    [Fact]
+    public void TheQuestBoardsRenownMeterFillsFromTheStartOfTheCurrentLevel()
+    {
+        // Greenvale's level 2 runs from 30 to 90 renown: 45 is a quarter of the way.
+        using (GameHarness game = Boot(Player("{\"resources\": {\"e_resource_renown_greenvale\": 45}}")))
+        {
+            Tap(game, "TownScene/TownElements/TavernButton");
+            Tap(game, "QuestTavernPopup/BoardButton");
+            game.RunUntil(() => ServiceLocator.Popups.GetShownPopup<AvailableQuestsPopup>() != null);
+
+            AvailableQuestsPopup board = ServiceLocator.Popups.GetShownPopup<AvailableQuestsPopup>();
+            Assert.Equal("45", Text(board.NextTierValue.gameObject));
+            Assert.Equal(0.25f, board.RegionRenownMeter.ClipRect.width, 3);
+        }
+    }
 }
