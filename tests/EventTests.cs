@@ -244,4 +244,20 @@ public class EventTests
             Assert.Equal(0.5f, keys.PrizeIcon.transform.GetChild(0).GetComponent<tk2dSprite>().color.a);
         }
     }
+
+    [Fact]
+    public void TheQuestBoardsRenownMeterFillsFromTheStartOfTheCurrentLevel()
+    {
+        // Greenvale's level 2 runs from 30 to 90 renown: 45 is a quarter of the way.
+        using (GameHarness game = Boot(Player("{\"resources\": {\"e_resource_renown_greenvale\": 45}}")))
+        {
+            Tap(game, "TownScene/TownElements/TavernButton");
+            Tap(game, "QuestTavernPopup/BoardButton");
+            game.RunUntil(() => ServiceLocator.Popups.GetShownPopup<AvailableQuestsPopup>() != null);
+
+            AvailableQuestsPopup board = ServiceLocator.Popups.GetShownPopup<AvailableQuestsPopup>();
+            Assert.Equal("45", Text(board.NextTierValue.gameObject));
+            Assert.Equal(0.25f, board.RegionRenownMeter.ClipRect.width, 3);
+        }
+    }
 }
