@@ -178,13 +178,18 @@ public class EventTests
     }
 
     [Fact]
-    public void TheBountyEventsGoWithoutAKeyOffersOneWhosePurchaseEntersTheMap()
+    public void TheBountyEventsRulesShowItsPrizeHeroAndItsGoWithoutAKeyOffersOneWhosePurchaseEntersTheMap()
     {
         string now = PlayerState.NowMs().ToString();
         using (GameHarness game = Boot(Player("{\"tickers\": {\"e_resource_bounty1_key\": {\"start\": " + now + "}}}")))
         {
             EventsPopup bounty = OpenEvent(game, "e_events_bounty1");
             Assert.Equal("59m", Text(bounty.HordeTab.NextKeyTime));
+            Tap(game, "EventsPopup/HordeTab/MainLogo");
+            game.RunUntil(() => ServiceLocator.Popups.GetShownPopup<EventRulesPopup>() != null);
+            Engine.Frame();
+            Assert.Equal("x1", Text(ServiceLocator.Popups.GetShownPopup<EventRulesPopup>().HeroChicletQuantity1));
+            ServiceLocator.Popups.GetShownPopup<EventRulesPopup>().Close();
             bounty.HordeTab.GoButton.GetComponent<tk2dButton>().Tap();
             Engine.Frame();
             OutOfResourcePopupBehavior offer = ServiceLocator.Popups.GetShownPopup<OutOfResourcePopupBehavior>();
