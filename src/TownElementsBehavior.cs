@@ -233,7 +233,7 @@ public class TownElementsBehavior : MonoBehaviour
         string seen = PlayerPrefs.GetString("MOTD_SEEN_CSV", string.Empty);
         foreach (Dictionary<string, object> entry in SettingsPopup.LiveNewsEntries())
         {
-            if (!seen.Contains(entry["id"].ToString()))
+            if (!("," + seen + ",").Contains("," + entry["id"].ToString() + ","))
             {
                 return true;
             }

@@ -73,6 +73,7 @@ public class StartTests
             PlayerPrefs.SetString("MOTD_SEEN_CSV", "n_10");
             game.Boot();
             Assert.Equal("n_10", PlayerPrefs.GetString("MOTD_SEEN_CSV"));
+            Assert.True(GameObject.Find("TownScene/TownElements").GetComponent<TownElementsBehavior>().NewsBadge.activeSelf);
 
             MOTDPopupBehavior.Open();
             Engine.Frame();
