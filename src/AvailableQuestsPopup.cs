@@ -66,8 +66,8 @@ public class AvailableQuestsPopup : PopupBehavior
 	protected void SetupRegionList() {
 		for ( int i=0; i < ServiceLocator.QuestManager.RegionList.Count; i++ ) {
 			string regionName = ServiceLocator.QuestManager.RegionList[i];
-			GameObject regionEntry = ServiceLocator.EntityTemplates.getEntityTemplateByName(regionName);
-			if ( regionEntry == null ) continue;
+			GameObject regionTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(regionName);
+			if ( regionTemplate == null ) continue;
 			// The offset uses the index in RegionList, so a missing template leaves a one-row gap.
 			float yOffset = i * REGION_ENTRY_HEIGHT * -1f;
 			GameObject entryGO = ServiceLocator.ResourceCache.Create("QuestRegionEntry");
@@ -75,8 +75,8 @@ public class AvailableQuestsPopup : PopupBehavior
 			entryGO.transform.localPosition = new Vector3(0, yOffset, 0);
 			entryGO.SetLayerRecursively( LayerMask.NameToLayer("Dialogs2") );
 			QuestRegionEntry entry = entryGO.GetComponent<QuestRegionEntry>();
-			entry.Setup( regionEntry, this );
-			Regions.Add( regionEntry );
+			entry.Setup( regionTemplate, this );
+			Regions.Add( regionTemplate );
 			RegionEntries.Add(entry);
 		}	
 		// The scroll length counts the entries actually created, not RegionList.Count.
