@@ -164,13 +164,13 @@ public class AvailableQuestsPopup : PopupBehavior
 	
 	protected void recalcRegionArea( int entryCount ) {
 		// Content length is one row less than the entry count, so 4 rows give 3 × 95 = 285.
-		float contentLength = ((float)(entryCount - 1) * REGION_ENTRY_HEIGHT);
+		float contentLength = ((entryCount - 1) * REGION_ENTRY_HEIGHT);
 		RegionScrollArea.ContentLength = contentLength;	
 	}
 	
 	protected void recalcQuestArea( int entryCount ) {
 		// For quest rows, 4 entries give 3 × 165 = 495.
-		float contentLength = ((float)(entryCount - 1) * QUEST_ENTRY_HEIGHT);
+		float contentLength = ((entryCount - 1) * QUEST_ENTRY_HEIGHT);
 		QuestEntriesScrollArea.ContentLength = contentLength;		
 	}
 	
