@@ -242,8 +242,7 @@ public class AvailableQuestEntry : MonoBehaviour
 			GameLog.warn("EntityTemplateId: " + rewardDict["EntityTemplateId"].ToString());
             GameLog.warn("RewardObject: " + rewardObject.ToString());
           
-			string iconName = string.Empty;
-			iconName = rewardObject.GetComponent<IconComponent>().Default;
+			string iconName = rewardObject.GetComponent<IconComponent>().Default;
 			if (!string.IsNullOrEmpty(rewardObject.GetComponent<IconComponent>().Small)) {
 				iconName = rewardObject.GetComponent<IconComponent>().Small;
 			}
