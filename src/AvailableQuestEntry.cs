@@ -135,7 +135,7 @@ public class AvailableQuestEntry : MonoBehaviour
             nextEventUpdateTime = Time.time + 1f;//Update every second.
 			// Remaining time is in milliseconds, as UpdateFillBar also treats it, so it is divided
 			// by 1000 for FormatTime.
-			double timeLeft = ServiceLocator.QuestManager.GetTimeRemainingForQuest(QuestData.QuestName) / 1000.0;
+			double timeLeft = ServiceLocator.QuestManager.GetTimeRemainingForQuest(QuestData.QuestName) / Util.MILLISECONDS_PER_SECOND;
 			string timeLeftString = timeLeft.FormatTime();
 			TimeLeftText.text = timeLeftString;
 			TimeLeftText.Commit();
