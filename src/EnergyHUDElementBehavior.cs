@@ -96,9 +96,9 @@ public class EnergyHUDElementBehavior : CurrencyHUDElementBehavior
 		int maxValue = GameState.Player.GetMaxValue(this.ResourceType);
 		if (this.TextMesh != null)
 		{
-			tk2dTextMesh component = this.TextMesh.GetComponent<tk2dTextMesh>();
-			component.text = newVal.ToString();
-			component.Commit(false);
+			tk2dTextMesh valueText = this.TextMesh.GetComponent<tk2dTextMesh>();
+			valueText.text = newVal.ToString();
+			valueText.Commit(false);
 		}
 		int timeUntilNextTick = GameState.Player.GetTimeUntilNextTick(this.ResourceType);
 		if (timeUntilNextTick > 0)
@@ -106,29 +106,29 @@ public class EnergyHUDElementBehavior : CurrencyHUDElementBehavior
 			// The tick time arrives in milliseconds. It becomes m:ss here, so 125000 ms gives 125
 			// s and shows as "2:05".
 			timeUntilNextTick /= 1000;
-			int num = (int)Math.Floor((double)((float)timeUntilNextTick / 60f));
-			int num2 = timeUntilNextTick % 60;
-			string text = num2.ToString();
-			if (num2 < 10)
+			int minutes = (int)Math.Floor((double)((float)timeUntilNextTick / 60f));
+			int seconds = timeUntilNextTick % 60;
+			string secondsText = seconds.ToString();
+			if (seconds < 10)
 			{
-				text = "0" + text;
+				secondsText = "0" + secondsText;
 			}
-			string text2 = num.ToString() + ":" + text;
-			bool flag = true;
+			string timeText = minutes.ToString() + ":" + secondsText;
+			bool vipTimerApplies = true;
 			// For arena energy, a VIP timer value of 0 keeps the countdown in the main label even
 			// for VIP players.
 			if (this.ResourceType == "e_resource_pvp_energy" && ServiceLocator.VipManager.GetValueForField("arenaEnergyTimer") == 0.0)
 			{
-				flag = false;
+				vipTimerApplies = false;
 			}
 			// VIP players see the countdown in the bonus text. The main label then gets an empty
 			// time parameter so the countdown is not shown twice.
-			if (flag && ServiceLocator.VipManager.IsVipActive())
+			if (vipTimerApplies && ServiceLocator.VipManager.IsVipActive())
 			{
-				this.BonusMoreInText.GetComponent<tk2dTextMesh>().text = text2;
+				this.BonusMoreInText.GetComponent<tk2dTextMesh>().text = timeText;
 				this.BonusMoreInText.GetComponent<tk2dTextMesh>().Commit(false);
 				this.BonusMoreInText.SetActive(true);
-				text2 = string.Empty;
+				timeText = string.Empty;
 			}
 			else
 			{
@@ -137,7 +137,7 @@ public class EnergyHUDElementBehavior : CurrencyHUDElementBehavior
 			this.MoreEnergyInTextMesh.GetComponent<tk2dTextMesh>().text = HB.LocWithParams("TownScene_MoreEnergy", "General", Hash.Create(new object[]
 			{
 				"time",
-				text2
+				timeText
 			}));
 			this.MoreEnergyInTextMesh.GetComponent<tk2dTextMesh>().Commit(false);
 			// Never re-show the countdown while the free-energy badge is visible.
