@@ -106,7 +106,7 @@ public class EnergyHUDElementBehavior : CurrencyHUDElementBehavior
 			// The tick time arrives in milliseconds. It becomes m:ss here, so 125000 ms gives 125
 			// s and shows as "2:05".
 			timeUntilNextTick /= 1000;
-			int minutes = (int)Math.Floor((double)((float)timeUntilNextTick / 60f));
+			int minutes = (int)Math.Floor((float)timeUntilNextTick / 60f);
 			int seconds = timeUntilNextTick % 60;
 			string secondsText = seconds.ToString();
 			if (seconds < 10)
