@@ -105,9 +105,9 @@ public class EnergyHUDElementBehavior : CurrencyHUDElementBehavior
 		{
 			// The tick time arrives in milliseconds. It becomes m:ss here, so 125000 ms gives 125
 			// s and shows as "2:05".
-			timeUntilNextTick /= 1000;
-			int minutes = (int)Math.Floor((float)timeUntilNextTick / 60f);
-			int seconds = timeUntilNextTick % 60;
+			timeUntilNextTick /= Util.MILLISECONDS_PER_SECOND;
+			int minutes = (int)Math.Floor((float)timeUntilNextTick / Util.SECONDS_PER_MINUTE);
+			int seconds = timeUntilNextTick % Util.SECONDS_PER_MINUTE;
 			string secondsText = seconds.ToString();
 			if (seconds < 10)
 			{
