@@ -238,10 +238,10 @@ public class EnergyHUDElementBehavior : CurrencyHUDElementBehavior
 				value = true;
 			}
 			// The icon and bar are dimmed to 0.36 while energy is free.
-			float num = ((!value) ? 1f : 0.36f);
-			this.YellowBar.GetComponent<tk2dBaseSprite>().color = new Color(num, num, num, 255f);
+			float brightness = ((!value) ? 1f : 0.36f);
+			this.YellowBar.GetComponent<tk2dBaseSprite>().color = new Color(brightness, brightness, brightness, 255f);
 			this.Icon.GetComponent<tk2dSprite>().SetSprite("Icon_Energy");
-			this.Icon.GetComponent<tk2dSprite>().color = new Color(num, num, num, 255f);
+			this.Icon.GetComponent<tk2dSprite>().color = new Color(brightness, brightness, brightness, 255f);
 			this.EnergyFree.SetActive(value);
 			this.MoreEnergyInTextMesh.SetActive(!value);
 		}
