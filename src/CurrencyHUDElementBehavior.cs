@@ -295,7 +295,7 @@ public class CurrencyHUDElementBehavior : MonoBehaviour
 	{
 		// Float division: 475 of 500 gives a clip width of 0.95 of the sprite. With no maximum
 		// (a leaderboard resource at zero) the bar is empty.
-		float fillValue = MaxValue != 0 ? ((float)CurrentlyDisplayedFill / (float)MaxValue) : 0f;
+		float fillValue = MaxValue != 0 ? ((float)CurrentlyDisplayedFill / MaxValue) : 0f;
 		
         if (CurrencyFill != null && !IsFillTweening)
         {
