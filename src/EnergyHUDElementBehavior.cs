@@ -161,7 +161,7 @@ public class EnergyHUDElementBehavior : CurrencyHUDElementBehavior
 		{
 			this.IsFillTweening = true;
 			// The bar starts from the displayed fraction, so 30 of 50 starts the fill at 0.6.
-			float from = (float)this.CurrentlyDisplayedFill / (float)this.MaxValue;
+			float from = (float)this.CurrentlyDisplayedFill / this.MaxValue;
 			float to = 1f;
 			Hashtable hashtable = new Hashtable();
 			// iTween calls these by method name on this object, so renaming the methods breaks the
