@@ -255,23 +255,23 @@ public class CurrencyHUDElementBehavior : MonoBehaviour
 
 			//New tween to for the fill (if we have one)
 			//Will end up being a no-operation when the numbers match.
-			Hashtable args2 = new Hashtable();
+			Hashtable fillArgs = new Hashtable();
 			
 			//the two end values we want to be at 
-			args2["from"] = from;
-			args2["to"] = to;
+			fillArgs["from"] = from;
+			fillArgs["to"] = to;
 
 			//set the time to the same as the other fill above. 
-			args2["time"] = time;
+			fillArgs["time"] = time;
 
 			//call us with the interpolated value every frame 
-			args2["OnUpdate"] = "TweenFillUpdate";
+			fillArgs["OnUpdate"] = "TweenFillUpdate";
 			
 			//basic a to b
-			args2["easetype"] = iTween.EaseType.linear;
+			fillArgs["easetype"] = iTween.EaseType.linear;
 			
 			//make is so!
-			iTween.ValueTo( gameObject, args2 );
+			iTween.ValueTo( gameObject, fillArgs );
 
 
 			
