@@ -54,10 +54,10 @@ public class HUDBehaviorScript : MonoBehaviour {
 		if(!hasInit) {
 			// Matches any camera whose name contains "HUD" in any case. If several match, the last
 			// one wins; if none match, the anchors keep their camera.
-			foreach(Camera i in Camera.allCameras) {
-				if(i.name.ToUpper().Contains("HUD")) {
-					this.LeftPanel.GetComponent<tk2dCameraAnchor>().tk2dCamera = i.GetComponent<tk2dCamera>();
-					this.RightPanel.GetComponent<tk2dCameraAnchor>().tk2dCamera = i.GetComponent<tk2dCamera>();
+			foreach(Camera camera in Camera.allCameras) {
+				if(camera.name.ToUpper().Contains("HUD")) {
+					this.LeftPanel.GetComponent<tk2dCameraAnchor>().tk2dCamera = camera.GetComponent<tk2dCamera>();
+					this.RightPanel.GetComponent<tk2dCameraAnchor>().tk2dCamera = camera.GetComponent<tk2dCamera>();
 				}
 			}
 
