@@ -76,16 +76,16 @@ public class HUDBehaviorScript : MonoBehaviour {
 	public void Sync() {
 		// Same as SyncImmediate except that currency elements use SyncValue; caps are synced the
 		// same way in both.
-		foreach (KeyValuePair<string, CurrencyHUDElementBehavior> i in Currencies) {
-			i.Value.SyncValue(i.Key);
+		foreach (KeyValuePair<string, CurrencyHUDElementBehavior> pair in Currencies) {
+			pair.Value.SyncValue(pair.Key);
 		}	
 		this.Goldcap.GetComponent<CurrencyCapBehavior>().sync("e_resource_coin_capacity");
 		this.Embercap.GetComponent<CurrencyCapBehavior>().sync("e_resource_ember_capacity");
 	}
 
 	public void SyncImmediate() {
-		foreach (KeyValuePair<string, CurrencyHUDElementBehavior> i in Currencies) {
-			i.Value.SyncImmediate(i.Key);
+		foreach (KeyValuePair<string, CurrencyHUDElementBehavior> pair in Currencies) {
+			pair.Value.SyncImmediate(pair.Key);
 		}	
 		this.Goldcap.GetComponent<CurrencyCapBehavior>().sync("e_resource_coin_capacity");
 		this.Embercap.GetComponent<CurrencyCapBehavior>().sync("e_resource_ember_capacity");
