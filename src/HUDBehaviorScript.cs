@@ -65,7 +65,7 @@ public class HUDBehaviorScript : MonoBehaviour {
 			// Keys are resource ids that are passed back to each element's sync call;
 			// GetHudElement looks up by the same ids.
 			Currencies["e_resource_ember"] = this.Embers.GetComponent<CurrencyHUDElementBehavior>();
-			Currencies["e_resource_energy"] = (CurrencyHUDElementBehavior)this.Energy.GetComponent<EnergyHUDElementBehavior>();
+			Currencies["e_resource_energy"] = this.Energy.GetComponent<EnergyHUDElementBehavior>();
 			Currencies["e_resource_coin"] = this.Gold.GetComponent<CurrencyHUDElementBehavior>();
 			Currencies["e_resource_premiumgem"] = this.PremiumCurrency.GetComponent<CurrencyHUDElementBehavior>();
 			this.Goldcap.GetComponent<CurrencyCapBehavior>().sync("e_resource_coin_capacity");
