@@ -27,9 +27,9 @@ public class HUDBehaviorScript : MonoBehaviour {
 	/// until it is shown; Start calling Init again is a no-op after hasInit.
 	/// </summary>
 	public static void SetupHud() {
-		GameObject gameObject = ServiceLocator.ResourceCache.Create("HUD");
-		gameObject.name = "HUD";
-		ServiceLocator.HUD = (HUDBehaviorScript)gameObject.GetComponent(typeof(HUDBehaviorScript));
+		GameObject hudObject = ServiceLocator.ResourceCache.Create("HUD");
+		hudObject.name = "HUD";
+		ServiceLocator.HUD = (HUDBehaviorScript)hudObject.GetComponent(typeof(HUDBehaviorScript));
 		ServiceLocator.HUD.HUDEnabled = false;
 		ServiceLocator.HUD.Init();
 	}
