@@ -80,7 +80,7 @@ public class HarvestPopup : PopupBehavior
 	public void SetupView()
 	{
 
-		int ms = this.Harvester.secondsSinceLastHarvest();
+		int seconds = this.Harvester.secondsSinceLastHarvest();
 		int minutes = this.Harvester.minutesSinceLastHarvest();
         // Under one full minute since the last harvest, the collect label only turns red.
         if (minutes < 1)
