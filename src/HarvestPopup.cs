@@ -286,16 +286,16 @@ public class HarvestPopup : PopupBehavior
 
 	public void DisableCollectButton()
 	{
-		var ms = CollectText.GetComponent<tk2dTextMesh>();
-        ms.color = new Color(1, 0, 0, 1f);
-		ms.Commit();
+		var collectTextMesh = CollectText.GetComponent<tk2dTextMesh>();
+        collectTextMesh.color = new Color(1, 0, 0, 1f);
+		collectTextMesh.Commit();
 	}
 
     public void EnableCollectButton()
     {
-        var ms = CollectText.GetComponent<tk2dTextMesh>();
-        ms.color = new Color(1, 1, 1, 1f);
-        ms.Commit();
+        var collectTextMesh = CollectText.GetComponent<tk2dTextMesh>();
+        collectTextMesh.color = new Color(1, 1, 1, 1f);
+        collectTextMesh.Commit();
     }
 
 	public override string PopupName 
