@@ -67,11 +67,11 @@ public class HarvestPopup : PopupBehavior
 		this.OnExitClicked();
 	}
 
-	public void InitWithHarvester(HarvestComponent hc, GameObject receiver, string message)
+	public void InitWithHarvester(HarvestComponent harvester, GameObject receiver, string message)
 	{
 		Receiver = receiver;
 		this.Message = message;
-		this.Harvester = hc;
+		this.Harvester = harvester;
 		// Runs SetupView at once and then every second, so the harvester must be assigned before
 		// this call.
 		InvokeRepeating("SetupView", 0, 1);
