@@ -136,7 +136,7 @@ public class HarvestPopup : PopupBehavior
 		float nowTime = Time.time;
 		// The first call always sets the flavor text, then it changes at most every 300 seconds of
 		// game time. Without this the random line would change every tick.
-		if (!LastMessageUpdate.HasValue || (nowTime - LastMessageUpdate.Value > 5*60))
+		if (!LastMessageUpdate.HasValue || (nowTime - LastMessageUpdate.Value > 5*Util.SECONDS_PER_MINUTE))
 		{
 			LastMessageUpdate = nowTime;
 
