@@ -22,9 +22,9 @@ public class LevelCurveComponent : BaseComponent
 
             if (CurveDataList != null)
             {
-                foreach (object obj in CurveDataList)
+                foreach (object entry in CurveDataList)
                 {
-                    Dictionary<string, object> LevelData = obj as Dictionary<string, object>;
+                    Dictionary<string, object> LevelData = entry as Dictionary<string, object>;
                     LevelCurveData CurveEntry = new LevelCurveData();
 
                     CurveEntry.Level = Int32.Parse(LevelData["Level"].ToString());
