@@ -123,7 +123,7 @@ public class LevelUpComponent : BaseComponent
         float baseXpToAdd = globalMulti * clampedXP;
 
         // Get the final xp to add
-        int xpToAdd = (int)Mathf.CeilToInt(baseXpToAdd);
+        int xpToAdd = Mathf.CeilToInt(baseXpToAdd);
 
         return xpToAdd;
     }
@@ -312,7 +312,7 @@ public class LevelUpComponent : BaseComponent
                 else
                 {
                     double max = ServiceLocator.GrowthCurveManager.GetXpRequiredForLevel(CurveName, (EntityData.LevelUp.currentLevel + 1));
-                    return 1d - ((double)(max - EntityData.LevelUp.xpInLevel) / (double)max);
+                    return 1d - ((max - EntityData.LevelUp.xpInLevel) / max);
                 }
             }
             else
