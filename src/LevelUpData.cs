@@ -13,12 +13,10 @@ public class LevelUpData : BaseComponentPersistentData
     {
         get
         {
-            int xpInLevel = 0;
-
             if (SecureDict == null)
             {
                 SecureDict = new SecureDictionary("levelUpData");
-                SecureDict.setIntVal("xpInLevel", xpInLevel);
+                SecureDict.setIntVal("xpInLevel", 0);
                 SecureDict.setIntVal("level", 1);
             }
 
@@ -41,12 +39,10 @@ public class LevelUpData : BaseComponentPersistentData
     {
         get
         {
-            int currentLevel = 1;
-
             if (SecureDict == null)
             {
                 SecureDict = new SecureDictionary("levelUpData");
-                SecureDict.setIntVal("level", currentLevel);
+                SecureDict.setIntVal("level", 1);
             }
 
             return SecureDict.getIntVal("level");
