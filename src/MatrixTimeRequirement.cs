@@ -20,7 +20,7 @@ public class MatrixTimeRequirement : Requirement {
 
         double now = ServiceLocator.time.gameTime;
 
-		return ((end-now)/1000); //Convert to seconds to match the time required (game time is in milliseconds)
+		return ((end-now)/Util.MILLISECONDS_PER_SECOND); //Convert to seconds to match the time required (game time is in milliseconds)
     }
 
 	public static bool Check(Requirement req) {
