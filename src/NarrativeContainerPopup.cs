@@ -51,7 +51,7 @@ public class NarrativeContainerPopup : PopupBehavior
     private void ShowLine()
     {
         NarrativeItem item = m_Collection.NarrativeItems[m_Line];
-        NarrativeText.text = item.GetFreindlyText();
+        NarrativeText.text = item.GetFriendlyText();
         NarrativeText.Commit();
         tk2dSprite speaker = item.NarratorSide == "right" ? RightSpeaker : LeftSpeaker;
         LeftSpeaker.gameObject.SetActive(speaker == LeftSpeaker);

@@ -43,7 +43,7 @@ public class NarrativeItem {
     /// <summary>
     /// Looks up the item name in the "Narrative" table.
     /// </summary>
-    public string GetFreindlyText() {
+    public string GetFriendlyText() {
         String text = NarrativeItemName;
 
         return Language.Get(text,"Narrative");
