@@ -44,8 +44,6 @@ public class NarrativeItem {
     /// Looks up the item name in the "Narrative" table.
     /// </summary>
     public string GetFriendlyText() {
-        String text = NarrativeItemName;
-
-        return Language.Get(text,"Narrative");
+        return Language.Get(NarrativeItemName,"Narrative");
     }
 }
