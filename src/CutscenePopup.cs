@@ -190,10 +190,10 @@ public class CutscenePopup : PopupBehavior
 	public static CutscenePopup Open()
 	{
 		GameObject popupObj = GameState.CrossSceneState.FTUEBundle.CreateObject( "CutscenePopup", false );
-		CutscenePopup script = popupObj.GetComponent<CutscenePopup>();
-		ServiceLocator.Popups.OpenPopup(script);
+		CutscenePopup popup = popupObj.GetComponent<CutscenePopup>();
+		ServiceLocator.Popups.OpenPopup(popup);
 		ServiceLocator.Stats.Count( "FTUE.Comic.Start" );
-		return script;
+		return popup;
 	}
 	
 	//--------------------------
