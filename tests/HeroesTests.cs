@@ -233,7 +233,7 @@ public class HeroesTests
         }
     }
 
-    // Rituals, reveal and chiclet mends (issue 33a).
+    // Rituals, reveal and chiclet mends.
 
     [Fact]
     public void TheRitualsOpenWhenEveryEventIsOver()
