@@ -338,10 +338,10 @@ public class HeroRevealPopup : PopupBehavior
             ActiveStars[i].SetActive(i < curEvolve && i < maxEvolve);
             BackgroundStars[i].SetActive(i >= curEvolve && i < maxEvolve);
 
-            var xOffset = maxEvolve < 3 ? -7 : 0;
-            var yOffset = maxEvolve < 2 ? 8 : 0;
-            ActiveStars[i].transform.localPosition = new Vector3(yOffset, xOffset, -1);
-            BackgroundStars[i].transform.localPosition = new Vector3(yOffset, xOffset, 0);
+            var yOffset = maxEvolve < 3 ? -7 : 0;
+            var xOffset = maxEvolve < 2 ? 8 : 0;
+            ActiveStars[i].transform.localPosition = new Vector3(xOffset, yOffset, -1);
+            BackgroundStars[i].transform.localPosition = new Vector3(xOffset, yOffset, 0);
         }
 
         if (curEvolve == maxEvolve) {
