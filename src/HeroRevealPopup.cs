@@ -1173,8 +1173,8 @@ public class HeroRevealPopup : PopupBehavior
 	
 	public void OnArrowClicked(tk2dButton arrow) {
 		// The next arrow steps +1 and anything else steps -1; updateChicletNav wraps the result.
-		int transform = arrow.gameObject == ArrowNext ? 1 : -1;
-		updateChicletNav(CardEntityIndex + transform);
+		int step = arrow.gameObject == ArrowNext ? 1 : -1;
+		updateChicletNav(CardEntityIndex + step);
 		showHero(false);
 	}
 	
