@@ -426,8 +426,8 @@ public class HeroRevealPopup : PopupBehavior
             DiscountLabel.transform.parent.gameObject.SetActive(false);
 
 			if (costs.HasRequirements("Purchase")) {
-                string displayName = costs.GetRequirementSetByName("Purchase").Requirements[0].CounterName;
-                GameObject currencyTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(displayName, false);
+                string currencyId = costs.GetRequirementSetByName("Purchase").Requirements[0].CounterName;
+                GameObject currencyTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(currencyId, false);
 				int reqCost = Convert.ToInt32(market.ComputedCosts.GetRequirementSetByName("Purchase").Requirements[0].Value);
 				// Price and rune are set up only when the stock covers the cost or premium pricing
 				// is in use.
@@ -1568,11 +1568,11 @@ public class HeroRevealPopup : PopupBehavior
 	
     public void ShowOORPopup()
 	{
-		string displayName = CardPackEntity.GetComponent<MarketComponent>().ComputedCosts.GetRequirementSetByName("Purchase").Requirements[0].CounterName;
+		string currencyId = CardPackEntity.GetComponent<MarketComponent>().ComputedCosts.GetRequirementSetByName("Purchase").Requirements[0].CounterName;
 		int reqCost = Convert.ToInt32(CardPackEntity.GetComponent<MarketComponent>().ComputedCosts.GetRequirementSetByName("Purchase").Requirements[0].Value);
 		// Shortage against current stock: a cost of 100 with 40 held asks for 60.
-		int shortage = reqCost - (int)GameState.Player.GetResourceValue(displayName);
-		OutOfResourcePopupBehavior oor = OutOfResourcePopupBehavior.Open(displayName, shortage, useDiscountRate ? CardPackEntity.GetEntityTemplateId() : string.Empty);
+		int shortage = reqCost - (int)GameState.Player.GetResourceValue(currencyId);
+		OutOfResourcePopupBehavior oor = OutOfResourcePopupBehavior.Open(currencyId, shortage, useDiscountRate ? CardPackEntity.GetEntityTemplateId() : string.Empty);
 		oor.OnCloseTarget = base.gameObject;
 		oor.OnClosePurchaseSuccessfulMessageName = "OnOORSuccess";
 		oor.OnClosePurchaseDidNothingMessageName = "OnOORFail";
