@@ -141,7 +141,7 @@ public class HeroRevealPopup : PopupBehavior
         BackButton.gameObject.SetActive(false);
 
 		TopLetterbox.transform.setLocalY(Y_STARTING_OFFSET);
-		BottomLetterbox.transform.setLocalY(-200);
+		BottomLetterbox.transform.setLocalY(-Y_STARTING_OFFSET);
 		statsUI.transform.setLocalX(X_STATS_STARTING_OFFSET);
 		CharacterDescription.transform.setLocalX(X_STARTING_OFFSET);
         rarityHeader.transform.setLocalX(X_STARTING_OFFSET);
