@@ -76,7 +76,7 @@ public class HeroManagementScene : BaseScene
     /// eventBundleLoadCount goes on. With 2 bundles, the first call returns at 1 and the second
     /// proceeds at 2. With no active events, the direct call makes it 1 against 0 and proceeds.
     /// </summary>
-    protected virtual void onEventPromoLoaded(CompositeBundle go = null)
+    protected virtual void onEventPromoLoaded(CompositeBundle bundle = null)
     {
         if(this != null)
         {
@@ -91,9 +91,9 @@ public class HeroManagementScene : BaseScene
             SceneElements.ControllerScene = this;
             SceneElements.PrefetchAssets(OnSceneElementsPrefetchComplete);
         }
-        else if (go != null)
+        else if (bundle != null)
         {
-            go.Eject();
+            bundle.Eject();
        }
     }
 

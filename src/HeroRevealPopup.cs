@@ -182,7 +182,7 @@ public class HeroRevealPopup : PopupBehavior
 		GeneralBundle.Load(BasicBundleLoadCallback);
 	}
 
-	public void BasicBundleLoadCallback(CompositeBundle go) {
+	public void BasicBundleLoadCallback(CompositeBundle bundle) {
 
 	}
 
