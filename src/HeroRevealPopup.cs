@@ -1686,6 +1686,6 @@ public class HeroRevealPopup : PopupBehavior
 	}
 
     public void onModifiersInfoClicked() {
-        ModifiersInfoPopup infoPopup = ModifiersInfoPopup.Open();
+        ModifiersInfoPopup.Open();
     }
 }
