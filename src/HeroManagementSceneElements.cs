@@ -531,21 +531,21 @@ public class HeroManagementSceneElements : MonoBehaviour {
         }
     }
 
-    public void ShowNarrator(bool flag)
+    public void ShowNarrator(bool show)
     {
-        ShowNarratorSprite(flag);
-        ShowNarratorSpeechBubble(flag);
+        ShowNarratorSprite(show);
+        ShowNarratorSpeechBubble(show);
     }
 
-    public void ShowNarratorSprite(bool flag)
+    public void ShowNarratorSprite(bool show)
     {
         // Acts on whichever sprite SetNarratorState chose last, and is null before its first call.
-        m_narratorSprite.gameObject.SetActive(flag);
+        m_narratorSprite.gameObject.SetActive(show);
     }
 
-    public void ShowNarratorSpeechBubble(bool flag)
+    public void ShowNarratorSpeechBubble(bool show)
     {
-        NarratorSpeechBubble.gameObject.SetActive(flag);
+        NarratorSpeechBubble.gameObject.SetActive(show);
     }
 
     public delegate void LightTweenCompleteCallback();
@@ -700,9 +700,9 @@ public class HeroManagementSceneElements : MonoBehaviour {
         iTween.ValueTo(gameObject, ht);
     }
 
-    public void ShowHomeButton(bool flag)
+    public void ShowHomeButton(bool show)
     {
-        HomeButton.SetActive(flag);
+        HomeButton.SetActive(show);
     }
 
     public void OnSpawnHeroButtonClicked()

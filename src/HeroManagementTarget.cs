@@ -183,19 +183,19 @@ public class HeroManagementTarget : MonoBehaviour
 	/// <summary>
 	/// Needs a current target card with a built rig.
 	/// </summary>
-	public void ShowRigXPBar(bool flag)
+	public void ShowRigXPBar(bool visible)
 	{
-		TargetCard.GetAnimation().Character.xpBarVisible = flag;
+		TargetCard.GetAnimation().Character.xpBarVisible = visible;
 	}
 
-	public void SetBoxColliderEnabled(bool flag)
+	public void SetBoxColliderEnabled(bool colliderEnabled)
 	{
 		// The collider on the rig anchor is optional. Without one this does nothing.
 		BoxCollider boxCollider = RigAnchor.gameObject.GetComponent<BoxCollider>();
 
 		if (boxCollider != null)
 		{
-			boxCollider.enabled = flag;
+			boxCollider.enabled = colliderEnabled;
 		}
 	}
 }
