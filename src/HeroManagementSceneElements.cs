@@ -433,7 +433,7 @@ public class HeroManagementSceneElements : MonoBehaviour {
         ServiceLocator.Popups.ClosePopup(LibraryPopup);
         ServiceLocator.HUD.HUDEnabled = true;
         // Puts the HUD back on layer 21 at z -50 and turns it on again.
-        ServiceLocator.HUD.MoveToLayer(ServiceLocator.HUD.transform, 21);
+        ServiceLocator.HUD.MoveToLayer(ServiceLocator.HUD.transform, HUDBehaviorScript.HUD_LAYER);
         ServiceLocator.HUD.transform.localPosition = new Vector3(ServiceLocator.HUD.transform.localPosition.x, ServiceLocator.HUD.transform.localPosition.y, -50f);
 
         
