@@ -365,8 +365,8 @@ public class HeroManagementSceneElements : MonoBehaviour {
             ServiceLocator.Stats.Count("Rituals.EvolveLocked");
             // On the locked path the popup gets the research key and the localized body;
             // ControllerScene is then pointed at the ritual scene.
-            ResearchRequiredPopup p = ResearchRequiredPopup.Open("e_research_cmd_ritual_2", m_evolveNotResearchedBody);
-            p.ControllerScene = ServiceLocator.SceneManager.getScene("HeroManagementScene");
+            ResearchRequiredPopup popup = ResearchRequiredPopup.Open("e_research_cmd_ritual_2", m_evolveNotResearchedBody);
+            popup.ControllerScene = ServiceLocator.SceneManager.getScene("HeroManagementScene");
         }
     }
 
@@ -390,8 +390,8 @@ public class HeroManagementSceneElements : MonoBehaviour {
         else
         {
             ServiceLocator.Stats.Count("Rituals.FortifyLocked");
-            ResearchRequiredPopup p = ResearchRequiredPopup.Open("e_research_cmd_ritual_3", m_fortifyNotResearchedBody);
-            p.ControllerScene = ServiceLocator.SceneManager.getScene("HeroManagementScene");
+            ResearchRequiredPopup popup = ResearchRequiredPopup.Open("e_research_cmd_ritual_3", m_fortifyNotResearchedBody);
+            popup.ControllerScene = ServiceLocator.SceneManager.getScene("HeroManagementScene");
         }           
     }
 
@@ -410,8 +410,8 @@ public class HeroManagementSceneElements : MonoBehaviour {
         else
         {
             ServiceLocator.Stats.Count("Rituals.RetireLocked");
-            ResearchRequiredPopup p = ResearchRequiredPopup.Open("e_research_cmd_ritual_1", m_retireNotResearchedBody);
-            p.ControllerScene = ServiceLocator.SceneManager.getScene("HeroManagementScene");
+            ResearchRequiredPopup popup = ResearchRequiredPopup.Open("e_research_cmd_ritual_1", m_retireNotResearchedBody);
+            popup.ControllerScene = ServiceLocator.SceneManager.getScene("HeroManagementScene");
         }
     }
 
