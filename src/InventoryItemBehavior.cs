@@ -27,22 +27,22 @@ public class InventoryItemBehavior : MonoBehaviour
 	public void SetDisabled()
 	{
 		GameLog.info("Dimming the button...");
-		tk2dSprite button = UseButton.GetComponent<tk2dSprite>();
+		tk2dSprite buttonSprite = UseButton.GetComponent<tk2dSprite>();
 		// Dims the sprite to about 35% grey. Disabling the tk2dButton below is what stops input.
-		button.color = new Color(0.3529412f, 0.3529412f, 0.3529412f, 255f);
+		buttonSprite.color = new Color(0.3529412f, 0.3529412f, 0.3529412f, 255f);
 		
-		tk2dButton ub = UseButton.GetComponent<tk2dButton>();
-		ub.enabled = false;
+		tk2dButton button = UseButton.GetComponent<tk2dButton>();
+		button.enabled = false;
 	}
 	
 	public void SetEnabled()
 	{
-		tk2dSprite button = UseButton.GetComponent<tk2dSprite>();
+		tk2dSprite buttonSprite = UseButton.GetComponent<tk2dSprite>();
 		// Restores full white, undoing the dimming from SetDisabled.
-		button.color = new Color(1f, 1f, 1f, 1f);
+		buttonSprite.color = new Color(1f, 1f, 1f, 1f);
 		
 		
-		tk2dButton ub = UseButton.GetComponent<tk2dButton>();
-		ub.enabled = true;
+		tk2dButton button = UseButton.GetComponent<tk2dButton>();
+		button.enabled = true;
 	}
 }
