@@ -40,9 +40,9 @@ public class TestToaster : ToasterBehavior
 
     public static TestToaster Create()
     {
-        GameObject obj = ServiceLocator.ResourceCache.Create("TestToaster");
-        TestToaster t = obj.GetComponent<TestToaster>();
-        t.Setup();
-        return t;
+        GameObject toasterObject = ServiceLocator.ResourceCache.Create("TestToaster");
+        TestToaster toaster = toasterObject.GetComponent<TestToaster>();
+        toaster.Setup();
+        return toaster;
     }
 }
