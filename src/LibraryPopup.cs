@@ -509,9 +509,9 @@ public class LibraryPopup : PopupBehavior
     /// Places the new chiclet in slot currentCardCount, then increments it. Clicks reach the
     /// chiclet through its tk2dUIItem via "OnSDEClick", not through tk2dButton.
     /// </summary>
-    public SquadDragElement CreateChiclet(GameObject obj, Action chicletLayoutCompleteCallback)
+    public SquadDragElement CreateChiclet(GameObject card, Action chicletLayoutCompleteCallback)
     {
-        SquadDragElement sde = SquadDragElement.Create(obj);
+        SquadDragElement sde = SquadDragElement.Create(card);
         sde.gameObject.GetComponent<tk2dButton>().enabled = false;
         sde.gameObject.layer = this.gameObject.layer;
         sde.gameObject.transform.parent = this.ScrollPanel.contentContainer.transform;
@@ -524,14 +524,14 @@ public class LibraryPopup : PopupBehavior
         setupClickListeners(sde);
 
         // Mark the chiclet as unavailable if its card is already in the squad
-        if (GameState.Deck.Squad.Cards.Contains(obj))
+        if (GameState.Deck.Squad.Cards.Contains(card))
         {
             sde.SetStatus(HB.Loc("sde_active_label"));
             sde.Enabled = false;
         }
         // Runs after the squad check with no else, so a card that is both in the squad and
         // questing ends up showing "Questing".
-        if (!sde.IsMercenary && ServiceLocator.QuestManager.CharacterIsAdventuring(obj.GetEntityId()))
+        if (!sde.IsMercenary && ServiceLocator.QuestManager.CharacterIsAdventuring(card.GetEntityId()))
         {
             sde.SetStatus("Questing");
             sde.Enabled = false;
