@@ -613,13 +613,13 @@ public class LibraryPopup : PopupBehavior
         ShakeChiclet(sde);
 
         // Clamp flyup to screen area
-        float mince = ServiceLocator.Dialog3Camera.ScreenExtents.xMin;
-        float maxc = ServiceLocator.Dialog3Camera.ScreenExtents.xMax;
+        float minX = ServiceLocator.Dialog3Camera.ScreenExtents.xMin;
+        float maxX = ServiceLocator.Dialog3Camera.ScreenExtents.xMax;
         Vector3 flyupPosition = sde.gameObject.transform.position;
-        if(flyupPosition.x < mince + 150) {
-            flyupPosition.x = mince + 150;
-        } else if(flyupPosition.x > maxc - 150) {
-            flyupPosition.x = maxc - 150;
+        if(flyupPosition.x < minX + 150) {
+            flyupPosition.x = minX + 150;
+        } else if(flyupPosition.x > maxX - 150) {
+            flyupPosition.x = maxX - 150;
         }
 
         FlyupStatusText.Show(flyupText, string.Empty, flyupPosition, 0.0f);
