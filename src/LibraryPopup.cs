@@ -395,12 +395,12 @@ public class LibraryPopup : PopupBehavior
         if (template.GetComponent<MarketComponent>().RequirementsMet)
         {
 
-            ImpulseBuyPopup libSlot = ImpulseBuyPopup.Open("e_consumable_library_capacity_10",
+            ImpulseBuyPopup impulsePopup = ImpulseBuyPopup.Open("e_consumable_library_capacity_10",
                                                            gameObject,
                                                            "onImpulseClosed",
                                                            HB.Loc("expand_library_standard_title", "General"),
                                                            HB.Loc("expand_library_standard_body", "General"));
-            libSlot.ControllerScene = ServiceLocator.SceneManager.getActiveScene();
+            impulsePopup.ControllerScene = ServiceLocator.SceneManager.getActiveScene();
         }
         else
             OKPopupBehavior.Open(HB.Loc("expand_library_max_title", "General"), 
