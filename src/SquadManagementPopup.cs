@@ -542,15 +542,15 @@ public class SquadManagementPopup : PopupBehavior {
     /// </summary>
     public int GetNumberOfCardsInSquad()
     {
-        int i = 0;
+        int count = 0;
         foreach(SquadDragElement element in this.SquadCards)
         {
 			if (element.inSquad && element.Card != null) 
             {
-                i++;
+                count++;
             }
         }
-        return i;
+        return count;
     }
 
     public void OnExpandClicked()
