@@ -200,8 +200,8 @@ public class TriggerAction
             case "EndDungeon":
                 if (TriggerData.ContainsKey("dungeon_id"))
                 {
-                    string requiredEncounterId = this.GetReferenceValue("dungeon_id");
-                    if (requiredEncounterId == TriggerData["dungeon_id"].ToString())
+                    string requiredDungeonId = this.GetReferenceValue("dungeon_id");
+                    if (requiredDungeonId == TriggerData["dungeon_id"].ToString())
                     {
                         Valid = true;
                     }
@@ -210,8 +210,8 @@ public class TriggerAction
             case "EndDungeonRewards":
                 if (TriggerData.ContainsKey("dungeon_id"))
                 {
-                    string requiredEncounterId = this.GetReferenceValue("dungeon_id");
-                    if (requiredEncounterId == TriggerData["dungeon_id"].ToString())
+                    string requiredDungeonId = this.GetReferenceValue("dungeon_id");
+                    if (requiredDungeonId == TriggerData["dungeon_id"].ToString())
                     {
                         Valid = true;
                     }
@@ -231,8 +231,8 @@ public class TriggerAction
             case "PostResearchComplete":
                 if (TriggerData.ContainsKey("research_id"))
                 {
-                    string requiredResearchType = this.GetReferenceValue("research_id");
-                    if (requiredResearchType == TriggerData["research_id"].ToString())
+                    string requiredResearchId = this.GetReferenceValue("research_id");
+                    if (requiredResearchId == TriggerData["research_id"].ToString())
                     {
                         Valid = true;
                     }
