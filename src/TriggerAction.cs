@@ -624,9 +624,9 @@ public class TriggerAction
         // An empty TriggerData is enough here because IsValidAction accepts SummonHeroComplete
         // without data.
         Dictionary<string, object> TriggerData = new Dictionary<string, object>();
-        UnityEngine.GameObject temp = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_triggerevents_summon_complete", false);
-        TriggerEventsComponent temptrigger = temp.GetComponent<TriggerEventsComponent>();
-        return temptrigger.ProcessActions(TriggerData);
+        UnityEngine.GameObject triggerTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_triggerevents_summon_complete", false);
+        TriggerEventsComponent triggerEvents = triggerTemplate.GetComponent<TriggerEventsComponent>();
+        return triggerEvents.ProcessActions(TriggerData);
     }
 
     private void CenterMapAction()
