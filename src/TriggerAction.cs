@@ -267,9 +267,7 @@ public class TriggerAction
         else
         {
             //Check the requirements
-            RequirementCheckResult result = new RequirementCheckResult();
-            RequirementCollection RequirementsCollection = this.Requirements;
-            result = RequirementsCollection.Check("Requirements");
+            RequirementCheckResult result = this.Requirements.Check("Requirements");
             ret = result.Success;
         }
 
