@@ -462,7 +462,7 @@ public class ResearchCompleteSubPopup : MonoBehaviour
             spotlight.GetComponent<SpotlightMaskPopup>().Hide(true);
         }
         Dictionary<string, System.Object> parameter = new Dictionary<string, System.Object>();
-        parameter.Add("research_id", (System.Object)m_researchName);
+        parameter.Add("research_id", m_researchName);
 
         // Post-research trigger events run on every close and receive the research id.
         GameObject TriggerEvents = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_triggerevents_post_research_complete");
