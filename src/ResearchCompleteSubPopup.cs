@@ -530,20 +530,20 @@ public class ResearchCompleteSubPopup : MonoBehaviour
         if (m_researchEntity != null)
         {
             // find reward
-            string hid = string.Empty;
+            string heroId = string.Empty;
             for (int i = 0; i < m_researchEntity.Grants.Count; i++)
             {
                 Grant grant = m_researchEntity.Grants[i];
                 if (grant != null && grant.GrantType == "CardGrant")
                 {
-                    hid = grant.EntityTemplateId;
+                    heroId = grant.EntityTemplateId;
                     break;
                 }
             }
             
-            if (!string.IsNullOrEmpty(hid))
+            if (!string.IsNullOrEmpty(heroId))
             {
-                GameObject reward = ServiceLocator.EntityTemplates.getEntityTemplateByName(hid);
+                GameObject reward = ServiceLocator.EntityTemplates.getEntityTemplateByName(heroId);
                 // Only one details popup is open at a time. Once it is destroyed, Unity's null
                 // check lets a new one open.
                 if (reward != null && !m_hdp)
