@@ -54,10 +54,10 @@ public class TextFader : MonoBehaviour
     /// With fadeIn, the text fades from alpha 0 to alpha 1. Without it, the text fades from its
     /// current colour to alpha 0. With pingPong it then returns to the start colour.
     /// </summary>
-    public static void Attach(GameObject go, float duration, float opaqueDuration = 0f,bool pingPong=true, bool fadeIn=true, bool destroyOnDone =true)
+    public static void Attach(GameObject textObject, float duration, float opaqueDuration = 0f,bool pingPong=true, bool fadeIn=true, bool destroyOnDone =true)
     {
-        Color originalColor = go.GetComponent<tk2dTextMesh>().color;
-        TextFader tf=go.AddComponent<TextFader>();
+        Color originalColor = textObject.GetComponent<tk2dTextMesh>().color;
+        TextFader tf=textObject.AddComponent<TextFader>();
         
         //start invisisble
         if(fadeIn)
@@ -66,8 +66,8 @@ public class TextFader : MonoBehaviour
         }
         tf.OriginalColor = originalColor;
         // Applied at once so a fading-in text is not seen at full alpha before the tween starts.
-        go.GetComponent<tk2dTextMesh>().color = originalColor;
-        go.GetComponent<tk2dTextMesh>().Commit();
+        textObject.GetComponent<tk2dTextMesh>().color = originalColor;
+        textObject.GetComponent<tk2dTextMesh>().Commit();
 
         //end fully visible
         if(fadeIn)
@@ -78,7 +78,7 @@ public class TextFader : MonoBehaviour
         {
             tf.TargetColor = new Color(originalColor.r, originalColor.g, originalColor.b, 0f);
         }
-        tf.Target = go;
+        tf.Target = textObject;
         tf.PingPong = pingPong;
         tf.DestroyOnDone = destroyOnDone;
         tf.Duration = duration;
@@ -127,15 +127,15 @@ public class TextFader : MonoBehaviour
     /// <summary>
     /// Leaves OpaqueDuration at 0 and does not change the current colour before the tween starts.
     /// </summary>
-    public static void FadeOut(GameObject obj, float duration,  bool pingPong, bool destroyOnDone)
+    public static void FadeOut(GameObject textObject, float duration,  bool pingPong, bool destroyOnDone)
     {
-        Color startColor = obj.GetComponent<tk2dTextMesh>().color;
+        Color startColor = textObject.GetComponent<tk2dTextMesh>().color;
 
         Color targetColor = new Color(startColor.r, startColor.g, startColor.b, 0f); // set the target alpha to 0 to fade out
-        TextFader tf = obj.AddComponent<TextFader>();
+        TextFader tf = textObject.AddComponent<TextFader>();
         tf.OriginalColor = startColor;
         tf.TargetColor = targetColor;
-        tf.Target = obj;
+        tf.Target = textObject;
         tf.PingPong = pingPong;
         tf.DestroyOnDone = destroyOnDone;
         tf.Duration = duration;
