@@ -437,8 +437,7 @@ public class HeroRevealPopup : PopupBehavior
 					if (string.IsNullOrEmpty(cardPackRune)) {
 						// A frame ending in 10 shares the rune of the frame without it, so Foo10
 						// uses Store_Currency_RuneFoo.
-						string frame = cardPackRarity.EndsWith("10") ? cardPackRarity.Substring(0, cardPackRarity.Length - 2) : cardPackRarity;
-						cardPackRune = frame;
+						cardPackRune = cardPackRarity.EndsWith("10") ? cardPackRarity.Substring(0, cardPackRarity.Length - 2) : cardPackRarity;
 					}
 
 					if (CostCurrencyIcon.Collection.GetSpriteIdByName("Store_Currency_Rune" + cardPackRune) == -1) {
