@@ -23,9 +23,8 @@ public class TriggerChainedEvent : MonoBehaviour
 
     private void RunTrigger()
     {
-        string TriggerEntityName = EntityName;
         Dictionary<string, object> TriggerData = new Dictionary<string, object>();
-        TriggerData.Add("event_id", TriggerEntityName);
+        TriggerData.Add("event_id", EntityName);
         GameObject EntityDef = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_triggerevents_chained_event", false);
         TriggerEventsComponent triggerBehavior = EntityDef.GetComponent<TriggerEventsComponent>();
         triggerBehavior.ProcessActions(TriggerData);
