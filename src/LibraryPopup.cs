@@ -646,7 +646,7 @@ public class LibraryPopup : PopupBehavior
 
         foreach (GameObject card in validCards)
         {
-            SquadDragElement newSDE = CreateChiclet(card, () =>
+            CreateChiclet(card, () =>
             {
                 chicletsPrefetched++;
                 if (chicletsPrefetched >= validCards.Count && allCardsPrefetchedCallback != null)
