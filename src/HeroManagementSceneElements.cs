@@ -365,8 +365,8 @@ public class HeroManagementSceneElements : MonoBehaviour {
             ServiceLocator.Stats.Count("Rituals.EvolveLocked");
             // On the locked path the popup gets the research key and the localized body;
             // ControllerScene is then pointed at the ritual scene.
-            ResearchRequiredPopup p = ResearchRequiredPopup.Open("e_research_cmd_ritual_2", m_evolveNotResearchedBody);
-            p.ControllerScene = ServiceLocator.SceneManager.getScene("HeroManagementScene");
+            ResearchRequiredPopup popup = ResearchRequiredPopup.Open("e_research_cmd_ritual_2", m_evolveNotResearchedBody);
+            popup.ControllerScene = ServiceLocator.SceneManager.getScene("HeroManagementScene");
         }
     }
 
@@ -390,8 +390,8 @@ public class HeroManagementSceneElements : MonoBehaviour {
         else
         {
             ServiceLocator.Stats.Count("Rituals.FortifyLocked");
-            ResearchRequiredPopup p = ResearchRequiredPopup.Open("e_research_cmd_ritual_3", m_fortifyNotResearchedBody);
-            p.ControllerScene = ServiceLocator.SceneManager.getScene("HeroManagementScene");
+            ResearchRequiredPopup popup = ResearchRequiredPopup.Open("e_research_cmd_ritual_3", m_fortifyNotResearchedBody);
+            popup.ControllerScene = ServiceLocator.SceneManager.getScene("HeroManagementScene");
         }           
     }
 
@@ -410,8 +410,8 @@ public class HeroManagementSceneElements : MonoBehaviour {
         else
         {
             ServiceLocator.Stats.Count("Rituals.RetireLocked");
-            ResearchRequiredPopup p = ResearchRequiredPopup.Open("e_research_cmd_ritual_1", m_retireNotResearchedBody);
-            p.ControllerScene = ServiceLocator.SceneManager.getScene("HeroManagementScene");
+            ResearchRequiredPopup popup = ResearchRequiredPopup.Open("e_research_cmd_ritual_1", m_retireNotResearchedBody);
+            popup.ControllerScene = ServiceLocator.SceneManager.getScene("HeroManagementScene");
         }
     }
 
@@ -433,7 +433,7 @@ public class HeroManagementSceneElements : MonoBehaviour {
         ServiceLocator.Popups.ClosePopup(LibraryPopup);
         ServiceLocator.HUD.HUDEnabled = true;
         // Puts the HUD back on layer 21 at z -50 and turns it on again.
-        ServiceLocator.HUD.MoveToLayer(ServiceLocator.HUD.transform, 21);
+        ServiceLocator.HUD.MoveToLayer(ServiceLocator.HUD.transform, HUDBehaviorScript.HUD_LAYER);
         ServiceLocator.HUD.transform.localPosition = new Vector3(ServiceLocator.HUD.transform.localPosition.x, ServiceLocator.HUD.transform.localPosition.y, -50f);
 
         
@@ -531,21 +531,21 @@ public class HeroManagementSceneElements : MonoBehaviour {
         }
     }
 
-    public void ShowNarrator(bool flag)
+    public void ShowNarrator(bool show)
     {
-        ShowNarratorSprite(flag);
-        ShowNarratorSpeechBubble(flag);
+        ShowNarratorSprite(show);
+        ShowNarratorSpeechBubble(show);
     }
 
-    public void ShowNarratorSprite(bool flag)
+    public void ShowNarratorSprite(bool show)
     {
         // Acts on whichever sprite SetNarratorState chose last, and is null before its first call.
-        m_narratorSprite.gameObject.SetActive(flag);
+        m_narratorSprite.gameObject.SetActive(show);
     }
 
-    public void ShowNarratorSpeechBubble(bool flag)
+    public void ShowNarratorSpeechBubble(bool show)
     {
-        NarratorSpeechBubble.gameObject.SetActive(flag);
+        NarratorSpeechBubble.gameObject.SetActive(show);
     }
 
     public delegate void LightTweenCompleteCallback();
@@ -700,9 +700,9 @@ public class HeroManagementSceneElements : MonoBehaviour {
         iTween.ValueTo(gameObject, ht);
     }
 
-    public void ShowHomeButton(bool flag)
+    public void ShowHomeButton(bool show)
     {
-        HomeButton.SetActive(flag);
+        HomeButton.SetActive(show);
     }
 
     public void OnSpawnHeroButtonClicked()

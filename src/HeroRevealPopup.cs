@@ -141,7 +141,7 @@ public class HeroRevealPopup : PopupBehavior
         BackButton.gameObject.SetActive(false);
 
 		TopLetterbox.transform.setLocalY(Y_STARTING_OFFSET);
-		BottomLetterbox.transform.setLocalY(-200);
+		BottomLetterbox.transform.setLocalY(-Y_STARTING_OFFSET);
 		statsUI.transform.setLocalX(X_STATS_STARTING_OFFSET);
 		CharacterDescription.transform.setLocalX(X_STARTING_OFFSET);
         rarityHeader.transform.setLocalX(X_STARTING_OFFSET);
@@ -182,7 +182,7 @@ public class HeroRevealPopup : PopupBehavior
 		GeneralBundle.Load(BasicBundleLoadCallback);
 	}
 
-	public void BasicBundleLoadCallback(CompositeBundle go) {
+	public void BasicBundleLoadCallback(CompositeBundle bundle) {
 
 	}
 
@@ -338,10 +338,10 @@ public class HeroRevealPopup : PopupBehavior
             ActiveStars[i].SetActive(i < curEvolve && i < maxEvolve);
             BackgroundStars[i].SetActive(i >= curEvolve && i < maxEvolve);
 
-            var xOffset = maxEvolve < 3 ? -7 : 0;
-            var yOffset = maxEvolve < 2 ? 8 : 0;
-            ActiveStars[i].transform.localPosition = new Vector3(yOffset, xOffset, -1);
-            BackgroundStars[i].transform.localPosition = new Vector3(yOffset, xOffset, 0);
+            var yOffset = maxEvolve < 3 ? -7 : 0;
+            var xOffset = maxEvolve < 2 ? 8 : 0;
+            ActiveStars[i].transform.localPosition = new Vector3(xOffset, yOffset, -1);
+            BackgroundStars[i].transform.localPosition = new Vector3(xOffset, yOffset, 0);
         }
 
         if (curEvolve == maxEvolve) {
@@ -426,8 +426,8 @@ public class HeroRevealPopup : PopupBehavior
             DiscountLabel.transform.parent.gameObject.SetActive(false);
 
 			if (costs.HasRequirements("Purchase")) {
-                string displayName = costs.GetRequirementSetByName("Purchase").Requirements[0].CounterName;
-                GameObject currencyTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(displayName, false);
+                string currencyId = costs.GetRequirementSetByName("Purchase").Requirements[0].CounterName;
+                GameObject currencyTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(currencyId, false);
 				int reqCost = Convert.ToInt32(market.ComputedCosts.GetRequirementSetByName("Purchase").Requirements[0].Value);
 				// Price and rune are set up only when the stock covers the cost or premium pricing
 				// is in use.
@@ -437,8 +437,7 @@ public class HeroRevealPopup : PopupBehavior
 					if (string.IsNullOrEmpty(cardPackRune)) {
 						// A frame ending in 10 shares the rune of the frame without it, so Foo10
 						// uses Store_Currency_RuneFoo.
-						string frame = cardPackRarity.EndsWith("10") ? cardPackRarity.Substring(0, cardPackRarity.Length - 2) : cardPackRarity;
-						cardPackRune = frame;
+						cardPackRune = cardPackRarity.EndsWith("10") ? cardPackRarity.Substring(0, cardPackRarity.Length - 2) : cardPackRarity;
 					}
 
 					if (CostCurrencyIcon.Collection.GetSpriteIdByName("Store_Currency_Rune" + cardPackRune) == -1) {
@@ -1173,8 +1172,8 @@ public class HeroRevealPopup : PopupBehavior
 	
 	public void OnArrowClicked(tk2dButton arrow) {
 		// The next arrow steps +1 and anything else steps -1; updateChicletNav wraps the result.
-		int transform = arrow.gameObject == ArrowNext ? 1 : -1;
-		updateChicletNav(CardEntityIndex + transform);
+		int step = arrow.gameObject == ArrowNext ? 1 : -1;
+		updateChicletNav(CardEntityIndex + step);
 		showHero(false);
 	}
 	
@@ -1568,11 +1567,11 @@ public class HeroRevealPopup : PopupBehavior
 	
     public void ShowOORPopup()
 	{
-		string displayName = CardPackEntity.GetComponent<MarketComponent>().ComputedCosts.GetRequirementSetByName("Purchase").Requirements[0].CounterName;
+		string currencyId = CardPackEntity.GetComponent<MarketComponent>().ComputedCosts.GetRequirementSetByName("Purchase").Requirements[0].CounterName;
 		int reqCost = Convert.ToInt32(CardPackEntity.GetComponent<MarketComponent>().ComputedCosts.GetRequirementSetByName("Purchase").Requirements[0].Value);
 		// Shortage against current stock: a cost of 100 with 40 held asks for 60.
-		int shortage = reqCost - (int)GameState.Player.GetResourceValue(displayName);
-		OutOfResourcePopupBehavior oor = OutOfResourcePopupBehavior.Open(displayName, shortage, useDiscountRate ? CardPackEntity.GetEntityTemplateId() : string.Empty);
+		int shortage = reqCost - (int)GameState.Player.GetResourceValue(currencyId);
+		OutOfResourcePopupBehavior oor = OutOfResourcePopupBehavior.Open(currencyId, shortage, useDiscountRate ? CardPackEntity.GetEntityTemplateId() : string.Empty);
 		oor.OnCloseTarget = base.gameObject;
 		oor.OnClosePurchaseSuccessfulMessageName = "OnOORSuccess";
 		oor.OnClosePurchaseDidNothingMessageName = "OnOORFail";
@@ -1686,6 +1685,6 @@ public class HeroRevealPopup : PopupBehavior
 	}
 
     public void onModifiersInfoClicked() {
-        ModifiersInfoPopup infoPopup = ModifiersInfoPopup.Open();
+        ModifiersInfoPopup.Open();
     }
 }

@@ -395,12 +395,12 @@ public class LibraryPopup : PopupBehavior
         if (template.GetComponent<MarketComponent>().RequirementsMet)
         {
 
-            ImpulseBuyPopup libSlot = ImpulseBuyPopup.Open("e_consumable_library_capacity_10",
+            ImpulseBuyPopup impulsePopup = ImpulseBuyPopup.Open("e_consumable_library_capacity_10",
                                                            gameObject,
                                                            "onImpulseClosed",
                                                            HB.Loc("expand_library_standard_title", "General"),
                                                            HB.Loc("expand_library_standard_body", "General"));
-            libSlot.ControllerScene = ServiceLocator.SceneManager.getActiveScene();
+            impulsePopup.ControllerScene = ServiceLocator.SceneManager.getActiveScene();
         }
         else
             OKPopupBehavior.Open(HB.Loc("expand_library_max_title", "General"), 
@@ -509,9 +509,9 @@ public class LibraryPopup : PopupBehavior
     /// Places the new chiclet in slot currentCardCount, then increments it. Clicks reach the
     /// chiclet through its tk2dUIItem via "OnSDEClick", not through tk2dButton.
     /// </summary>
-    public SquadDragElement CreateChiclet(GameObject obj, Action chicletLayoutCompleteCallback)
+    public SquadDragElement CreateChiclet(GameObject card, Action chicletLayoutCompleteCallback)
     {
-        SquadDragElement sde = SquadDragElement.Create(obj);
+        SquadDragElement sde = SquadDragElement.Create(card);
         sde.gameObject.GetComponent<tk2dButton>().enabled = false;
         sde.gameObject.layer = this.gameObject.layer;
         sde.gameObject.transform.parent = this.ScrollPanel.contentContainer.transform;
@@ -524,14 +524,14 @@ public class LibraryPopup : PopupBehavior
         setupClickListeners(sde);
 
         // Mark the chiclet as unavailable if its card is already in the squad
-        if (GameState.Deck.Squad.Cards.Contains(obj))
+        if (GameState.Deck.Squad.Cards.Contains(card))
         {
             sde.SetStatus(HB.Loc("sde_active_label"));
             sde.Enabled = false;
         }
         // Runs after the squad check with no else, so a card that is both in the squad and
         // questing ends up showing "Questing".
-        if (!sde.IsMercenary && ServiceLocator.QuestManager.CharacterIsAdventuring(obj.GetEntityId()))
+        if (!sde.IsMercenary && ServiceLocator.QuestManager.CharacterIsAdventuring(card.GetEntityId()))
         {
             sde.SetStatus("Questing");
             sde.Enabled = false;
@@ -613,13 +613,13 @@ public class LibraryPopup : PopupBehavior
         ShakeChiclet(sde);
 
         // Clamp flyup to screen area
-        float mince = ServiceLocator.Dialog3Camera.ScreenExtents.xMin;
-        float maxc = ServiceLocator.Dialog3Camera.ScreenExtents.xMax;
+        float minX = ServiceLocator.Dialog3Camera.ScreenExtents.xMin;
+        float maxX = ServiceLocator.Dialog3Camera.ScreenExtents.xMax;
         Vector3 flyupPosition = sde.gameObject.transform.position;
-        if(flyupPosition.x < mince + 150) {
-            flyupPosition.x = mince + 150;
-        } else if(flyupPosition.x > maxc - 150) {
-            flyupPosition.x = maxc - 150;
+        if(flyupPosition.x < minX + 150) {
+            flyupPosition.x = minX + 150;
+        } else if(flyupPosition.x > maxX - 150) {
+            flyupPosition.x = maxX - 150;
         }
 
         FlyupStatusText.Show(flyupText, string.Empty, flyupPosition, 0.0f);
@@ -646,7 +646,7 @@ public class LibraryPopup : PopupBehavior
 
         foreach (GameObject card in validCards)
         {
-            SquadDragElement newSDE = CreateChiclet(card, () =>
+            CreateChiclet(card, () =>
             {
                 chicletsPrefetched++;
                 if (chicletsPrefetched >= validCards.Count && allCardsPrefetchedCallback != null)

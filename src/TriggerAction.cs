@@ -200,8 +200,8 @@ public class TriggerAction
             case "EndDungeon":
                 if (TriggerData.ContainsKey("dungeon_id"))
                 {
-                    string requiredEncounterId = this.GetReferenceValue("dungeon_id");
-                    if (requiredEncounterId == TriggerData["dungeon_id"].ToString())
+                    string requiredDungeonId = this.GetReferenceValue("dungeon_id");
+                    if (requiredDungeonId == TriggerData["dungeon_id"].ToString())
                     {
                         Valid = true;
                     }
@@ -210,8 +210,8 @@ public class TriggerAction
             case "EndDungeonRewards":
                 if (TriggerData.ContainsKey("dungeon_id"))
                 {
-                    string requiredEncounterId = this.GetReferenceValue("dungeon_id");
-                    if (requiredEncounterId == TriggerData["dungeon_id"].ToString())
+                    string requiredDungeonId = this.GetReferenceValue("dungeon_id");
+                    if (requiredDungeonId == TriggerData["dungeon_id"].ToString())
                     {
                         Valid = true;
                     }
@@ -231,8 +231,8 @@ public class TriggerAction
             case "PostResearchComplete":
                 if (TriggerData.ContainsKey("research_id"))
                 {
-                    string requiredResearchType = this.GetReferenceValue("research_id");
-                    if (requiredResearchType == TriggerData["research_id"].ToString())
+                    string requiredResearchId = this.GetReferenceValue("research_id");
+                    if (requiredResearchId == TriggerData["research_id"].ToString())
                     {
                         Valid = true;
                     }
@@ -267,9 +267,7 @@ public class TriggerAction
         else
         {
             //Check the requirements
-            RequirementCheckResult result = new RequirementCheckResult();
-            RequirementCollection RequirementsCollection = this.Requirements;
-            result = RequirementsCollection.Check("Requirements");
+            RequirementCheckResult result = this.Requirements.Check("Requirements");
             ret = result.Success;
         }
 
@@ -624,9 +622,9 @@ public class TriggerAction
         // An empty TriggerData is enough here because IsValidAction accepts SummonHeroComplete
         // without data.
         Dictionary<string, object> TriggerData = new Dictionary<string, object>();
-        UnityEngine.GameObject temp = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_triggerevents_summon_complete", false);
-        TriggerEventsComponent temptrigger = temp.GetComponent<TriggerEventsComponent>();
-        return temptrigger.ProcessActions(TriggerData);
+        UnityEngine.GameObject triggerTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_triggerevents_summon_complete", false);
+        TriggerEventsComponent triggerEvents = triggerTemplate.GetComponent<TriggerEventsComponent>();
+        return triggerEvents.ProcessActions(TriggerData);
     }
 
     private void CenterMapAction()
