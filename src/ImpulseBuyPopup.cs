@@ -119,19 +119,19 @@ public class ImpulseBuyPopup : PopupBehavior
     /// </summary>
     protected void BuyConsumable()
     {
-        var gameObject = ServiceLocator.EntityTemplates.createEntityByName(this._consumableName);
+        var consumable = ServiceLocator.EntityTemplates.createEntityByName(this._consumableName);
 
-        var component = gameObject.GetComponent<MarketComponent>();
-        component.DoCosts();
+        var market = consumable.GetComponent<MarketComponent>();
+        market.DoCosts();
 
-        var component2 = gameObject.GetComponent<ResourceComponent>();
-        foreach (var grant in component2.OnOpen.Contents)
+        var resource = consumable.GetComponent<ResourceComponent>();
+        foreach (var grant in resource.OnOpen.Contents)
         {
-            if (component2.Storage == "wallet")
+            if (resource.Storage == "wallet")
             {
                 grant.DoGrant("ImpulseBuy");
             }
-            else if (component2.Storage == "inventory")
+            else if (resource.Storage == "inventory")
             {
                 // This runs once per content entry, so two entries in OnOpen grant two of the
                 // consumable.
