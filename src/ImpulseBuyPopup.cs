@@ -164,23 +164,23 @@ public class ImpulseBuyPopup : PopupBehavior
     public static ImpulseBuyPopup Open(string itemToBuy, GameObject callbackObj, string callbackMsg)
     {
         GameLog.debug("Open ImpulseBuyPopup with ");
-        var gameObject = ServiceLocator.ResourceCache.Create("ImpulseBuyPopup");
-        var component = gameObject.GetComponent<ImpulseBuyPopup>();
-        component.SetupUI(itemToBuy);
-        component.SetupCallback(callbackObj, callbackMsg);
-        ServiceLocator.Popups.OpenPopup(component);
-        return component;
+        var popupObject = ServiceLocator.ResourceCache.Create("ImpulseBuyPopup");
+        var popup = popupObject.GetComponent<ImpulseBuyPopup>();
+        popup.SetupUI(itemToBuy);
+        popup.SetupCallback(callbackObj, callbackMsg);
+        ServiceLocator.Popups.OpenPopup(popup);
+        return popup;
     }
 
     public static ImpulseBuyPopup Open(string itemToBuy, GameObject callbackObj, string callbackMsg, string header, string body)
     {
         GameLog.debug("Open ImpulseBuyPopup with ");
-        var gameObject = ServiceLocator.ResourceCache.Create("ImpulseBuyPopup");
-        var component = gameObject.GetComponent<ImpulseBuyPopup>();
-        component.SetupCustomStrings(header, body);
-        component.SetupUI(itemToBuy);
-        component.SetupCallback(callbackObj, callbackMsg);
-        ServiceLocator.Popups.OpenPopup(component);
-        return component;
+        var popupObject = ServiceLocator.ResourceCache.Create("ImpulseBuyPopup");
+        var popup = popupObject.GetComponent<ImpulseBuyPopup>();
+        popup.SetupCustomStrings(header, body);
+        popup.SetupUI(itemToBuy);
+        popup.SetupCallback(callbackObj, callbackMsg);
+        ServiceLocator.Popups.OpenPopup(popup);
+        return popup;
     }
 }
