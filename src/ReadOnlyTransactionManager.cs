@@ -288,7 +288,7 @@ public class ReadOnlyTransactionManager : BaseUpdateable
             long nextServerTime = (long)decoded["time"];
             ServiceLocator.time.serverAbsoluteTimeInMilliseconds = nextServerTime;
             ServiceLocator.time.updateTimers();
-            bool didContainErrors = true;
+            bool allCallsSucceeded = true;
             bool batchReceived = true;
             Dictionary<int, Dictionary<string, object>> calls = new Dictionary<int, Dictionary<string, object>>();
             List<object> events = decoded["calls"] as List<object>;
@@ -302,7 +302,7 @@ public class ReadOnlyTransactionManager : BaseUpdateable
                     {
                         if ((int)Data["errorCode"] > 0)
                         {
-                            didContainErrors = false;
+                            allCallsSucceeded = false;
                             if (Data.ContainsKey("errorMessage"))
                             {
                                 m_LastError = Data["errorMessage"] as string;
@@ -347,7 +347,7 @@ public class ReadOnlyTransactionManager : BaseUpdateable
                 }
                 else
                 {
-                    didContainErrors = false;
+                    allCallsSucceeded = false;
                 }
             }
             foreach (ReadOnlyTransaction serverTransaction in m_CurrentBatch)
@@ -359,7 +359,7 @@ public class ReadOnlyTransactionManager : BaseUpdateable
                     batchReceived = false;
                 }
             }
-            if (batchReceived && didContainErrors)
+            if (batchReceived && allCallsSucceeded)
             {
                 if (decoded.ContainsKey("gameSettings") && decoded["gameSettings"] != null)
                 {
