@@ -291,10 +291,10 @@ public class ReadOnlyTransactionManager : BaseUpdateable
             bool allCallsSucceeded = true;
             bool batchReceived = true;
             Dictionary<int, Dictionary<string, object>> calls = new Dictionary<int, Dictionary<string, object>>();
-            List<object> events = decoded["calls"] as List<object>;
-            foreach (object eventObj in events)
+            List<object> callResults = decoded["calls"] as List<object>;
+            foreach (object callResult in callResults)
             {
-                var entry = eventObj as Dictionary<string, object>;
+                var entry = callResult as Dictionary<string, object>;
                 if (entry.ContainsKey("data") && entry["data"] != null)
                 {
                     var Data = entry["data"] as Dictionary<string, object>;
