@@ -159,8 +159,8 @@ public class EntityTemplateManager  {
         eventsParent.transform.parent = parent.transform;
         var leaderboardRewardsParent = new GameObject("LeaderboardRewards");
         leaderboardRewardsParent.transform.parent = parent.transform;
-        var random = new GameObject("Other");
-        random.transform.parent = parent.transform;
+        var otherParent = new GameObject("Other");
+        otherParent.transform.parent = parent.transform;
        
 
         foreach (KeyValuePair<string, GameObject> pair in catalog.EntityTemplates)
@@ -172,7 +172,7 @@ public class EntityTemplateManager  {
             var entityId = honorbound.EntityTemplateId;
             Templates[entityId] = go;
 
-            GameObject whichParent = random;
+            GameObject whichParent = otherParent;
 
             // These are two separate chains. A tag matched in the second chain overrides "system"
             // or "card", so an entity tagged both "card" and "gear" lands under Gear. Within each
