@@ -71,14 +71,14 @@ public class EntityTemplateManager  {
         GameObject PrefabsGameObj = GameObject.Find("Prefabs");
         if (PrefabsGameObj != null)
         {
-            foreach (Transform o in PrefabsGameObj.transform)
+            foreach (Transform prefab in PrefabsGameObj.transform)
             {
-                if (o.gameObject.name == "Catalog")
+                if (prefab.gameObject.name == "Catalog")
                 {
                     foundCatalog = true;
-                    foreach (Transform o2 in o.transform)
+                    foreach (Transform catalogChild in prefab.transform)
                     {
-                        GameObject go = o2.gameObject;
+                        GameObject go = catalogChild.gameObject;
                         if (go.name == "Index")
                         {
                             Index = go.GetComponent<EntityTemplateIndex>();
@@ -86,9 +86,9 @@ public class EntityTemplateManager  {
                         }
                         else
                         {
-                            foreach (Transform t3 in go.transform)
+                            foreach (Transform template in go.transform)
                             {
-                                Templates[t3.gameObject.name] = t3.gameObject;
+                                Templates[template.gameObject.name] = template.gameObject;
                             }
                         }
                     }
