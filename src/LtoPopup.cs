@@ -269,7 +269,7 @@ public class LtoPopup : PopupBehavior {
                     SaleSticker.transform.localPosition = new Vector3(-216, 154, -5);
                     TitleText.text = HB.Loc("lto_flash_sale_title", "General");
                     BannerText.text = HB.Loc("lto_flash_sale_banner", "General");
-                    ((Component)ExpiryText).transform.setLocalY(108);
+                    ExpiryText.transform.setLocalY(108);
                     // This is a markup prefix, not a colour value. Update puts it in front of the
                     // countdown text for every config except runtime_sale.
                     ExpiryColor = "<white>";
