@@ -511,9 +511,9 @@ public class LtoPopup : PopupBehavior {
             // number of fly-up icons. The popup then closes inside that timeout rather than
             // straight away.
             if (cardEntities.Count == 1) {
-                GameObject CardEntity = cardEntities[0];
+                GameObject cardEntity = cardEntities[0];
                 this.SetTimeout(FlyupIcons.Count-1, () => {
-                    HeroRevealPopup.Open(CardEntity);
+                    HeroRevealPopup.Open(cardEntity);
                     OnCloseClicked();
                 });                
             } else {
