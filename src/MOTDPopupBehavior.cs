@@ -208,8 +208,8 @@ public class MOTDPopupBehavior : PopupBehavior
 	public void SetupEntry(string id)
 	{
 		this.HideExpandedView();
-		var dict = GameState.MOTDV2Matrix["Platforms"] as Dictionary<string, object>;
-		var platformDict = dict[this.platform] as Dictionary<string, object>;
+		var platforms = GameState.MOTDV2Matrix["Platforms"] as Dictionary<string, object>;
+		var platformDict = platforms[this.platform] as Dictionary<string, object>;
 		foreach (var entry in platformDict)
 		{
 			if (entry.Key == id)
