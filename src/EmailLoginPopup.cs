@@ -164,14 +164,14 @@ public class EmailLoginPopup : PopupBehavior
 
                 ServiceLocator.SoundManager.PlayClip("sfx_short_victroy_chime");
                 //close and open popus happen automatically as a result of setting new user account...
-                OKPopupBehavior op = OKPopupBehavior.Open(HB.Loc("login_success_title"),HB.Loc("login_success_body"), this.gameObject, "onLoginSuccessfulClicked");
+                OKPopupBehavior.Open(HB.Loc("login_success_title"),HB.Loc("login_success_body"), this.gameObject, "onLoginSuccessfulClicked");
             }else{
                 //if it doesn't open a screen telling the user that their account is incorrect
                 //the server doesn't allow us to distinguish between a bad login on username and bad username on password
                 //so we tell them both accounts are incorrect
 
                 ServiceLocator.Stats.Count("Account.LoginFail.Email");
-                OKPopupBehavior op = OKPopupBehavior.Open(HB.Loc("login_error_title"), HB.Loc("login_error_body"));
+                OKPopupBehavior.Open(HB.Loc("login_error_title"), HB.Loc("login_error_body"));
 
             }
 
@@ -198,14 +198,14 @@ public class EmailLoginPopup : PopupBehavior
                 if(error != null){
                     GameLog.warn("FB login attempt failed: "+ error);
                     WaitingScreen.CloseScreen(null);
-                    OKPopupBehavior fb = OKPopupBehavior.Open(HB.Loc("login_error_header"),HB.Loc("login_error_fbconnect"));
+                    OKPopupBehavior.Open(HB.Loc("login_error_header"),HB.Loc("login_error_fbconnect"));
                     return;
                 }
 
                 if(result == null){
                     GameLog.warn("FB login attempt returned null");
                     WaitingScreen.CloseScreen(null);
-                    OKPopupBehavior fb = OKPopupBehavior.Open(HB.Loc("login_error_header"),HB.Loc("login_error_fbnoaccount"));
+                    OKPopupBehavior.Open(HB.Loc("login_error_header"),HB.Loc("login_error_fbnoaccount"));
                     return;
                 }
 
@@ -244,11 +244,11 @@ public class EmailLoginPopup : PopupBehavior
                 ServiceLocator.userIdManager.LoadUserData(data);
 
                 ServiceLocator.SoundManager.PlayClip("sfx_short_victroy_chime");
-                OKPopupBehavior op = OKPopupBehavior.Open(HB.Loc("login_success_title"),HB.Loc("login_success_body"), this.gameObject, "onLoginSuccessfulClicked");
+                OKPopupBehavior.Open(HB.Loc("login_success_title"),HB.Loc("login_success_body"), this.gameObject, "onLoginSuccessfulClicked");
             }else{
 
                 ServiceLocator.Stats.Count("Account.LoginFail.FB");
-                OKPopupBehavior op = OKPopupBehavior.Open(HB.Loc("login_error_noaccount"), HB.Loc("login_error_noaccount_body"));
+                OKPopupBehavior.Open(HB.Loc("login_error_noaccount"), HB.Loc("login_error_noaccount_body"));
             }
         }));
     }
