@@ -101,7 +101,7 @@ public class LtoTownBadge: MonoBehaviour
     public void OnBadgeClicked()
     {
         if (lto.SurfacingSpriteNames.ContainsKey("town_popup")){
-            LtoPopup pb = LtoPopup.Open(lto);
+            LtoPopup.Open(lto);
 
         } else if (lto.SurfacingSpriteNames.ContainsKey("shop_storefront")) {
             parent.OnShopClicked(GetComponent<tk2dButton>());
