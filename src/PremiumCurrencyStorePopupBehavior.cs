@@ -38,7 +38,7 @@ public class PremiumCurrencyStorePopupBehavior : PopupBehavior {
 		StartPurchase(8, 1000, 99.99f);
 	}
 
-	protected void StartPurchase(int packageId, int amountPurchased, float currency) {
+	protected void StartPurchase(int packageId, int amountPurchased, float price) {
 
 		if (!GameConstants.ENABLE_PREMIUM_PURCHASES)
 		{
@@ -48,11 +48,11 @@ public class PremiumCurrencyStorePopupBehavior : PopupBehavior {
 
 		// dev popup
 
-		OKPopupBehavior.Open ("Dev Purchase!", "You Just Bought " + amountPurchased + " for $" + currency, gameObject, "OnDevPopupOkayClicked");
+		OKPopupBehavior.Open ("Dev Purchase!", "You Just Bought " + amountPurchased + " for $" + price, gameObject, "OnDevPopupOkayClicked");
 
-		GameLog.info("Starting purchase for package id " + packageId + " : " + amountPurchased + " for $" + currency);
+		GameLog.info("Starting purchase for package id " + packageId + " : " + amountPurchased + " for $" + price);
 
-		AdminGrantPremiumCurrencyTransaction transaction = new AdminGrantPremiumCurrencyTransaction (packageId, amountPurchased, currency);
+		AdminGrantPremiumCurrencyTransaction transaction = new AdminGrantPremiumCurrencyTransaction (packageId, amountPurchased, price);
 		transaction.queue ();
 
 		// update resource
