@@ -23,10 +23,10 @@ public class AmazonExtLeaderboardManager : IExtLeaderboardManager
 
 	public void Report() {
 		if (IsEnabled() && GameState.Player != null){
-			long val = Convert.ToInt64(GameState.Player.GetResourceValue("e_resource_honor"));
+			long honor = Convert.ToInt64(GameState.Player.GetResourceValue("e_resource_honor"));
 			// Honor of zero or below is never submitted.
-			if (val > 0){
-                AGSLeaderboardsClient.SubmitScore("HonorboundMasterBoard", val);
+			if (honor > 0){
+                AGSLeaderboardsClient.SubmitScore("HonorboundMasterBoard", honor);
 			}
 		}
 	}
