@@ -81,9 +81,9 @@ public class BaseScreenController : MonoBehaviour
 
     protected void initializeUIManager()
     {
-        GameObject temp = new GameObject();
-        temp.name = "UI Manager";
-        temp.AddComponent<tk2dUIManager>();
+        GameObject uiManager = new GameObject();
+        uiManager.name = "UI Manager";
+        uiManager.AddComponent<tk2dUIManager>();
 
         // The UI camera is the last camera whose name contains "DIALOG2". If none matches,
         // UICamera stays unassigned.
@@ -91,7 +91,7 @@ public class BaseScreenController : MonoBehaviour
         {
             if (cam.name.ToUpper().Contains("DIALOG2"))
             {
-                temp.GetComponent<tk2dUIManager>().UICamera = cam;
+                uiManager.GetComponent<tk2dUIManager>().UICamera = cam;
             }
         }
     }
