@@ -73,8 +73,8 @@ public class ImpulseBuyPopup : PopupBehavior
         var counterName = this._consumableObject.GetComponent<MarketComponent>().ComputedCosts.GetRequirementSetByName("Purchase").Requirements[0].CounterName;
         var resourceValue = GameState.Player.GetResourceValue(counterName, true);
         var num = close - resourceValue;
-        var gameObject = ServiceLocator.ResourceCache.Create("OutOfCurrencyPopup");
-        var outOfResourcePopupBehavior = gameObject.GetComponent<OutOfResourcePopupBehavior>();
+        var popupObject = ServiceLocator.ResourceCache.Create("OutOfCurrencyPopup");
+        var outOfResourcePopupBehavior = popupObject.GetComponent<OutOfResourcePopupBehavior>();
         outOfResourcePopupBehavior.GetComponent<tk2dCameraAnchor>().tk2dCamera = ServiceLocator.GameboardCamera;
         ServiceLocator.Popups.OpenPopup(outOfResourcePopupBehavior);
         outOfResourcePopupBehavior.OnCloseTarget = base.gameObject;
