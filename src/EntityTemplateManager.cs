@@ -71,14 +71,14 @@ public class EntityTemplateManager  {
         GameObject PrefabsGameObj = GameObject.Find("Prefabs");
         if (PrefabsGameObj != null)
         {
-            foreach (Transform o in PrefabsGameObj.transform)
+            foreach (Transform prefab in PrefabsGameObj.transform)
             {
-                if (o.gameObject.name == "Catalog")
+                if (prefab.gameObject.name == "Catalog")
                 {
                     foundCatalog = true;
-                    foreach (Transform o2 in o.transform)
+                    foreach (Transform catalogChild in prefab.transform)
                     {
-                        GameObject go = o2.gameObject;
+                        GameObject go = catalogChild.gameObject;
                         if (go.name == "Index")
                         {
                             Index = go.GetComponent<EntityTemplateIndex>();
@@ -86,9 +86,9 @@ public class EntityTemplateManager  {
                         }
                         else
                         {
-                            foreach (Transform t3 in go.transform)
+                            foreach (Transform template in go.transform)
                             {
-                                Templates[t3.gameObject.name] = t3.gameObject;
+                                Templates[template.gameObject.name] = template.gameObject;
                             }
                         }
                     }
@@ -159,8 +159,8 @@ public class EntityTemplateManager  {
         eventsParent.transform.parent = parent.transform;
         var leaderboardRewardsParent = new GameObject("LeaderboardRewards");
         leaderboardRewardsParent.transform.parent = parent.transform;
-        var random = new GameObject("Other");
-        random.transform.parent = parent.transform;
+        var otherParent = new GameObject("Other");
+        otherParent.transform.parent = parent.transform;
        
 
         foreach (KeyValuePair<string, GameObject> pair in catalog.EntityTemplates)
@@ -172,7 +172,7 @@ public class EntityTemplateManager  {
             var entityId = honorbound.EntityTemplateId;
             Templates[entityId] = go;
 
-            GameObject whichParent = random;
+            GameObject whichParent = otherParent;
 
             // These are two separate chains. A tag matched in the second chain overrides "system"
             // or "card", so an entity tagged both "card" and "gear" lands under Gear. Within each

@@ -73,8 +73,8 @@ public class ImpulseBuyPopup : PopupBehavior
         var counterName = this._consumableObject.GetComponent<MarketComponent>().ComputedCosts.GetRequirementSetByName("Purchase").Requirements[0].CounterName;
         var resourceValue = GameState.Player.GetResourceValue(counterName, true);
         var num = close - resourceValue;
-        var gameObject = ServiceLocator.ResourceCache.Create("OutOfCurrencyPopup");
-        var outOfResourcePopupBehavior = gameObject.GetComponent<OutOfResourcePopupBehavior>();
+        var popupObject = ServiceLocator.ResourceCache.Create("OutOfCurrencyPopup");
+        var outOfResourcePopupBehavior = popupObject.GetComponent<OutOfResourcePopupBehavior>();
         outOfResourcePopupBehavior.GetComponent<tk2dCameraAnchor>().tk2dCamera = ServiceLocator.GameboardCamera;
         ServiceLocator.Popups.OpenPopup(outOfResourcePopupBehavior);
         outOfResourcePopupBehavior.OnCloseTarget = base.gameObject;
@@ -119,19 +119,19 @@ public class ImpulseBuyPopup : PopupBehavior
     /// </summary>
     protected void BuyConsumable()
     {
-        var gameObject = ServiceLocator.EntityTemplates.createEntityByName(this._consumableName);
+        var consumable = ServiceLocator.EntityTemplates.createEntityByName(this._consumableName);
 
-        var component = gameObject.GetComponent<MarketComponent>();
-        component.DoCosts();
+        var market = consumable.GetComponent<MarketComponent>();
+        market.DoCosts();
 
-        var component2 = gameObject.GetComponent<ResourceComponent>();
-        foreach (var grant in component2.OnOpen.Contents)
+        var resource = consumable.GetComponent<ResourceComponent>();
+        foreach (var grant in resource.OnOpen.Contents)
         {
-            if (component2.Storage == "wallet")
+            if (resource.Storage == "wallet")
             {
                 grant.DoGrant("ImpulseBuy");
             }
-            else if (component2.Storage == "inventory")
+            else if (resource.Storage == "inventory")
             {
                 // This runs once per content entry, so two entries in OnOpen grant two of the
                 // consumable.
@@ -164,23 +164,23 @@ public class ImpulseBuyPopup : PopupBehavior
     public static ImpulseBuyPopup Open(string itemToBuy, GameObject callbackObj, string callbackMsg)
     {
         GameLog.debug("Open ImpulseBuyPopup with ");
-        var gameObject = ServiceLocator.ResourceCache.Create("ImpulseBuyPopup");
-        var component = gameObject.GetComponent<ImpulseBuyPopup>();
-        component.SetupUI(itemToBuy);
-        component.SetupCallback(callbackObj, callbackMsg);
-        ServiceLocator.Popups.OpenPopup(component);
-        return component;
+        var popupObject = ServiceLocator.ResourceCache.Create("ImpulseBuyPopup");
+        var popup = popupObject.GetComponent<ImpulseBuyPopup>();
+        popup.SetupUI(itemToBuy);
+        popup.SetupCallback(callbackObj, callbackMsg);
+        ServiceLocator.Popups.OpenPopup(popup);
+        return popup;
     }
 
     public static ImpulseBuyPopup Open(string itemToBuy, GameObject callbackObj, string callbackMsg, string header, string body)
     {
         GameLog.debug("Open ImpulseBuyPopup with ");
-        var gameObject = ServiceLocator.ResourceCache.Create("ImpulseBuyPopup");
-        var component = gameObject.GetComponent<ImpulseBuyPopup>();
-        component.SetupCustomStrings(header, body);
-        component.SetupUI(itemToBuy);
-        component.SetupCallback(callbackObj, callbackMsg);
-        ServiceLocator.Popups.OpenPopup(component);
-        return component;
+        var popupObject = ServiceLocator.ResourceCache.Create("ImpulseBuyPopup");
+        var popup = popupObject.GetComponent<ImpulseBuyPopup>();
+        popup.SetupCustomStrings(header, body);
+        popup.SetupUI(itemToBuy);
+        popup.SetupCallback(callbackObj, callbackMsg);
+        ServiceLocator.Popups.OpenPopup(popup);
+        return popup;
     }
 }
