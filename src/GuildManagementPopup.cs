@@ -241,19 +241,17 @@ public class GuildManagementPopup : PopupBehavior
 
 	private void recalcScrollArea()
 	{
-		float num = 0f;
 		// Content length is the row count times the 75 unit row height, plus 2 percent. For
 		// example, 20 members give 1500 * 1.02 = 1530.
-		num = (float)entryCount * 75f;
-		ScrollPanel.ContentLength = num * 1.02f;
+		float contentLength = entryCount * 75f;
+		ScrollPanel.ContentLength = contentLength * 1.02f;
 	}
 
 	private void recalcPendingInviteScrollArea()
 	{
-		float num = 0f;
 		// Same sizing as the roster list. For example, 4 requests give 300 * 1.02 = 306.
-		num = (float)pendingInviteEntryCount * 75f;
-		PendingInviteScrollPanel.ContentLength = num * 1.02f;
+		float contentLength = pendingInviteEntryCount * 75f;
+		PendingInviteScrollPanel.ContentLength = contentLength * 1.02f;
 	}
 
 	public void OnGuildLoadReturned(BaseTransaction transaction)
@@ -328,9 +326,6 @@ public class GuildManagementPopup : PopupBehavior
 
 	public void OnGuildJoinReturned(BaseTransaction transaction)
 	{
-		// The callback runs after the waiting screen closes, so the popup is captured explicitly
-		// for the close call.
-		GuildManagementPopup that = this;
 		WaitingScreen.CloseScreen(delegate
 		{
 			JoinGuildTransaction joinGuildTransaction = transaction as JoinGuildTransaction;
@@ -339,7 +334,7 @@ public class GuildManagementPopup : PopupBehavior
 				ServiceLocator.Stats.Count("Guild.Join");
 				// This popup closes first. A new popup is then opened by id with
 				// AssignGuildOnLoaded, which adopts the joined guild once it loads.
-				that.PostJoinClose();
+				PostJoinClose();
 				OpenGuildAfterNewlyJoined(joinGuildTransaction.GuildId);
 			}
 			else
@@ -398,7 +393,6 @@ public class GuildManagementPopup : PopupBehavior
 		GuildDetailsLoadingGO.SetActive(value: false);
 		GuildDetailsPresentGO.SetActive(value: true);
 		GuildToShow = guild;
-		Guild guild2 = guild;
 		if (guild.IsPlayerGuild)
 		{
 			QuitGuildGO.SetActive(value: true);
@@ -439,17 +433,17 @@ public class GuildManagementPopup : PopupBehavior
 			JoinButtonLabelGO.GetComponent<tk2dTextMesh>().Commit();
 			EditButtonGO.SetActive(value: false);
 		}
-		TitleTextGO.GetComponent<tk2dTextMesh>().text = guild2.GuildName;
+		TitleTextGO.GetComponent<tk2dTextMesh>().text = guild.GuildName;
 		TitleTextGO.GetComponent<tk2dTextMesh>().Commit();
-		GuildNameTextGO.GetComponent<tk2dTextMesh>().text = guild2.GuildName;
+		GuildNameTextGO.GetComponent<tk2dTextMesh>().text = guild.GuildName;
 		GuildNameTextGO.GetComponent<tk2dTextMesh>().Commit();
-		GuildLevelTextGO.GetComponent<tk2dTextMesh>().text = HB.Loc("guildpopup_management_detailsleveltext") + " " + guild2.Level;
+		GuildLevelTextGO.GetComponent<tk2dTextMesh>().text = HB.Loc("guildpopup_management_detailsleveltext") + " " + guild.Level;
 		GuildLevelTextGO.GetComponent<tk2dTextMesh>().Commit();
-		GuildDescriptionGO.GetComponent<tk2dTextMesh>().text = guild2.Description;
+		GuildDescriptionGO.GetComponent<tk2dTextMesh>().text = guild.Description;
 		GuildDescriptionGO.GetComponent<tk2dTextMesh>().Commit();
-		MemberCountTextGO.GetComponent<tk2dTextMesh>().text = HB.Loc("guildpopup_management_detailsmemberslabel") + " " + guild2.Roster.Count + "/" + guild2.GetCapacity();
+		MemberCountTextGO.GetComponent<tk2dTextMesh>().text = HB.Loc("guildpopup_management_detailsmemberslabel") + " " + guild.Roster.Count + "/" + guild.GetCapacity();
 		MemberCountTextGO.GetComponent<tk2dTextMesh>().Commit();
-		MemberCountText2GO.GetComponent<tk2dTextMesh>().text = HB.Loc("guildpopup_management_detailsmemberslabel") + " " + guild2.Roster.Count + "/" + guild2.GetCapacity();
+		MemberCountText2GO.GetComponent<tk2dTextMesh>().text = HB.Loc("guildpopup_management_detailsmemberslabel") + " " + guild.Roster.Count + "/" + guild.GetCapacity();
 		MemberCountText2GO.GetComponent<tk2dTextMesh>().Commit();
 		setupTabBar(flag);
 		new CompositeBundle
