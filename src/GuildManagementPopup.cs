@@ -243,14 +243,14 @@ public class GuildManagementPopup : PopupBehavior
 	{
 		// Content length is the row count times the 75 unit row height, plus 2 percent. For
 		// example, 20 members give 1500 * 1.02 = 1530.
-		float contentLength = entryCount * 75f;
+		float contentLength = entryCount * MEMBER_ENTRY_HEIGHT;
 		ScrollPanel.ContentLength = contentLength * 1.02f;
 	}
 
 	private void recalcPendingInviteScrollArea()
 	{
 		// Same sizing as the roster list. For example, 4 requests give 300 * 1.02 = 306.
-		float contentLength = pendingInviteEntryCount * 75f;
+		float contentLength = pendingInviteEntryCount * PENDING_INVITE_MEMBER_HEIGHT;
 		PendingInviteScrollPanel.ContentLength = contentLength * 1.02f;
 	}
 
@@ -574,8 +574,8 @@ public class GuildManagementPopup : PopupBehavior
 			GameObject gameObject = ServiceLocator.ResourceCache.Create("GuildMemberEntry");
 			gameObject.transform.parent = ScrollPanel.contentContainer.transform;
 			// Rows stack downward at 75 units each: row 0 at y 0, row 3 at y -225. This step must
-			// match the 75f used in recalcScrollArea.
-			gameObject.transform.localPosition = new Vector3(0f, -1 * num * 75f, 0f);
+			// match the MEMBER_ENTRY_HEIGHT used in recalcScrollArea.
+			gameObject.transform.localPosition = new Vector3(0f, -1 * num * MEMBER_ENTRY_HEIGHT, 0f);
 			GuildMemberEntry component = gameObject.GetComponent<GuildMemberEntry>();
 			component.parentPopup = this;
 			RosterMembers.Add(component);
@@ -643,7 +643,7 @@ public class GuildManagementPopup : PopupBehavior
 		{
 			GameObject gameObject = ServiceLocator.ResourceCache.Create("PendingInviteEntry");
 			gameObject.transform.parent = PendingInviteScrollPanel.contentContainer.transform;
-			gameObject.transform.localPosition = new Vector3(0f, -1 * num * 75f, 0f);
+			gameObject.transform.localPosition = new Vector3(0f, -1 * num * PENDING_INVITE_MEMBER_HEIGHT, 0f);
 			PendingInviteEntry component = gameObject.GetComponent<PendingInviteEntry>();
 			component.Setup(receivedGuildRequest);
 			component.parentPopup = this;
