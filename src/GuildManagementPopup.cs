@@ -161,11 +161,11 @@ public class GuildManagementPopup : PopupBehavior
 		ServiceLocator.Stats.Count("Guild.Manage.Open");
 		Show();
 		gameObject.SetActive(value: true);
-		Dictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary.Add("scene_id", "Guild");
-		GameObject entityTemplateByName = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_triggerevents_scene_open");
-		TriggerEventsComponent component = entityTemplateByName.GetComponent<TriggerEventsComponent>();
-		component.ProcessActions(dictionary);
+		Dictionary<string, object> sceneOpenArgs = new Dictionary<string, object>();
+		sceneOpenArgs.Add("scene_id", "Guild");
+		GameObject sceneOpenTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_triggerevents_scene_open");
+		TriggerEventsComponent sceneOpenTriggers = sceneOpenTemplate.GetComponent<TriggerEventsComponent>();
+		sceneOpenTriggers.ProcessActions(sceneOpenArgs);
 		// The Details tab is selected before any guild data arrives, so the first visible view is
 		// always the overview.
 		SwitchView(VIEW_DETAILS);
@@ -382,13 +382,13 @@ public class GuildManagementPopup : PopupBehavior
 			}
 			ServiceLocator.SoundManager.PlayClip("title_up_stinger");
 		}
-		bool flag = false;
+		bool isMyGuild = false;
 		// Matching by GuildId replaces the player's stored guild with the freshly loaded instance.
-		// The flag then turns on the tab bar and the pending request list.
+		// isMyGuild then turns on the tab bar and the pending request list.
 		if (GameState.Player.Guild != null && guild.GuildId == GameState.Player.Guild.GuildId)
 		{
 			GameState.Player.Guild = guild;
-			flag = true;
+			isMyGuild = true;
 		}
 		GuildDetailsLoadingGO.SetActive(value: false);
 		GuildDetailsPresentGO.SetActive(value: true);
@@ -445,14 +445,14 @@ public class GuildManagementPopup : PopupBehavior
 		MemberCountTextGO.GetComponent<tk2dTextMesh>().Commit();
 		MemberCountText2GO.GetComponent<tk2dTextMesh>().text = HB.Loc("guildpopup_management_detailsmemberslabel") + " " + guild.Roster.Count + "/" + guild.GetCapacity();
 		MemberCountText2GO.GetComponent<tk2dTextMesh>().Commit();
-		setupTabBar(flag);
+		setupTabBar(isMyGuild);
 		new CompositeBundle
 		{
 			bundleName = BANNER_BUNDLE
 		}.Load(DisplayBannerFromBundle);
 		LayoutMembers();
 		recalcScrollArea();
-		if (flag)
+		if (isMyGuild)
 		{
 			LayoutPendingInvites();
 		}
@@ -565,24 +565,24 @@ public class GuildManagementPopup : PopupBehavior
 			}
 		}
 		RosterMembers = new List<GuildMemberEntry>();
-		int num = 0;
+		int count = 0;
 		// The sort runs in place on GuildToShow.Roster, so the guild's own list is reordered, not
 		// a copy.
-		List<GuildMember> list = SortGuildMembers(GuildToShow.Roster);
-		foreach (GuildMember item in list)
+		List<GuildMember> sortedMembers = SortGuildMembers(GuildToShow.Roster);
+		foreach (GuildMember member in sortedMembers)
 		{
-			GameObject gameObject = ServiceLocator.ResourceCache.Create("GuildMemberEntry");
-			gameObject.transform.parent = ScrollPanel.contentContainer.transform;
+			GameObject entryObject = ServiceLocator.ResourceCache.Create("GuildMemberEntry");
+			entryObject.transform.parent = ScrollPanel.contentContainer.transform;
 			// Rows stack downward at 75 units each: row 0 at y 0, row 3 at y -225. This step must
 			// match the MEMBER_ENTRY_HEIGHT used in recalcScrollArea.
-			gameObject.transform.localPosition = new Vector3(0f, -1 * num * MEMBER_ENTRY_HEIGHT, 0f);
-			GuildMemberEntry component = gameObject.GetComponent<GuildMemberEntry>();
-			component.parentPopup = this;
-			RosterMembers.Add(component);
-			component.Setup(item);
-			num++;
+			entryObject.transform.localPosition = new Vector3(0f, -1 * count * MEMBER_ENTRY_HEIGHT, 0f);
+			GuildMemberEntry entry = entryObject.GetComponent<GuildMemberEntry>();
+			entry.parentPopup = this;
+			RosterMembers.Add(entry);
+			entry.Setup(member);
+			count++;
 		}
-		entryCount = num;
+		entryCount = count;
 		recalcScrollArea();
 	}
 
@@ -607,7 +607,7 @@ public class GuildManagementPopup : PopupBehavior
 		return Members;
 	}
 
-	public void DisplayBannerFromBundle(CompositeBundle go)
+	public void DisplayBannerFromBundle(CompositeBundle bundle)
 	{
 		// The bundle load is asynchronous. The popup may already be destroyed, and Unity's
 		// overloaded == then reports it as null; in that case the loaded bundle is ejected instead
@@ -616,15 +616,15 @@ public class GuildManagementPopup : PopupBehavior
 		{
 			// The banner object name comes from the guild's Herald value, and the banner is placed
 			// on the details layer.
-			string text = "GuildBanner_" + LinkedGuild.Herald;
-			GameObject gameObject = go.CreateObject(text);
-			gameObject.transform.parent = GuildDetailsPresentGO.transform;
-			gameObject.transform.localPosition = new Vector3(-23f, -2f, -1f);
-			gameObject.layer = GuildDetailsPresentGO.layer;
+			string bannerName = "GuildBanner_" + LinkedGuild.Herald;
+			GameObject banner = bundle.CreateObject(bannerName);
+			banner.transform.parent = GuildDetailsPresentGO.transform;
+			banner.transform.localPosition = new Vector3(-23f, -2f, -1f);
+			banner.layer = GuildDetailsPresentGO.layer;
 		}
 		else
 		{
-			go.Eject();
+			bundle.Eject();
 		}
 	}
 
@@ -638,20 +638,20 @@ public class GuildManagementPopup : PopupBehavior
 			}
 		}
 		RenderedInvites = new List<PendingInviteEntry>();
-		int num = 0;
+		int count = 0;
 		foreach (GuildInvite receivedGuildRequest in GuildToShow.ReceivedGuildRequests)
 		{
-			GameObject gameObject = ServiceLocator.ResourceCache.Create("PendingInviteEntry");
-			gameObject.transform.parent = PendingInviteScrollPanel.contentContainer.transform;
-			gameObject.transform.localPosition = new Vector3(0f, -1 * num * PENDING_INVITE_MEMBER_HEIGHT, 0f);
-			PendingInviteEntry component = gameObject.GetComponent<PendingInviteEntry>();
-			component.Setup(receivedGuildRequest);
-			component.parentPopup = this;
-			RenderedInvites.Add(component);
-			num++;
+			GameObject entryObject = ServiceLocator.ResourceCache.Create("PendingInviteEntry");
+			entryObject.transform.parent = PendingInviteScrollPanel.contentContainer.transform;
+			entryObject.transform.localPosition = new Vector3(0f, -1 * count * PENDING_INVITE_MEMBER_HEIGHT, 0f);
+			PendingInviteEntry entry = entryObject.GetComponent<PendingInviteEntry>();
+			entry.Setup(receivedGuildRequest);
+			entry.parentPopup = this;
+			RenderedInvites.Add(entry);
+			count++;
 		}
-		pendingInviteEntryCount = num;
-		if (num <= 0)
+		pendingInviteEntryCount = count;
+		if (count <= 0)
 		{
 			PendingInviteTitleTextGO.SetActive(value: false);
 			PendingInviteEmptyTextGO.SetActive(value: true);
@@ -661,9 +661,9 @@ public class GuildManagementPopup : PopupBehavior
 			PendingInviteTitleTextGO.SetActive(value: true);
 			PendingInviteEmptyTextGO.SetActive(value: false);
 		}
-		if (num > 0)
+		if (count > 0)
 		{
-			PendingInvitesTextGO.GetComponent<tk2dTextMesh>().text = HB.Loc("guildpopup_management_pendinglabel") + " (" + num + ")";
+			PendingInvitesTextGO.GetComponent<tk2dTextMesh>().text = HB.Loc("guildpopup_management_pendinglabel") + " (" + count + ")";
 			PendingInvitesTextGO.GetComponent<tk2dTextMesh>().Commit();
 		}
 		else
@@ -904,7 +904,7 @@ public class GuildManagementPopup : PopupBehavior
 
 	public static GuildManagementPopup Open(Guild guild)
 	{
-		bool flag = false;
+		bool reload = false;
 		// A cached guild is shown only if it is the player's own guild object and is fresh. If it
 		// was loaded before the last recorded guild update, or more than 60000 game time units
 		// have passed since that update, the popup reloads by GuildId instead.
@@ -914,33 +914,33 @@ public class GuildManagementPopup : PopupBehavior
 			// check is skipped.
 			if (GameState.CrossSceneState.LastGuildUpdatedTime > 0.0 && guild.LoadedOnDate < GameState.CrossSceneState.LastGuildUpdatedTime)
 			{
-				flag = true;
+				reload = true;
 			}
-			if (!flag)
+			if (!reload)
 			{
-				double num = ServiceLocator.time.gameTime - GameState.CrossSceneState.LastGuildUpdatedTime;
-				if (num > 60000.0)
+				double sinceUpdate = ServiceLocator.time.gameTime - GameState.CrossSceneState.LastGuildUpdatedTime;
+				if (sinceUpdate > 60000.0)
 				{
-					flag = true;
+					reload = true;
 				}
 			}
 		}
-		GameObject gameObject = ServiceLocator.ResourceCache.Create("GuildManagementPopup");
-		GuildManagementPopup component = gameObject.GetComponent<GuildManagementPopup>();
-		if (flag)
+		GameObject popupObject = ServiceLocator.ResourceCache.Create("GuildManagementPopup");
+		GuildManagementPopup popup = popupObject.GetComponent<GuildManagementPopup>();
+		if (reload)
 		{
 			// With GuildToShow null, Start falls through to the GuildId branch and queues a
 			// GuildLoadTransaction.
-			component.GuildToShow = null;
-			component.GuildId = guild.GuildId;
+			popup.GuildToShow = null;
+			popup.GuildId = guild.GuildId;
 		}
 		else
 		{
-			component.GuildToShow = guild;
-			component.GuildId = guild.GuildId;
+			popup.GuildToShow = guild;
+			popup.GuildId = guild.GuildId;
 		}
-		ServiceLocator.Popups.OpenPopup(component);
-		return component;
+		ServiceLocator.Popups.OpenPopup(popup);
+		return popup;
 	}
 
 	/// <summary>
@@ -948,12 +948,12 @@ public class GuildManagementPopup : PopupBehavior
 	/// </summary>
 	public static GuildManagementPopup Open(Guild guild, GameObject exitTarget, string exitMessage, bool created, bool assignGuildOnLoaded)
 	{
-		GuildManagementPopup component = Open(guild);
-		component.ExitTarget = exitTarget;
-		component.ExitMessage = exitMessage;
-		component.Created = created;
-		component.AssignGuildOnLoaded = assignGuildOnLoaded;
-		return component;
+		GuildManagementPopup popup = Open(guild);
+		popup.ExitTarget = exitTarget;
+		popup.ExitMessage = exitMessage;
+		popup.Created = created;
+		popup.AssignGuildOnLoaded = assignGuildOnLoaded;
+		return popup;
 	}
 
 	/// <summary>
@@ -965,14 +965,14 @@ public class GuildManagementPopup : PopupBehavior
 		{
 			return null;
 		}
-		GuildManagementPopup component = Open(guild);
-		component.TabToOpen = tab;
-		if (component.LinkedGuild != null)
+		GuildManagementPopup popup = Open(guild);
+		popup.TabToOpen = tab;
+		if (popup.LinkedGuild != null)
 		{
-			component.SwitchView(tab);
-			component.TabToOpen = null;
+			popup.SwitchView(tab);
+			popup.TabToOpen = null;
 		}
-		return component;
+		return popup;
 	}
 
 	/// <summary>
@@ -1003,44 +1003,44 @@ public class GuildManagementPopup : PopupBehavior
 
 	public static GuildManagementPopup OpenWithGuildID(string guildId)
 	{
-		GameObject gameObject = ServiceLocator.ResourceCache.Create("GuildManagementPopup");
-		GuildManagementPopup component = gameObject.GetComponent<GuildManagementPopup>();
-		component.GuildId = guildId;
-		component.GuildToShow = null;
-		ServiceLocator.Popups.OpenPopup(component);
-		return component;
+		GameObject popupObject = ServiceLocator.ResourceCache.Create("GuildManagementPopup");
+		GuildManagementPopup popup = popupObject.GetComponent<GuildManagementPopup>();
+		popup.GuildId = guildId;
+		popup.GuildToShow = null;
+		ServiceLocator.Popups.OpenPopup(popup);
+		return popup;
 	}
 
 	public static GuildManagementPopup OpenWithGuildName(string guildName)
 	{
-		GameObject gameObject = ServiceLocator.ResourceCache.Create("GuildManagementPopup");
-		GuildManagementPopup component = gameObject.GetComponent<GuildManagementPopup>();
-		component.GuildNameToLoad = guildName;
-		component.GuildToShow = null;
-		ServiceLocator.Popups.OpenPopup(component);
-		return component;
+		GameObject popupObject = ServiceLocator.ResourceCache.Create("GuildManagementPopup");
+		GuildManagementPopup popup = popupObject.GetComponent<GuildManagementPopup>();
+		popup.GuildNameToLoad = guildName;
+		popup.GuildToShow = null;
+		ServiceLocator.Popups.OpenPopup(popup);
+		return popup;
 	}
 
 	public static GuildManagementPopup OpenGuildAfterNewlyCreated(Guild guild)
 	{
-		GameObject gameObject = ServiceLocator.ResourceCache.Create("GuildManagementPopup");
-		GuildManagementPopup component = gameObject.GetComponent<GuildManagementPopup>();
-		component.GuildToShow = guild;
-		component.Created = true;
-		component.AssignGuildOnLoaded = true;
-		ServiceLocator.Popups.OpenPopup(component);
-		return component;
+		GameObject popupObject = ServiceLocator.ResourceCache.Create("GuildManagementPopup");
+		GuildManagementPopup popup = popupObject.GetComponent<GuildManagementPopup>();
+		popup.GuildToShow = guild;
+		popup.Created = true;
+		popup.AssignGuildOnLoaded = true;
+		ServiceLocator.Popups.OpenPopup(popup);
+		return popup;
 	}
 
 	public static GuildManagementPopup OpenGuildAfterNewlyJoined(string guildId)
 	{
-		GameObject gameObject = ServiceLocator.ResourceCache.Create("GuildManagementPopup");
-		GuildManagementPopup component = gameObject.GetComponent<GuildManagementPopup>();
-		component.GuildId = guildId;
-		component.GuildToShow = null;
-		component.AssignGuildOnLoaded = true;
-		ServiceLocator.Popups.OpenPopup(component);
-		return component;
+		GameObject popupObject = ServiceLocator.ResourceCache.Create("GuildManagementPopup");
+		GuildManagementPopup popup = popupObject.GetComponent<GuildManagementPopup>();
+		popup.GuildId = guildId;
+		popup.GuildToShow = null;
+		popup.AssignGuildOnLoaded = true;
+		ServiceLocator.Popups.OpenPopup(popup);
+		return popup;
 	}
 
 	public override string PopupName
