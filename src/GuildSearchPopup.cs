@@ -140,9 +140,8 @@ public class GuildSearchPopup : MonoBehaviour {
 	}
 
 	private void recalcScrollArea(int entryCount) {
-		float height = ENTRY_HEIGHT;
 		// e.g. 5 entries give a content length of 450; zero entries give 0.
-		float contentLength = entryCount * height;
+		float contentLength = entryCount * ENTRY_HEIGHT;
 		this.RecommendedGuildSrollArea.ContentLength = contentLength;
 	}
 }
