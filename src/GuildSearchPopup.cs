@@ -126,8 +126,8 @@ public class GuildSearchPopup : MonoBehaviour {
 			GuildEntry.GetComponent<GuildInfoEntry>().Setup(g, BannerBundle);
 			GuildEntry.GetComponent<GuildInfoEntry>().GSP = this;
 			GuildEntry.transform.parent = this.ScrollContentContainer.transform;
-			float calc = (((-1) * (float)count) * ENTRY_HEIGHT);
-			GuildEntry.transform.localPosition = new Vector3(0, calc, -5);
+			float entryY = (((-1) * (float)count) * ENTRY_HEIGHT);
+			GuildEntry.transform.localPosition = new Vector3(0, entryY, -5);
 			count++;
 		}
 		if(count == 0) {
