@@ -186,7 +186,7 @@ public class GuildCreationPopup : MonoBehaviour
         }
     }
 
-    public void DisplayBannerFromBundle(CompositeBundle go)
+    public void DisplayBannerFromBundle(CompositeBundle bundle)
     {
         // Unity's overloaded comparison makes this false once the component is destroyed. If the
         // load finishes after the popup is gone, the bundle is ejected instead of used.
@@ -196,26 +196,26 @@ public class GuildCreationPopup : MonoBehaviour
             // choices from it.
             if (BannerBundle == null)
             {
-                BannerBundle = go;
-                BannerSelectSubPopup.GetComponent<SelectBannerSubPopup>().BannersBundle = go;
+                BannerBundle = bundle;
+                BannerSelectSubPopup.GetComponent<SelectBannerSubPopup>().BannersBundle = bundle;
                 BannerSelectSubPopup.GetComponent<SelectBannerSubPopup>().SetupDisplay();
             }
 
             // BANNER ENTRY COMMON SETUP
             string AssetPath = HeraldPrefix + CurrentHeraldChoice;
-            GameObject go2 = go.CreateObject(AssetPath);
+            GameObject banner = bundle.CreateObject(AssetPath);
 
             // position
 
-            go2.transform.parent = CurrentBannerGO.transform;
-            go2.transform.localPosition = new Vector3(0, 0, 1);
+            banner.transform.parent = CurrentBannerGO.transform;
+            banner.transform.localPosition = new Vector3(0, 0, 1);
             // Copies the parent's layer so the banner falls under the same camera culling as the
             // popup.
-            go2.layer = CurrentBannerGO.layer;
+            banner.layer = CurrentBannerGO.layer;
         }
         else
         {
-            go.Eject();
+            bundle.Eject();
         }
     }
 
