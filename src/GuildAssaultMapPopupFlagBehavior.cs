@@ -185,8 +185,8 @@ public class GuildAssaultMapPopupFlagBehavior : MonoBehaviour {
 			bool pulse = currentMap.IsCurrentMap();
 			// Map coordinates have y pointing up from MaxHeight. Example: Position (500, 900)
 			// gives x = 455 and y = 1600 - 900 - 50 = 650.
-			GameObject startscale = PlaceFlag(currentMap.MapName, (int)mapsForMission[i].Position.x - 45 , (int)(MaxHeight - mapsForMission[i].Position.y) - 50, flagType, animate, pulse);
-			endFlag = startscale; //flag loaded in
+			GameObject placedFlag = PlaceFlag(currentMap.MapName, (int)mapsForMission[i].Position.x - 45 , (int)(MaxHeight - mapsForMission[i].Position.y) - 50, flagType, animate, pulse);
+			endFlag = placedFlag; //flag loaded in
 			// The first node is always marked seen. A later node is marked only when it is the
 			// last one and still incomplete.
 			if (!currentMap.SeenByPlayer && startFlag != null && i == mapsForMission.Count - 1 && !currentMap.Complete) {
@@ -214,7 +214,7 @@ public class GuildAssaultMapPopupFlagBehavior : MonoBehaviour {
 
 			startFlag = endFlag;
 
-			NodesLoadedOnMap.Add(startscale);
+			NodesLoadedOnMap.Add(placedFlag);
 		}
 
 		FinalNodeInPath = endFlag; //Retain final node so we can draw out the path in final have
@@ -410,9 +410,9 @@ public class GuildAssaultMapPopupFlagBehavior : MonoBehaviour {
 			MissionInfoBox.transform.parent = Gameboard.transform;
 			MissionInfoBox.transform.localPosition = Vector3.zero;
 			//make the assault-specific changes to the missin info box.
-			tk2dCameraAnchor thing = MissionInfoBox.GetComponent<tk2dCameraAnchor>();
-			thing.anchor = tk2dCameraAnchor.Anchor.LowerCenter;
-			thing.offset = new Vector2(-710, -250);
+			tk2dCameraAnchor infoBoxAnchor = MissionInfoBox.GetComponent<tk2dCameraAnchor>();
+			infoBoxAnchor.anchor = tk2dCameraAnchor.Anchor.LowerCenter;
+			infoBoxAnchor.offset = new Vector2(-710, -250);
 			MissionInfoBox.GetComponent<MissionInfoBoxBehavior>().ParentPop = this;
 		}
 		
@@ -427,12 +427,12 @@ public class GuildAssaultMapPopupFlagBehavior : MonoBehaviour {
 			if (template == null) {
 				List<string> EventNames = GameState.Player.GetActiveEvents();
 				foreach(string name in EventNames) {
-					GameObject NameOfActiveEvent = ServiceLocator.EntityTemplates.getEntityTemplateByName(name, false);
-					if (NameOfActiveEvent != null) {
-						EventsComponent activeEventType = NameOfActiveEvent.GetComponent<EventsComponent>();
+					GameObject activeEventTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(name, false);
+					if (activeEventTemplate != null) {
+						EventsComponent activeEventType = activeEventTemplate.GetComponent<EventsComponent>();
 						if (activeEventType != null) {
 							if (activeEventType.EventGenericKey == mission.LinkedEvent) {
-								template = NameOfActiveEvent;
+								template = activeEventTemplate;
 							}
 						}
 					}
