@@ -377,7 +377,7 @@ public class GuildAssaultMapPopupFlagBehavior : MonoBehaviour {
 			}
 			GameObject pathConnector = ServiceLocator.ResourceCache.Create(connectorType);
             pathConnector.layer = Gameboard.layer;
-			pathConnector.transform.Rotate(new Vector3(0,0,360- (theta * 180/3.1415926535f)));
+			pathConnector.transform.Rotate(new Vector3(0,0,360- (theta * 180/Mathf.PI)));
 			PathDots.Add(pathConnector);
 			pathConnector.transform.parent = Gameboard.transform;
 			if (!animate) {
