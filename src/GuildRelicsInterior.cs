@@ -129,8 +129,8 @@ public class GuildRelicsInterior : PopupBehavior
             return A_gc.GetEntityTemplateId().CompareTo(B_gc.GetEntityTemplateId());
         });
 
-        string conscript = GameState.Player.Guild.getMemberRole(GameState.Authentication.PlatformUserId);
-        bool isOfficer = (conscript == "MASTER" || conscript == "OFFICER" || conscript == "SECRETMASTER");
+        string myRole = GameState.Player.Guild.getMemberRole(GameState.Authentication.PlatformUserId);
+        bool isOfficer = (myRole == "MASTER" || myRole == "OFFICER" || myRole == "SECRETMASTER");
 
         int visRelics = 0;
 
@@ -296,25 +296,25 @@ public class GuildRelicsInterior : PopupBehavior
     public void OnActiveRelicSlotClicked(tk2dButton relicSlot)
     {
         // Slot buttons are named by their index, and a non-numeric name throws here.
-        int completedId = short.Parse(relicSlot.name);
+        int slotIndex = short.Parse(relicSlot.name);
         // Clicks on locked slots are ignored.
-        if (completedId >= GameState.Player.Guild.GetRelicCapacity())
+        if (slotIndex >= GameState.Player.Guild.GetRelicCapacity())
         {
             return;
         }
         // A second click on the selected slot deselects it and restores its normal sprite.
-        if (RelicToSwapOut == completedId)
+        if (RelicToSwapOut == slotIndex)
         {
             RelicToSwapOut = -1;
-            RelicStates[completedId].SetSprite(completedId < GameState.Player.Guild.ActiveRelics.Count ? "relic_slot_enabled" : "relic_slot_disabled");
-            RelicStates[completedId].transform.setLocalZ(1f);
+            RelicStates[slotIndex].SetSprite(slotIndex < GameState.Player.Guild.ActiveRelics.Count ? "relic_slot_enabled" : "relic_slot_disabled");
+            RelicStates[slotIndex].transform.setLocalZ(1f);
         } 
         else
         {
-            RelicToSwapOut = completedId;
-            RelicStates[completedId].SetSprite("relic_slot_equipped_overlay");
+            RelicToSwapOut = slotIndex;
+            RelicStates[slotIndex].SetSprite("relic_slot_equipped_overlay");
             // If a relic was chosen first, picking a filled slot completes the swap at once.
-            if (!string.IsNullOrEmpty(RelicToEquip) && completedId < GameState.Player.Guild.ActiveRelics.Count)
+            if (!string.IsNullOrEmpty(RelicToEquip) && slotIndex < GameState.Player.Guild.ActiveRelics.Count)
             {
                 DoSwap();
             }
@@ -332,7 +332,7 @@ public class GuildRelicsInterior : PopupBehavior
             // Hides the previous choice's overlay before the choice changes.
             VisibleRelics.Find(x => x.name == RelicToEquip).Overlay.SetActive(false);
         }
-        var advanceSpriteState = "relic_slot_enabled";
+        var equippedSlotSprite = "relic_slot_enabled";
         if (RelicToEquip == relicId)
         {
             RelicToEquip = String.Empty;
@@ -347,12 +347,12 @@ public class GuildRelicsInterior : PopupBehavior
             else
             {
                 VisibleRelics.Find(x => x.name == RelicToEquip).Overlay.SetActive(true);
-                advanceSpriteState = "relic_slot_equipped_overlay";
+                equippedSlotSprite = "relic_slot_equipped_overlay";
             }
         }
         for (int i = 0; i < GameState.Player.Guild.ActiveRelics.Count; ++i)
         {
-            RelicStates[i].SetSprite(advanceSpriteState);
+            RelicStates[i].SetSprite(equippedSlotSprite);
         }
     }
 
