@@ -42,11 +42,11 @@ public class GuildRaidInterior : MonoBehaviour
 		GameObject go = ServiceLocator.ResourceCache.Create( "GuildRaidInterior" );
 		go.transform.localPosition = Vector3.zero;
 
-		GuildRaidInterior GuildRaidInterior = go.GetComponent<GuildRaidInterior>();
-		GuildRaidInterior.Owner = owner;
-		GuildRaidInterior.LinkedGuild = owner.GuildToShow;
+		GuildRaidInterior raidTab = go.GetComponent<GuildRaidInterior>();
+		raidTab.Owner = owner;
+		raidTab.LinkedGuild = owner.GuildToShow;
 
-		return GuildRaidInterior;
+		return raidTab;
 	}
 
 	public void doInitialSetup()
