@@ -100,10 +100,10 @@ public class GuildMemberEntry : MonoBehaviour {
 			GameObject EventCurrencyTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(GameState.Player.PrimaryEvent.EventCurrencyId);
 			// Captured for the async icon callback. Unity's null check also returns true for a
 			// destroyed object, so a card removed before the load finishes gets no icon added.
-			GameObject dialogParent = HonorContainer;
+			GameObject iconParent = HonorContainer;
 			ServiceLocator.ResourceCache.FetchIconComponentAsset(EventCurrencyTemplate.GetComponent<IconComponent>().Default, gameObject, delegate(GameObject icon) {
-				if (dialogParent != null) {
-					dialogParent.AddChild(icon);
+				if (iconParent != null) {
+					iconParent.AddChild(icon);
 					icon.SetActive (true);
 					icon.transform.localPosition = new Vector3 (120f, -2f, -2f);
 				}
