@@ -207,12 +207,12 @@ public class WebChatManager: MonoBehaviour, IChatManager
         // skipped.
         if (cm.Channel.ChannelName == "Alliance" || !this.ChatConfiguration.Banned)
         {
-            var cmbytes = cm.ToJSON();
-            var textBytes = Encoding.UTF8.GetBytes(cmbytes);
+            var messageText = cm.ToJSON();
+            var textBytes = Encoding.UTF8.GetBytes(messageText);
 
             // JSON, then UTF-8, then Base64 keeps the payload ASCII. OnMessageReceived and
             // OnChatHistory reverse this order.
-            var messageJSON = Convert.ToBase64String(textBytes);
+            var encodedMessage = Convert.ToBase64String(textBytes);
 
             // data is a shared dictionary, so it is cleared before every emit. It is null until
             // StartChatClient has run.
@@ -221,7 +221,7 @@ public class WebChatManager: MonoBehaviour, IChatManager
             // ns, so 10,000 ticks make 1 ms.
             data["msTime"] = (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond).ToString();
             data["room"] = cm.Channel.ChannelId;
-            data["message"] = messageJSON;
+            data["message"] = encodedMessage;
 
             socket.Emit("message", new JSONObject(data));
         }
@@ -379,7 +379,7 @@ public class WebChatManager: MonoBehaviour, IChatManager
     private void OnChatHistory(SocketIOEvent e)
     {
         Debug.Log("[SocketIO] Chat history " + e.name + " " + e.data);
-        JSONObject back = e.data;
+        JSONObject payload = e.data;
         List<ChatMessage> messages = new List<ChatMessage>();
 
         if (this.ChatView != null)
@@ -387,7 +387,7 @@ public class WebChatManager: MonoBehaviour, IChatManager
             this.ChatView.MessageBatchesReceived = 0;
         }
 
-        foreach (var m in back["history"].list)
+        foreach (var m in payload["history"].list)
         {
             // JSONObject.ToString keeps the JSON quotes around string values, so they are stripped
             // before the key lookup and the Base64 decode.
@@ -424,20 +424,20 @@ public class WebChatManager: MonoBehaviour, IChatManager
 
     private void OnMessageReceived(SocketIOEvent e)
     {
-        JSONObject back = e.data;
+        JSONObject payload = e.data;
 
         // Live messages carry their room id under "chat". History entries use "room".
-        var cid = back["chat"].ToString().Trim().Replace("\"", string.Empty);
+        var channelId = payload["chat"].ToString().Trim().Replace("\"", string.Empty);
 
-        if (this.ChatConfiguration.ChannelById.ContainsKey(cid))
+        if (this.ChatConfiguration.ChannelById.ContainsKey(channelId))
         {
 
             List<ChatMessage> messages = new List<ChatMessage>();
-            var msgBytes = Convert.FromBase64String(back["message"].ToString().Replace("\"", string.Empty));
+            var msgBytes = Convert.FromBase64String(payload["message"].ToString().Replace("\"", string.Empty));
             var decodedMessage = Encoding.UTF8.GetString(msgBytes);
             if (decodedMessage != null)
             {
-                var chatMessage = ChatMessage.FromJSON(decodedMessage, this.ChatConfiguration.ChannelById[cid]);
+                var chatMessage = ChatMessage.FromJSON(decodedMessage, this.ChatConfiguration.ChannelById[channelId]);
                 if (chatMessage.Valid)
                 {
                     messages.Add(chatMessage);
@@ -452,12 +452,12 @@ public class WebChatManager: MonoBehaviour, IChatManager
     private void RalvaviaDebug()
     {
         byte[] textBytes = Encoding.UTF8.GetBytes("{ \"senderUserId\": \"PLACEHOLDER_USER_ID\", \"senderScreenName\": \"player01\", \"messageType\": \"BASIC\", \"messageArgs\":{ \"raw\": \"Mensaje 1\"}, \"sentOn\":1561048006062}");
-        var foo = Convert.ToBase64String(textBytes);
+        var encodedMessage = Convert.ToBase64String(textBytes);
 
         data.Clear();
         data["msTime"] = (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond).ToString();
         data["room"] = "Global0-Prod";
-        data["message"] = foo;
+        data["message"] = encodedMessage;
 
         socket.Emit("message", new JSONObject(data));
     }
