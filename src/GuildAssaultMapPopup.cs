@@ -338,10 +338,10 @@ public class GuildAssaultMapPopup : PopupBehavior
 
         if (compositeBundle.HasObject("assault_map_bg"))
         {
-            GameObject thisgameObject = compositeBundle.CreateObject("assault_map_bg");
-            thisgameObject.transform.parent = EventBackgroundRoot.transform;
-            thisgameObject.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
-            thisgameObject.SetLayerRecursively(EventBackgroundRoot.layer);
+            GameObject backgroundgameObject = compositeBundle.CreateObject("assault_map_bg");
+            backgroundgameObject.transform.parent = EventBackgroundRoot.transform;
+            backgroundgameObject.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
+            backgroundgameObject.SetLayerRecursively(EventBackgroundRoot.layer);
         }
 
         if (compositeBundle.HasObject("assault_key_red_s"))
@@ -408,10 +408,10 @@ public class GuildAssaultMapPopup : PopupBehavior
         
         if (compositeBundle.HasObject("assault_bossmapnode"))
         {
-            GameObject bossesgameObject = compositeBundle.CreateObject("assault_bossmapnode");
-            bossesgameObject.transform.parent = BossNodeIcon.transform;
-            bossesgameObject.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
-            bossesgameObject.SetLayerRecursively(BossNodeIcon.layer);
+            GameObject bossNodegameObject = compositeBundle.CreateObject("assault_bossmapnode");
+            bossNodegameObject.transform.parent = BossNodeIcon.transform;
+            bossNodegameObject.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
+            bossNodegameObject.SetLayerRecursively(BossNodeIcon.layer);
         }
 
         // Takes the text between the first and second ':'. For example, "a:b:c" gives "b". A value
