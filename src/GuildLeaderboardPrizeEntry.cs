@@ -53,7 +53,6 @@ public class GuildLeaderboardPrizeEntry : MonoBehaviour
         {
             GameObject entityTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(grant.EntityTemplateId);
             String IconName = "IAPGinormousGemCollection";
-            var IconAssetRef = String.Empty;
             // Resource-type icons load asynchronously, so each icon is given its grant's slot
             // (a copy of i, which moves on before the icon arrives).
             int slot = i;
