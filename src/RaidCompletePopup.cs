@@ -54,8 +54,8 @@ public class RaidCompletePopup : PopupBehavior
         // If the player's attack time predates this raid's start and the leaderboard flag is "1",
         // only the player's own row is shown, with the rank from the reward data. Otherwise all
         // guild attackers are listed.
-        bool active = playerData != null && playerData.TimeStamp > 0 && playerData.leaderboard == "1" && playerData.TimeStamp < raid.RaidStartTime;
-        if (active)
+        bool ownRowOnly = playerData != null && playerData.TimeStamp > 0 && playerData.leaderboard == "1" && playerData.TimeStamp < raid.RaidStartTime;
+        if (ownRowOnly)
         {
             // display raid leaderboard
             GuildMember member = GameState.Player.Guild.MemberById[GameState.Authentication.PlatformUserId];
