@@ -191,12 +191,12 @@ public partial class BattleScene : BaseScene
 		float bY = b.Animation.Y;
 		float bX = b.Animation.X;
 
-		bool aa = a.SortAsDead;
-		bool ab = b.SortAsDead;
+		bool aDead = a.SortAsDead;
+		bool bDead = b.SortAsDead;
 
-		if (aa == true && ab == false) {
+		if (aDead == true && bDead == false) {
 			return -1;
-		} else if (ab == true && aa == false) {
+		} else if (bDead == true && aDead == false) {
 			return 1;
 		} else if (aY < bY) {
 			return 1;
@@ -297,16 +297,16 @@ public partial class BattleScene : BaseScene
     }
     
     protected List<CharacterAudioComponent> GetAllCharAudio () {
-        List<CharacterAudioComponent> slots = new List<CharacterAudioComponent>();
+        List<CharacterAudioComponent> charAudio = new List<CharacterAudioComponent>();
         for( int i = 0; i < FoeTeam.Squad.Slots.Count; ++i ) {
-            slots.Add( FoeTeam.Squad.Slots[i].CharacterAudio );
+            charAudio.Add( FoeTeam.Squad.Slots[i].CharacterAudio );
         }
 
         for( int i = 0; i < PlayerTeam.Squad.Slots.Count; ++i ) {
-            slots.Add( PlayerTeam.Squad.Slots[i].CharacterAudio );
+            charAudio.Add( PlayerTeam.Squad.Slots[i].CharacterAudio );
         }
 
-        return slots;
+        return charAudio;
     }
     
     protected void PrepareResourcesQueue()
@@ -349,20 +349,20 @@ public partial class BattleScene : BaseScene
         }
 
         // preload all character audio
-        List<CharacterAudioComponent> chars = GetAllCharAudio();
-        for( int i = 0; i < chars.Count; ++i ) {
-            PreloadAudio( chars[i] );
+        List<CharacterAudioComponent> charAudio = GetAllCharAudio();
+        for( int i = 0; i < charAudio.Count; ++i ) {
+            PreloadAudio( charAudio[i] );
         }
     }
 
-    protected void PreloadAudio ( CharacterAudioComponent fx ) {
-        PreloadResource("as_" + fx.Attack);
-        PreloadResource("as_" + fx.Block);
-        PreloadResource("as_" + fx.Run);
-        PreloadResource("as_" + fx.Death);
-        PreloadResource("as_" + fx.Damage);
-        PreloadResource("as_" + fx.Select);
-        PreloadResource("as_" + fx.SelectDialog);
+    protected void PreloadAudio ( CharacterAudioComponent charAudio ) {
+        PreloadResource("as_" + charAudio.Attack);
+        PreloadResource("as_" + charAudio.Block);
+        PreloadResource("as_" + charAudio.Run);
+        PreloadResource("as_" + charAudio.Death);
+        PreloadResource("as_" + charAudio.Damage);
+        PreloadResource("as_" + charAudio.Select);
+        PreloadResource("as_" + charAudio.SelectDialog);
     }
 
     protected void PreloadFx( FxComponent fx ) {
@@ -625,26 +625,26 @@ public partial class BattleScene : BaseScene
     }
 	
 	protected void initializeSlotIndicatorsAndCallbacks( Slot slot ) {
-		GameObject gameObject = slot.Animation.AnimationContainer;
+		GameObject container = slot.Animation.AnimationContainer;
 
 		// Any existing tap event is removed, and the tk2dButton and collider are added only when
 		// no collider exists.
-		if( gameObject.GetComponent<BattleCharacterTapEvent>() != null ) {
-			Destroy( gameObject.GetComponent<BattleCharacterTapEvent>() );
+		if( container.GetComponent<BattleCharacterTapEvent>() != null ) {
+			Destroy( container.GetComponent<BattleCharacterTapEvent>() );
 		}
 
-		if (gameObject.GetComponent<SphereCollider> () == null) {
-			tk2dButton tappable = gameObject.AddComponent<tk2dButton> ();
+		if (container.GetComponent<SphereCollider> () == null) {
+			tk2dButton tappable = container.AddComponent<tk2dButton> ();
 			tappable.messageName = "BattleCharacterTapEventCallback";
 			tappable.targetObject = this.gameObject;
 			tappable.Data = slot;
-			SphereCollider sC = gameObject.AddComponent<SphereCollider> ();
-			sC.radius = 100f;
-			sC.center = new Vector3 (0, 50f, sC.center.z);
+			SphereCollider sphere = container.AddComponent<SphereCollider> ();
+			sphere.radius = 100f;
+			sphere.center = new Vector3 (0, 50f, sphere.center.z);
 		}
 		
 		// determine collider size based on visual treatment and apply
-		gameObject.GetComponent<SphereCollider> ().radius *= slot.GetRigScaleWithVisualTreatment();
+		container.GetComponent<SphereCollider> ().radius *= slot.GetRigScaleWithVisualTreatment();
 
 		Vector3 position = slot.Animation.Character.SelectionIndicator.transform.position;
 		position.z = SelectUnitZ;
@@ -989,9 +989,9 @@ public partial class BattleScene : BaseScene
 		m_FightText.SetActive (true);
 		m_FightText.SetLayerRecursively(GameConstants.DIALOG_2_LAYER);
 		
-		FightTextAnimationBehavior fAB = m_FightText.GetComponent<FightTextAnimationBehavior>();
-		fAB.callbackTarget = this.gameObject;
-		fAB.onCompleteCallback = "SwordAnimationCompleteCallback";
+		FightTextAnimationBehavior fightAnimation = m_FightText.GetComponent<FightTextAnimationBehavior>();
+		fightAnimation.callbackTarget = this.gameObject;
+		fightAnimation.onCompleteCallback = "SwordAnimationCompleteCallback";
 		
 		MapEncounter encounter = GameState.CrossSceneState.CurrentEncounter;
 		// Boss and ambush flags apply only to map battles.
@@ -1022,23 +1022,23 @@ public partial class BattleScene : BaseScene
 		}
 
 		GameObject eventTrigger = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_triggerevents_start_encounter", false);
-		TriggerEventsComponent tEC = eventTrigger.GetComponent<TriggerEventsComponent>();
-		tEC.ProcessActions(eventData);
+		TriggerEventsComponent triggerEvents = eventTrigger.GetComponent<TriggerEventsComponent>();
+		triggerEvents.ProcessActions(eventData);
 
 		renderBattleBegin();
 	}
 
 	protected void setupAbilityShoutText( string text, string abilityId, string icon, string callback )
 	{
-		ShoutTextAnimationBehavior stan = AbilityShouts.addShout(text, false, 0f, 0.25f, 0.5f, 0.5f, 0.5f);
-		stan.showInfoButton = true;
+		ShoutTextAnimationBehavior shout = AbilityShouts.addShout(text, false, 0f, 0.25f, 0.5f, 0.5f, 0.5f);
+		shout.showInfoButton = true;
 		if( callback != null ) {
-			stan.CallbackString = callback;
-			stan.CallbackTarget = this.gameObject;
+			shout.CallbackString = callback;
+			shout.CallbackTarget = this.gameObject;
 		}
 		else {
-			stan.entityId = abilityId;
-			stan.icon = icon;
+			shout.entityId = abilityId;
+			shout.icon = icon;
 		}
 	}
 
