@@ -694,7 +694,7 @@ public partial class BattleScene : BaseScene
 
 			animation.slot = actor;
 
-			animation.createCharacter( (float)(animation.RigScaleX * actor.GetRigScaleWithVisualTreatment()), direction, delegate (AnimationComponent ac) {
+			animation.createCharacter( animation.RigScaleX * actor.GetRigScaleWithVisualTreatment(), direction, delegate (AnimationComponent ac) {
 				// Layout offsets are scaled by 960 / SCREEN_WIDTH. A foe's start also adds twice
 				// the screen's x offset.
 				int startPosX = direction == 1 ? (int)( SquadLayoutEngine.LAYOUT_OFFSET_LEFT * ( 960f / GameConstants.SCREEN_WIDTH ) ) : (int)( GameConstants.SCREEN_OFFSETX * 2 ) + GameConstants.SCREEN_WIDTH - (int) ( SquadLayoutEngine.LAYOUT_OFFSET_RIGHT * ( 960f / GameConstants.SCREEN_WIDTH ) );
@@ -727,7 +727,7 @@ public partial class BattleScene : BaseScene
 					}
 				}
 				
-				SquadLayoutEngine.positionUnit(actor, startPosX, direction,  (int) actor.gridI,  (int) actor.gridJ);
+				SquadLayoutEngine.positionUnit(actor, startPosX, direction,  actor.gridI,  actor.gridJ);
 				
 				addAnimationContainerToScene( ac, actor, direction );
 				initializeSlotIndicatorsAndCallbacks( actor );
