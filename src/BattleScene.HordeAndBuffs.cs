@@ -26,10 +26,10 @@ public partial class BattleScene : BaseScene
         {
             m_FightText = Instantiate(ServiceLocator.ResourceCache.GetGameObject("FightText")) as GameObject;
         }
-        FightTextAnimationBehavior f = m_FightText.GetComponent<FightTextAnimationBehavior>();
-        f.callbackTarget = gameObject;
+        FightTextAnimationBehavior fightAnimation = m_FightText.GetComponent<FightTextAnimationBehavior>();
+        fightAnimation.callbackTarget = gameObject;
         // An empty callback name means nothing is called when the animation finishes.
-        f.onCompleteCallback = string.Empty;
+        fightAnimation.onCompleteCallback = string.Empty;
         bool isFinalEncounter = GameState.Player.CurrentHorde.IsAtBossNode;
         // A wave intro is never the last encounter or a win, so both flags are false.
         bool isLastEncounter = false;
@@ -67,7 +67,7 @@ public partial class BattleScene : BaseScene
     }
     public void ApplyHordeBonusBuffs()
     {
-        Dictionary<string, object> magicBuffs = new Dictionary<string, object>();
+        Dictionary<string, object> bonusBuffs = new Dictionary<string, object>();
         bool foundBuffs = false;
         // Only Magic, MagicDefense, Attack and Defense bonuses are summed; any other
         // TargetAttribute is ignored.
@@ -75,15 +75,15 @@ public partial class BattleScene : BaseScene
         {
             if (hordeBonusObject.GetComponent<HordeBonusBuffComponent>().TargetAttribute == "Magic")
             {
-                if (magicBuffs.ContainsKey("Magic"))
+                if (bonusBuffs.ContainsKey("Magic"))
                 {
-                    double oldValue = Convert.ToDouble(magicBuffs["Magic"]);
+                    double oldValue = Convert.ToDouble(bonusBuffs["Magic"]);
                     oldValue += hordeBonusObject.GetComponent<HordeBonusBuffComponent>().Value;
-                    magicBuffs["Magic"] = oldValue;
+                    bonusBuffs["Magic"] = oldValue;
                 }
                 else
                 {
-                    magicBuffs.Add("Magic", hordeBonusObject.GetComponent<HordeBonusBuffComponent>().Value);
+                    bonusBuffs.Add("Magic", hordeBonusObject.GetComponent<HordeBonusBuffComponent>().Value);
                     // foundBuffs is set only when an attribute is first added; later bonuses for
                     // the same attribute only add to its total.
                     foundBuffs = true;
@@ -91,43 +91,43 @@ public partial class BattleScene : BaseScene
             }
             if (hordeBonusObject.GetComponent<HordeBonusBuffComponent>().TargetAttribute == "MagicDefense")
             {
-                if (magicBuffs.ContainsKey("MagicDefense"))
+                if (bonusBuffs.ContainsKey("MagicDefense"))
                 {
-                    double oldValue = Convert.ToDouble(magicBuffs["MagicDefense"]);
+                    double oldValue = Convert.ToDouble(bonusBuffs["MagicDefense"]);
                     oldValue += hordeBonusObject.GetComponent<HordeBonusBuffComponent>().Value;
-                    magicBuffs["MagicDefense"] = oldValue;
+                    bonusBuffs["MagicDefense"] = oldValue;
                 }
                 else
                 {
-                    magicBuffs.Add("MagicDefense", hordeBonusObject.GetComponent<HordeBonusBuffComponent>().Value);
+                    bonusBuffs.Add("MagicDefense", hordeBonusObject.GetComponent<HordeBonusBuffComponent>().Value);
                     foundBuffs = true;
                 }
             }
             if (hordeBonusObject.GetComponent<HordeBonusBuffComponent>().TargetAttribute == "Attack")
             {
-                if (magicBuffs.ContainsKey("Attack"))
+                if (bonusBuffs.ContainsKey("Attack"))
                 {
-                    double oldValue = Convert.ToDouble(magicBuffs["Attack"]);
+                    double oldValue = Convert.ToDouble(bonusBuffs["Attack"]);
                     oldValue += hordeBonusObject.GetComponent<HordeBonusBuffComponent>().Value;
-                    magicBuffs["Attack"] = oldValue;
+                    bonusBuffs["Attack"] = oldValue;
                 }
                 else
                 {
-                    magicBuffs.Add("Attack", hordeBonusObject.GetComponent<HordeBonusBuffComponent>().Value);
+                    bonusBuffs.Add("Attack", hordeBonusObject.GetComponent<HordeBonusBuffComponent>().Value);
                     foundBuffs = true;
                 }
             }
             if (hordeBonusObject.GetComponent<HordeBonusBuffComponent>().TargetAttribute == "Defense")
             {
-                if (magicBuffs.ContainsKey("Defense"))
+                if (bonusBuffs.ContainsKey("Defense"))
                 {
-                    double oldValue = Convert.ToDouble(magicBuffs["Defense"]);
+                    double oldValue = Convert.ToDouble(bonusBuffs["Defense"]);
                     oldValue += hordeBonusObject.GetComponent<HordeBonusBuffComponent>().Value;
-                    magicBuffs["Defense"] = oldValue;
+                    bonusBuffs["Defense"] = oldValue;
                 }
                 else
                 {
-                    magicBuffs.Add("Defense", hordeBonusObject.GetComponent<HordeBonusBuffComponent>().Value);
+                    bonusBuffs.Add("Defense", hordeBonusObject.GetComponent<HordeBonusBuffComponent>().Value);
                     foundBuffs = true;
                 }
             }
@@ -136,7 +136,7 @@ public partial class BattleScene : BaseScene
         {
             foreach (Slot playerSlot in PlayerTeam.Squad.Slots)
             {
-                playerSlot.AddEncounterPercentBuff(magicBuffs);
+                playerSlot.AddEncounterPercentBuff(bonusBuffs);
             }
         }
     }
@@ -239,7 +239,7 @@ public partial class BattleScene : BaseScene
         }
         else
         {
-            GameObject m = GameState.Player.CurrentMission;
+            GameObject missionObject = GameState.Player.CurrentMission;
             // Event buffs replace mission buffs only while the event is active, and only for a PvP
             // event in a non-map PvP battle, or for a mission that belongs to the event.
             if(GameState.Player.HasActiveEvents &&
@@ -251,16 +251,16 @@ public partial class BattleScene : BaseScene
                     setupBuffs = true;
                 }
                 if (setupBuffs
-                    || (m!=null && CurrentEvent.IsEventMission(m.name))){
+                    || (missionObject!=null && CurrentEvent.IsEventMission(missionObject.name))){
                     return CurrentEvent.GetCombatBuffsForHero(heroId);
                 }
             }   
-            if (m == null)
+            if (missionObject == null)
             {
                 // A null result means no buffs; AddCombatBuffsForHero accepts null.
                 return null;
             }
-            MissionComponent mission = m.GetComponent<MissionComponent>();
+            MissionComponent mission = missionObject.GetComponent<MissionComponent>();
             return mission.GetCombatBuffsForHero(heroId);
         }
     }
@@ -269,12 +269,12 @@ public partial class BattleScene : BaseScene
     {
         if (heroAbilities != null)
         {
-            foreach (EventScriptMemberAbilityConfiguration missionChar in heroAbilities)
+            foreach (EventScriptMemberAbilityConfiguration heroBuff in heroAbilities)
             {
                 // AbilityToUse takes precedence; TargetStat is only read when no ability is named.
-                if (!String.IsNullOrEmpty(missionChar.AbilityToUse))
+                if (!String.IsNullOrEmpty(heroBuff.AbilityToUse))
                 {
-                    GameObject ability = ServiceLocator.EntityTemplates.getEntityTemplateByName(missionChar.AbilityToUse);
+                    GameObject ability = ServiceLocator.EntityTemplates.getEntityTemplateByName(heroBuff.AbilityToUse);
                     AbilityComponent ac = ability.GetComponent<AbilityComponent>();
                     string targetSelection = ac.TargetSelection;
                     List<Slot> targets = new List<Slot>();
@@ -287,11 +287,11 @@ public partial class BattleScene : BaseScene
                     else if (targetSelection == "alivegroupfriendly")
                     {
                         // Every actor on the hero's team in m_allActors is targeted.
-                        foreach (Slot char1 in m_allActors)
+                        foreach (Slot teamActor in m_allActors)
                         {
-                            if (char1.Team == slot.Team)
+                            if (teamActor.Team == slot.Team)
                             {
-                                targets.Add(char1);
+                                targets.Add(teamActor);
                             }
                         }
                     }
@@ -312,11 +312,11 @@ public partial class BattleScene : BaseScene
                         }
                     }
                 }
-                else if (missionChar.TargetStat == "All")
+                else if (heroBuff.TargetStat == "All")
                 {
                     Dictionary<string, object> buffs = new Dictionary<string, object>();
                     // The same percentage is applied to all eight stats, including Hp and maxHP.
-                    float buffAmount = (float)missionChar.Amount;
+                    float buffAmount = (float)heroBuff.Amount;
                     buffs["Defense"] = buffAmount;
                     buffs["Magic"] = buffAmount;
                     buffs["Attack"] = buffAmount;
@@ -327,7 +327,7 @@ public partial class BattleScene : BaseScene
                     buffs["maxHP"] = buffAmount;
                     slot.AddEncounterPercentBuff(buffs);
                 }
-                else if(missionChar.TargetStat == "EventCommanderLevel")
+                else if(heroBuff.TargetStat == "EventCommanderLevel")
                 {
                     GameObject commander = slot.Squad.Commander;
                     if(commander != null)
@@ -350,14 +350,14 @@ public partial class BattleScene : BaseScene
                 else
                 {
                     Dictionary<string, object> buffs = new Dictionary<string, object>();
-                    float buffAmount = (float)missionChar.Amount;
-                    buffs[missionChar.TargetStat] = buffAmount;
+                    float buffAmount = (float)heroBuff.Amount;
+                    buffs[heroBuff.TargetStat] = buffAmount;
                     // A ModType other than percent or flat applies nothing.
-                    if (missionChar.ModType == "percent")
+                    if (heroBuff.ModType == "percent")
                     {
                         slot.AddEncounterPercentBuff(buffs);
                     }
-                    else if (missionChar.ModType == "flat")
+                    else if (heroBuff.ModType == "flat")
                     {
                         slot.AddEncounterBuff(buffs);
                     }
@@ -469,8 +469,8 @@ public partial class BattleScene : BaseScene
             // The end-encounter trigger is processed before any scene change, while the current
             // encounter is still set.
             GameObject triggerTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName("e_triggerevents_end_encounter");
-            TriggerEventsComponent tec = triggerTemplate.GetComponent<TriggerEventsComponent>();
-            tec.ProcessActions(payload);
+            TriggerEventsComponent triggerEvents = triggerTemplate.GetComponent<TriggerEventsComponent>();
+            triggerEvents.ProcessActions(payload);
 
             if (GameConstants.BATTLE_SCENE_DEBUG)
             {
@@ -486,8 +486,8 @@ public partial class BattleScene : BaseScene
                 {
                     // A lost non-PvP map battle clears the map on the server side and locally,
                     // then returns to the world map.
-                    ClearMapTransaction ct = new ClearMapTransaction(null);
-                    ct.queue();
+                    ClearMapTransaction clearMap = new ClearMapTransaction(null);
+                    clearMap.queue();
                     GameState.Player.CurrentMap = null;
                     GameState.CrossSceneState.MapNodePlayerOn = null;
                     GameState.CrossSceneState.OverrideEncounter = null;
