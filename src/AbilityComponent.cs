@@ -182,8 +182,8 @@ public class AbilityComponent : BaseComponent
         DamageModifiers = new Dictionary<string, RowPositionDamageModifier>();
         if (componentData.ContainsKey("positionModifiers"))
         {
-            Dictionary<string, object> reward = componentData["positionModifiers"] as Dictionary<string, object>;
-            foreach (KeyValuePair<string, object> entry in reward)
+            Dictionary<string, object> positionModifiers = componentData["positionModifiers"] as Dictionary<string, object>;
+            foreach (KeyValuePair<string, object> entry in positionModifiers)
             {
                 Dictionary<string, object> row = entry.Value as Dictionary<string, object>;
                 RowPositionDamageModifier mod = new RowPositionDamageModifier();
@@ -221,7 +221,7 @@ public class AbilityComponent : BaseComponent
         get
         {
             string[] chains = ChainedEffects.Split(',');
-            List<AbilityComponent> list = new List<AbilityComponent>();
+            List<AbilityComponent> abilities = new List<AbilityComponent>();
 
             foreach (string chain in chains)
             {
@@ -229,11 +229,11 @@ public class AbilityComponent : BaseComponent
                 {
                     GameObject chainGo = ServiceLocator.EntityTemplates.getEntityTemplateByName(chain, false);
                     AbilityComponent chainAb = chainGo.GetComponent<AbilityComponent>();
-                    list.Add(chainAb);
+                    abilities.Add(chainAb);
                 }
             }
 
-            return list;
+            return abilities;
         }
     }
 
