@@ -72,7 +72,7 @@ public class BattleInventoryEntry : MonoBehaviour
 		updateQuantityText();
 	}
 	
-	public void OnItemClicked(tk2dButton item) {
+	public void OnItemClicked(tk2dButton button) {
 		// Checks run in order: capacity, then a capturable target, then stock, and only then the
 		// purchase offer.
 		if ( !ControlPanel.CanAddBuffItem() ) {
