@@ -8,9 +8,9 @@ public class BattleInventoryPopup : PopupBehavior
     public static BattleInventoryPopup Open()
     {
         GameObject popupObject = ServiceLocator.ResourceCache.Create("BattleInventoryPopup");
-        BattleInventoryPopup camp = popupObject.GetComponent<BattleInventoryPopup>();
-        ServiceLocator.Popups.OpenPopup(camp);
-        return camp;
+        BattleInventoryPopup popup = popupObject.GetComponent<BattleInventoryPopup>();
+        ServiceLocator.Popups.OpenPopup(popup);
+        return popup;
     }
 
     public void onExitClicked()
