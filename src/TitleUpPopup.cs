@@ -71,14 +71,14 @@ public class TitleUpPopup : PopupBehavior
 	}
 
 
-    public static TitleUpPopup Open(double levelToshow)
+    public static TitleUpPopup Open(double levelToShow)
 	{
-		GameObject obj = ServiceLocator.ResourceCache.Create("TitleUpPopup");
-        TitleUpPopup t = obj.GetComponent<TitleUpPopup>();
-		t.SetupUI(levelToshow);
+		GameObject popupObject = ServiceLocator.ResourceCache.Create("TitleUpPopup");
+        TitleUpPopup popup = popupObject.GetComponent<TitleUpPopup>();
+		popup.SetupUI(levelToShow);
 		// SetupUI runs before OpenPopup, so the texts are filled in before the popup is shown.
-		ServiceLocator.Popups.OpenPopup(t);
-		return t;
+		ServiceLocator.Popups.OpenPopup(popup);
+		return popup;
 	}
 	
 	#region internal structure
