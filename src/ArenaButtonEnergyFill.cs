@@ -41,7 +41,7 @@ public class ArenaButtonEnergyFill : MonoBehaviour
 			{
 				// to determine the scale we will tween to, we divide the current pvp 
 				// energy by the max pvp energy, being 3 energy
-				float newScale = ((float)playerPvpEnergy / (float)3);
+				float newScale = ((float)playerPvpEnergy / 3);
 				// now we take this value and scale to the height of the clip rect
 				EnergyFill.ClipRect = new Rect(0, 0, 1, newScale);
 			}
