@@ -97,8 +97,7 @@ public class BattleInventoryPanel : MonoBehaviour
 
     protected void onBackgroundAlphaUpdate(float val) {
         Color col = Background.color;
-        Color c = new Color(col.r, col.g, col.b, val);
-        Background.color = c;
+        Background.color = new Color(col.r, col.g, col.b, val);
     }
 
     protected void onFadedIn() {
