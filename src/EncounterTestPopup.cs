@@ -36,29 +36,29 @@ public class EncounterTestPopup : MonoBehaviour {
 		string[] lines = datafile.text.Split('\n');
 
 		List<string> buttonNames = new List<string> ();
-		foreach(string n in lines)
+		foreach(string line in lines)
 		{
-			buttonNames.Add(n.Trim());
+			buttonNames.Add(line.Trim());
 		}
 
-		int i = 0;
-		int j = 0;
+		int row = 0;
+		int column = 0;
 		foreach (string key in buttonNames) {
 			BasicButton b = BasicButton.Create (key, key, this.gameObject, "onEncounterButtonPushed");
 			// Named after its encounter, so each button can be told apart.
 			b.gameObject.name = key;
 
 			//five buttons per column
-			if(i >4)
+			if(row >4)
 			{
-				j++;
-				i = 0;
+				column++;
+				row = 0;
 			}
 
 			this.gameObject.AddChild(b.gameObject);
-			b.gameObject.transform.localPosition = new Vector3(-300+(j*250),200-(i*70),-50f);
+			b.gameObject.transform.localPosition = new Vector3(-300+(column*250),200-(row*70),-50f);
 
-			i++;
+			row++;
 		}
 	}
 	
