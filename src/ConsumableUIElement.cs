@@ -19,17 +19,17 @@ public class ConsumableUIElement : MonoBehaviour
 	{
 		// Create the entity
 		GameObject entityPrefab = ServiceLocator.EntityTemplates.getEntityTemplateByName(resourceName);
-		GameObject currencyUIElement = ServiceLocator.ResourceCache.Create("ConsumableUIElement");
+		GameObject elementObject = ServiceLocator.ResourceCache.Create("ConsumableUIElement");
 
-		ConsumableUIElement cuieComp = currencyUIElement.GetComponent<ConsumableUIElement>();
+		ConsumableUIElement cuieComp = elementObject.GetComponent<ConsumableUIElement>();
 		cuieComp.m_messageTarget = messageTarget;
 		cuieComp.m_resourceName = resourceName;
 
 		// Get the UI elements
-		cuieComp.m_quantityText = currencyUIElement.transform.Find("QuantityText").gameObject.GetComponent<tk2dTextMesh>();
-		cuieComp.m_button = currencyUIElement.transform.Find("Button").gameObject.GetComponent<tk2dButton>();
-		cuieComp.m_spriteAnchor = currencyUIElement.transform.Find("SpriteAnchor");
-		cuieComp.m_friendlyName = currencyUIElement.transform.Find("FriendlyName").gameObject.GetComponent<tk2dTextMesh>();
+		cuieComp.m_quantityText = elementObject.transform.Find("QuantityText").gameObject.GetComponent<tk2dTextMesh>();
+		cuieComp.m_button = elementObject.transform.Find("Button").gameObject.GetComponent<tk2dButton>();
+		cuieComp.m_spriteAnchor = elementObject.transform.Find("SpriteAnchor");
+		cuieComp.m_friendlyName = elementObject.transform.Find("FriendlyName").gameObject.GetComponent<tk2dTextMesh>();
 
 		// retrieve the icon component
 		IconComponent icon = entityPrefab.GetComponent<IconComponent>();
