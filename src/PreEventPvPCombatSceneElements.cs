@@ -178,10 +178,10 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 		List<object> squadCards = squadData["cards"] as List<object>;
 		List<object> slots = squadData["slots"] as List<object>;
 
-		// cLevel stays 1 if no card matches the commander id. The commander pass runs first so the
+		// commanderLevel stays 1 if no card matches the commander id. The commander pass runs first so the
 		// hero pass below can copy its level.
 		int squadIndex = 0;
-		int cLevel = 1;
+		int commanderLevel = 1;
 		for (int i = 0; i < squadCards.Count; i++)
 		{
 			Dictionary<string, object> card = squadCards[i] as Dictionary<string, object>;
@@ -195,9 +195,9 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 
 				// Unboxing needs a boxed int. A long or double in the deck data throws
 				// InvalidCastException.
-				cLevel = (int)levelUp["currentLevel"];
+				commanderLevel = (int)levelUp["currentLevel"];
 				// Stored back on the card because setCommSquadSlotChiclet reads "currentLevel".
-				card["currentLevel"] = cLevel;
+				card["currentLevel"] = commanderLevel;
 
 				string templateName = card["template_name"].ToString();
 
@@ -240,7 +240,7 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 					{
 						// Any matching buff replaces the hero's own level with the commander level
 						// found in the first pass.
-						if(buff.TargetStat == "EventCommanderLevel") card["currentLevel"] = cLevel;
+						if(buff.TargetStat == "EventCommanderLevel") card["currentLevel"] = commanderLevel;
 					}
 				}
 
@@ -267,7 +267,7 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 		int squadSlot = 0;
 		
 		// My heroes with the commander-level buff take this level.
-		int myCLevel = GameState.Deck.Commander.GetComponent<LevelUpComponent>().CurrentLevel;
+		int myCommanderLevel = GameState.Deck.Commander.GetComponent<LevelUpComponent>().CurrentLevel;
 		
 		for (int i = 0; i < GameState.Deck.Squad.Slots.Count; i++)
 		{
@@ -300,7 +300,7 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 					// If the hero has a buff that raises it to its commander's level, use the commander level.
 					foreach(EventScriptMemberAbilityConfiguration buff in memberBuffs)
 					{
-						if(buff.TargetStat == "EventCommanderLevel") cardData["currentLevel"] = myCLevel; 
+						if(buff.TargetStat == "EventCommanderLevel") cardData["currentLevel"] = myCommanderLevel; 
 					}
 				}
 							
@@ -437,27 +437,27 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 		}));
 	}
 		
-	public void onPromoBundleLoaded(CompositeBundle go)
+	public void onPromoBundleLoaded(CompositeBundle bundle)
 	{
 		// Unity's overloaded check is true once this component is destroyed. Then the bundle is
 		// ejected instead of adding objects to a screen that is gone.
 		if(this != null)
 		{
-			GameObject PromoBG = go.CreateObject("events_pvp_promo_bg_swipe");
+			GameObject PromoBG = bundle.CreateObject("events_pvp_promo_bg_swipe");
 			this.Background.AddChild(PromoBG);
 			PromoBG.transform.localPosition = Vector3.zero;
 			PromoBG.layer = Background.layer;
 			PromoBG.GetComponent<tk2dSprite>().scale = new Vector3(159.14f, 129.58f, 1f);
 			PromoBG.GetComponent<tk2dSprite>().color = new Color(PromoBG.GetComponent<tk2dSprite>().color.r, PromoBG.GetComponent<tk2dSprite>().color.g, PromoBG.GetComponent<tk2dSprite>().color.b, 243f / 255f);
 			
-			GameObject VSText = go.CreateObject("events_pvp_vs_symbol");
-			this.VsText.AddChild(VSText);
-			VSText.transform.localPosition = Vector3.zero;
-			VSText.layer = VsText.layer;
+			GameObject vsSymbol = bundle.CreateObject("events_pvp_vs_symbol");
+			this.VsText.AddChild(vsSymbol);
+			vsSymbol.transform.localPosition = Vector3.zero;
+			vsSymbol.layer = VsText.layer;
 		}
 		else
 		{
-			go.Eject();
+			bundle.Eject();
 		}
 	}
 	
@@ -531,14 +531,14 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 	protected void setSquadSlotChiclet(Dictionary<string, object> cardData, int squadSlotIndex, bool isMe)
 	{
 		GameObject slotRoot = this.OppSquadSlotRoots[squadSlotIndex];
-		LevelIndicatorBehavior commanderLevel = this.OppSquadSlotLevels[squadSlotIndex];
+		LevelIndicatorBehavior levelIndicator = this.OppSquadSlotLevels[squadSlotIndex];
 		tk2dSprite bgAffinitySprite = OppBackgroundAffinitySprites[squadSlotIndex];
 		tk2dSprite classIcon = OppSlotClassSprites[squadSlotIndex];
 
 		if(isMe)
 		{
 			slotRoot = this.MySquadSlotRoots[squadSlotIndex];
-			commanderLevel = this.MySquadSlotLevels[squadSlotIndex];
+			levelIndicator = this.MySquadSlotLevels[squadSlotIndex];
 			bgAffinitySprite = this.MyBackgroundAffinitySprites[squadSlotIndex];
 			classIcon = MySlotClassSprites[squadSlotIndex];
 		}
@@ -575,9 +575,9 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 		
 		int level = (int)cardData["currentLevel"];
 		
-		commanderLevel.SetupWithStats(card.GetStats());
-		commanderLevel.level = level;
-		commanderLevel.update();
+		levelIndicator.SetupWithStats(card.GetStats());
+		levelIndicator.level = level;
+		levelIndicator.update();
 	}
 	
 	/// <summary>
