@@ -366,7 +366,7 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 		if(OppCommanderLoaded && MyCommanderLoaded && !ContainerTweenInStarted)
 		{
 			ContainerTweenInStarted = true;
-			StartContinerTweenIn();
+			StartContainerTweenIn();
 		}
 	}
 		
@@ -375,7 +375,7 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 	/// -680.73 to -342.9, the opponent's from -580 to -937.6. iTween calls the update handlers by
 	/// name, so renaming them silently stops the slide.
 	/// </summary>
-	private void StartContinerTweenIn()
+	private void StartContainerTweenIn()
 	{
 		Hashtable Args = new Hashtable();
 		Args.Add("from", -680.73f);
