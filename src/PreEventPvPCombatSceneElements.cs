@@ -416,7 +416,7 @@ public class PreEventPvpCombatSceneElements : MonoBehaviour
 		AnimationComponent ac = card.GetAnimation();
 		ac.slot = slot;
 		ac.createCharacter(
-			(float)ac.RigScaleX * 1.2f,
+			ac.RigScaleX * 1.2f,
 			1,
 			new ActorPrefabCreatedCallback((AnimationComponent loaded) =>
 		{
