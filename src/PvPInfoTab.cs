@@ -107,9 +107,9 @@ public class PvPInfoTab : MonoBehaviour
 		}
 	}
 
-	public void SetupAttrAsset(CompositeBundle go)
+	public void SetupAttrAsset(CompositeBundle bundle)
 	{
-		GameObject attrObj = go.CreateObject("events_general_attributes_icon");
+		GameObject attrObj = bundle.CreateObject("events_general_attributes_icon");
 		attrObj.transform.parent = BonusIcon2.transform;
 		attrObj.transform.localPosition = new Vector3 (0, 0, -5);
 		attrObj.layer = BonusIcon2.layer;
@@ -292,7 +292,7 @@ public class PvPInfoTab : MonoBehaviour
 		}
 
 		string NextRewardEntityName = NextReward.EntityTemplateId;
-		GameObject er = ServiceLocator.EntityTemplates.getEntityTemplateByName(NextRewardEntityName);
+		GameObject rewardTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(NextRewardEntityName);
 
 		NextThresholdName.GetComponent<tk2dTextMesh>().text = HB.Loc("e_events_pvp1_next_threshold_title", "Events");
 		NextThresholdName.GetComponent<tk2dTextMesh>().Commit();
@@ -300,12 +300,12 @@ public class PvPInfoTab : MonoBehaviour
 		NextThresholdValue.GetComponent<tk2dTextMesh>().text = NextThreshold.ToString();
 		NextThresholdValue.GetComponent<tk2dTextMesh>().Commit();
 
-		string RewardIconEntityId = er.GetComponent<IconComponent>().Default;
+		string RewardIconEntityId = rewardTemplate.GetComponent<IconComponent>().Default;
 		// Resource and loot-table rewards show their default icon, which is loaded asynchronously
 		// and parented when it arrives.
 		if (NextReward.GrantType == "ResourceGrant" || NextReward.GrantType == "LootTableGrant")
 		{
-			RewardIconEntityId = er.GetComponent<IconComponent>().Default;
+			RewardIconEntityId = rewardTemplate.GetComponent<IconComponent>().Default;
 			ServiceLocator.ResourceCache.FetchIconComponentAsset(RewardIconEntityId, RewardIcon, prefab=>{
 				RewardIcon.AddChild(prefab);
 				prefab.gameObject.transform.localPosition = new Vector3(0f, 0f, -10f);
@@ -332,11 +332,11 @@ public class PvPInfoTab : MonoBehaviour
 
 		float ratio = 0f;
 		double prev = ServiceLocator.EventStreakBonusManager.GetPreviousThreshold(EventName, StreakValue);
-		double p = (StreakValue - prev);
-		double q = (NextThreshold - prev);
+		double progress = (StreakValue - prev);
+		double span = (NextThreshold - prev);
 		// Fill is the fraction of the way from the previous threshold to the next one. For
 		// example, with prev 100, next 200 and streak 150, the ratio is 50/100 = 0.5.
-		ratio = (float)(p / q);
+		ratio = (float)(progress / span);
 		// A zero streak always shows an empty bar, whatever the threshold arithmetic gives.
 		if (StreakValue == 0)
 		{
