@@ -44,11 +44,11 @@ public class PvpOpponentUIBehavior : MonoBehaviour
 
 	public void LoadGuildBanner()
 	{
-		CompositeBundle GuildsUiBanner_Bundle = new CompositeBundle() { bundleName = "Guilds-Banners" };
-		GuildsUiBanner_Bundle.Load(onBannerBundleLoaded);
+		CompositeBundle bannerBundle = new CompositeBundle() { bundleName = "Guilds-Banners" };
+		bannerBundle.Load(onBannerBundleLoaded);
 	}
 
-	public void onBannerBundleLoaded(CompositeBundle go)
+	public void onBannerBundleLoaded(CompositeBundle bundle)
 	{
 		// Unity's overloaded equality makes a destroyed component compare equal to null. If this
 		// was destroyed before the bundle loaded, the bundle is ejected instead of building into a
@@ -57,7 +57,7 @@ public class PvpOpponentUIBehavior : MonoBehaviour
 		{
 			string templateId = "GuildBanner_" + GuildBannerId;
 		
-			var banner = go.CreateObject(templateId);
+			var banner = bundle.CreateObject(templateId);
 			banner.transform.parent = GuildBannerAnchorGO.transform;
 			banner.transform.localPosition = new Vector3(0,0,1);
 			banner.layer = GuildBannerAnchorGO.layer;
@@ -65,7 +65,7 @@ public class PvpOpponentUIBehavior : MonoBehaviour
 		}
 		else
 		{
-			go.Eject();
+			bundle.Eject();
 		}
 	}
 
