@@ -314,11 +314,9 @@ public class PvPInfoTab : MonoBehaviour
 		// Card rewards show a card preview chiclet instead of an icon.
 		if (NextReward.GrantType == "CardGrant")
 		{
-			bool ShowStats = false;
-
 			string CardID = NextReward.EntityTemplateId;
 			GameObject go = ServiceLocator.ResourceCache.Create("CardPreviewChiclet");
-			go.GetComponent<CardPreviewChiclet>().ShowStats = ShowStats;
+			go.GetComponent<CardPreviewChiclet>().ShowStats = false;
 			// Marks the chiclet if player history records this card as owned.
 			if (GameState.Player.GetPlayerHistoryValue(CardID + "_owned") > 0)
 			{
@@ -330,13 +328,12 @@ public class PvPInfoTab : MonoBehaviour
 			go.gameObject.transform.localPosition = new Vector3(0f, 0f, -10f);
 		}
 
-		float ratio = 0f;
 		double prev = ServiceLocator.EventStreakBonusManager.GetPreviousThreshold(EventName, StreakValue);
 		double progress = (StreakValue - prev);
 		double span = (NextThreshold - prev);
 		// Fill is the fraction of the way from the previous threshold to the next one. For
 		// example, with prev 100, next 200 and streak 150, the ratio is 50/100 = 0.5.
-		ratio = (float)(progress / span);
+		float ratio = (float)(progress / span);
 		// A zero streak always shows an empty bar, whatever the threshold arithmetic gives.
 		if (StreakValue == 0)
 		{
