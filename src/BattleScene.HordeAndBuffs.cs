@@ -523,10 +523,10 @@ public partial class BattleScene : BaseScene
         }
     }
 
-    private bool IsPlayerTeam(AbilityUsage x)
+    private bool IsPlayerTeam(AbilityUsage usage)
     {
         // True when the ability's target is on the player's team, whoever used it.
-        return x.Target.Team.TeamId == PlayerTeam.TeamId;
+        return usage.Target.Team.TeamId == PlayerTeam.TeamId;
     }
 
     private static void OpenFriendList()
