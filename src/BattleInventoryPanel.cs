@@ -95,9 +95,9 @@ public class BattleInventoryPanel : MonoBehaviour
         iTween.ValueTo(gameObject, t);
     }
 
-    protected void onBackgroundAlphaUpdate(float val) {
+    protected void onBackgroundAlphaUpdate(float alpha) {
         Color col = Background.color;
-        Background.color = new Color(col.r, col.g, col.b, val);
+        Background.color = new Color(col.r, col.g, col.b, alpha);
     }
 
     protected void onFadedIn() {
