@@ -58,9 +58,9 @@ public class HordeRestAreaPopup : MonoBehaviour
         this.ChooseTreasureText.SetActive(false);
         this.ContinueButton.SetActive(false);
         this.HealSquadContainer.SetActive(false);
-        var a = "Horde1-Background6:Background";
+        var backgroundAsset = "Horde1-Background6:Background";
         var compositeBundle = new CompositeBundle();
-        compositeBundle.bundleName = StringExtensions2.GetBundleName(a);
+        compositeBundle.bundleName = StringExtensions2.GetBundleName(backgroundAsset);
         compositeBundle.Load(onBackgroundBundleLoaded);
         this.ShowMarquee();
     }
@@ -91,9 +91,9 @@ public class HordeRestAreaPopup : MonoBehaviour
 
     public void onBackgroundBundleLoaded(CompositeBundle cb)
     {
-        var gameObject = cb.CreateObject("Background", false);
-        gameObject.transform.parent = this.Background.transform;
-        gameObject.transform.position = new Vector3(this.Background.transform.position.x, this.Background.transform.position.y, -10f);
+        var background = cb.CreateObject("Background", false);
+        background.transform.parent = this.Background.transform;
+        background.transform.position = new Vector3(this.Background.transform.position.x, this.Background.transform.position.y, -10f);
         this.ParentScene.SetupNewHordeBackground(GameState.Player.CurrentHorde.NextBattleBG);
         this.backgroundLoaded = true;
         this.MarqueeHiddenDelay();
@@ -131,9 +131,9 @@ public class HordeRestAreaPopup : MonoBehaviour
     public void ClearOldBonusItems(float delay1, float delay2)
     {
         this.BonusItems = new List<GameObject>();
-        foreach (Transform item in this.BonusContainer.transform)
+        foreach (Transform child in this.BonusContainer.transform)
         {
-            UnityEngine.Object.Destroy(item.gameObject, delay1);
+            UnityEngine.Object.Destroy(child.gameObject, delay1);
         }
         this.SetTimeout(delay2, this.SetupBonusSection);
     }
@@ -145,19 +145,19 @@ public class HordeRestAreaPopup : MonoBehaviour
     public void SetupBonusSection()
     {
         this.BonusItems = new List<GameObject>();
-        foreach (Transform item in this.BonusContainer.transform)
+        foreach (Transform child in this.BonusContainer.transform)
         {
-            UnityEngine.Object.Destroy(item.gameObject);
+            UnityEngine.Object.Destroy(child.gameObject);
         }
         this.BonusContainer.SetActive(true);
         this.ChooseTreasureText.SetActive(true);
         var availableBonuses = GameState.Player.CurrentHorde.AvailableBonuses;
-        var num = 0f;
-        float num2 = availableBonuses.Count;
+        var slot = 0f;
+        float bonusCount = availableBonuses.Count;
         foreach (var bonus in availableBonuses)
         {
-            var gameObject = ServiceLocator.ResourceCache.Create("HordeBonusItem");
-            gameObject.GetComponent<HordeBonusItem>().ParentPopup = this;
+            var bonusItem = ServiceLocator.ResourceCache.Create("HordeBonusItem");
+            bonusItem.GetComponent<HordeBonusItem>().ParentPopup = this;
             if (this.HasSelectedFirstBuff)
             {
                 this.BonusesText.text = HB.Loc("e_events_horde1_rest_more_treasure", "Events");
@@ -168,16 +168,16 @@ public class HordeRestAreaPopup : MonoBehaviour
                 // slots run 2, 0, 1.
                 if (!this.firstBuffSet)
                 {
-                    num = this.FirstBuffLocation;
+                    slot = this.FirstBuffLocation;
                     this.StartPulseConfirmButton();
                 }
-                gameObject.GetComponent<HordeBonusItem>().LocationInContainer = num;
-                gameObject.GetComponent<HordeBonusItem>().isLockedState = false;
-                gameObject.GetComponent<HordeBonusItem>().Setup(bonus);
+                bonusItem.GetComponent<HordeBonusItem>().LocationInContainer = slot;
+                bonusItem.GetComponent<HordeBonusItem>().isLockedState = false;
+                bonusItem.GetComponent<HordeBonusItem>().Setup(bonus);
                 if (!this.firstBuffSet)
                 {
                     this.firstBuffSet = true;
-                    gameObject.GetComponent<HordeBonusItem>().StartAnimateToHud();
+                    bonusItem.GetComponent<HordeBonusItem>().StartAnimateToHud();
                 }
             }
             else
@@ -185,24 +185,24 @@ public class HordeRestAreaPopup : MonoBehaviour
                 this.BonusesText.text = HB.Loc("e_events_horde1_rest_choose_treasure", "Events");
                 this.BonusesText.Commit();
                 this.ContinueButton.SetActive(false);
-                gameObject.GetComponent<HordeBonusItem>().LocationInContainer = num;
-                gameObject.GetComponent<HordeBonusItem>().isLockedState = true;
-                gameObject.GetComponent<HordeBonusItem>().SetupLocked();
+                bonusItem.GetComponent<HordeBonusItem>().LocationInContainer = slot;
+                bonusItem.GetComponent<HordeBonusItem>().isLockedState = true;
+                bonusItem.GetComponent<HordeBonusItem>().SetupLocked();
             }
             // x = (slot - 1) * 300, so slots 0, 1, 2 sit at -300, 0, 300. The row is centred only
             // for three items.
-            var num3 = num - 1f;
-            var num4 = (this.RewardPixelWidth + this.RewardPixelPadding) * num3;
-            gameObject.transform.parent = this.BonusContainer.transform;
-            gameObject.transform.localPosition = new Vector3(num4, 0f, -10f);
-            num += 1f;
+            var slotFromCentre = slot - 1f;
+            var x = (this.RewardPixelWidth + this.RewardPixelPadding) * slotFromCentre;
+            bonusItem.transform.parent = this.BonusContainer.transform;
+            bonusItem.transform.localPosition = new Vector3(x, 0f, -10f);
+            slot += 1f;
             // Wraps the slot back to 0 after the last one so that numbering from FirstBuffLocation
             // covers every slot.
-            if (num >= num2)
+            if (slot >= bonusCount)
             {
-                num = 0f;
+                slot = 0f;
             }
-            this.BonusItems.Add(gameObject);
+            this.BonusItems.Add(bonusItem);
         }
     }
 
@@ -212,14 +212,14 @@ public class HordeRestAreaPopup : MonoBehaviour
     /// </summary>
     public void CloseNonSelectedBonuses()
     {
-        var num = 0f;
+        var slot = 0f;
         foreach (var item in this.BonusItems)
         {
-            if (num != this.FirstBuffLocation)
+            if (slot != this.FirstBuffLocation)
             {
                 item.GetComponent<HordeBonusItem>().RunCloseBoxAnimations();
             }
-            num += 1f;
+            slot += 1f;
         }
     }
 
