@@ -38,9 +38,9 @@ public class InstantTreasureOpenPopup : PopupBehavior
         {
             if (m_Instance == null)
             {
-                var gameObject = ServiceLocator.ResourceCache.Create("InstantTreasureOpenPopup");
-                gameObject.SetActive(false);
-                m_Instance = gameObject.GetComponent<InstantTreasureOpenPopup>();
+                var popupObject = ServiceLocator.ResourceCache.Create("InstantTreasureOpenPopup");
+                popupObject.SetActive(false);
+                m_Instance = popupObject.GetComponent<InstantTreasureOpenPopup>();
             }
             return m_Instance;
         }
@@ -81,12 +81,12 @@ public class InstantTreasureOpenPopup : PopupBehavior
             {
                 resourcePath = "Fx/DungeonCompleteUIAnims/InstantChest2OpenSequence";
             }
-            var gameObject = ServiceLocator.ResourceCache.Create(resourcePath);
-            this.ChestFx.AddChild(gameObject);
-            gameObject.transform.localPosition = Vector3.zero;
+            var chestSequence = ServiceLocator.ResourceCache.Create(resourcePath);
+            this.ChestFx.AddChild(chestSequence);
+            chestSequence.transform.localPosition = Vector3.zero;
             this.ChestFx.SetLayerRecursively(this.ChestFx.layer);
             // The star burst plays only when the chest prefab has this child.
-            var starBurstChild = gameObject.transform.FindChild("cheststillwhiteopen 1/starexplosion");
+            var starBurstChild = chestSequence.transform.FindChild("cheststillwhiteopen 1/starexplosion");
             this.starBurst = starBurstChild != null ? starBurstChild.gameObject.GetComponent<ParticleSystem>() : null;
             this.TweenedCommonChest = true;
             ServiceLocator.SoundManager.PlayClip("UI_collect_treasure_chest_02");
@@ -129,41 +129,41 @@ public class InstantTreasureOpenPopup : PopupBehavior
         // to RunVipCheck as 20.
         if (ServiceLocator.VipManager.IsVipActive())
         {
-            var num = ServiceLocator.VipManager.RunVipCheck(grant.EntityTemplateId, grant.Quantity);
+            var vipBonus = ServiceLocator.VipManager.RunVipCheck(grant.EntityTemplateId, grant.Quantity);
             GameLog.warn("Starting: " + grant.Quantity);
-            grant.Quantity += num;
+            grant.Quantity += vipBonus;
             GameLog.warn("With Bonus: " + grant.Quantity);
         }
         if (!awardClientSide)
         {
             grant.DoGrant("DungeonRewardsInstant");
         }
-        var entityTemplateByName = ServiceLocator.EntityTemplates.getEntityTemplateByName(grant.EntityTemplateId);
-        var text = entityTemplateByName.GetComponent<IconComponent>().Default;
-        if (!string.IsNullOrEmpty(entityTemplateByName.GetComponent<IconComponent>().Large))
+        var grantTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(grant.EntityTemplateId);
+        var iconName = grantTemplate.GetComponent<IconComponent>().Default;
+        if (!string.IsNullOrEmpty(grantTemplate.GetComponent<IconComponent>().Large))
         {
-            text = entityTemplateByName.GetComponent<IconComponent>().Large;
+            iconName = grantTemplate.GetComponent<IconComponent>().Large;
         }
         this.ChestItemIcon.SetActive(true);
         this.ChestItemIcon.transform.localPosition = new Vector3(0f, 25f, -15f);
         // Icon names containing ':' must have been prefetched into the map's loot for this name;
         // each reveal pops one entry.
-        if (text.Contains(":"))
+        if (iconName.Contains(":"))
         {
-            var itemIcon = GameState.Player.CurrentMap.PrefetchedLoot[text].Pop();
+            var itemIcon = GameState.Player.CurrentMap.PrefetchedLoot[iconName].Pop();
             this.addItemIcon(itemIcon);
         }
         else
         {
-            ServiceLocator.ResourceCache.FetchIconComponentAsset(text, this.ChestItemIcon, addItemIcon);
+            ServiceLocator.ResourceCache.FetchIconComponentAsset(iconName, this.ChestItemIcon, addItemIcon);
         }
         this.ItemNameText.SetActive(true);
         this.ItemDescText.SetActive(true);
         // Rounds up for display, so 12.2 shows as 13.
-        this.ItemNameText.GetComponent<tk2dTextMesh>().text = entityTemplateByName.FormatResourceAmount((int)Math.Ceiling(grant.Quantity));
+        this.ItemNameText.GetComponent<tk2dTextMesh>().text = grantTemplate.FormatResourceAmount((int)Math.Ceiling(grant.Quantity));
         this.ItemNameText.GetComponent<tk2dTextMesh>().Commit();
         // The description is left blank unless its localization key exists.
-        this.ItemDescText.GetComponent<tk2dTextMesh>().text = ((!HB.HasKey("entity_" + entityTemplateByName.GetLocId() + "_MarketShortDescription", "MarketItems")) ? string.Empty : entityTemplateByName.GetMarketShortDescription());
+        this.ItemDescText.GetComponent<tk2dTextMesh>().text = ((!HB.HasKey("entity_" + grantTemplate.GetLocId() + "_MarketShortDescription", "MarketItems")) ? string.Empty : grantTemplate.GetMarketShortDescription());
         this.ItemDescText.GetComponent<tk2dTextMesh>().Commit();
         // Simulate advances the burst by 0.7 s so it appears already under way.
         if (this.starBurst != null && !this.starBurst.isPlaying)
@@ -183,11 +183,11 @@ public class InstantTreasureOpenPopup : PopupBehavior
         hashtable.Add("oncomplete", "TweenFinished");
         hashtable.Add("onupdatetarget", base.gameObject);
         hashtable.Add("onupdate", "TweenTreasure");
-        var vector = new Vector3(this.ChestItemIcon.transform.position.x, this.ChestItemIcon.transform.position.y + 60f, this.ChestItemIcon.transform.position.z);
+        var raisedPosition = new Vector3(this.ChestItemIcon.transform.position.x, this.ChestItemIcon.transform.position.y + 60f, this.ChestItemIcon.transform.position.z);
         iTween.MoveTo(this.ChestItemIcon, iTween.Hash(new object[]
         {
             "position",
-            vector,
+            raisedPosition,
             "time",
             0.5f,
             "easeType",
@@ -198,41 +198,41 @@ public class InstantTreasureOpenPopup : PopupBehavior
 
     public void addItemIcon(GameObject itemIcon)
     {
-        foreach (Transform item in this.ChestItemIcon.transform)
+        foreach (Transform child in this.ChestItemIcon.transform)
         {
-            UnityEngine.Object.Destroy(item.gameObject);
+            UnityEngine.Object.Destroy(child.gameObject);
         }
         itemIcon.SetActive(true);
         itemIcon.transform.parent = this.ChestItemIcon.transform;
         itemIcon.layer = this.ChestItemIcon.layer;
         // Scales so the larger side is 88 units: bounds of 176 by 88 give a scale of 0.5.
-        var num = ICON_SIZE / Math.Max(itemIcon.renderer.bounds.size.x, itemIcon.renderer.bounds.size.y);
-        itemIcon.transform.localScale = new Vector3(num, num, 1f);
+        var scale = ICON_SIZE / Math.Max(itemIcon.renderer.bounds.size.x, itemIcon.renderer.bounds.size.y);
+        itemIcon.transform.localScale = new Vector3(scale, scale, 1f);
         itemIcon.transform.localPosition = new Vector3(0f, 0f, -5f);
     }
 
     /// <summary>
-    /// qty drives alpha on the text and icons and the scale of the text parents together; 0 hides
+    /// progress drives alpha on the text and icons and the scale of the text parents together; 0 hides
     /// them and 1 shows them fully.
     /// </summary>
-    public void TweenTreasure(float qty)
+    public void TweenTreasure(float progress)
     {
-        var color = this.ItemNameText.GetComponent<tk2dTextMesh>().color;
-        var color2 = this.ItemDescText.GetComponent<tk2dTextMesh>().color;
-        this.ItemNameText.GetComponent<tk2dTextMesh>().color = new Color(color.r, color.g, color.b, qty);
-        this.ItemDescText.GetComponent<tk2dTextMesh>().color = new Color(color2.r, color2.g, color2.b, qty);
+        var nameColor = this.ItemNameText.GetComponent<tk2dTextMesh>().color;
+        var descColor = this.ItemDescText.GetComponent<tk2dTextMesh>().color;
+        this.ItemNameText.GetComponent<tk2dTextMesh>().color = new Color(nameColor.r, nameColor.g, nameColor.b, progress);
+        this.ItemDescText.GetComponent<tk2dTextMesh>().color = new Color(descColor.r, descColor.g, descColor.b, progress);
         this.ItemNameText.GetComponent<tk2dTextMesh>().Commit();
         this.ItemDescText.GetComponent<tk2dTextMesh>().Commit();
-        this.ItemNameText.transform.parent.localScale = new Vector3(qty, qty, qty);
-        this.ItemDescText.transform.parent.localScale = new Vector3(qty, qty, qty);
-        var componentsInChildren = this.ChestItemIcon.GetComponentsInChildren<tk2dSprite>();
-        foreach (var tk2dSprite in componentsInChildren)
+        this.ItemNameText.transform.parent.localScale = new Vector3(progress, progress, progress);
+        this.ItemDescText.transform.parent.localScale = new Vector3(progress, progress, progress);
+        var sprites = this.ChestItemIcon.GetComponentsInChildren<tk2dSprite>();
+        foreach (var sprite in sprites)
         {
-            var color3 = tk2dSprite.color;
-            tk2dSprite.color = new Color(color3.r, color3.g, color3.b, qty);
+            var spriteColor = sprite.color;
+            sprite.color = new Color(spriteColor.r, spriteColor.g, spriteColor.b, progress);
         }
-        var color4 = this.ChestItemIcon.GetComponent<tk2dSprite>().color;
-        this.ChestItemIcon.GetComponent<tk2dSprite>().color = new Color(color4.r, color4.g, color4.b, qty);
+        var iconColor = this.ChestItemIcon.GetComponent<tk2dSprite>().color;
+        this.ChestItemIcon.GetComponent<tk2dSprite>().color = new Color(iconColor.r, iconColor.g, iconColor.b, progress);
     }
 
     public void TweenFinished()
