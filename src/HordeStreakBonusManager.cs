@@ -43,28 +43,28 @@ public class HordeStreakBonusManager
     /// </summary>
     public List<Grant> GetRewardForStreak(double streakBefore, double streakAfter)
     {
-        var list = new List<Grant>();
+        var grants = new List<Grant>();
         foreach (var streakReward in HordeStreakRewards.StreakRewards)
         {
             double streakNumber = streakReward.StreakNumber;
             if (streakBefore < streakNumber && streakAfter >= streakNumber)
             {
-                list.Add(streakReward.StreakGrant);
+                grants.Add(streakReward.StreakGrant);
             }
         }
-        return list;
+        return grants;
     }
 
     public List<string> GetAllStreakKeys()
     {
-        var list = new List<string>();
+        var keys = new List<string>();
         // Keys are rendered with double.ToString under the current culture, so any fractional keys
         // format by locale.
         foreach (double key in HordeStreakRewards.KeyList)
         {
-            list.Add(key.ToString());
+            keys.Add(key.ToString());
         }
-        return list;
+        return keys;
     }
 
     /// <summary>
@@ -72,16 +72,16 @@ public class HordeStreakBonusManager
     /// </summary>
     public List<Grant> GetRewardForTotal(double streakBefore, double streakAfter)
     {
-        var list = new List<Grant>();
+        var grants = new List<Grant>();
         foreach (var streakReward in HordeStreakTotal.StreakRewards)
         {
             double streakNumber = streakReward.StreakNumber;
             if (streakBefore < streakNumber && streakAfter >= streakNumber)
             {
-                list.Add(streakReward.StreakGrant);
+                grants.Add(streakReward.StreakGrant);
             }
         }
-        return list;
+        return grants;
     }
 
     /// <summary>
@@ -90,26 +90,26 @@ public class HordeStreakBonusManager
     /// </summary>
     public List<Grant> GetRewardForBountyTotal(double streakBefore, double streakAfter)
     {
-        var list = new List<Grant>();
+        var grants = new List<Grant>();
         foreach (var streakReward in BountyTotalrewards.StreakRewards)
         {
             double streakNumber = streakReward.StreakNumber;
             if (streakBefore < streakNumber && streakAfter >= streakNumber)
             {
-                list.Add(streakReward.StreakGrant);
+                grants.Add(streakReward.StreakGrant);
             }
         }
-        return list;
+        return grants;
     }
 
     public List<string> GetAllTotalKeys()
     {
-        var list = new List<string>();
+        var keys = new List<string>();
         foreach (double key in HordeStreakTotal.KeyList)
         {
-            list.Add(key.ToString());
+            keys.Add(key.ToString());
         }
-        return list;
+        return keys;
     }
 
     /// <summary>
