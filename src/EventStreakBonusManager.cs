@@ -87,11 +87,11 @@ public class EventStreakBonusManager
     public Grant GetNextReward(string eventId, double currentStreak)
     {
         this.initEventStreak(eventId);
-        foreach (var kvp in CurrentTotalRewards[eventId].StreakRewards)
+        foreach (var streakReward in CurrentTotalRewards[eventId].StreakRewards)
         {
-            var streakNum = kvp.StreakNumber;
+            var streakNum = streakReward.StreakNumber;
             if (streakNum > currentStreak )
-                return kvp.StreakGrant;
+                return streakReward.StreakGrant;
         }
         return null; 
     }
@@ -102,9 +102,9 @@ public class EventStreakBonusManager
     public double GetNextThreshold(string eventId, double currentStreak)
     {
         this.initEventStreak(eventId);
-        foreach (var kvp in CurrentTotalRewards[eventId].StreakRewards)
+        foreach (var streakReward in CurrentTotalRewards[eventId].StreakRewards)
         {
-            var streakNum = kvp.StreakNumber;
+            var streakNum = streakReward.StreakNumber;
             if (streakNum > currentStreak)
                 return streakNum;
         }
@@ -119,9 +119,9 @@ public class EventStreakBonusManager
     {
         this.initEventStreak(eventId);
         var threshold = 0.0;
-        foreach (var kvp in CurrentTotalRewards[eventId].StreakRewards)
+        foreach (var streakReward in CurrentTotalRewards[eventId].StreakRewards)
         {
-            var streakNum = kvp.StreakNumber;
+            var streakNum = streakReward.StreakNumber;
             if (streakNum > currentStreak)
                 return threshold;
             threshold = streakNum;
