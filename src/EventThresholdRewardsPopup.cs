@@ -15,7 +15,7 @@ public class EventThresholdRewardsPopup : PopupBehavior
 	public tk2dUIScrollableArea PrizeScrollArea;
     // Filled with the rows made at run time; the prefab holds none.
     [NonSerialized] public List<GameObject> RewardItems = new List<GameObject>();
-    private double CurrentCurencyEarned;
+    private double CurrentCurrencyEarned;
 	
     private float REWARD_WIDTH = 370;
     private float REWARD_HEIGHT = 130;
@@ -48,7 +48,7 @@ public class EventThresholdRewardsPopup : PopupBehavior
                 bool isAchieved = false;
                 // A tier counts as reached when it is at or below the earned total, as the
                 // rewards are granted, so 99.6 earned does not reach 100.
-                if (level <= CurrentCurencyEarned)
+                if (level <= CurrentCurrencyEarned)
                 {
                     isAchieved = true;
                 }
@@ -65,9 +65,9 @@ public class EventThresholdRewardsPopup : PopupBehavior
     {
         int lastColumnIndex = 0;
         int lastRowIndex = 0;
-        int value = 0;
+        int rowCount = 0;
 
-        // Items fill the left column, then the right, then move down a row. The value variable
+        // Items fill the left column, then the right, then move down a row. The rowCount variable
         // counts how many rows have been started.
         foreach (GameObject item in RewardItems)
         {
@@ -76,7 +76,7 @@ public class EventThresholdRewardsPopup : PopupBehavior
             item.gameObject.SetLayerRecursively(GameConstants.DIALOG_3_LAYER);
             if (lastColumnIndex == 0)
             {
-                value++;
+                rowCount++;
                 lastColumnIndex++;
             }
             else
@@ -88,7 +88,7 @@ public class EventThresholdRewardsPopup : PopupBehavior
 
         // The content length is the scroll distance beyond the first row. Five items fill three
         // rows, giving (3 - 1) * 130 = 260.
-        float maxScroll = ((value-1) * REWARD_HEIGHT);
+        float maxScroll = ((rowCount-1) * REWARD_HEIGHT);
         PrizeScrollArea.ContentLength = maxScroll;
     }
 
@@ -107,11 +107,11 @@ public class EventThresholdRewardsPopup : PopupBehavior
     /// <summary>
     /// The earned total has to be passed in here because SetupRewards reads it during Start.
     /// </summary>
-    public static EventThresholdRewardsPopup Open(double CurrenttotalCurrency, string eventId)
+    public static EventThresholdRewardsPopup Open(double currentTotalCurrency, string eventId)
     {
         GameObject viewObject = ServiceLocator.ResourceCache.Create("EventThresholdRewardsPopup");
         EventThresholdRewardsPopup popup = viewObject.GetComponent<EventThresholdRewardsPopup>();
-        popup.CurrentCurencyEarned = CurrenttotalCurrency;
+        popup.CurrentCurrencyEarned = currentTotalCurrency;
 		popup.EventName = eventId;
         ServiceLocator.Popups.OpenPopup(popup);
 		return popup;
