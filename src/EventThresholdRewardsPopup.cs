@@ -53,7 +53,7 @@ public class EventThresholdRewardsPopup : PopupBehavior
                     isAchieved = true;
                 }
 
-                rewardItem.GetComponent<ThresholdRewardItem>().MyLevel = GameConstants.DIALOG_3_LAYER;
+                rewardItem.GetComponent<ThresholdRewardItem>().MyLayer = GameConstants.DIALOG_3_LAYER;
                 rewardItem.GetComponent<ThresholdRewardItem>().Setup(level, grant, EventName, isAchieved);
                 RewardItems.Add(rewardItem);
             }

@@ -14,7 +14,7 @@ public class ThresholdRewardItem : MonoBehaviour
 	public GameObject ThresholdCurrencyIcon;
 	public GameObject PrizeName;
 	public GameObject EarnedCheckmark;
-    public int MyLevel = GameConstants.DIALOG_2_LAYER;
+    public int MyLayer = GameConstants.DIALOG_2_LAYER;
 	private string EvententityId;
 	private float ALPHA_LEVEL = 0.5f;
 	private bool HaveIEarned = false;
@@ -35,8 +35,8 @@ public class ThresholdRewardItem : MonoBehaviour
         HaveIEarned = earned;
         Quantity = quantity;
 
-        // Must be set before the bundle load below, because onBundleLoaded reads MyLevel.
-        MyLevel = GameConstants.DIALOG_3_LAYER;
+        // Must be set before the bundle load below, because onBundleLoaded reads MyLayer.
+        MyLayer = GameConstants.DIALOG_3_LAYER;
 
         CompositeBundle bundle = new CompositeBundle { bundleName = "Events-General" };
         // The background arrives through the bundle callback even if the method returns early
@@ -221,8 +221,8 @@ public class ThresholdRewardItem : MonoBehaviour
 		Background.AddChild(bg);
 
 		bg.transform.localPosition = Vector3.zero;
-		// Moves the whole Background subtree to MyLevel, including the newly added bg.
-		Background.SetLayerRecursively(MyLevel);
+		// Moves the whole Background subtree to MyLayer, including the newly added bg.
+		Background.SetLayerRecursively(MyLayer);
 		
 		
 		
@@ -231,7 +231,7 @@ public class ThresholdRewardItem : MonoBehaviour
 			GameObject checkMark = go.CreateObject("events_general_checkmark");
 			EarnedCheckmark.AddChild(checkMark);
 			checkMark.transform.localPosition = Vector3.zero;
-				checkMark.SetLayerRecursively(MyLevel);
+				checkMark.SetLayerRecursively(MyLayer);
 				SetObjectTransparent(bg);
 			}
 		}
