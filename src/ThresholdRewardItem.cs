@@ -15,7 +15,7 @@ public class ThresholdRewardItem : MonoBehaviour
 	public GameObject PrizeName;
 	public GameObject EarnedCheckmark;
     public int MyLayer = GameConstants.DIALOG_2_LAYER;
-	private string EvententityId;
+	private string EventEntityId;
 	private float ALPHA_LEVEL = 0.5f;
 	private bool HaveIEarned = false;
 	private string bundledAssetName;
@@ -126,11 +126,11 @@ public class ThresholdRewardItem : MonoBehaviour
 	/// currency icon and, in some cases, the prize icon.
 	/// </summary>
 	public void Setup(int streakNum , Grant Reward, string EventName, bool earned){
-		EvententityId = EventName;
+		EventEntityId = EventName;
 		HaveIEarned = earned;
 		CompositeBundle bundle = new CompositeBundle{bundleName="Events-General"};
 		bundle.Load(onBundleLoaded);
-		GameObject eventIdEntryTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(EvententityId);
+		GameObject eventIdEntryTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(EventEntityId);
 		GameObject EntityTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(Reward.GetEntityTemplateId());
 		string prizeIconLocation = EntityTemplate.GetComponent<IconComponent>().Default;
 		// Default name. It is replaced below for card grants.
@@ -255,7 +255,7 @@ else{
 
 	public void onPromoBundleLoaded(CompositeBundle go){
 		if(this != null){
-		GameObject entityTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(EvententityId);
+		GameObject entityTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(EventEntityId);
 		// Leaderboard1Icon must contain a colon. The part after the first colon names the asset
 		// inside the event bundle.
 		string iconLocation = entityTemplate.GetComponent<EventsComponent>().Leaderboard1Icon.Split(GameConstants.COLON_CHAR)[1];
