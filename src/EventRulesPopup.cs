@@ -105,8 +105,8 @@ public class EventRulesPopup : PopupBehavior
     {
         if (ec.PrimaryGearPack != null)
         {
-            GameObject chorusTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.PrimaryGearPack, false);
-            GearPackComponent pack = chorusTemplate.GetComponent<GearPackComponent>();
+            GameObject gearPackTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.PrimaryGearPack, false);
+            GearPackComponent pack = gearPackTemplate.GetComponent<GearPackComponent>();
 
             if (pack != null)
             {
@@ -170,8 +170,8 @@ public class EventRulesPopup : PopupBehavior
     /// </summary>
     public void LoadGuildRewardImages()
     {
-        GameObject chiclet1Details = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.Prizes1, false);
-        LeaderboardRewardsComponent reward1Data = chiclet1Details.GetComponent<LeaderboardRewardsComponent>();
+        GameObject prizesTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.Prizes1, false);
+        LeaderboardRewardsComponent reward1Data = prizesTemplate.GetComponent<LeaderboardRewardsComponent>();
 
         if (reward1Data != null)
         {
@@ -276,8 +276,8 @@ public class EventRulesPopup : PopupBehavior
     /// </summary>
     public void LoadSinglePlayerRewardImages()
     {
-        GameObject chiclet1Details = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.Prizes1, false);
-        LeaderboardRewardsComponent reward1Data = chiclet1Details.GetComponent<LeaderboardRewardsComponent>();
+        GameObject prizesTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.Prizes1, false);
+        LeaderboardRewardsComponent reward1Data = prizesTemplate.GetComponent<LeaderboardRewardsComponent>();
 
         if (reward1Data != null)
         {
@@ -382,8 +382,8 @@ public class EventRulesPopup : PopupBehavior
     {
         if (ec.PrimaryCardPack != null)
         {
-            GameObject chorusTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.PrimaryCardPack, false);
-            CardPackComponent pack = chorusTemplate.GetComponent<CardPackComponent>();
+            GameObject cardPackTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.PrimaryCardPack, false);
+            CardPackComponent pack = cardPackTemplate.GetComponent<CardPackComponent>();
 
             if (pack != null)
             {
