@@ -41,9 +41,9 @@ public class EventPackInfoPopupv2 : PopupBehavior
 
         // CrossSceneState must already hold this event's promo bundle under EventName, because the
         // backing is built from it here.
-        GameObject railGo = GameState.CrossSceneState.EventPromoBundles[EventName].CreateObject("InfoPackBacking", false);
-		BackingContainerGO.AddChild(railGo);
-        railGo.transform.localPosition = new Vector3(1, 0, 0);
+        GameObject backingGo = GameState.CrossSceneState.EventPromoBundles[EventName].CreateObject("InfoPackBacking", false);
+		BackingContainerGO.AddChild(backingGo);
+        backingGo.transform.localPosition = new Vector3(1, 0, 0);
         BackingContainerGO.SetLayerRecursively(GameConstants.DIALOG_2_LAYER);
 
 		TitleTextGO.GetComponent<tk2dTextMesh>().text = HB.Loc(locPrefix + "_packinfo_title", "Events");

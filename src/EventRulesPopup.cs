@@ -48,9 +48,9 @@ public class EventRulesPopup : PopupBehavior
         // EventRulesBacking is split on ':' and its second part names the object to create. A
         // value without ':' throws IndexOutOfRangeException. Here the bundle is looked up by the
         // template id.
-        GameObject railGo = GameState.CrossSceneState.EventPromoBundles[ec.GetEntityTemplateId()].CreateObject(ec.EventRulesBacking.Split(':')[1], false);
-        BackingContainerGO.AddChild(railGo);
-        railGo.transform.localPosition = Vector3.zero;
+        GameObject backingGo = GameState.CrossSceneState.EventPromoBundles[ec.GetEntityTemplateId()].CreateObject(ec.EventRulesBacking.Split(':')[1], false);
+        BackingContainerGO.AddChild(backingGo);
+        backingGo.transform.localPosition = Vector3.zero;
         BackingContainerGO.SetLayerRecursively(GameConstants.DIALOG_2_LAYER);
 
         TitleText.GetComponent<tk2dTextMesh>().text = HB.Loc(ec.LocPrefix + "_rules_header", "Events");
@@ -477,10 +477,10 @@ public class EventRulesPopup : PopupBehavior
     {
         if (this != null)
         {
-            GameObject railGo = go.CreateObject(GameState.Player.PrimaryEvent.EventRulesBacking.Split(':')[1], false);
+            GameObject backingGo = go.CreateObject(GameState.Player.PrimaryEvent.EventRulesBacking.Split(':')[1], false);
 
-            BackingContainerGO.AddChild(railGo);
-            railGo.transform.localPosition = Vector3.zero;
+            BackingContainerGO.AddChild(backingGo);
+            backingGo.transform.localPosition = Vector3.zero;
             BackingContainerGO.SetLayerRecursively(GameConstants.DIALOG_2_LAYER);
         }
         else
