@@ -138,11 +138,11 @@ public class DungeonProgressionSlot : MonoBehaviour
             LevelIndicator.SetFrameRarity(sc.RarityAbbrev);
             LevelIndicator.level = lc.CurrentLevel;
 
-            int level = lc.GetCardMaxLevel ();
-            int trueLevel = lc.GetTrueMaxLevel ();
+            int cardMaxLevel = lc.GetCardMaxLevel ();
+            int trueMaxLevel = lc.GetTrueMaxLevel ();
             // Red marks a hero at its card cap that could still go higher, e.g. card max 30, true
             // max 40, level 30.
-            if (lc.CurrentLevel >= level && trueLevel > level) {
+            if (lc.CurrentLevel >= cardMaxLevel && trueMaxLevel > cardMaxLevel) {
                 LevelIndicator.LevelColor = Color.red;
             }
             LevelIndicator.update();
@@ -378,7 +378,7 @@ public class DungeonProgressionSlot : MonoBehaviour
         //if the player has a positive quantity of this inventory item then just consume it
         if (CurrentInventoryItem != null)
         {
-            GameObject g = ServiceLocator.EntityTemplates.getEntityTemplateByName(CurrentInventoryItem.Resource);
+            GameObject itemTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(CurrentInventoryItem.Resource);
             // Quantity is read before Consume runs. A value of 1 or less means this use empties
             // the stack.
             if (CurrentInventoryItem.Quantity > 0)
@@ -388,9 +388,9 @@ public class DungeonProgressionSlot : MonoBehaviour
                 // cannot be applied.
                 ServiceLocator.Stats.Count("Consumables." + CurrentInventoryItem.Resource);
 
-                if (g != null)
+                if (itemTemplate != null)
                 {
-                    ResourceComponent rc = g.GetComponent<ResourceComponent>();
+                    ResourceComponent rc = itemTemplate.GetComponent<ResourceComponent>();
                     if (rc != null)
                     {
                         rc.Consume(this.CurrentActor.EntityId);
@@ -430,7 +430,7 @@ public class DungeonProgressionSlot : MonoBehaviour
                 ConfirmPurchasePopupBehavior cpp = ConfirmPurchasePopupBehavior.Open();                    
                 //set the data for the popup to display
                 //kick off the interaction.
-                cpp.ObjectToBuy = g;
+                cpp.ObjectToBuy = itemTemplate;
                 cpp.CallBackTarget = this.gameObject;
                 cpp.SuccessMessage = "PurchaseSuccess";
                 cpp.FailMessage = "PurchaseFailed";
@@ -461,9 +461,9 @@ public class DungeonProgressionSlot : MonoBehaviour
     {
         if (CurrentInventoryItem != null)
         {
-            GameObject g = ServiceLocator.EntityTemplates.getEntityTemplateByName (CurrentInventoryItem.Resource);
-            if (g != null) {
-                ResourceComponent rc = g.GetComponent<ResourceComponent> ();
+            GameObject itemTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName (CurrentInventoryItem.Resource);
+            if (itemTemplate != null) {
+                ResourceComponent rc = itemTemplate.GetComponent<ResourceComponent> ();
                 if (rc != null) {
                     rc.Consume (this.CurrentActor.EntityId);
 
@@ -521,9 +521,9 @@ public class DungeonProgressionSlot : MonoBehaviour
     protected void AddIconToBubble(InventoryItem ii) 
     {
         //if there are any current items in the Bubble object then remove them...
-        foreach (Transform g in Bubble.transform) {
-            if(g.gameObject.GetComponent<tk2dSprite>()){
-                GameObject.Destroy(g.gameObject);
+        foreach (Transform child in Bubble.transform) {
+            if(child.gameObject.GetComponent<tk2dSprite>()){
+                GameObject.Destroy(child.gameObject);
             }
         }
 
