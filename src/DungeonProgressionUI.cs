@@ -142,11 +142,11 @@ public class DungeonProgressionUI : MonoBehaviour
 	{
 		// Any child tagged "Spotlight" under the move button is hidden before the click is passed
 		// on.
-		foreach(Transform go in MoveButton.transform)
+		foreach(Transform child in MoveButton.transform)
 		{
-			if(go.tag == "Spotlight")
+			if(child.tag == "Spotlight")
 			{
-				go.gameObject.GetComponent<SpotlightMaskPopup>().Hide(true);
+				child.gameObject.GetComponent<SpotlightMaskPopup>().Hide(true);
 			}
 		}
 
