@@ -476,10 +476,10 @@ public class BountyEndSequence : PopupBehavior
     public static BountyEndSequence Open(string mapName, string eventID, int resourceCount, GameObject caller, string callback)
     {
         GameObject popupObject = ServiceLocator.ResourceCache.Create("BountyEndSequence");
-        BountyEndSequence camp = popupObject.GetComponent<BountyEndSequence>();
-        camp.EventID = eventID;
-        camp.MapName = mapName;
-        camp.TotalSigilCount = resourceCount;
+        BountyEndSequence popup = popupObject.GetComponent<BountyEndSequence>();
+        popup.EventID = eventID;
+        popup.MapName = mapName;
+        popup.TotalSigilCount = resourceCount;
 
         EventsComponent ec = GameState.Player.PrimaryEvent == null ? null : GameState.Player.PrimaryEvent.GetComponent<EventsComponent>();
 
@@ -488,14 +488,14 @@ public class BountyEndSequence : PopupBehavior
         {
             // The guild's currency total is captured once at open time.
             double guildResourceCount = GameState.Player.Guild.LBCurrency[ec.EventCurrencyId];
-            camp.TotalGuildSigilCount = (int)guildResourceCount;
+            popup.TotalGuildSigilCount = (int)guildResourceCount;
         }
 
-        camp.Caller = caller;
-        camp.Callback = callback;
+        popup.Caller = caller;
+        popup.Callback = callback;
 
-        ServiceLocator.Popups.OpenPopup(camp);
-        return camp;
+        ServiceLocator.Popups.OpenPopup(popup);
+        return popup;
     }
 
     public override void HandleEscapeIntent()

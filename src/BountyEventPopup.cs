@@ -31,10 +31,10 @@ public class BountyEventPopup : PopupBehavior
     public static BountyEventPopup Open()
     {
         GameObject popupObject = ServiceLocator.ResourceCache.Create("BountyEventPopup");
-        BountyEventPopup camp = popupObject.GetComponent<BountyEventPopup>();
-        camp.SetupUI();
-        ServiceLocator.Popups.OpenPopup(camp);
-        return camp;
+        BountyEventPopup popup = popupObject.GetComponent<BountyEventPopup>();
+        popup.SetupUI();
+        ServiceLocator.Popups.OpenPopup(popup);
+        return popup;
     }
 
     public override string PopupName
