@@ -140,7 +140,7 @@ public class BountyEndSequence : PopupBehavior
         }
         SigilText.GetComponent<tk2dTextMesh>().Commit();
 
-        Dictionary<string, object> cardParametaers = new Dictionary<string, object>();
+        Dictionary<string, object> cardParameters = new Dictionary<string, object>();
 
         List<string> cardEntityIds = new List<string>();
         if (resObj != null && resObj.HasComponent<StreakRewardsComponent>())
@@ -169,7 +169,7 @@ public class BountyEndSequence : PopupBehavior
             // The card ids are handed to LoadNextBountyMission. The next write stores
             // TotalSigilCount as the streak level, so a later wrap-up rewards only sigils beyond
             // this total.
-            cardParametaers.Add("cardEntityIds", cardEntityIds);
+            cardParameters.Add("cardEntityIds", cardEntityIds);
 
             // record final streak level for next event
             GameState.Player.CurrentEvents[EventID].ExtraData["streakLevel"] = TotalSigilCount;
@@ -220,7 +220,7 @@ public class BountyEndSequence : PopupBehavior
         
 
         // When there is no streak component, this receives an empty parameter set.
-        ServiceLocator.EventsManager.LoadNextBountyMission(this, cardParametaers);
+        ServiceLocator.EventsManager.LoadNextBountyMission(this, cardParameters);
         
         //temp fixes since guild event performance update and loot grant dont see eachotehr
         if (ec.EventType == "guild")
