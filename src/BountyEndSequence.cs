@@ -146,7 +146,7 @@ public class BountyEndSequence : PopupBehavior
         if (resObj != null && resObj.HasComponent<StreakRewardsComponent>())
         {
             //need to get count of uncollected streak levels... so Reach - collected
-            List<Grant> rewards = resObj.GetComponent<StreakRewardsComponent>().GetRewardForStreak((double)streakLevel, (double)TotalSigilCount);
+            List<Grant> rewards = resObj.GetComponent<StreakRewardsComponent>().GetRewardForStreak(streakLevel, TotalSigilCount);
             foreach (Grant reward in rewards)
             {
 

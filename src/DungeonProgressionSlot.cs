@@ -104,7 +104,7 @@ public class DungeonProgressionSlot : MonoBehaviour
 
         // ClipRect width is the fraction kept from the left: 150 / 200 gives 0.75, three quarters
         // of the bar.
-        float percent = (float) currentHp / (float) maxHp;
+        float percent = (float) currentHp / maxHp;
         HealthBarFill.GetComponent<tk2dClippedSprite>().ClipRect = new Rect(0.0f, 0.0f, percent, 1.0f); 
     }
     

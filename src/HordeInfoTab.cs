@@ -153,7 +153,7 @@ public class HordeInfoTab : MonoBehaviour
         this.EventDescription.GetComponent<tk2dTextMesh>().text = HB.Loc(EventName + "_event_description", "Events").ApplyMacros();
         this.EventDescription.GetComponent<tk2dTextMesh>().Commit();
 
-        string backgroundAssetName = (EventObj.GetComponent<EventsComponent>() as EventsComponent).EventBackground;
+        string backgroundAssetName = EventObj.GetComponent<EventsComponent>().EventBackground;
         // EventBackground is expected in "bundle:asset" form. Only the segment after the first
         // colon is used, and a value without a colon throws IndexOutOfRangeException.
         GameObject EventSpecificBackground = EventBundle.CreateObject(backgroundAssetName.Split(':')[1], false);

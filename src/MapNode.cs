@@ -119,7 +119,7 @@ public class MapNode {
             }
         }
 		if (data.ContainsKey("data")) {
-			Data = (Dictionary<string, object>) data.GetSubtree("data");
+			Data = data.GetSubtree("data");
 			// Plain and PvP encounters share the same MapEncounter parsing.
 			if (Type == NODE_TYPE_ENCOUNTER || Type == NODE_TYPE_PVP_EVENT_ENCOUNTER) {
 				MapEncounter = new MapEncounter();
