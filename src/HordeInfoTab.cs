@@ -346,16 +346,15 @@ public class HordeInfoTab : MonoBehaviour
         // This is the fraction of the way from the previous threshold to the next. For example,
         // previous 100, next 250 and streak 160 give 60 / 150 = 0.4. A streak of zero always shows
         // an empty bar.
-        float dots = 0;
         double previous = ServiceLocator.EventStreakBonusManager.GetPreviousThreshold(EventName, StreakValue);
         double progress = StreakValue - previous;
         double range = nextThreshold - previous;
-        dots = (float)(progress / range);
+        float fill = (float)(progress / range);
         if (StreakValue == 0)
         {
-            dots = 0.0f;
+            fill = 0.0f;
         }
-        RewardBarFill.ClipRect = new Rect(0, 0, dots, 1);
+        RewardBarFill.ClipRect = new Rect(0, 0, fill, 1);
     }
 
 
@@ -390,10 +389,10 @@ public class HordeInfoTab : MonoBehaviour
     private void updateTimeLeft()
     {
         Dictionary<string, long> eventTimes = ServiceLocator.EventsManager.GetCurrentEventTimes(this.EventName);
-        long remainder = GameState.Player.PlayerNowTime;
+        long now = GameState.Player.PlayerNowTime;
 
         // Both times are in milliseconds. Integer division truncates, so 125999 ms shows as 125 s.
-        long duration = (eventTimes["End"] - remainder) / 1000;
+        long duration = (eventTimes["End"] - now) / 1000;
         if (GameState.Player.Events[this.EventName]["status"] == "over")
         {
             TimeLeft.gameObject.GetComponent<tk2dTextMesh>().text = HB.Loc("motd_ended");                
