@@ -21,8 +21,8 @@ public class TerrainChunkInteractable : MonoBehaviour
         if(gameObject.HasComponent<tk2dSprite>())
         {
             //If this is a sprite, use it for the button states
-            string s = gameObject.GetComponent<tk2dSprite>().CurrentSprite.name;
-            gameObject.GetComponent<tk2dButton>().buttonDownSprite = gameObject.GetComponent<tk2dButton>().buttonUpSprite = gameObject.GetComponent<tk2dButton>().buttonPressedSprite = s;
+            string spriteName = gameObject.GetComponent<tk2dSprite>().CurrentSprite.name;
+            gameObject.GetComponent<tk2dButton>().buttonDownSprite = gameObject.GetComponent<tk2dButton>().buttonUpSprite = gameObject.GetComponent<tk2dButton>().buttonPressedSprite = spriteName;
         }
         // Sizes are divided by the local scale so the collider ends up 80x160 in parent space. For
         // example, a scale of 2 gives a collider size of 40x80.
