@@ -191,21 +191,19 @@ public class MapComponent : BaseComponent
             
             this.Consumes = new RequirementCollection();
 
-            List<object> list = new List<object>();
+            List<object> consumeList = new List<object>();
 
-            var components = componentData["Consumes"] as List<object>;
-            if (components != null)
+            var consumeData = componentData["Consumes"] as List<object>;
+            if (consumeData != null)
             {
-                foreach (var component in components)
+                foreach (var entry in consumeData)
                 {
-                    list.Add(component);
+                    consumeList.Add(entry);
                 }
-
-                object TOUT = list;
 
                 var requirements = new Dictionary<string, object>();
                 
-                requirements.Add(TAG, TOUT);
+                requirements.Add(TAG, consumeList);
 
                 this.Consumes.Initialize(requirements);
 
