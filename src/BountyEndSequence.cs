@@ -106,7 +106,7 @@ public class BountyEndSequence : PopupBehavior
 
         CheckEventEnd();
 
-        GameObject resObj = ServiceLocator.EntityTemplates.getEntityTemplateByName(GameState.Player.PrimaryEvent.CurrencyTotalRewards, false);
+        GameObject totalRewardsTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(GameState.Player.PrimaryEvent.CurrencyTotalRewards, false);
 
         //handle reward calulation
         int streakLevel = 0;
@@ -143,10 +143,10 @@ public class BountyEndSequence : PopupBehavior
         Dictionary<string, object> cardParameters = new Dictionary<string, object>();
 
         List<string> cardEntityIds = new List<string>();
-        if (resObj != null && resObj.HasComponent<StreakRewardsComponent>())
+        if (totalRewardsTemplate != null && totalRewardsTemplate.HasComponent<StreakRewardsComponent>())
         {
             //need to get count of uncollected streak levels... so Reach - collected
-            List<Grant> rewards = resObj.GetComponent<StreakRewardsComponent>().GetRewardForStreak(streakLevel, TotalSigilCount);
+            List<Grant> rewards = totalRewardsTemplate.GetComponent<StreakRewardsComponent>().GetRewardForStreak(streakLevel, TotalSigilCount);
             foreach (Grant reward in rewards)
             {
 
@@ -235,12 +235,12 @@ public class BountyEndSequence : PopupBehavior
     /// </summary>
     private void setupRewardBox(Grant reward, GameObject container)
     {
-        GameObject resObj = ServiceLocator.EntityTemplates.getEntityTemplateByName(reward.EntityTemplateId, false);
+        GameObject rewardTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(reward.EntityTemplateId, false);
 
         if(reward.GrantType == "ResourceGrant" || reward.GrantType == "LootTableGrant")
         {
             
-            ServiceLocator.ResourceCache.FetchIconComponentAsset(resObj.GetComponent<IconComponent>().Default, gameObject, (GameObject icon) =>
+            ServiceLocator.ResourceCache.FetchIconComponentAsset(rewardTemplate.GetComponent<IconComponent>().Default, gameObject, (GameObject icon) =>
             {
 
                 container.AddChild(icon);
@@ -403,11 +403,11 @@ public class BountyEndSequence : PopupBehavior
 
         GameObject dungeonGameObject = ServiceLocator.EntityTemplates.getEntityTemplateByName(requestedScenario, false);
         MapComponent dungeonMapComponent = dungeonGameObject.GetComponent<MapComponent>();
-        RequirementCollection setOfRequirmentSets = dungeonMapComponent.Consumes;
+        RequirementCollection consumes = dungeonMapComponent.Consumes;
 
-        if (setOfRequirmentSets != null)
+        if (consumes != null)
         {
-            RequirementSet consumeSet = setOfRequirmentSets.GetRequirementSetByName("Consumes");
+            RequirementSet consumeSet = consumes.GetRequirementSetByName("Consumes");
             if (consumeSet != null)
             {
                 for (int j = 0; j < consumeSet.Requirements.Length; j++)
