@@ -380,11 +380,9 @@ public class BountyEndSequence : PopupBehavior
         string requestedScenario = null;
         bool goodToGo = false;
 
-        string eventType = null;
-
         List<MapComponent> mapComps = GameState.Player.GetMapsForMission(mapName);
 
-        eventType = ec.EventType;
+        string eventType = ec.EventType;
 
         if (mapName == ec.LinkedMission){
             if (ec.EventType == "guild" || ec.EventType == "rampage" || ec.EventType == "horde" || ec.EventType == "bounty"){
