@@ -351,12 +351,12 @@ public class HordeHUDBehaviorScript : MonoBehaviour
 
         if (GameState.Player.CurrentHorde != null && GameState.Player.CurrentHorde.CurrentBonuses != null)
         {
-            List<string> bonusLevels = GameState.Player.CurrentHorde.CurrentBonuses;
+            List<string> bonusIds = GameState.Player.CurrentHorde.CurrentBonuses;
             int position = 0;
-            foreach (string bIcon in bonusLevels)
+            foreach (string bonusId in bonusIds)
             {
                 GameObject hordeBonusItem = ServiceLocator.ResourceCache.Create("HordeBonusItem");
-                hordeBonusItem.GetComponent<HordeBonusItem>().SetupForHUD(bIcon);
+                hordeBonusItem.GetComponent<HordeBonusItem>().SetupForHUD(bonusId);
 
                 hordeBonusItem.transform.parent = BuffPanel.transform;
                 // Items are laid out 70 units apart, left to right. For example, position 2 gives
