@@ -115,14 +115,14 @@ public class DungeonProgressionSlot : MonoBehaviour
     public void SetXPBar()
     {
         // Without a LevelUpComponent (or without an entity, an empty slot) the bar is drawn full.
-        double value = 1.0f;
+        double xpRatio = 1.0;
         LevelUpComponent lc = CurrentActor.EntityInstance != null ? CurrentActor.EntityInstance.GetComponent<LevelUpComponent>() : null;
         if (lc != null)
         {
-            value = lc.XPRatio;
+            xpRatio = lc.XPRatio;
         }
         XPBarFill.ClipRect = 
-            new Rect(0.0f, 0.0f, (float)value, 1.0f);
+            new Rect(0.0f, 0.0f, (float)xpRatio, 1.0f);
     }
     /*
      * This function just pulls the level from the CurrentActor Slot
