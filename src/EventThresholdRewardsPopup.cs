@@ -63,8 +63,8 @@ public class EventThresholdRewardsPopup : PopupBehavior
 
     public void LayoutRewards()
     {
-        int lastColumnIndex = 0;
-        int lastRowIndex = 0;
+        int column = 0;
+        int row = 0;
         int rowCount = 0;
 
         // Items fill the left column, then the right, then move down a row. The rowCount variable
@@ -72,17 +72,17 @@ public class EventThresholdRewardsPopup : PopupBehavior
         foreach (GameObject item in RewardItems)
         {
             item.transform.parent = this.PrizeScrollArea.contentContainer.transform;
-            item.transform.localPosition = GetLayoutLocation(lastColumnIndex, lastRowIndex);
+            item.transform.localPosition = GetLayoutLocation(column, row);
             item.gameObject.SetLayerRecursively(GameConstants.DIALOG_3_LAYER);
-            if (lastColumnIndex == 0)
+            if (column == 0)
             {
                 rowCount++;
-                lastColumnIndex++;
+                column++;
             }
             else
             {
-                lastColumnIndex = 0;
-                lastRowIndex++;
+                column = 0;
+                row++;
             }
         }
 
