@@ -122,10 +122,10 @@ public class EventRulesPopup : PopupBehavior
     public virtual void SetupGear(string gearId)
     {
         GameObject gearTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(gearId, false);
-        string cardAssetName = gearTemplate.GetComponent<IconComponent>().Default;
+        string iconAssetName = gearTemplate.GetComponent<IconComponent>().Default;
         // The icon arrives later through OnGearIconFetched, possibly after this popup has been
         // destroyed.
-        ServiceLocator.ResourceCache.FetchIconComponentAsset(cardAssetName, null, OnGearIconFetched);
+        ServiceLocator.ResourceCache.FetchIconComponentAsset(iconAssetName, null, OnGearIconFetched);
     }
 
     protected void OnGearIconFetched(GameObject icon)
@@ -243,10 +243,10 @@ public class EventRulesPopup : PopupBehavior
                 if (reward2Template != null)
                 {
                     GameObject iconTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(reward2Template, false);
-                    string cardAssetName = iconTemplate.GetComponent<IconComponent>().Default;
+                    string iconAssetName = iconTemplate.GetComponent<IconComponent>().Default;
                     // The guild resource appears as a plain icon, not a card chiclet, in the
                     // second slot at x 940.
-                    ServiceLocator.ResourceCache.FetchIconComponentAsset(cardAssetName, this.gameObject, delegate(GameObject prefab)
+                    ServiceLocator.ResourceCache.FetchIconComponentAsset(iconAssetName, this.gameObject, delegate(GameObject prefab)
                     {
                         if (this == null)
                         {
