@@ -130,7 +130,7 @@ public class ThresholdRewardItem : MonoBehaviour
 		HaveIEarned = earned;
 		CompositeBundle bundle = new CompositeBundle{bundleName="Events-General"};
 		bundle.Load(onBundleLoaded);
-		GameObject eventIdEntryTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(EventEntityId);
+		GameObject eventTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(EventEntityId);
 		GameObject EntityTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(Reward.GetEntityTemplateId());
 		string prizeIconLocation = EntityTemplate.GetComponent<IconComponent>().Default;
 		// Default name. It is replaced below for card grants.
@@ -144,7 +144,7 @@ public class ThresholdRewardItem : MonoBehaviour
 			prizeIconLocation = (string.IsNullOrEmpty(EntityTemplate.GetComponent<IconComponent>().Large)) ? EntityTemplate.GetComponent<IconComponent>().Default : EntityTemplate.GetComponent<IconComponent>().Large;
 			// An icon path "<bundle>:<asset>" that points into the event's own bundle is not
 			// fetched here. Only its asset name is kept, and onPromoBundleLoaded creates it.
-			if(prizeIconLocation.Contains(GameConstants.COLON) && prizeIconLocation.Split(GameConstants.COLON_CHAR)[0]==eventIdEntryTemplate.GetComponent<EventsComponent>().BundleName){
+			if(prizeIconLocation.Contains(GameConstants.COLON) && prizeIconLocation.Split(GameConstants.COLON_CHAR)[0]==eventTemplate.GetComponent<EventsComponent>().BundleName){
 				string[] iconLocationArray = prizeIconLocation.Split(GameConstants.COLON_CHAR);
 				bundledAssetName = iconLocationArray[1];
 			}
@@ -206,7 +206,7 @@ public class ThresholdRewardItem : MonoBehaviour
 				}
 
 		// Started last so that bundledAssetName is already set when the callback reads it.
-		CompositeBundle promoBundle = new CompositeBundle {bundleName = eventIdEntryTemplate.GetComponent<EventsComponent>().BundleName};
+		CompositeBundle promoBundle = new CompositeBundle {bundleName = eventTemplate.GetComponent<EventsComponent>().BundleName};
 		promoBundle.Load(onPromoBundleLoaded);
 	}
 	
