@@ -106,7 +106,7 @@ public class BountyEndSequence : PopupBehavior
 
         CheckEventEnd();
 
-        GameObject resObj = ServiceLocator.EntityTemplates.getEntityTemplateByName(GameState.Player.PrimaryEvent.CurrencyTotalRewards, false);
+        GameObject totalRewardsTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(GameState.Player.PrimaryEvent.CurrencyTotalRewards, false);
 
         //handle reward calulation
         int streakLevel = 0;
@@ -140,13 +140,13 @@ public class BountyEndSequence : PopupBehavior
         }
         SigilText.GetComponent<tk2dTextMesh>().Commit();
 
-        Dictionary<string, object> cardParametaers = new Dictionary<string, object>();
+        Dictionary<string, object> cardParameters = new Dictionary<string, object>();
 
         List<string> cardEntityIds = new List<string>();
-        if (resObj != null && resObj.HasComponent<StreakRewardsComponent>())
+        if (totalRewardsTemplate != null && totalRewardsTemplate.HasComponent<StreakRewardsComponent>())
         {
             //need to get count of uncollected streak levels... so Reach - collected
-            List<Grant> rewards = resObj.GetComponent<StreakRewardsComponent>().GetRewardForStreak((double)streakLevel, (double)TotalSigilCount);
+            List<Grant> rewards = totalRewardsTemplate.GetComponent<StreakRewardsComponent>().GetRewardForStreak(streakLevel, TotalSigilCount);
             foreach (Grant reward in rewards)
             {
 
@@ -169,7 +169,7 @@ public class BountyEndSequence : PopupBehavior
             // The card ids are handed to LoadNextBountyMission. The next write stores
             // TotalSigilCount as the streak level, so a later wrap-up rewards only sigils beyond
             // this total.
-            cardParametaers.Add("cardEntityIds", cardEntityIds);
+            cardParameters.Add("cardEntityIds", cardEntityIds);
 
             // record final streak level for next event
             GameState.Player.CurrentEvents[EventID].ExtraData["streakLevel"] = TotalSigilCount;
@@ -220,7 +220,7 @@ public class BountyEndSequence : PopupBehavior
         
 
         // When there is no streak component, this receives an empty parameter set.
-        ServiceLocator.EventsManager.LoadNextBountyMission(this, cardParametaers);
+        ServiceLocator.EventsManager.LoadNextBountyMission(this, cardParameters);
         
         //temp fixes since guild event performance update and loot grant dont see eachotehr
         if (ec.EventType == "guild")
@@ -235,12 +235,12 @@ public class BountyEndSequence : PopupBehavior
     /// </summary>
     private void setupRewardBox(Grant reward, GameObject container)
     {
-        GameObject resObj = ServiceLocator.EntityTemplates.getEntityTemplateByName(reward.EntityTemplateId, false);
+        GameObject rewardTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(reward.EntityTemplateId, false);
 
         if(reward.GrantType == "ResourceGrant" || reward.GrantType == "LootTableGrant")
         {
             
-            ServiceLocator.ResourceCache.FetchIconComponentAsset(resObj.GetComponent<IconComponent>().Default, gameObject, (GameObject icon) =>
+            ServiceLocator.ResourceCache.FetchIconComponentAsset(rewardTemplate.GetComponent<IconComponent>().Default, gameObject, (GameObject icon) =>
             {
 
                 container.AddChild(icon);
@@ -380,11 +380,9 @@ public class BountyEndSequence : PopupBehavior
         string requestedScenario = null;
         bool goodToGo = false;
 
-        string eventType = null;
-
         List<MapComponent> mapComps = GameState.Player.GetMapsForMission(mapName);
 
-        eventType = ec.EventType;
+        string eventType = ec.EventType;
 
         if (mapName == ec.LinkedMission){
             if (ec.EventType == "guild" || ec.EventType == "rampage" || ec.EventType == "horde" || ec.EventType == "bounty"){
@@ -403,11 +401,11 @@ public class BountyEndSequence : PopupBehavior
 
         GameObject dungeonGameObject = ServiceLocator.EntityTemplates.getEntityTemplateByName(requestedScenario, false);
         MapComponent dungeonMapComponent = dungeonGameObject.GetComponent<MapComponent>();
-        RequirementCollection setOfRequirmentSets = dungeonMapComponent.Consumes;
+        RequirementCollection consumes = dungeonMapComponent.Consumes;
 
-        if (setOfRequirmentSets != null)
+        if (consumes != null)
         {
-            RequirementSet consumeSet = setOfRequirmentSets.GetRequirementSetByName("Consumes");
+            RequirementSet consumeSet = consumes.GetRequirementSetByName("Consumes");
             if (consumeSet != null)
             {
                 for (int j = 0; j < consumeSet.Requirements.Length; j++)
@@ -476,10 +474,10 @@ public class BountyEndSequence : PopupBehavior
     public static BountyEndSequence Open(string mapName, string eventID, int resourceCount, GameObject caller, string callback)
     {
         GameObject popupObject = ServiceLocator.ResourceCache.Create("BountyEndSequence");
-        BountyEndSequence camp = popupObject.GetComponent<BountyEndSequence>();
-        camp.EventID = eventID;
-        camp.MapName = mapName;
-        camp.TotalSigilCount = resourceCount;
+        BountyEndSequence popup = popupObject.GetComponent<BountyEndSequence>();
+        popup.EventID = eventID;
+        popup.MapName = mapName;
+        popup.TotalSigilCount = resourceCount;
 
         EventsComponent ec = GameState.Player.PrimaryEvent == null ? null : GameState.Player.PrimaryEvent.GetComponent<EventsComponent>();
 
@@ -488,14 +486,14 @@ public class BountyEndSequence : PopupBehavior
         {
             // The guild's currency total is captured once at open time.
             double guildResourceCount = GameState.Player.Guild.LBCurrency[ec.EventCurrencyId];
-            camp.TotalGuildSigilCount = (int)guildResourceCount;
+            popup.TotalGuildSigilCount = (int)guildResourceCount;
         }
 
-        camp.Caller = caller;
-        camp.Callback = callback;
+        popup.Caller = caller;
+        popup.Callback = callback;
 
-        ServiceLocator.Popups.OpenPopup(camp);
-        return camp;
+        ServiceLocator.Popups.OpenPopup(popup);
+        return popup;
     }
 
     public override void HandleEscapeIntent()

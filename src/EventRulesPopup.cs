@@ -48,9 +48,9 @@ public class EventRulesPopup : PopupBehavior
         // EventRulesBacking is split on ':' and its second part names the object to create. A
         // value without ':' throws IndexOutOfRangeException. Here the bundle is looked up by the
         // template id.
-        GameObject railGo = GameState.CrossSceneState.EventPromoBundles[ec.GetEntityTemplateId()].CreateObject(ec.EventRulesBacking.Split(':')[1], false);
-        BackingContainerGO.AddChild(railGo);
-        railGo.transform.localPosition = Vector3.zero;
+        GameObject backingGo = GameState.CrossSceneState.EventPromoBundles[ec.GetEntityTemplateId()].CreateObject(ec.EventRulesBacking.Split(':')[1], false);
+        BackingContainerGO.AddChild(backingGo);
+        backingGo.transform.localPosition = Vector3.zero;
         BackingContainerGO.SetLayerRecursively(GameConstants.DIALOG_2_LAYER);
 
         TitleText.GetComponent<tk2dTextMesh>().text = HB.Loc(ec.LocPrefix + "_rules_header", "Events");
@@ -105,8 +105,8 @@ public class EventRulesPopup : PopupBehavior
     {
         if (ec.PrimaryGearPack != null)
         {
-            GameObject chorusTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.PrimaryGearPack, false);
-            GearPackComponent pack = chorusTemplate.GetComponent<GearPackComponent>();
+            GameObject gearPackTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.PrimaryGearPack, false);
+            GearPackComponent pack = gearPackTemplate.GetComponent<GearPackComponent>();
 
             if (pack != null)
             {
@@ -122,10 +122,10 @@ public class EventRulesPopup : PopupBehavior
     public virtual void SetupGear(string gearId)
     {
         GameObject gearTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(gearId, false);
-        string cardAssetName = gearTemplate.GetComponent<IconComponent>().Default;
+        string iconAssetName = gearTemplate.GetComponent<IconComponent>().Default;
         // The icon arrives later through OnGearIconFetched, possibly after this popup has been
         // destroyed.
-        ServiceLocator.ResourceCache.FetchIconComponentAsset(cardAssetName, null, OnGearIconFetched);
+        ServiceLocator.ResourceCache.FetchIconComponentAsset(iconAssetName, null, OnGearIconFetched);
     }
 
     protected void OnGearIconFetched(GameObject icon)
@@ -170,8 +170,8 @@ public class EventRulesPopup : PopupBehavior
     /// </summary>
     public void LoadGuildRewardImages()
     {
-        GameObject chiclet1Details = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.Prizes1, false);
-        LeaderboardRewardsComponent reward1Data = chiclet1Details.GetComponent<LeaderboardRewardsComponent>();
+        GameObject prizesTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.Prizes1, false);
+        LeaderboardRewardsComponent reward1Data = prizesTemplate.GetComponent<LeaderboardRewardsComponent>();
 
         if (reward1Data != null)
         {
@@ -243,10 +243,10 @@ public class EventRulesPopup : PopupBehavior
                 if (reward2Template != null)
                 {
                     GameObject iconTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(reward2Template, false);
-                    string cardAssetName = iconTemplate.GetComponent<IconComponent>().Default;
+                    string iconAssetName = iconTemplate.GetComponent<IconComponent>().Default;
                     // The guild resource appears as a plain icon, not a card chiclet, in the
                     // second slot at x 940.
-                    ServiceLocator.ResourceCache.FetchIconComponentAsset(cardAssetName, this.gameObject, delegate(GameObject prefab)
+                    ServiceLocator.ResourceCache.FetchIconComponentAsset(iconAssetName, this.gameObject, delegate(GameObject prefab)
                     {
                         if (this == null)
                         {
@@ -276,8 +276,8 @@ public class EventRulesPopup : PopupBehavior
     /// </summary>
     public void LoadSinglePlayerRewardImages()
     {
-        GameObject chiclet1Details = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.Prizes1, false);
-        LeaderboardRewardsComponent reward1Data = chiclet1Details.GetComponent<LeaderboardRewardsComponent>();
+        GameObject prizesTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.Prizes1, false);
+        LeaderboardRewardsComponent reward1Data = prizesTemplate.GetComponent<LeaderboardRewardsComponent>();
 
         if (reward1Data != null)
         {
@@ -382,8 +382,8 @@ public class EventRulesPopup : PopupBehavior
     {
         if (ec.PrimaryCardPack != null)
         {
-            GameObject chorusTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.PrimaryCardPack, false);
-            CardPackComponent pack = chorusTemplate.GetComponent<CardPackComponent>();
+            GameObject cardPackTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(ec.PrimaryCardPack, false);
+            CardPackComponent pack = cardPackTemplate.GetComponent<CardPackComponent>();
 
             if (pack != null)
             {
@@ -477,10 +477,10 @@ public class EventRulesPopup : PopupBehavior
     {
         if (this != null)
         {
-            GameObject railGo = go.CreateObject(GameState.Player.PrimaryEvent.EventRulesBacking.Split(':')[1], false);
+            GameObject backingGo = go.CreateObject(GameState.Player.PrimaryEvent.EventRulesBacking.Split(':')[1], false);
 
-            BackingContainerGO.AddChild(railGo);
-            railGo.transform.localPosition = Vector3.zero;
+            BackingContainerGO.AddChild(backingGo);
+            backingGo.transform.localPosition = Vector3.zero;
             BackingContainerGO.SetLayerRecursively(GameConstants.DIALOG_2_LAYER);
         }
         else

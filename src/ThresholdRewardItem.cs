@@ -14,8 +14,8 @@ public class ThresholdRewardItem : MonoBehaviour
 	public GameObject ThresholdCurrencyIcon;
 	public GameObject PrizeName;
 	public GameObject EarnedCheckmark;
-    public int MyLevel = GameConstants.DIALOG_2_LAYER;
-	private string EvententityId;
+    public int MyLayer = GameConstants.DIALOG_2_LAYER;
+	private string EventEntityId;
 	private float ALPHA_LEVEL = 0.5f;
 	private bool HaveIEarned = false;
 	private string bundledAssetName;
@@ -35,8 +35,8 @@ public class ThresholdRewardItem : MonoBehaviour
         HaveIEarned = earned;
         Quantity = quantity;
 
-        // Must be set before the bundle load below, because onBundleLoaded reads MyLevel.
-        MyLevel = GameConstants.DIALOG_3_LAYER;
+        // Must be set before the bundle load below, because onBundleLoaded reads MyLayer.
+        MyLayer = GameConstants.DIALOG_3_LAYER;
 
         CompositeBundle bundle = new CompositeBundle { bundleName = "Events-General" };
         // The background arrives through the bundle callback even if the method returns early
@@ -126,11 +126,11 @@ public class ThresholdRewardItem : MonoBehaviour
 	/// currency icon and, in some cases, the prize icon.
 	/// </summary>
 	public void Setup(int streakNum , Grant Reward, string EventName, bool earned){
-		EvententityId = EventName;
+		EventEntityId = EventName;
 		HaveIEarned = earned;
 		CompositeBundle bundle = new CompositeBundle{bundleName="Events-General"};
 		bundle.Load(onBundleLoaded);
-		GameObject eventIdEntryTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(EvententityId);
+		GameObject eventTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(EventEntityId);
 		GameObject EntityTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(Reward.GetEntityTemplateId());
 		string prizeIconLocation = EntityTemplate.GetComponent<IconComponent>().Default;
 		// Default name. It is replaced below for card grants.
@@ -144,7 +144,7 @@ public class ThresholdRewardItem : MonoBehaviour
 			prizeIconLocation = (string.IsNullOrEmpty(EntityTemplate.GetComponent<IconComponent>().Large)) ? EntityTemplate.GetComponent<IconComponent>().Default : EntityTemplate.GetComponent<IconComponent>().Large;
 			// An icon path "<bundle>:<asset>" that points into the event's own bundle is not
 			// fetched here. Only its asset name is kept, and onPromoBundleLoaded creates it.
-			if(prizeIconLocation.Contains(GameConstants.COLON) && prizeIconLocation.Split(GameConstants.COLON_CHAR)[0]==eventIdEntryTemplate.GetComponent<EventsComponent>().BundleName){
+			if(prizeIconLocation.Contains(GameConstants.COLON) && prizeIconLocation.Split(GameConstants.COLON_CHAR)[0]==eventTemplate.GetComponent<EventsComponent>().BundleName){
 				string[] iconLocationArray = prizeIconLocation.Split(GameConstants.COLON_CHAR);
 				bundledAssetName = iconLocationArray[1];
 			}
@@ -206,7 +206,7 @@ public class ThresholdRewardItem : MonoBehaviour
 				}
 
 		// Started last so that bundledAssetName is already set when the callback reads it.
-		CompositeBundle promoBundle = new CompositeBundle {bundleName = eventIdEntryTemplate.GetComponent<EventsComponent>().BundleName};
+		CompositeBundle promoBundle = new CompositeBundle {bundleName = eventTemplate.GetComponent<EventsComponent>().BundleName};
 		promoBundle.Load(onPromoBundleLoaded);
 	}
 	
@@ -221,8 +221,8 @@ public class ThresholdRewardItem : MonoBehaviour
 		Background.AddChild(bg);
 
 		bg.transform.localPosition = Vector3.zero;
-		// Moves the whole Background subtree to MyLevel, including the newly added bg.
-		Background.SetLayerRecursively(MyLevel);
+		// Moves the whole Background subtree to MyLayer, including the newly added bg.
+		Background.SetLayerRecursively(MyLayer);
 		
 		
 		
@@ -231,7 +231,7 @@ public class ThresholdRewardItem : MonoBehaviour
 			GameObject checkMark = go.CreateObject("events_general_checkmark");
 			EarnedCheckmark.AddChild(checkMark);
 			checkMark.transform.localPosition = Vector3.zero;
-				checkMark.SetLayerRecursively(MyLevel);
+				checkMark.SetLayerRecursively(MyLayer);
 				SetObjectTransparent(bg);
 			}
 		}
@@ -255,7 +255,7 @@ else{
 
 	public void onPromoBundleLoaded(CompositeBundle go){
 		if(this != null){
-		GameObject entityTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(EvententityId);
+		GameObject entityTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(EventEntityId);
 		// Leaderboard1Icon must contain a colon. The part after the first colon names the asset
 		// inside the event bundle.
 		string iconLocation = entityTemplate.GetComponent<EventsComponent>().Leaderboard1Icon.Split(GameConstants.COLON_CHAR)[1];
