@@ -271,48 +271,48 @@ public class BountyEndSequence : PopupBehavior
 
     }
     
-    private void onEventPromoLoaded(CompositeBundle go)
+    private void onEventPromoLoaded(CompositeBundle bundle)
     {
         // Unity's overloaded == reports a destroyed component as null. If the popup closed before
         // the bundle loaded, the bundle is ejected instead of used.
         if(this != null)
         {
-            GameObject logoObj = go.CreateObject("EventTitleText");   
+            GameObject logoObj = bundle.CreateObject("EventTitleText");   
             LogoContainer.AddChild(logoObj);
             logoObj.transform.localPosition = new Vector3(0, 0, -1);
             LogoContainer.SetLayerRecursively(GameConstants.DIALOG_LAYER);
             logoObj.GetComponent<tk2dTextMesh>().text = HB.Loc(EventLocID + "_title", "Events");
             logoObj.GetComponent<tk2dTextMesh>().Commit();
 
-            GameObject resObj = go.CreateObject("icon_bountysigil_Homescreen");
+            GameObject resObj = bundle.CreateObject("icon_bountysigil_Homescreen");
 
             TotalSigilContainer.AddChild(resObj);
             resObj.transform.localPosition = new Vector3(0, -7, 0);
             TotalSigilContainer.SetLayerRecursively(GameConstants.DIALOG_LAYER);
 
-            GameObject res2Obj = go.CreateObject("icon_bountysigil_Homescreen");
+            GameObject res2Obj = bundle.CreateObject("icon_bountysigil_Homescreen");
 
             SigilContainer.AddChild(res2Obj);
             res2Obj.transform.localPosition = new Vector3(0, -7, 0);
             SigilContainer.SetLayerRecursively(GameConstants.DIALOG_LAYER);
 
-            GameObject lineObj = go.CreateObject("WrapUp_SeparationLine_yellow");
+            GameObject lineObj = bundle.CreateObject("WrapUp_SeparationLine_yellow");
             CurrentHideoutUnderline.AddChild(lineObj);
             lineObj.transform.localPosition = new Vector3(0, 0, -1);
             // The underline under the hideout is stretched 20×3, and the divider below is 40×3.
             lineObj.GetComponent<tk2dSprite>().scale = new Vector3(20, 3, 1);
             lineObj.layer = GameConstants.DIALOG_LAYER;
 
-            GameObject line2Obj = go.CreateObject("WrapUp_SeparationLine_yellow");
+            GameObject line2Obj = bundle.CreateObject("WrapUp_SeparationLine_yellow");
             TotalSigilDividerLine.AddChild(line2Obj);
             line2Obj.transform.localPosition = new Vector3(0, 0, -1);
             line2Obj.GetComponent<tk2dSprite>().scale = new Vector3(40, 3, 1);
             line2Obj.layer = GameConstants.DIALOG_LAYER;
 
             // The key icon is optional in the bundle, so it is added only when present.
-            if (go.HasObject("key"))
+            if (bundle.HasObject("key"))
             {
-                GameObject keyObj = go.CreateObject("key");
+                GameObject keyObj = bundle.CreateObject("key");
 
                 NextMapButton.AddChild(keyObj);
                 keyObj.transform.localPosition = new Vector3(85f, 0, -10);
@@ -321,7 +321,7 @@ public class BountyEndSequence : PopupBehavior
         }
         else
         {
-            go.Eject();
+            bundle.Eject();
         }
     }
 

@@ -473,11 +473,11 @@ public class EventRulesPopup : PopupBehavior
 
     }
 
-    public void onEventPromoLoaded(CompositeBundle go)
+    public void onEventPromoLoaded(CompositeBundle bundle)
     {
         if (this != null)
         {
-            GameObject backingGo = go.CreateObject(GameState.Player.PrimaryEvent.EventRulesBacking.Split(':')[1], false);
+            GameObject backingGo = bundle.CreateObject(GameState.Player.PrimaryEvent.EventRulesBacking.Split(':')[1], false);
 
             BackingContainerGO.AddChild(backingGo);
             backingGo.transform.localPosition = Vector3.zero;
@@ -485,7 +485,7 @@ public class EventRulesPopup : PopupBehavior
         }
         else
         {
-            go.Eject();
+            bundle.Eject();
         }
         
     }

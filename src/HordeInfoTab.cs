@@ -252,9 +252,9 @@ public class HordeInfoTab : MonoBehaviour
             GoButton.GetComponent<tk2dButton>().messageName = "OnGoNowClicked";
     }
 
-    public void SetupAttrAsset(CompositeBundle go)
+    public void SetupAttrAsset(CompositeBundle bundle)
     {
-        GameObject attrIconInstance = go.CreateObject("events_general_attributes_icon", false);
+        GameObject attrIconInstance = bundle.CreateObject("events_general_attributes_icon", false);
         attrIconInstance.transform.parent = BonusIcon2.transform;
         attrIconInstance.transform.localPosition = new Vector3(0, 0, -5f);
         attrIconInstance.layer = BonusIcon2.layer;

@@ -213,11 +213,11 @@ public class ThresholdRewardItem : MonoBehaviour
 	/// <summary>
 	/// The this != null test uses Unity's == overload, which reports a destroyed component as null.
 	/// </summary>
-	public void onBundleLoaded(CompositeBundle go){
+	public void onBundleLoaded(CompositeBundle bundle){
 
 		//if a bundle gets loaded after this item is gone, eject it instead of using it
 		if(this != null){
-		GameObject bg = go.CreateObject("events_general_threshold_prize_background");
+		GameObject bg = bundle.CreateObject("events_general_threshold_prize_background");
 		Background.AddChild(bg);
 
 		bg.transform.localPosition = Vector3.zero;
@@ -228,7 +228,7 @@ public class ThresholdRewardItem : MonoBehaviour
 		
 
 		if(HaveIEarned){
-			GameObject checkMark = go.CreateObject("events_general_checkmark");
+			GameObject checkMark = bundle.CreateObject("events_general_checkmark");
 			EarnedCheckmark.AddChild(checkMark);
 			checkMark.transform.localPosition = Vector3.zero;
 				checkMark.SetLayerRecursively(MyLayer);
@@ -236,7 +236,7 @@ public class ThresholdRewardItem : MonoBehaviour
 			}
 		}
 else{
-			go.Eject();
+			bundle.Eject();
 		}
 	}
 
@@ -253,13 +253,13 @@ else{
 		obj.GetComponent<tk2dTextMesh>().Commit();
 	}
 
-	public void onPromoBundleLoaded(CompositeBundle go){
+	public void onPromoBundleLoaded(CompositeBundle bundle){
 		if(this != null){
 		GameObject entityTemplate = ServiceLocator.EntityTemplates.getEntityTemplateByName(EventEntityId);
 		// Leaderboard1Icon must contain a colon. The part after the first colon names the asset
 		// inside the event bundle.
 		string iconLocation = entityTemplate.GetComponent<EventsComponent>().Leaderboard1Icon.Split(GameConstants.COLON_CHAR)[1];
-		GameObject thresholdCurrencyIcon = go.CreateObject(iconLocation);
+		GameObject thresholdCurrencyIcon = bundle.CreateObject(iconLocation);
 		ThresholdCurrencyIcon.AddChild(thresholdCurrencyIcon);
 		thresholdCurrencyIcon.transform.localPosition = Vector3.zero;
 		thresholdCurrencyIcon.layer = ThresholdCurrencyIcon.layer;
@@ -270,7 +270,7 @@ else{
 		}
 		// Set only by Setup, and only when the prize icon lives in the event bundle.
 		if(bundledAssetName != null){
-			GameObject promoAsset = go.CreateObject(bundledAssetName);
+			GameObject promoAsset = bundle.CreateObject(bundledAssetName);
 			PrizeIcon.AddChild(promoAsset);
 			promoAsset.transform.localPosition = new Vector3(0,0,-10);
 			if(HaveIEarned){
@@ -279,7 +279,7 @@ else{
 		}
 		}
 		else{
-			go.Eject();
+			bundle.Eject();
 		}
 	}
 
